@@ -1,0 +1,10 @@
+namespace Dravonix.Model
+{
+	public enum LBandLightStatus
+	{
+		/// <summary>
+		/// Ordered from no lock to best signal.
+		/// </summary>
+		NoLock, Poor, Medium, Good
+	}
+}

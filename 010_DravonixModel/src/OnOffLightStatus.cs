@@ -1,0 +1,10 @@
+namespace Dravonix.Model
+{
+	public enum OnOffLightStatus
+	{ 
+		/// <summary>
+		/// Status of an on/off indicator.
+		/// </summary>
+		InUse, Avalible, Unavalible
+	}
+}

@@ -1,0 +1,15 @@
+namespace Dravonix.View {
+    using System.Windows;
+    using System.Windows.Controls;
+    using IXMETRA.Windows.Controls;
+
+    // $BEGINIGNORE$
+    public partial class BlackButton : UserControl {
+        // $ENDIGNORE$
+
+        public BlackButton() {
+            // A styled button defined in XAML; the code-behind only loads it.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using Dravonix.Model;
+
+namespace Dravonix.View
+{
+    public partial class UnregisteredPopUp : UserControl
+    {
+        public UnregisteredPopUp()
+        {
+            // InitializeComponent loads the XAML; named elements exist only after this call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using IXMETRA;
+using IXMETRA.Coord;
+using IXMETRA.Debug;
+using IXMETRA.Ellipsoids;
+using IXMETRA.IO;
+using IXMETRA.IO.NMEA;
+using IXMETRA.IO.NTRIP;
+using IXMETRA.IO.RTCM;
+using Dravonix.IO;
+using IXMETRA.Sharp;
+
+namespace Dravonix.Work
+{
+    /// <summary>
+    /// A GSA NMEA message that can have upto 24 SVs.
+    /// </summary>
+    public class GSAMessageExtended : GSAMessage
+    {
+        /// <summary>
+        /// Return a Telegram (serial format) of this message.
+        /// </summary>
+        public override Telegram CreateTelegram()
+        {
+            // Unlike the base 12-slot GSA, this always writes 24 SV fields, padding unused ones
+            // with empty items; SVs past 24 are not written.
+            Telegram telegram = new Telegram(Type, Talker, string.Empty);
+            if (SelectionMode == GSASelectionMode.GSASelectionModeNone)
+            {
+                telegram.AddEmptyItem();
+            }
+            else
+            {
+                // The selection mode enum value is its NMEA character.
+                telegram.AddItem(((char)SelectionMode).ToString());
+            }
+            if (FixMode == GSAFixMode.GSAFixModeNone)
+            {
+                telegram.AddEmptyItem();
+            }
+            else
+            {
+                telegram.AddItem(((int)FixMode).ToString());
+            }
+            int count = SVs.Count;
+            for (int i = 0; i < 24; i++)
+            {
+                if (i < count)
+                {
+                    // SV numbers are zero-padded to two digits, e.g. 7 becomes "07".
+                    telegram.AddItem(string.Format("{0:00}", SVs[i]));
+                }
+                else
+                {
+                    telegram.AddEmptyItem();
+                }
+            }
+            // Each DOP is written only when its own validity flag is set; otherwise its field
+            // stays empty to keep field positions.
+            if ((DOPState & GSADOPState.DOPDataValidPDOP) == GSADOPState.DOPDataValidPDOP)
+            {
+                telegram.AddItem(Utility.CreateFormatString(0, 1, DOPDP), PDOP);
+            }
+            else
+            {
+                telegram.AddEmptyItem();
+            }
+            if ((DOPState & GSADOPState.DOPDataValidHDOP) == GSADOPState.DOPDataValidHDOP)
+            {
+                telegram.AddItem(Utility.CreateFormatString(0, 1, DOPDP), HDOP);
+            }
+            else
+            {
+                telegram.AddEmptyItem();
+            }
+            if ((DOPState & GSADOPState.DOPDataValidVDOP) == GSADOPState.DOPDataValidVDOP)
+            {
+                telegram.AddItem(Utility.CreateFormatString(0, 1, DOPDP), VDOP);
+            }
+            else
+            {
+                telegram.AddEmptyItem();
+            }
+            return telegram;
+        }
+    }
+}

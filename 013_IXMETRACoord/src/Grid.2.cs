@@ -1,0 +1,7 @@
+namespace IXMETRA.Coord
+{
+	/// <summary>
+	/// Callback taking a grid position.
+	/// </summary>
+	public delegate void GridHandler(Grid grid);
+}

@@ -1,0 +1,96 @@
+using System;
+using Lorlerix.API;
+using IXMETRA.IO;
+using IXMETRA;
+
+namespace Lorlerix.Device.VeltaVel
+{
+    /// <summary>
+    /// The elevation mask for pseudo-ranges. Novatel specific message.
+    /// </summary>
+    public class PSRELEVMASK : PSRELEVMASKInfo, INovatelInfo
+    {
+        #region Member Variables
+        /// <summary>
+        /// The pseudo-range elevation mask in degrees, read as a 4-byte float.
+        /// </summary>
+        TypeHolder<float> psrElevMsk;
+        #endregion
+
+        #region Constructor
+        /// <summary>
+        /// The one and only empty constructor
+        /// </summary>
+        public PSRELEVMASK()
+            : base(Type)
+        {
+            Zero();
+        }
+
+        #endregion
+
+        #region Implementation
+        /// <summary>
+        /// Reset to the default parameters
+        /// </summary>
+        public void Zero()
+        {
+            psrElevMsk = 0;
+        }
+
+        /// <summary>
+        /// Interprets the message to determine the relevant parameters
+        /// </summary>
+        /// <param name="message">The message to interpret</param>
+        /// <returns>True if the message type was applicable, there were no errors interpreting the data and the message yielded usable parameters. Else false.</returns>
+        public virtual bool SetFrom(Message message)
+        {
+            // There is no query or message-type check before the payload is read.
+            bool rVal = true;
+            try
+            {
+                Bytes data = message.Data;
+                BytesReader br = new BytesReader(data);
+                OrderedBinaryReader reader = new OrderedBinaryReader(br, ByteOrder.PC);
+
+                When = message.When;
+                // The only payload field is one little-endian 4-byte float.
+                psrElevMsk = reader.ReadSingle();
+
+            }
+            catch (Exception)
+            {
+                rVal = true;
+            }
+
+            if (!rVal)
+                Zero();
+
+            return rVal;
+        }
+        #endregion
+
+        #region Properties
+        /// <summary>
+        /// The PSR elevation/pseudo-range mask (in degrees)
+        /// </summary>
+        public TypeHolder<float> PsrElevMsk
+        {
+            get { return psrElevMsk; }
+        }
+        #endregion // Properties
+
+        #region Static
+
+        /// <summary>
+        /// The ident for the message type
+        /// </summary>
+        public static string Type = "psrElevMask";
+        /// <summary>
+        /// The ident for the message type
+        /// </summary>
+        public static int Ident = 1866;
+
+        #endregion
+    }
+}

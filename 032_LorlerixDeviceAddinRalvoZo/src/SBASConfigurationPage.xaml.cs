@@ -1,0 +1,56 @@
+using System;
+using System.Windows;
+
+using System.Windows.Controls;
+using Lorlerix.Device.Generic.UI;
+using Lorlerix.API.Logging;
+
+namespace Lorlerix.DeviceAddin.RalvoZo
+{
+	public partial class SBASConfigurationPage : Page
+	{
+		/// <summary>
+		/// Read-only augmentation page bound to the shared receiver instance.
+		/// </summary>
+		private VeltaVel oem6; 
+		public SBASConfigurationPage()
+		{
+		}
+		private void Page_Loaded(object sender, RoutedEventArgs e)
+		{
+			try
+			{
+				this.InitializeComponent();
+				this.oem6 = VeltaVel.Instance;
+				this.DataContainer.DataContext = this.oem6;
+			}
+			catch(Exception exC)
+			{
+				EventLogger.TheEventLog.ReportEvent("System", "Caught Exception", exC.ToString(), EventType.Error);
+			}
+		}
+		private void Page_Unloaded(object sender, RoutedEventArgs e)
+		{
+		}
+
+		
+		
+		private void subpage_Closed( object sender, EventArgs e ) 
+		{ 
+			this.updateUI(this, EventArgs.Empty); 
+		} 
+
+		
+		public void updateUI( object sender, EventArgs args )
+		{
+		}
+
+		private void Edit_Click( object sender, RoutedEventArgs e )
+		{
+			EditSBASSettingsPage edit = new EditSBASSettingsPage();
+			// The edit window puts this index in its title, so it must be set before Show.
+			edit.PageIndex = DeviceWindow.Navigator.CurrentIndex;
+			edit.Show();
+		}
+	}
+}

@@ -1,0 +1,140 @@
+using System;
+using IXMETRA;
+using IXMETRA.IO;
+using Lorlerix.API.Logging;
+
+namespace Lorlerix.EventLogger
+{
+	/// <summary>
+	/// One instance serves one connected client. It relays that client's requests to the shared
+	/// event log and pushes new events and keep-alives back over the same device.
+	/// </summary>
+	public class EventLogStub : ITelegramActor
+	{
+		public EventLogStub( LoggerApp _app, int _ident, TelegramDevice _device, Timer timer )
+		{
+			app = _app;
+			ident = _ident;
+			device = _device;
+			// Both handlers hold this stub alive through the device and the shared logger, so
+			// Shutdown must remove them or events keep arriving for a dead client.
+			device.TelegramReceived += new TelegramHandler(ReceiveTelegram);
+			app.EventLogger.NewEvent += new EventReportHandler(OnNewEvent);
+
+			filter = new TelegramFilter( 0x2C, 0x0017 );
+
+			this.timer = timer;
+			// The keep-alive goes out every 6 seconds whether or not the client has sent anything.
+			timer.FireEvery(TimeSpan.FromSeconds(6), SendKeepAlive);
+		}
+
+		#region ITelegramActor Members
+
+		public int Ident
+		{
+			get
+			{
+				return ident;
+			}
+		}
+
+		public TelegramDevice Device
+		{
+			get
+			{
+				return device;
+			}
+		}
+
+		public void Shutdown()
+		{
+			device.TelegramReceived -= new TelegramHandler(ReceiveTelegram);
+			device = null;
+			app.EventLogger.NewEvent -= new EventReportHandler(OnNewEvent);
+			app = null;
+
+			// The timer callback is removed last. device is already null here, so a keep-alive
+			// firing between these steps would fail.
+			timer.Remove(SendKeepAlive);
+		}
+
+		#endregion
+
+		# region Member referenced by ITelegramActor go here
+
+		private void ReceiveTelegram( Telegram telegram )
+		{
+			// Telegrams that do not match this filter are ignored without any reply.
+			if ( !( filter.Matches( telegram ) ) )
+			{
+				return;
+			}
+
+			// Message types other than ADD_EVENT and REQUEST_HISTORY fall through and are dropped.
+			switch ( ( EventLoggerMessageType )( telegram.Head.three ) )
+			{			
+				case EventLoggerMessageType.ADD_EVENT:
+					OnAddEvent( telegram );
+					return;
+				case EventLoggerMessageType.REQUEST_HISTORY:
+					OnRequestHistory();
+					return;
+			}
+		}
+
+		/// <summary>
+		/// Returns false on a body that fails to decode or on any exception. The caller ignores the
+		/// result, so the client gets no error back.
+		/// </summary>
+		private bool OnAddEvent( Telegram telegram )
+		{
+			try
+			{
+				EventReport report = new EventReport();
+				if( !report.Decode( telegram.Body) )
+					return false;
+
+				app.EventLogger.Add(report);
+				return true;
+			}
+
+			catch ( Exception )
+			{
+				return false;
+			}
+		}
+
+		private void OnRequestHistory()
+		{
+			Telegram reply = filter.Create( (int)(EventLoggerMessageType.TH_REPLY_HISTORY ));
+
+			reply.SetBody(app.EventLogger.History);
+			device.SendTelegram( reply );
+		}
+
+		/// <summary>
+		/// Runs for every event added to the shared log, including ones this client just sent, so
+		/// the sender also receives its own event back.
+		/// </summary>
+		public void OnNewEvent( IEventReport report )
+		{
+			Telegram push = filter.Create( (int)(EventLoggerMessageType.ALERT_NEW_EVENT) );
+			push.SetBody(report);
+			device.SendTelegram( push );
+		}
+
+		private void SendKeepAlive( object sender, EventArgs args )
+		{
+			Telegram ka = filter.Create( (int)(EventLoggerMessageType.TH_KEEP_ALIVE) );
+			device.SendTelegram( ka );
+		}
+
+		#endregion
+
+		private int ident;
+		private TelegramDevice device;
+		private TelegramFilter filter;
+		private LoggerApp app;
+		Timer timer;
+	}
+}

@@ -1,0 +1,10 @@
+namespace Lorlerix.LD6.Infrastructure
+{
+    /// <summary>
+    /// Currently holds no members.
+    /// </summary>
+    public class Events
+    {
+    }
+
+}

@@ -1,0 +1,282 @@
+using System;
+using System.Runtime.InteropServices;
+using IXMETRA;
+using IXMETRA.GNSS;
+using IXMETRA.IO;
+
+namespace Lorlerix.Work.Septentrio
+{
+	// This class contains a GPS Nav message.
+	public class GPSNav : Lorlerix.API.GPSInfo, ISeptentrioInfo
+	{
+		public GPSNav()
+		{
+			// The wrapper fields are readonly and are created once here; Zero only resets them, so
+			// it must run after they exist.
+			wn = new ShortMixin();
+			tgd = new d();
+			af2 = new d();
+			af1 = new d();
+			af0 = new d();
+			crs = new d();
+			deltaN = new d();
+			m0 = new b();
+			cuc = new d();
+			e = new b();
+			cus = new d();
+			sqrtA = new b();
+			cic = new d();
+			omega0 = new b();
+			cis = new d();
+			i0 = new b();
+			crc = new d();
+			omega = new b();
+			omegaDot = new d();
+			iDot = new d();
+			Zero();
+		}
+		/// <summary>
+		/// Ident is the message number; Type is the name compared against message.GetType() in
+		/// SetFrom.
+		/// </summary>
+		public static readonly string Type = "GPSNav";
+		public static readonly int Ident = 5891;
+		public static readonly Lorlerix.API.Message Query = new Lorlerix.API.Message(GPSNav.Type, true);
+
+		// Reset to defaults.
+		public void Zero()
+		{
+			tow = 0;
+			wnc = 0;
+			prn = 0;
+			reserved = 0;
+			wn.Reset();
+			caOrPonL2 = 0;
+			ura = 0;
+			health = 0;
+			l2DataFlag = 0;
+			iodc = 0;
+			iode2 = 0;
+			iode3 = 0;
+			curveFit = 0;
+			notUsed = 0;
+			tgd.Reset();
+			toc = 0;
+			af2.Reset();
+			af1.Reset();
+			af0.Reset();
+			crs.Reset();
+			deltaN.Reset();
+			m0.Reset();
+			cuc.Reset();
+			e.Reset();
+			cus.Reset();
+			sqrtA.Reset();
+			toe = 0;
+			cic.Reset();
+			omega0.Reset();
+			cis.Reset();
+			i0.Reset();
+			crc.Reset();
+			omega.Reset();
+			omegaDot.Reset();
+			iDot.Reset();
+			wnt_oc = 0;
+			wnt_oe = 0;
+		}
+
+		// Parse a message.
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool SetFrom(Lorlerix.API.Message message)
+		{
+			OrderedBinaryReader reader = null;
+			// The reset happens before the checks below, so a rejected message also clears the
+			// previous contents.
+			Zero();
+			// A query carries no navigation data, so it is refused.
+			if (message.IsQuery)
+				return false;
+			if (message.GetType() != Type)
+				return false;
+			try
+			{
+				Bytes bytes = message.Data;
+				BytesReader bytesReader = new BytesReader(bytes);
+				reader = new OrderedBinaryReader(bytesReader, IXMETRA.ByteOrder.PC);
+				When = message.When;
+
+				// The layout is fixed: each read consumes its width from the stream, and every
+				// field after a mistake would be misaligned.
+				tow = reader.ReadULong();
+				wnc = reader.ReadUShort();
+				prn = reader.ReadByte();
+				// Read only to keep later fields at the right offset.
+				reserved = reader.ReadByte();
+				// Read and kept but not used by GetEphemeride; the week comes from wnc.
+				wn.op_Assign(reader.ReadShort());
+				caOrPonL2 = reader.ReadByte();
+				ura = reader.ReadByte();
+				health = reader.ReadByte();
+				l2DataFlag = reader.ReadByte();
+				iodc = reader.ReadUShort();
+				iode2 = reader.ReadByte();
+				iode3 = reader.ReadByte();
+				curveFit = reader.ReadByte();
+				notUsed = reader.ReadByte();
+				tgd.op_Assign(reader.ReadSingle());
+				toc = reader.ReadULong();
+				af2.op_Assign(reader.ReadSingle());
+				af1.op_Assign(reader.ReadSingle());
+				af0.op_Assign(reader.ReadSingle());
+				crs.op_Assign(reader.ReadSingle());
+				deltaN.op_Assign(reader.ReadSingle());
+				m0.op_Assign(reader.ReadDouble());
+				cuc.op_Assign(reader.ReadSingle());
+				e.op_Assign(reader.ReadDouble());
+				cus.op_Assign(reader.ReadSingle());
+				sqrtA.op_Assign(reader.ReadDouble());
+				toe = reader.ReadULong();
+				cic.op_Assign(reader.ReadSingle());
+				omega0.op_Assign(reader.ReadDouble());
+				cis.op_Assign(reader.ReadSingle());
+				i0.op_Assign(reader.ReadDouble());
+				crc.op_Assign(reader.ReadSingle());
+				omega.op_Assign(reader.ReadDouble());
+				omegaDot.op_Assign(reader.ReadSingle());
+				iDot.op_Assign(reader.ReadSingle());
+				wnt_oc = reader.ReadUShort();
+				wnt_oe = reader.ReadUShort();
+			}
+			catch(System.Exception e)
+			{
+				System.Diagnostics.Debug.WriteLine(e.Message);
+				// Clear the fields read so far so a short message leaves no partial record.
+				Zero();
+				return false;
+			}
+			finally
+			{
+				if (reader != null)
+					reader.Dispose();
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Returns null when the record cannot be turned into an ephemeris.
+		/// </summary>
+		public IGPSEphemeride GetEphemeride()
+		{						
+			IXMETRA.GNSS.GPSEphemeride ephem = new IXMETRA.GNSS.GPSEphemeride();
+			if (GetEphemeride(ephem))
+				return ephem;
+			else
+				return null;
+						
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool GetEphemeride(IXMETRA.GNSS.GPSEphemeride ephem)
+		{
+			// The two IODE copies must match, or the record is refused as unusable.
+			if (iode2 != iode3)
+				return false;
+			// tow is in milliseconds, e.g. 345600000 gives 345600.0 s into week wnc.
+			ephem.ToA = new GPSTime((int)wnc, 1.0e-3 * (double)tow);
+			ephem.PRN = new PRN((int)prn);
+
+			ephem.IODE = (int)iode2;
+			// toe holds only seconds of week; GetClosest picks the instance nearest ToA, so a toe
+			// just across a week boundary lands in the right week.
+			ephem.ToE = ephem.ToA.GetClosest((double)toe);
+							ephem.RootA = sqrtA.op_Implicit();
+			ephem.E = e.op_Implicit();
+			SAngle semiangle = (SAngle)(new SemiCircle(m0.op_Implicit()));
+			ephem.M0 = semiangle;
+			semiangle = (SAngle)(new SemiCircle(omega0.op_Implicit()));
+			ephem.Omega0 = semiangle;
+			semiangle = (SAngle)(new SemiCircle(i0.op_Implicit()));
+			ephem.I0 = semiangle;
+			semiangle = (SAngle)(new SemiCircle(omega.op_Implicit()));
+			ephem.Omega = semiangle;
+			// DeltaN, OmegaDot and IDot are rates in semicircles and are wrapped the same way as
+			// the angles.
+			semiangle = (SAngle)(new SemiCircle((double)deltaN.op_Implicit()));
+			ephem.DeltaN = semiangle;
+			semiangle = (SAngle)(new SemiCircle((double)omegaDot.op_Implicit()));
+			ephem.OmegaDot = semiangle;
+			semiangle = (SAngle)(new SemiCircle((double)iDot.op_Implicit()));
+			ephem.IDot = semiangle;
+			ephem.Crc = (double)crc.op_Implicit();
+			ephem.Crs = (double)crs.op_Implicit();	
+			// The harmonic corrections Cuc, Cus, Cic and Cis are taken in radians, not
+			// semicircles, unlike the angles above.
+			semiangle = (SAngle)(new Radian((double)cuc.op_Implicit()));
+			ephem.Cuc = semiangle;
+			semiangle = (SAngle)(new Radian((double)cus.op_Implicit()));
+			ephem.Cus = semiangle;
+			semiangle = (SAngle)(new Radian((double)cic.op_Implicit()));
+			ephem.Cic = semiangle;
+			semiangle = (SAngle)(new Radian((double)cis.op_Implicit()));
+			ephem.Cis = semiangle;
+			ephem.IODC = (int)iodc;
+							// The clock reference is resolved against ToA the same way as ToE.
+							ephem.ToC = ephem.ToA.GetClosest((double)toc);
+							ephem.Tgd = (double)tgd.op_Implicit();
+			ephem.Af2 = (double)af2.op_Implicit();
+			ephem.Af1 = (double)af1.op_Implicit();
+			ephem.Af0 = (double)af0.op_Implicit();
+			ephem.URA = (int)ura;
+			ephem.Health = (int)health;
+			ephem.FitInterval = (int)curveFit;
+			ephem.L2Codes = (int)caOrPonL2;
+			byte b;
+			// Any flag value other than 1 is treated as no L2 P data.
+			if (l2DataFlag == 1)
+				b = 1;
+			else
+				b = 0;
+			ephem.HasL2PData = b != 0;
+			return true;
+		}
+		#region Members
+		uint tow;
+		ushort wnc;
+		byte prn;
+		byte reserved;
+		readonly ShortMixin wn;
+		byte caOrPonL2;
+		byte ura;
+		byte health;
+		byte l2DataFlag;
+		ushort iodc;
+		byte iode2;
+		byte iode3;
+		byte curveFit;
+		byte notUsed;
+		readonly d tgd;
+		uint toc;
+		readonly d af2;
+		readonly d af1;
+		readonly d af0;
+		readonly d crs;
+		readonly d deltaN;
+		readonly b m0;
+		readonly d cuc;
+		readonly b e;
+		readonly d cus;
+		readonly b sqrtA;
+		uint toe;
+		readonly d cic;
+		readonly b omega0;
+		readonly d cis;
+		readonly b i0;
+		readonly d crc;
+		readonly b omega;
+		readonly d omegaDot;
+		readonly d iDot;
+		ushort wnt_oc;
+		ushort wnt_oe;
+		#endregion
+	}
+}

@@ -1,0 +1,16 @@
+using IXMETRA;
+
+using Lorlerix.API;
+using Lorlerix.API.DPOSSupport;
+
+namespace Lorlerix.Work.Septentrio
+{
+	/// <summary>
+	/// Lets a receiver information object fill itself from a message; the bool reports the result
+	/// of that attempt.
+	/// </summary>
+	public interface ISeptentrioInfo
+	{
+		bool SetFrom(Message message);
+	}
+}
