@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using IXMETRA.Geometry;
 using Dravonix.Work;
 using IXMETRA;
 

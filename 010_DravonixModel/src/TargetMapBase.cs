@@ -1,9 +1,6 @@
 using System;
 using System.Windows;
 using IXMETRA;
-using IXMETRA.Geometry;
-using IXMETRA.Geometry.TwoD;
-using Dravonix.Geometry;
 
 namespace Dravonix.Model
 {

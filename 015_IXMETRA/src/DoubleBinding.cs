@@ -6,19 +6,6 @@ namespace IXMETRA
 {
 
   /// <summary>
-  /// Marker interface for converters that convert double values to/from strings.
-  /// </summary>
-  /// <remarks>
-  /// This value converter is capable of binding a double value to a text field.  Unlike the standard
-  /// double -> string converters, the text box may only accept straight double values.  When an empty
-  /// string is supplied, a result of null is given (instead of NaN: the standard Validation Rule).
-  /// </remarks>
-  public interface IDoubleToStringValueConverter
-  {
-
-  }
-
-  /// <summary>
   /// Convert double -> string -> double
   /// </summary>
   public class DoubleToStringValueConverter : IDoubleToStringValueConverter, IValueConverter

@@ -51,15 +51,6 @@ namespace IXMETRA
         object Parse(string format, string text);
     }
 
-    public interface IFactory
-    {
-        object Create();
-    }
-    public interface IFactory<T>: IFactory
-    {
-        new T Create();
-    }
-
     public interface IFlattenable
     {
         int BytesRequired { get; }

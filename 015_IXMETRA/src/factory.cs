@@ -3,9 +3,6 @@ using System.Collections.Generic;
 
 namespace IXMETRA
 {
-    /// Factory - for creating new objects and assigning item based factories.
-    public delegate T Creator<T>();
-
     /// An object responsible for constructing object instances of a given class and assignment namespace.
     public interface IFactory
     {

@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using IXMETRA.AsyncSerial;
 using IXMETRA.Coord;
-using IXMETRA.GNSS.Definitions;
-using IXMETRA.Utils;
 using IXMETRA;
 using IXMETRA.IO.NMEA;
 using IXMETRA.IO;

@@ -1,13 +1,9 @@
 using System;
 using IXMETRA;
 using IXMETRA.Coord;
-using IXMETRA.Debug;
-using IXMETRA.Ellipsoids;
 using IXMETRA.IO;
 using IXMETRA.IO.NMEA;
-using IXMETRA.IO.NTRIP;
 using IXMETRA.IO.RTCM;
-using Dravonix.IO;
 using IXMETRA.Sharp;
 
 namespace Dravonix.Work

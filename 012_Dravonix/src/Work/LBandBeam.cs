@@ -1,8 +1,5 @@
 using System;
-using IXMETRA.AsyncSerial;
 using IXMETRA.Coord;
-using IXMETRA.GNSS.Definitions;
-using IXMETRA.Utils;
 using IXMETRA;
 using IXMETRA.IO.NMEA;
 using System.Xml.Linq;

@@ -1,7 +1,4 @@
-using IXMETRA.AsyncSerial;
 using IXMETRA.Coord;
-using IXMETRA.GNSS.Definitions;
-using IXMETRA.Utils;
 using IXMETRA;
 using IXMETRA.IO.NMEA;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IXMETRA.AsyncSerial;
 using IXMETRA.Coord;
-using IXMETRA.GNSS.Definitions;
-using IXMETRA.Utils;
 using IXMETRA;
 using IXMETRA.IO.NMEA;
 using System.Xml.Linq;

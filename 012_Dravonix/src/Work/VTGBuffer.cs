@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using IXMETRA;
 using IXMETRA.Coord;
-using IXMETRA.Debug;
-using IXMETRA.Ellipsoids;
 using IXMETRA.IO;
 using IXMETRA.IO.NMEA;
-using IXMETRA.IO.NTRIP;
 using IXMETRA.IO.RTCM;
-using Dravonix.IO;
 using IXMETRA.Sharp;
 using Dravonix.LBandDecoder;
 

@@ -3,7 +3,6 @@ namespace Dravonix.Work
 	using System;
 	using IXMETRA;
 	using IXMETRA.Coord;
-	using IXMETRA.GNSS.NMEA;
 	using IXMETRA.IO;
 	using IXMETRA.Sharp;
 

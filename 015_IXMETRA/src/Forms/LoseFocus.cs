@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using IXMETRA;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 
 namespace IXMETRA.Forms
 {

@@ -3,15 +3,8 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 
-using Developer = IXMETRA.Utilities.Developer;
-using PureBytes = IXMETRA.Utilities.Byte;
+using Developer = IXMETRA.Developer;
 
-using IXMETRA.Windows.Forms;
-using IXMETRA.Windows;
-using IXMETRA.Windows.Controls;
-using IXMETRA.Windows.Media;
-using IXMETRA.Windows.MMI;
-using IXMETRA.Windows.Shapes;
 using System.Windows.Forms;
 
 namespace IXMETRA.IO

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using System.IO.Ports;
-using IXMETRA.EthernetIPv4;
 using System.ComponentModel;
 using System.Text;
 
