@@ -24,11 +24,11 @@ namespace Install
         {
             var treebase = Path.Combine(Context.InputFolder, Parameters["base"]);
 
-            // Child directories are NOT recursive
-            var children = Utils.Glob(GetParameter("children", ""), treebase);
-
             // Unlike sub-paths, we always create treeBase
             Utils.EnsureDirectory(treebase);
+
+            // Child directories are NOT recursive
+            var children = Utils.Glob(GetParameter("children", ""), treebase);
             foreach (var c in children)
             {
                 // When a glob result is already absolute, Path.Combine returns it unchanged.

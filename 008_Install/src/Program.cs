@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using Lorlerix.Utils.Win32;
 
 namespace Install
 {
@@ -36,7 +37,7 @@ namespace Install
 
                 string transactionFile = "";
                 if (outputArgs.Count > 0)
-                    transactionFile = Path.GetFullPath(outputArgs[0]);
+                    transactionFile = Path.GetFullPath(outputArgs[0].Trim('"'));
                 else
                 {
                     // With no script argument, the script is "<exe name>.inst" beside the

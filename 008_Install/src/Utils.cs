@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 
-namespace Install
+namespace Lorlerix.Utils
 {
     /// <summary>
     /// Carries the executable and the Process object for a failed external run.
