@@ -195,7 +195,7 @@ namespace Dravonix.Model
                         param = IOSystemParam.CreateClientSocket( param.SocketHost, worker.UserConfig.DefaultPortLD6 );
                     }
                 else
-                            if ( ReceiverType == Work.ReceiverType.RTX )
+                            if ( ReceiverType == Work.ReceiverType.LD7 )
                     {
                         param = IOSystemParam.CreateClientSocket( param.SocketHost, worker.UserConfig.DefaultPortLD7 );
                         paramLBand = IOSystemParam.CreateClientSocket( paramLBand.SocketHost, worker.UserConfig.DefaultPortLD7LBand);
@@ -219,7 +219,7 @@ namespace Dravonix.Model
             config.ReceiverType = ReceiverType;
             config.Identifier = Ident.Text;
             worker.UpdateConfig( config );
-            if ( ReceiverType == Work.ReceiverType.RTX )
+            if ( ReceiverType == Work.ReceiverType.LD7 )
             {
                 worker.SetPort( param, paramLBand );
             }

@@ -56,9 +56,9 @@ namespace Dravonix.Model
             // that add no satellites.
             StartEditSVs();
             // DOP is shown once GSA has arrived. Satellite lists and counts also need GSV.
-            if ( worker.Status.GSA == ArrivalState.Arrived )
+            if ( worker.Status.GSA == ArrivalState.OK )
             {
-                if ( worker.Status.GSV == ArrivalState.Arrived )
+                if ( worker.Status.GSV == ArrivalState.OK )
                 {
                     int countGPS = gps.NmrGPSUsed;
                     int countGLO = gps.NmrGlonassUsed;
@@ -148,7 +148,7 @@ namespace Dravonix.Model
             var isRising = sv.IsRising;
             if ( isRising != null )
             {
-                result.DirectionMode = sv.IsRising.Value ? SVDirection.Rising : SVDirection.Setting;
+                result.DirectionMode = sv.IsRising.Value ? SVDirection.Rising : SVDirection.Falling;
             }
             else
             {

@@ -21,7 +21,7 @@ namespace Dravonix.Model
         /// </summary>
         public void UpdateFromInfo( ITargetInfo info )
         {
-            if ( info.Status == TargetState.Invalid )
+            if ( info.Status == TargetState.Blank )
             {
                 Range = "-.-";
                 Bearing = "-.-";

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Dravonix.Model
 {
@@ -18,7 +19,7 @@ namespace Dravonix.Model
         /// Returns true only when the value was stored and the change was raised. String.Compare
         /// treats two nulls as equal, but null and an empty string as different.
         /// </summary>
-        public bool UpdateString(ref string member, string value, string propertyName)
+        public bool UpdateString(ref string member, string value, [CallerMemberName] string propertyName = null)
         {
             if (String.Compare(member, value) == 0)
                 return false;
@@ -30,7 +31,7 @@ namespace Dravonix.Model
         /// <summary>
         /// Always stores and raises the change, even when the value is the same.
         /// </summary>
-        public void UpdateNoCheck<T>(ref T member, T value, string propertyName)
+        public void UpdateNoCheck<T>(ref T member, T value, [CallerMemberName] string propertyName = null)
         {
             member = value;
             FireChange(propertyName);
@@ -49,7 +50,7 @@ namespace Dravonix.Model
             return true;
         }
 
-        public bool UpdateEnum<T>(ref T member, T value, string propertyName) where T : struct
+        public bool UpdateEnum<T>(ref T member, T value, [CallerMemberName] string propertyName = null) where T : struct
         {
             if (member.Equals(value))
                 return false;
@@ -58,7 +59,7 @@ namespace Dravonix.Model
             return true;
         }
 
-        public bool UpdateStruct<T>(ref T member, T value, string propertyName) where T : struct
+        public bool UpdateStruct<T>(ref T member, T value, [CallerMemberName] string propertyName = null) where T : struct
         {
             if (member.Equals(value))
                 return false;

@@ -197,7 +197,7 @@ namespace Dravonix.Model
             ident = new TextBoxModel();
             imuHost = "";
             imuLBandHost = "";
-            receiverType = ReceiverType.GPSReceiver;
+            receiverType = ReceiverType.LD5;
             errorText = "";
             enabled = true;
 

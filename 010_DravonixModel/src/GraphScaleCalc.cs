@@ -24,7 +24,7 @@ namespace Dravonix.Model
         private static double GetErrorGraphScale(PositionMode positionMode, ICalcLimits errorGraphLimits, bool hasPrecise, bool hasDiff, bool hasStandAlone)
         {
             //0 - get max
-            PositionMode maxMode = PositionMode.NoData;
+            PositionMode maxMode = PositionMode.NoSolution;
             // Only limits above 0 are taken, so modes whose limits are all 0 or less fall back to
             // the current mode.
             double graphScale = 0;
@@ -43,13 +43,13 @@ namespace Dravonix.Model
             if (hasStandAlone && errorGraphLimits.StandAlone > graphScale)
             {
                 // SBAS is the mode counted as stand-alone, matching OnReceived.
-                maxMode = PositionMode.SBAS;
+                maxMode = PositionMode.StandAlone;
                 graphScale = errorGraphLimits.StandAlone;
             }
 
             // No recent mode has a positive limit; nothing is plotted, so the current mode's limit
             // is used.
-            if (maxMode == PositionMode.NoData)
+            if (maxMode == PositionMode.NoSolution)
             {
                 //all are invalid, use selected mode as its irrelevant since graph is empty
                 if (positionMode == PositionMode.Precise)
@@ -86,7 +86,7 @@ namespace Dravonix.Model
                     this.lastDiff = IXMETRA.Timer.AgeMS;
                     break;
 
-                case PositionMode.SBAS:
+                case PositionMode.StandAlone:
                     this.lastStandAlone = IXMETRA.Timer.AgeMS;
                     break;
             }

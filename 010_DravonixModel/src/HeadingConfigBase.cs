@@ -20,11 +20,11 @@ namespace Dravonix.Model
     private ICommand disable;
 
     // Heading data
-    private HeadingType headingType = HeadingType.NO_HEADING;
+    private HeadingType headingType = HeadingType.HDT;
     private HeadingSourceLocation headingSource;
 
     // Device data
-    private IOSystemType deviceType = IOSystemType.NONE;
+    private IOSystemType deviceType = IOSystemType.None;
     /// <summary>
     /// Starts empty, so no serial port is chosen until one is set.
     /// </summary>
@@ -33,9 +33,9 @@ namespace Dravonix.Model
     /// Serial defaults are 9600 baud, 8 data bits, 1 stop bit and no parity; they apply whether or
     /// not the COM group is shown.
     /// </summary>
-    private IOSystemBaudRates baudRate = IOSystemBaudRates.Baud9600;
-    private IOSystemDataBits dataBits = IOSystemDataBits.DataBits8;
-    private IOSystemStopBits stopBits = IOSystemStopBits.StopBits1;
+    private IOSystemBaudRates baudRate = IOSystemBaudRates.b9600;
+    private IOSystemDataBits dataBits = IOSystemDataBits.d8;
+    private IOSystemStopBits stopBits = IOSystemStopBits.One;
     private IOSystemParity parity = IOSystemParity.None;
 
     private TextBoxModel hostText = new TextBoxModel();
@@ -332,21 +332,21 @@ namespace Dravonix.Model
 
       switch (DeviceType)
       {
-        case IOSystemType.NONE:
+        case IOSystemType.None:
           {
             this.TCPParamsVisibility = Visibility.Collapsed;
             this.COMParamsVisibility = Visibility.Collapsed;
             break;
           }
 
-        case IOSystemType.TCP:
+        case IOSystemType.ClientSocket:
           {
             this.TCPParamsVisibility = Visibility.Visible;
             this.COMParamsVisibility = Visibility.Collapsed;
             break;
           }
 
-        case IOSystemType.COM:
+        case IOSystemType.SerialPort:
           {
             this.TCPParamsVisibility = Visibility.Collapsed;
             this.COMParamsVisibility = Visibility.Visible;

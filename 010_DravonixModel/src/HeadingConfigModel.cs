@@ -301,13 +301,13 @@ namespace Dravonix.Model
                     {
                         {
                             model = this.DeviceType;
-                            if (model == IOSystemType.Serial)
+                            if (model == IOSystemType.SerialPort)
                             {
                                 // Picking serial resets the line to 9600 8-N-1.
                                 this.BaudRate = IOSystemBaudRates.b9600;
-                                this.DataBits = IOSystemDataBits.db8;
+                                this.DataBits = IOSystemDataBits.d8;
                                 this.Parity = IOSystemParity.None;
-                                this.StopBits = IOSystemStopBits.sb1;
+                                this.StopBits = IOSystemStopBits.One;
                             }
                         }
                     }
@@ -373,12 +373,12 @@ namespace Dravonix.Model
                         this.param = IOSystemParam.None;
                     }
                     break;
-                case IOSystemType.Serial:
+                case IOSystemType.SerialPort:
                     {
                         this.param = IOSystemParam.CreateSerialPort(GetPortNum(COMPort), BaudRate, DataBits, Parity, StopBits);
                     }
                     break;
-                case IOSystemType.TcpipClient:
+                case IOSystemType.ClientSocket:
                     {
 
                         int port;
@@ -429,7 +429,7 @@ namespace Dravonix.Model
             DeviceType = param.Type;
             switch (param.Type)
             {
-                case IOSystemType.Serial:
+                case IOSystemType.SerialPort:
                     {
                         // Serial ports are shown as "COM" plus the number, for example "COM3".
                         // GetPortNum strips that prefix again.
@@ -440,7 +440,7 @@ namespace Dravonix.Model
                         Parity = param.SerialParity;
                     }
                     break;
-                case IOSystemType.TcpipClient:
+                case IOSystemType.ClientSocket:
                     {
                         HostText.Text = param.SocketHost;
                         PortText.Text = string.Format("{0}", param.SocketPort);
@@ -480,7 +480,7 @@ namespace Dravonix.Model
         {
             switch (param.Type)
             {
-                case IOSystemType.Serial:
+                case IOSystemType.SerialPort:
                     {
                         if (GetPortNum(this.COMPort) < 0)
                         {
@@ -488,7 +488,7 @@ namespace Dravonix.Model
                         }
                     }
                     break;
-                case IOSystemType.TcpipClient:
+                case IOSystemType.ClientSocket:
                     {
 
 

@@ -78,7 +78,7 @@ namespace Dravonix.Model
             // Present shows the heading. Missing clears the received flag. Past, after a heading
             // had been received, shows the error banner.
             ArrivalState arrival = worker.Status.HeadingArrival;
-            if (arrival == ArrivalState.Present)
+            if (arrival == ArrivalState.OK)
             {
                 double value = 0;
                 bool setValue = true;
@@ -134,7 +134,7 @@ namespace Dravonix.Model
 
             //The heading hasn't been updated in too long a time, so it
             //no longer counts as received.
-            if (arrival == ArrivalState.Missing)
+            if (arrival == ArrivalState.NotReceived)
             {
                 // Missing means data has aged beyond Past, so the banner stays off until a heading
                 // arrives again.
@@ -144,7 +144,7 @@ namespace Dravonix.Model
             //We need to make sure we've received the heading before
             //we have any past loss of heading, as this will make it
             //display a loss of heading error at initial load.
-            if (hasReceivedHeading && arrival == ArrivalState.Past && !hasDismissedError)
+            if (hasReceivedHeading && arrival == ArrivalState.TimedOut && !hasDismissedError)
             {
                 this.ErrorStateVisibility = Visibility.Visible;
                 this.ErrorStateText = "Loss of Heading Data";
@@ -156,7 +156,7 @@ namespace Dravonix.Model
 
 
             ArrivalState arrivalCOG = worker.Status.VTG;
-            if (arrivalCOG == ArrivalState.Present)
+            if (arrivalCOG == ArrivalState.OK)
             {
                 double sog = worker.Status.SOG;
                 // cog is wrapped for the text only. COGValue below keeps the unwrapped value.
@@ -403,7 +403,7 @@ namespace Dravonix.Model
 		/// </returns>
         private IArray<LBandSVBase> GetLBandSVs(IArray<LBandBeamInfo> beamInfos)
         {
-            LBandBeams lbandBeams = worker.LBandBeams;
+            ILBandBeams lbandBeams = worker.LBandBeams;
 
             ArrayList<LBandSVBase> lbandSVs = new ArrayList<LBandSVBase>();
             LBandSVBase lbandSV = null;
@@ -441,9 +441,11 @@ namespace Dravonix.Model
 		/// </returns>
         private double GetHeadingValue(double headingValue)
         {
-            // C# % keeps the sign, so -10 stays -10 and is not brought into range. 359.95 and
-            // above would print as "360.0" with F1, so those return 0.
+            // C# % keeps the sign, so a negative remainder is lifted by 360. 359.95 and above
+            // would print as "360.0" with F1, so those return 0.
             headingValue %= 360;
+            if (headingValue < 0)
+                headingValue += 360;
             if (headingValue >= 359.95)
                 return 0;
             else

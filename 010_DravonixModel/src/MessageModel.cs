@@ -37,7 +37,7 @@ namespace Dravonix.Model
         public void Update()
         {
             // States other than Timedout and OK leave the notice running or stopped as it was.
-            if (status.Type59 == ArrivalState.Timedout)
+            if (status.Type59 == ArrivalState.TimedOut)
             {
                 StartUnregisteredDisplay();
             }
@@ -72,7 +72,7 @@ namespace Dravonix.Model
                 {
                     errorMessage = "No valid GGA input.";
                 }
-                else if (heading == ArrivalState.Timedout)
+                else if (heading == ArrivalState.TimedOut)
                 {
                     errorMessage = "No Heading Data Received.";
                 }

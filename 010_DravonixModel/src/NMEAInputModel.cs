@@ -185,18 +185,18 @@ namespace Dravonix.Model
         {
             switch (state)
             {
-                case IOSystemConnectionState.ConnectTimeout:
+                case IOSystemConnectionState.Working:
                     // A connect timeout is refined by the arrival states: any bad data wins, then
                     // no OK data at all. Otherwise an empty string is returned.
                     return this.GetDetailedMessage();
 
-                case IOSystemConnectionState.Closed:
+                case IOSystemConnectionState.None:
                     return "No connection.";
 
-                case IOSystemConnectionState.ConnectError:
+                case IOSystemConnectionState.NotConnected:
                     return "Client socket unable to connect. Please check connection.";
 
-                case IOSystemConnectionState.FatalError:
+                case IOSystemConnectionState.UnableToOpenHandle:
                     return "Unable to open handle. Serial port in use.";
 
                 default:
@@ -234,23 +234,23 @@ namespace Dravonix.Model
 
             //check if any bad data
             bool badData = false;
-            if (this.worker.Status.GGA == ArrivalState.BadData)
+            if (this.worker.Status.GGA == ArrivalState.Incomplete)
             {
                 badData = true;
             }
-            else if (this.worker.Status.ZDA == ArrivalState.BadData)
+            else if (this.worker.Status.ZDA == ArrivalState.Incomplete)
             {
                 badData = true;
             }
-            else if (this.worker.Status.GST == ArrivalState.BadData)
+            else if (this.worker.Status.GST == ArrivalState.Incomplete)
             {
                 badData = true;
             }
-            else if (this.worker.Status.GSV == ArrivalState.BadData)
+            else if (this.worker.Status.GSV == ArrivalState.Incomplete)
             {
                 badData = true;
             }
-            else if (this.worker.Status.GSA == ArrivalState.BadData)
+            else if (this.worker.Status.GSA == ArrivalState.Incomplete)
             {
                 badData = true;
             }
@@ -274,17 +274,17 @@ namespace Dravonix.Model
         {
             switch (arrival)
             {
-                case ArrivalState.BadData:
+                case ArrivalState.Incomplete:
                     return TrafficLightStatus.Warning;
 
                 case ArrivalState.OK:
                     return TrafficLightStatus.OK;
 
-                case ArrivalState.Timeout:
+                case ArrivalState.TimedOut:
                     return TrafficLightStatus.Alarm;
 
                 // Unknown and any unlisted state show as an unset light rather than an alarm.
-                case ArrivalState.Unknown:
+                case ArrivalState.NotReceived:
                 default:
                     return TrafficLightStatus.NOTSET;
             }

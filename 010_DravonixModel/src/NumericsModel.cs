@@ -31,7 +31,7 @@ namespace Dravonix.Model
         {
             // Position, time colour and correction mode are only shown while GGA sentences are
             // arriving; otherwise everything falls back to dashes.
-            if (status.GGA == ArrivalState.Emitting)
+            if (status.GGA == ArrivalState.OK)
             {
                 UpdatePositionMode(status.PositionMode);
                 UpdateLorlerixMode(status.LorlerixMode);
@@ -82,8 +82,8 @@ namespace Dravonix.Model
             {
                 // Passing Invalid makes both lights show unavailable and the correction mode show
                 // "-".
-                UpdatePositionMode(PositionMode.Invalid);
-                UpdateLorlerixMode(Dravonix.Work.LorlerixMode.Invalid);
+                UpdatePositionMode(PositionMode.NoSolution);
+                UpdateLorlerixMode(Dravonix.Work.LorlerixMode.NOTSET);
 
                 DateTime curTime = TimeManager.UTCNow;
                 Time = String.Format("{0:00}:{1:00}:{2:00}", curTime.Hour, curTime.Minute, curTime.Second);
@@ -111,7 +111,7 @@ namespace Dravonix.Model
 
             // Satellite counts and precision values depend on GSA sentences, which are tracked
             // separately from GGA, so either half can be blank while the other is live.
-            if (status.GSA == ArrivalState.Emitting)
+            if (status.GSA == ArrivalState.OK)
             {
                 int nmrOfGPS = status.Constellation.NmrGPSUsed;
                 int nmrOfGlonass = status.Constellation.NmrGlonassUsed;
@@ -171,7 +171,7 @@ namespace Dravonix.Model
                 case Dravonix.Work.LorlerixMode.Apex:
                     LorlerixMode = "Apex";
                     break;
-                case Dravonix.Work.LorlerixMode.Asia7:
+                case Dravonix.Work.LorlerixMode.ApexG2:
                     LorlerixMode = "Apex²";
                     break;
                 case Dravonix.Work.LorlerixMode.Standard:
@@ -190,7 +190,7 @@ namespace Dravonix.Model
                 case Dravonix.Work.LorlerixMode.Ultra:
                     LorlerixMode = "Ultra";
                     break;
-                case Dravonix.Work.LorlerixMode.Ultra7:
+                case Dravonix.Work.LorlerixMode.UltraG2:
                     LorlerixMode = "Ultra²";
                     break;
                 case Dravonix.Work.LorlerixMode.Uncorrected:
@@ -199,7 +199,7 @@ namespace Dravonix.Model
                 case Dravonix.Work.LorlerixMode.Unknown:
                     LorlerixMode = "Unknown";
                     break;
-                case Dravonix.Work.LorlerixMode.Invalid:
+                case Dravonix.Work.LorlerixMode.NOTSET:
                     LorlerixMode = "-";
                     break;
             }
@@ -219,7 +219,7 @@ namespace Dravonix.Model
                     PreciseOnOff = OnOffLightStatus.InUse;
                     break;
 
-                case PositionMode.DifferentialGPS:
+                case PositionMode.Differential:
                     StandAloneStatus = TrafficLightStatus.NOTSET;
                     DifferentialOnOff = OnOffLightStatus.InUse;
                     PreciseOnOff = OnOffLightStatus.Unavalible;

@@ -38,14 +38,14 @@ namespace Dravonix.Model
 
             // PPP uses the Precise thresholds, RTK the Differential ones, and every other mode,
             // including SALT and None, the StandAlone ones.
-            if (worker.Status.PositionMode == Dravonix.Work.PositionMode.PPP)
+            if (worker.Status.PositionMode == Dravonix.Work.PositionMode.Precise)
             {
                 lagRed = worker.LorlerixConfig.AgeStatusToRed.Precise;
                 lagAmber = worker.LorlerixConfig.AgeStatusToAmber.Precise;
                 errorRed = worker.LorlerixConfig.Error2DToRed.Precise;
                 errorAmber = worker.LorlerixConfig.Error2DToAmber.Precise;
             }
-            else if (worker.Status.PositionMode == Dravonix.Work.PositionMode.RTK)
+            else if (worker.Status.PositionMode == Dravonix.Work.PositionMode.Differential)
             {
                 lagRed = worker.LorlerixConfig.AgeStatusToRed.Differential;
                 lagAmber = worker.LorlerixConfig.AgeStatusToAmber.Differential;
@@ -61,7 +61,7 @@ namespace Dravonix.Model
             }
 
             // Without a GGA fix the position lights show NOTSET instead of a stale state.
-            if (worker.Status.GGA == Dravonix.Work.ArrivalState.Found)
+            if (worker.Status.GGA == Dravonix.Work.ArrivalState.OK)
             {
                 if (worker.Status.Latency >= lagRed)
                     Age = TrafficLightStatus.Alarm;
@@ -70,7 +70,7 @@ namespace Dravonix.Model
                 else
                 {
                     // SALT is an Alarm even when latency is within limits.
-                    if (worker.Status.PositionMode == Dravonix.Work.PositionMode.SALT)
+                    if (worker.Status.PositionMode == Dravonix.Work.PositionMode.StandAlone)
                         Age = TrafficLightStatus.Alarm;
                     else
                         Age = TrafficLightStatus.OK;
@@ -91,9 +91,9 @@ namespace Dravonix.Model
                     Error = TrafficLightStatus.OK;
 
                 // Simulated, SALT and None give no corrected position, so Corrected shows Alarm.
-                if (worker.Status.PositionMode == Dravonix.Work.PositionMode.Simulated ||
-                    worker.Status.PositionMode == Dravonix.Work.PositionMode.SALT ||
-                    worker.Status.PositionMode == Dravonix.Work.PositionMode.None)
+                if (worker.Status.PositionMode == Dravonix.Work.PositionMode.Unknown ||
+                    worker.Status.PositionMode == Dravonix.Work.PositionMode.StandAlone ||
+                    worker.Status.PositionMode == Dravonix.Work.PositionMode.NoSolution)
                     Corrected = TrafficLightStatus.Alarm;
                 else
                     Corrected = TrafficLightStatus.OK;
@@ -110,13 +110,13 @@ namespace Dravonix.Model
             // shows NOTSET.
             if (worker.UserConfig.HeadingInputEnabled)
             {
-                if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.Found)
+                if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.OK)
                     Heading = TrafficLightStatus.OK;
-                else if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.Warning)
+                else if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.Incomplete)
                     Heading = TrafficLightStatus.Warning;
-                else if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.Error)
+                else if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.TimedOut)
                     Heading = TrafficLightStatus.Alarm;
-                else if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.Clear)
+                else if (worker.Status.HeadingArrival == Dravonix.Work.ArrivalState.NotReceived)
                     Heading = TrafficLightStatus.NOTSET;
                 else
                     Heading = TrafficLightStatus.NOTSET;
@@ -132,9 +132,9 @@ namespace Dravonix.Model
             // signal.
             Dravonix.Work.ArrivalState a = worker.Status.LBandStatus;
 
-                if (a == Dravonix.Work.ArrivalState.Found)
+                if (a == Dravonix.Work.ArrivalState.OK)
                 {
-                    if (worker.Status.LBandTrackerStatus == Dravonix.LBandDecoder.TrackerStatus.LockedToSignal)
+                    if (worker.Status.LBandTrackerStatus == Dravonix.LBandDecoder.TrackerStatus.Locked)
                     {
                         LBandLock = TrafficLightStatus.OK;      // Locked to L-Band signal.
                         hasLock = true;
@@ -144,11 +144,11 @@ namespace Dravonix.Model
                         LBandLock = TrafficLightStatus.Alarm;   // No signal found.
                     }
                 }
-                else if (a == Dravonix.Work.ArrivalState.Clear)
+                else if (a == Dravonix.Work.ArrivalState.NotReceived)
                 {
                     LBandLock = TrafficLightStatus.NOTSET;      // L-Band not configured.
                 }
-                else if (worker.Status.GGA == Dravonix.Work.ArrivalState.Found)
+                else if (worker.Status.GGA == Dravonix.Work.ArrivalState.OK)
                 {
                     LBandLock = TrafficLightStatus.Alarm;       // L-Band not operational.
                 }

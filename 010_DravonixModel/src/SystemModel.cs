@@ -40,11 +40,11 @@ namespace Dravonix.Model
             // Suffix for the error graph title; stays empty for any output mode other than 1σ or
             // 95%.
             string extraText = "";
-            if (worker.UserConfig.OutSDMode == OutputSDMode.Mode1Sigma)
+            if (worker.UserConfig.OutSDMode == OutputSDMode.OneSD)
             {
                 extraText = "1σ";
             }
-            else if (worker.UserConfig.OutSDMode == OutputSDMode.Mode95Percent)
+            else if (worker.UserConfig.OutSDMode == OutputSDMode.Percent95)
             {
                 extraText = "95%";
             }
@@ -162,7 +162,7 @@ namespace Dravonix.Model
             IOSystemConnectionState state = worker.HeadingConnectionState;
             switch (state)
             {
-                case IOSystemConnectionState.FatalError:
+                case IOSystemConnectionState.UnableToOpenHandle:
                     // Heading port failure takes over the message panel; any other state clears
                     // the override.
                     this.messageModel.OverrideErrorMessage = "Unable to open heading COM port";
@@ -202,7 +202,7 @@ namespace Dravonix.Model
         {
             // Status events drive updates only in Merged mode; in other modes the caller is
             // expected to call Update or TimeUpdate directly.
-            if (this.updateMode == UpdateMode.Merged)
+            if (this.updateMode == UpdateMode.Reactive)
             {
                 this.Update();
             }
@@ -404,7 +404,7 @@ namespace Dravonix.Model
                 // Outside Merged mode the graph time axis moves on every pass and the on-screen
                 // keyboard refreshes here. In Merged mode the keyboard is refreshed only through
                 // TimeUpdate.
-                if (this.worker.LorlerixConfig.UpdateMode != UpdateMode.Merged)
+                if (this.worker.LorlerixConfig.UpdateMode != UpdateMode.Reactive)
                 {
                     if (this.worker.Status.GGA == ArrivalState.OK)
                     {

@@ -64,7 +64,7 @@ namespace Dravonix.Model
                     case Dravonix.Work.TargetState.Disabled:
                         IsEnabled = false;
                         break;
-                    case Dravonix.Work.TargetState.Removed:
+                    case Dravonix.Work.TargetState.Blank:
                         IsEnabled = false;
                         break;
                 }
@@ -83,7 +83,7 @@ namespace Dravonix.Model
 
                 // Removed targets show blank boxes with N/E defaults instead of their stale
                 // coordinates.
-                UpdatePositionTextBoxes(status == Dravonix.Work.TargetState.Removed);
+                UpdatePositionTextBoxes(status == Dravonix.Work.TargetState.Blank);
             }
             catch (Exception)
             { }
@@ -266,7 +266,7 @@ namespace Dravonix.Model
             {
                 // Any entry on a removed target counts as a change, since Apply would bring it
                 // back.
-                if ((hasEntry) && (cfg.Status == Dravonix.Work.TargetState.Removed))
+                if ((hasEntry) && (cfg.Status == Dravonix.Work.TargetState.Blank))
                     hasChanged = true;
 
                 // Enabled flag differing from the stored status is also a pending change.
@@ -547,7 +547,7 @@ namespace Dravonix.Model
 
             // Unless the target was removed or range/bearing is the active entry, range/bearing
             // text is cleared so it is not mistaken for an entry.
-            if (cfg != null && cfg.Status != Dravonix.Work.TargetState.Removed && !isEditingRangeBearing)
+            if (cfg != null && cfg.Status != Dravonix.Work.TargetState.Blank && !isEditingRangeBearing)
             {
                 Range.Text = "";
                 Bearing.Text = "";
@@ -558,7 +558,7 @@ namespace Dravonix.Model
         {
             base.OnDisable();
             IsEnabled = false;
-            if (cfg != null && cfg.Status != Dravonix.Work.TargetState.Removed && !isEditingRangeBearing)
+            if (cfg != null && cfg.Status != Dravonix.Work.TargetState.Blank && !isEditingRangeBearing)
             {
                 Range.Text = "";
                 Bearing.Text = "";
@@ -679,7 +679,7 @@ namespace Dravonix.Model
                 // Invalid input does not reject Apply: the target is saved as Removed.
                 if (!isValid)
                 {
-                    newConfig.Status = Dravonix.Work.TargetState.Removed;
+                    newConfig.Status = Dravonix.Work.TargetState.Blank;
                 }
                 else if (IsEnabled)
                 {

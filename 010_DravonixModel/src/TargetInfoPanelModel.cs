@@ -252,7 +252,7 @@ namespace Dravonix.Model
 
             // The status is OK only when the GGA state is FIX; any other state gives Alarm. The
             // return keeps OK from being overwritten.
-            if (worker.Status.GGA == ArrivalState.FIX)
+            if (worker.Status.GGA == ArrivalState.OK)
             {
                 TargetModeStatus = TrafficLightStatus.OK;
                 return;

@@ -420,7 +420,7 @@ namespace Dravonix.Model
 
                 // While the heading has not arrived, the vessel is refreshed every pass and kept
                 // hidden, and any scale warning is cleared.
-                if (worker.Status.HeadingArrival != ArrivalState.Arrived)
+                if (worker.Status.HeadingArrival != ArrivalState.OK)
                 {       
                     // The previous animation values are held back when the scale has changed,
                     // presumably so a zoom does not animate from the old position; the code only
@@ -503,7 +503,7 @@ namespace Dravonix.Model
 
                 // SOG and COG are also refreshed every pass while VTG has not arrived, so the
                 // dashes stay in place.
-                if (sinceLastSOGCOGCalc > 2000 || worker.Status.VTG != ArrivalState.Arrived || hasSOGCOGChaged == true)
+                if (sinceLastSOGCOGCalc > 2000 || worker.Status.VTG != ArrivalState.OK || hasSOGCOGChaged == true)
                 {
                     UpdateSOGCOG();
                 }
@@ -883,7 +883,7 @@ namespace Dravonix.Model
                 hasSOGCOGChaged = true;
                 oldVTGState = vtgArrival;
             }
-            else if (vtgArrival == ArrivalState.Arrived)
+            else if (vtgArrival == ArrivalState.OK)
             {
                 double SOG = worker.Status.SOG;
                 double COG = TidyHeadingValue(worker.Status.COG);
@@ -1399,24 +1399,24 @@ namespace Dravonix.Model
 
             ArrivalState headingArrival = worker.Status.HeadingArrival;
 
-            if (headingArrival == ArrivalState.Arrived)
+            if (headingArrival == ArrivalState.OK)
             {
                 double hdg = 0;
 
                 // Text and outline show only when the worker heading state has arrived as well,
                 // even though the heading value has already been set.
-                bool gpsHeadingRequired = worker.HeadingState == ArrivalState.Arrived;
+                bool gpsHeadingRequired = worker.HeadingState == ArrivalState.OK;
 
                 HeadingType type = worker.UserConfig.HeadingInputType;
 
                 hdg = worker.Heading.Value;
 
                 // The input type chooses the source: HDT, THS, or the worker heading by default.
-                if (type == HeadingType.Hdt)
+                if (type == HeadingType.HDT)
                 {
                     hdg = worker.Status.HeadingHDT.Value;
                 }
-                else if (type == HeadingType.Ths)
+                else if (type == HeadingType.THS)
                 {
                     hdg = worker.Status.HeadingTHS.Value;
                 }
@@ -1471,7 +1471,7 @@ namespace Dravonix.Model
             // update SOG / COG with Location and measure speed
             ArrivalState vtgArrival = worker.Status.VTG;
 
-            if (vtgArrival == ArrivalState.Arrived)
+            if (vtgArrival == ArrivalState.OK)
             {
                 double sog = worker.Status.SOG;
                 double cog = TidyHeadingValue(worker.Status.COG);
@@ -1559,10 +1559,10 @@ namespace Dravonix.Model
             }
             else
             {
-                t.Visibility = info.Status == TargetState.Empty ? Visibility.Hidden : Visibility.Visible;
+                t.Visibility = info.Status == TargetState.Blank ? Visibility.Hidden : Visibility.Visible;
             }
 
-            if (info.Status == TargetState.Configured)
+            if (info.Status == TargetState.Enabled)
             {
                 t.EnabledVisibility = Visibility.Visible;
                 t.ZOrder = 1;
@@ -1574,9 +1574,9 @@ namespace Dravonix.Model
             }
 
             // The configured target is drawn over the others at higher opacity.
-            t.Opacity = info.Status == TargetState.Configured ? 0.9 : 0.5;
+            t.Opacity = info.Status == TargetState.Enabled ? 0.9 : 0.5;
 
-            if (info.Status == TargetState.Empty)
+            if (info.Status == TargetState.Blank)
             {
                 t.X = 0;
                 t.Y = 0;
@@ -1598,7 +1598,7 @@ namespace Dravonix.Model
                 t.X = x + xOffset - 15;
                 t.Y = y + yOffset - 15;
 
-                if (info.Status == TargetState.Configured)
+                if (info.Status == TargetState.Enabled)
                     activeTargetPoint = new Point(t.X + 15, t.Y + 15);
             }
         }

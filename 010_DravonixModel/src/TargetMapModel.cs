@@ -232,7 +232,7 @@ namespace Dravonix.Model
 
                 // Without a valid heading the vessel is always laid out hidden and the scale
                 // warning is cleared, whatever changed.
-                if (worker.Status.HeadingArrival != ArrivalState.Valid)
+                if (worker.Status.HeadingArrival != ArrivalState.OK)
                 {
                     isToScale = UpdateVessel(true);
                     ScaleWarningText = "";
@@ -290,7 +290,7 @@ namespace Dravonix.Model
                 // SOG and COG are also refreshed every 2 s, and on every pass while VTG is not
                 // valid, even if nothing changed.
                 double tDiff = Timer.AgeMS - lastSOGCOGUpdateTimeMS;
-                if (tDiff > 2000 || worker.Status.VTG != ArrivalState.Valid || hasSOGCOGChanged)
+                if (tDiff > 2000 || worker.Status.VTG != ArrivalState.OK || hasSOGCOGChanged)
                 {
                     UpdateSOGCOG();
                 }
@@ -357,7 +357,7 @@ namespace Dravonix.Model
                 hasSOGCOGChanged = true;
                 oldVTGState = vtgState;
             }
-            else if (vtgState == ArrivalState.Valid)
+            else if (vtgState == ArrivalState.OK)
             {
                 double sogValue = worker.Status.SOG;
                 // COG is tidied before comparing, so 359.97 and 0 count as equal.
@@ -721,7 +721,7 @@ namespace Dravonix.Model
             if (tDiff < 250) { return; }
 
             ArrivalState state = worker.Status.HeadingArrival;
-            if (state == ArrivalState.Valid)
+            if (state == ArrivalState.OK)
             {
                 double headingValue = 0;
                 bool headingValid = true;
@@ -761,12 +761,12 @@ namespace Dravonix.Model
 
             bool success = true;
             HeadingType inType = worker.UserConfig.HeadingInputType;
-            if (inType == HeadingType.Hdt)
+            if (inType == HeadingType.HDT)
             {
                 // These calls assume the HDT and THS values are present.
                 headingValue = worker.Status.HeadingHDT.Value;
             }
-            else if (inType == HeadingType.Ths)
+            else if (inType == HeadingType.THS)
             {
                 headingValue = worker.Status.HeadingTHS.Value;
             }
@@ -785,7 +785,7 @@ namespace Dravonix.Model
         private void UpdateSOGCOG()
         {
             ArrivalState state = worker.Status.VTG;
-            if (state == ArrivalState.Valid)
+            if (state == ArrivalState.OK)
             {
                 double sog = worker.Status.SOG;
                 double cog = TidyHeadingValue(worker.Status.COG);
@@ -867,10 +867,10 @@ namespace Dravonix.Model
             }
             else
             {
-                mvm.Visibility = info.Status != TargetState.Off ? Visibility.Visible
+                mvm.Visibility = info.Status != TargetState.Blank ? Visibility.Visible
                                                           : Visibility.Hidden;
             }
-            if (info.Status == TargetState.Locked)
+            if (info.Status == TargetState.Enabled)
             {
                 mvm.EnabledVisibility = Visibility.Visible;
                 mvm.ZOrder = 1;
@@ -880,9 +880,9 @@ namespace Dravonix.Model
                 mvm.EnabledVisibility = Visibility.Hidden;
                 mvm.ZOrder = 0;
             }
-            mvm.Opacity = info.Status == TargetState.Locked ? 0.9 : 0.5;
+            mvm.Opacity = info.Status == TargetState.Enabled ? 0.9 : 0.5;
 
-            if (info.Status == TargetState.Off)
+            if (info.Status == TargetState.Blank)
             {
                 mvm.X = 0;
                 mvm.Y = 0;
@@ -899,7 +899,7 @@ namespace Dravonix.Model
             {
                 mvm.X = xValue + xOffset - 15;
                 mvm.Y = yValue + yOffset - 15;
-                if (info.Status == TargetState.Locked)
+                if (info.Status == TargetState.Enabled)
                 {
                     activeTargetPoint = new Point(mvm.X, mvm.Y);
                 }

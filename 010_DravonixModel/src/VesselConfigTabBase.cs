@@ -73,7 +73,7 @@ namespace Dravonix.Model
             // keeps them in step.
             selectedVesselIndex = 0;
 
-            vesselRefPoint = Work.VesselRefPoint.BOW;
+            vesselRefPoint = Work.VesselRefPoint.Antenna;
 
             applyDisabledVisibility = Visibility.Hidden;
             revertDisabledVisibility = Visibility.Hidden;

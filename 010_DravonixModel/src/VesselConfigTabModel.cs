@@ -31,7 +31,7 @@ namespace Dravonix.Model
 			this.worker = worker;
 
 			SelectedVesselIndex = 0;
-			VesselRefPoint = VesselRefPoint.Bow;
+			VesselRefPoint = VesselRefPoint.Antenna;
 
 			// Shape commands pass fixed indices 0 to 3, matching the four SelectShape bindings.
 			selectShape0 = new ActionCommand(IXMETRA.Action.Create<int>(OnSelectShape, 0));

@@ -43,11 +43,9 @@ namespace IXMETRA.Coord
 			Spheroid = spheroid;
 			Origin = geog;
 		}
-		/// <summary>
-		/// transform is not copied here, so a clone's Transform is null.
-		/// </summary>
 		public FlatEarth(FlatEarth proj)
 		{
+			Init();
 			Spheroid = proj.Spheroid;
 			isValid = proj.isValid;
 			geog = proj.geog.Clone();
@@ -57,6 +55,7 @@ namespace IXMETRA.Coord
 			up = proj.up.Clone();
 			FalseEasting = proj.FalseEasting;
 			FalseNorthing = proj.FalseNorthing;
+			CalcDirections();
 		}
 		#endregion Ctor/Dtor
 

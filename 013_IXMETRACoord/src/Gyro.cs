@@ -94,7 +94,7 @@ namespace IXMETRA.Coord
             //eqn (20a,b,c,d,e)
             gridCovar.eastVar = offVar.rightVar * r2 + 2.0 * offVar.rightForwardCovar * rs + offVar.forwardVar * s2;
             gridCovar.northVar = offVar.rightVar * s2 - 2.0 * offVar.rightForwardCovar * rs + offVar.forwardVar * r2;
-            gridCovar.eastNorthCovar = -offVar.rightVar * rs - offVar.rightForwardCovar * (r2 - s2) + offVar.forwardVar * rs;
+            gridCovar.eastNorthCovar = -offVar.rightVar * rs + offVar.rightForwardCovar * (r2 - s2) + offVar.forwardVar * rs;
             gridCovar.eastHeightCovar = offVar.rightUpCovar * cos + offVar.forwardUpCovar * sin;
             gridCovar.northHeightCovar = -offVar.rightUpCovar * sin + offVar.forwardUpCovar * cos;
             gridCovar.heightVar = offVar.upVar;

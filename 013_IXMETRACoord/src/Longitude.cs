@@ -9,7 +9,8 @@ namespace IXMETRA.Coord
     //  Class:  Longitude                                                   
     //	Desc:	Millitary MGRS longitude class								
     //---------------------------------------------------------------------
-    public class Longitude: IRegularClass<Longitude>
+    public class Longitude: IRegularClass<Longitude>, IEquatable<Longitude>, IComparable<Longitude>,
+        IFormattable, IXmlSerializable, IEditable, IFlattenable
     {
         //=====================================================================
         //Private Data
@@ -118,7 +119,7 @@ namespace IXMETRA.Coord
 
         public static int Compare(Longitude one, Longitude two, double tol)
         {
-            return Angle.Compare(one.angle, two.angle);
+            return Angle.Compare(one.angle, two.angle, tol);
         }
 
         #endregion
@@ -215,7 +216,7 @@ namespace IXMETRA.Coord
             // text WriteXml stores.
             return Print(-1, PrintMode.DMS);
         }
-        public enum PrintMode { DMS, DM, D };
+        public enum PrintMode { DMS, DM, D, Normal = DMS, NOHEMISPHERE = DMS, V137_StyleNumbers = DMS };
 
         public string Print(int dp, PrintMode mode)
         {

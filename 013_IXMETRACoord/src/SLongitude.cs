@@ -10,7 +10,8 @@ namespace IXMETRA.Coord
 	//  Class:  SLongitude                                                   
 	//	Desc:	Millitary MGRS SLongitude class								
 	//---------------------------------------------------------------------
-	public struct SLongitude: IRegularClass<SLongitude>
+	public struct SLongitude: IRegularClass<SLongitude>, IEquatable<SLongitude>, IComparable<SLongitude>,
+        IFormattable, IXmlSerializable, IEditable, IFlattenable
 	{
         //=====================================================================
         //Private Data
@@ -109,7 +110,7 @@ namespace IXMETRA.Coord
 
         public static int Compare(SLongitude one, SLongitude two, double tol)
         {
-            return SAngle.Compare(one.angle, two.angle);
+            return SAngle.Compare(one.angle, two.angle, tol);
         }
 
 
@@ -205,7 +206,7 @@ namespace IXMETRA.Coord
             // stores.
             return Print(-1, PrintMode.DMS);
         }
-        public enum PrintMode { DMS, DM, D };
+        public enum PrintMode { DMS, DM, D, Normal = DMS, NOHEMISPHERE = DMS, V137_StyleNumbers = DMS };
 
         public string Print(int dp, PrintMode mode)
         {

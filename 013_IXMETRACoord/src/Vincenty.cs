@@ -150,7 +150,7 @@ namespace IXMETRA.Coord
             result.Height = geog.Height + delta.DHeight;
 
             // reverse
-            reverse = phi2 + Angle.D180;
+            reverse.AsRadian = (phi2 + Angle.D180).AsRadian;
         }
     
 

@@ -216,11 +216,10 @@ namespace IXMETRA
 
 		public int Count { get { return arrayList.Count; } }
 		/// <summary>
-		/// Copies array.Length items starting at the given source index, so an index past the last
-		/// item returns without copying and a target longer than the remaining items throws.
+		/// Copies every item into the array, starting at the given index of the array.
 		/// </summary>
 		public void CopyTo( Array array, int index )
-		{ if( index > arrayList.Count - 1) return; for( int len = array.Length, i = 0; i < len; i ++ ) array.SetValue( arrayList[ i + index ], i ); }
+		{ for( int len = arrayList.Count, i = 0; i < len; i ++ ) array.SetValue( arrayList[ i ], i + index ); }
 
 		public bool IsSynchronized { get { return false; } }
 		/// <summary>

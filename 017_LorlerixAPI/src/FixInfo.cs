@@ -29,7 +29,21 @@ namespace Lorlerix.API
         VerifyDP,
         Reserved1,
         Reserved2,
-        FreeToAir
+        FreeToAir,
+        GPSOnly,
+        TerraStar,
+        TerraPOS1,
+        TerraPOS2,
+        TerraPOS3,
+        GlideSlope,
+        SLC2,
+        IHR,
+        EHR,
+        HighSpeed,
+        InertiaPlusGPS,
+        DGPS,
+        GNSS,
+        VBS
     }
 
     /// <summary>

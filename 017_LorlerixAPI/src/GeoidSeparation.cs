@@ -12,7 +12,8 @@ namespace Lorlerix.API
         NotSet,
         IGS,
         User,
-        Unknown
+        Unknown,
+        EGM96
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ namespace Lorlerix.API
         TimeSpan TimeSinceUpdate { get; }
     }
 
-    public enum WatchDogLink { Direct, NotConnected, Connected }
+    public enum WatchDogLink { Direct, NotConnected, Connected, LinkFailed }
 
     /// <summary>
     /// These are the message kinds exchanged with a remote watchdog.

@@ -1,10 +1,8 @@
 using System.IO.Ports;
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.IO.UIP;
 using IXMETRA.IO.RTCM;
 using IXMETRA.GNSS;
-using IXMETRA.IO.NMEA.Sentences;
 
 namespace Lorlerix.API
 {

@@ -3,7 +3,6 @@ using System.Xml.XPath;
 using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.IO.RTCM;
-using IXMETRA.IO.NMEA.Sentences;
 using IXMETRA.GNSS;
 
 namespace Lorlerix.API

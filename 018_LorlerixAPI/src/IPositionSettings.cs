@@ -1,6 +1,5 @@
 using System.Xml.XPath;
 using IXMETRA.IO;
-using IXMETRA.IO.UIP;
 using IXMETRA.IO.RTCM;
 using IXMETRA.GNSS;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.XPath;
 using IXMETRA.IO.RTCM;
-using IXMETRA.IO.NMEA.Sentences;
 
 namespace Lorlerix.API
 {

@@ -4,7 +4,7 @@ using IXMETRA.AppDefn.IO;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
 using IXMETRA.IO.NMEA;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.GNSSDevice;
 
 namespace Lorlerix.API

@@ -3,7 +3,7 @@ using System;
 using IXMETRA;
 using IXMETRA.Coord;
 using IXMETRA.GNSS;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 
 using Lorlerix.API.Logging;
 using Lorlerix.API.GNSSDevice;
@@ -427,9 +427,9 @@ namespace Lorlerix.API
 
 				switch(primary.FixInfo.Constellation)
 				{
-					case PositionConstellation.GPS : { return NmrGPSSVThreshold; }
-					case PositionConstellation.GLONASS : { return NmrGPSGloSVThreshold; }
-					case PositionConstellation.GPSGLONASS : { return NmrGPSGloSVThreshold; }
+					case PositionConstellation.GPSOnly : { return NmrGPSSVThreshold; }
+					case PositionConstellation.GlonassOnly : { return NmrGPSGloSVThreshold; }
+					case PositionConstellation.GPSGlonass : { return NmrGPSGloSVThreshold; }
 					default:
 					{
 						if(primary.FixInfo.Service == PositionService.GNSS)
@@ -773,7 +773,7 @@ namespace Lorlerix.API
 				{
 					// GLONASS satellites are skipped for GPS-only fixes. This line reads
 					// Position.FixInfo without a null check.
-					if(Position.FixInfo.Constellation != PositionConstellation.GPS)
+					if(Position.FixInfo.Constellation != PositionConstellation.GPSOnly)
 					{
 						int num = constellation.Glonass.NmrSV;
 						for(int i=0;i<num;i+=1)
@@ -1078,22 +1078,22 @@ namespace Lorlerix.API
 				{
 					// Only a differential fix counts as good; standalone, SBAS and maximum-quality
 					// modes give warnings, and any other mode gives an error.
-					case PositionMode.AutonomousGPS :
+					case PositionMode.StandAlone :
 					{
 						qualityState.SetWarning ( "Standalone Position" );
 						break;
 					}
-					case PositionMode.DifferentialGPS : 
+					case PositionMode.Differential : 
 					{
 						qualityState.SetGood ( "Differential Position" );
 						break;
 					}
-					case PositionMode.SatelliteBasedAugmentation :
+					case PositionMode.SBAS :
 					{
 						qualityState.SetWarning ( "Position Quality" );
 						break;
 					}
-					case PositionMode.MaximumQuality :
+					case PositionMode.Precise :
 					{
 						qualityState.SetWarning ( "Unknown Position Quality" );
 						break;

@@ -2,7 +2,6 @@ using System;
 using Lorlerix.API;
 using System.Collections.Generic;
 using Lorlerix.API.Logging;
-using Lorlerix.PE;
 using Lorlerix.Device.AddInAPIs;
 
 namespace Lorlerix.Device.AddInViews
@@ -93,11 +92,10 @@ namespace Lorlerix.Device.AddInViews
         public abstract void NewPosition(double latitude, double longitude);
 
         /// <summary>
-        /// Sets the DataLoggerProxy.
+        /// Gets or sets the type of the position service in use.
         /// </summary>
-        public abstract DataLoggerProxy DataLoggerProxy
+        public abstract String ServiceType
         {
-            // Settable, so the logger proxy can be swapped after the host object is handed out.
             get;
             set;
         }

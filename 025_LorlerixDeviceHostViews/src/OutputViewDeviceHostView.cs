@@ -9,6 +9,7 @@ namespace Lorlerix.Device.HostViews
     using API.Device;
     using API.Logging;
     using AddInAPIs;
+    using Lorlerix.PE;
 
     #region Host view class
 
@@ -329,6 +330,11 @@ namespace Lorlerix.Device.HostViews
                 }
             }
         }
+
+        /// <summary>
+        /// Gets or sets the data logger proxy of the host.
+        /// </summary>
+        public abstract DataLoggerProxy DataLoggerProxy { get; set; }
 
         /// <summary>
         /// Reports the theme change.

@@ -70,13 +70,13 @@ namespace Lorlerix.EventLogger
 				return;
 			}
 
-			// Message types other than ADD_EVENT and REQUEST_HISTORY fall through and are dropped.
+			// Message types other than AddEvent and RequestHistory fall through and are dropped.
 			switch ( ( EventLoggerMessageType )( telegram.Head.three ) )
 			{			
-				case EventLoggerMessageType.ADD_EVENT:
+				case EventLoggerMessageType.AddEvent:
 					OnAddEvent( telegram );
 					return;
-				case EventLoggerMessageType.REQUEST_HISTORY:
+				case EventLoggerMessageType.RequestHistory:
 					OnRequestHistory();
 					return;
 			}
@@ -106,7 +106,7 @@ namespace Lorlerix.EventLogger
 
 		private void OnRequestHistory()
 		{
-			Telegram reply = filter.Create( (int)(EventLoggerMessageType.TH_REPLY_HISTORY ));
+			Telegram reply = filter.Create( (int)(EventLoggerMessageType.History ));
 
 			reply.SetBody(app.EventLogger.History);
 			device.SendTelegram( reply );
@@ -118,14 +118,14 @@ namespace Lorlerix.EventLogger
 		/// </summary>
 		public void OnNewEvent( IEventReport report )
 		{
-			Telegram push = filter.Create( (int)(EventLoggerMessageType.ALERT_NEW_EVENT) );
+			Telegram push = filter.Create( (int)(EventLoggerMessageType.NewEvent) );
 			push.SetBody(report);
 			device.SendTelegram( push );
 		}
 
 		private void SendKeepAlive( object sender, EventArgs args )
 		{
-			Telegram ka = filter.Create( (int)(EventLoggerMessageType.TH_KEEP_ALIVE) );
+			Telegram ka = filter.Create( (int)(EventLoggerMessageType.KeepAlive) );
 			device.SendTelegram( ka );
 		}
 

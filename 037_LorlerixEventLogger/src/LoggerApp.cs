@@ -51,7 +51,10 @@ namespace Lorlerix.EventLogger
 			TheMode = mode;
 			this.timer = timer;
 
+			// The writer replaces the event log, so the history limit set on the old one is carried over.
+			int historyLimit = Lorlerix.API.Logging.EventLogger.TheEventLog.History.HistoryLimit;
 			Lorlerix.API.Logging.EventLogger.InitialiseAsWriter(config.LoggingPath, config.LoggingIntervalMinutes, config.RollingIntervalDays);
+			Lorlerix.API.Logging.EventLogger.TheEventLog.History.HistoryLimit = historyLimit;
 
 			telegramServer = new TelegramServer();
 			telegramServer.Factory = this;

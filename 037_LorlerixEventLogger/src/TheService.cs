@@ -100,9 +100,9 @@ namespace Lorlerix.EventLogger
 		private void OnInit( object sender, EventArgs args )
 		{
 			Trace.WriteLine( "Event log service OnInit -> " + config.LoggingPath );
+			logger = new LoggerApp(config, LoggerApp.Mode.Service, thread.TheTimer);
 			Lorlerix.API.Logging.EventLogger.TheEventLog.History.HistoryLimit = settings.HistoryLimit;
 			Lorlerix.API.Logging.EventLogger.TheEventLog.UseSystemLock(settings.SystemLockName);
-			logger = new LoggerApp(config, LoggerApp.Mode.Service, thread.TheTimer);
 			// Timer.Current is the service timer here, because OnInit runs on that thread.
 			Timer.Current.AddCycle( OnTick );
 		}

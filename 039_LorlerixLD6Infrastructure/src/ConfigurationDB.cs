@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using Lorlerix.API.Logging;
-using Lorlerix.API.LD6;
 
 namespace Lorlerix.LD6.Infrastructure
 {
@@ -55,7 +54,7 @@ namespace Lorlerix.LD6.Infrastructure
             get
             {
                 // Get the correct Path
-                string atPath = DeviceManager.Instance.MMIConfigPath;
+                string atPath = LD6Paths.MMIConfigPath;
 
                 // Check if this is available
                 if (atPath == null)

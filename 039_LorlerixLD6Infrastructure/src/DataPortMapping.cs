@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using Lorlerix.API.Logging;
-using Lorlerix.API.LD6;
 
 namespace Lorlerix.LD6.Infrastructure
 {
@@ -125,7 +124,7 @@ namespace Lorlerix.LD6.Infrastructure
             get
             {
                 // Get the correct Path
-                string atPath = DeviceManager.Instance.MMIConfigPath;
+                string atPath = LD6Paths.MMIConfigPath;
 
                 // Check if this is available
                 if (atPath == null)

@@ -52,7 +52,7 @@ namespace Lorlerix.LD6.Infrastructure
         		string strExeFilePath = Assembly.GetEntryAssembly().Location;
 			Instance.appPath = Path.GetDirectoryName(strExeFilePath);
             Instance.configRootPath = "d:\\Lorlerix";
-            instance.mmiConfigPath = "d:\\Lorlerix\\mmi";
+            instance.mmiConfigPath = LD6Paths.MMIConfigPath;
             // CommonConfigPath is read here, so both appPath and mmiConfigPath must be assigned
             // before this line.
             Trace.WriteLine(string.Format("LD6 path setup:\n\tApp path: '{0}'\n\tConfig path: '{1}'\n\tMMI config path: {2}\n\tCommon config: {3}", Instance.appPath, Instance.configRootPath, Instance.MMIConfigPath, Instance.CommonConfigPath));

@@ -84,7 +84,7 @@ namespace Lorlerix.LD6.Infrastructure
 		/// <summary>
 		/// Falls back to the working directory when the device manager has no configuration path.
 		/// </summary>
-		private static string FilePath => Path.Combine(DeviceManager.Instance.MMIConfigPath ?? Environment.CurrentDirectory, "LD6DeviceMappings.XML");
+		private static string FilePath => Path.Combine(LD6Paths.MMIConfigPath ?? Environment.CurrentDirectory, "LD6DeviceMappings.XML");
 
 		/// <summary>
 		/// Return set of port mappings

@@ -82,9 +82,8 @@ namespace Lorlerix.LD6.Infrastructure
                                                                      @"c:\Program Files\eGalaxTouch\xAuto4PtsCal.exe" }, true, false, true, false, true, false,
                 new string[] { @"", @""}));
 
-            // The device manager must already hold the configuration path. Path.Combine throws if
-            // it is null.
-            string configFilePath = DeviceManager.Instance.MMIConfigPath; // Must load Device Manager Before File Tracker
+            // Path.Combine throws if the configuration path is null.
+            string configFilePath = LD6Paths.MMIConfigPath;
             string fileName = Path.Combine(configFilePath,"ExternalApps.xml");
 
             if (File.Exists(fileName))

@@ -10,7 +10,7 @@ namespace Lorlerix.LD6.Infrastructure
     public static class RTCMSwitchState
     {
         //static members
-        static private eRTCMType _extRtcmSource = eRTCMType.lorlerix;
+        static private eRTCMType _extRtcmSource = eRTCMType.LORLERIX;
         static private Dictionary<int, bool> savedExternalRTCMSettings = new Dictionary<int, bool>();
 
         //static file writing path

@@ -2,6 +2,8 @@ namespace Lorlerix.LD6.Infrastructure {
 
     #region Used Declarations
 
+    using Lorlerix.API.Device;
+
     #endregion
 
     #region Value converters

@@ -101,7 +101,7 @@ namespace Lorlerix.LD6.Infrastructure {
         private static void LoadFromFile() {
             Console.WriteLine("LoadFromFile");
             
-            string path = DeviceManager.Instance.MMIConfigPath;
+            string path = LD6Paths.MMIConfigPath;
             // Falls back to the working directory when no config path is set.
             if (path == null)
             {

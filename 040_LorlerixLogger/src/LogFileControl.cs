@@ -197,9 +197,8 @@ namespace Lorlerix.Logger
                                 line1.Append(", ");
                                 line2.Append((char)item);
                             }
-                            // This drops the trailing ", ". With zero bytes read, the Substring
-                            // throws and the outer catch ends the listing.
-                            contents.Add("\t" + line1.ToString().Substring(0, line1.Length - 2));
+                            // This drops the trailing ", ". A record of zero bytes gives an empty line.
+                            contents.Add("\t" + line1.ToString().Substring(0, Math.Max(0, line1.Length - 2)));
                             contents.Add("\t" + line2.ToString());
                         }
                     }

@@ -43,7 +43,7 @@ namespace Dravonix.Work
                     fileSystem.WriteXMLFile(configPath, newDoc);
                 }
             }
-            else if (result == OpenResult.NotExist)
+            else if (result == OpenResult.NotFound)
             {
                 XDocument newDoc = WriteToXDoc();
                 fileSystem.WriteXMLFile(configPath, newDoc);
@@ -78,6 +78,7 @@ namespace Dravonix.Work
             this.ioParam = cfg.IOParam;
             this.ioParamHeading = cfg.IOParamHeading;
             this.ioParamRTCM = cfg.IOParamRTCM;
+            this.ioParamLBand = cfg.IOParamLBand;
             this.headingInputEnabled = cfg.HeadingInputEnabled;
             this.headingInputType = cfg.HeadingInputType;
             this.headingSource = cfg.HeadingSourceLD6;
@@ -152,41 +153,41 @@ namespace Dravonix.Work
 
                 XElement subElement;
                 subElement = rd.FindSingle(element, "IOParam", true);
-                ioParam.ReadFrom(subElement);
+                ioParam.ReadFrom(subElement, true);
                 subElement = rd.FindSingle(element, "IOParamHeading", true);
-                ioParamHeading.ReadFrom(subElement);
+                ioParamHeading.ReadFrom(subElement, true);
                 subElement = rd.FindSingle(element, "IOParamRTCM", true);
-                ioParamRTCM.ReadFrom(subElement);
+                ioParamRTCM.ReadFrom(subElement, true);
                 subElement = rd.FindSingle(element, "IOParamLBand", true);
-                ioParamLBand.ReadFrom(subElement);
+                ioParamLBand.ReadFrom(subElement, true);
 
                 // The fallback values here must match Reset, or a missing tag and a fresh config
                 // would disagree.
-                rd.GetBoolValue(element, "HeadingEnabled", false, ref headingInputEnabled, false);
-                rd.GetEnumValue<HeadingType>(element, "HeadingType", false, ref headingInputType, HeadingType.HDT);
-                rd.GetEnumValue<HeadingSourceLocation>(element, "HeadingSourceLD6", false, ref headingSource, HeadingSourceLocation.External);
-                rd.GetRealValue(element, "HeadingMaxAge", false, ref headingMaxAge, 30.0);
-                rd.GetRealValue(element, "HeadingCorrection", false, ref headingCorrection, 0.0);
+                rd.GetBoolValue(element, "HeadingEnabled", false, out headingInputEnabled, false);
+                rd.GetEnumValue<HeadingType>(element, "HeadingType", false, out headingInputType, HeadingType.HDT);
+                rd.GetEnumValue<HeadingSourceLocation>(element, "HeadingSourceLD6", false, out headingSource, HeadingSourceLocation.External);
+                rd.GetRealValue(element, "HeadingMaxAge", false, out headingMaxAge, 30.0);
+                rd.GetRealValue(element, "HeadingCorrection", false, out headingCorrection, 0.0);
 
-                rd.GetEnumValue<OutputSDMode>(element, "InSDMode", false, ref inSDMode, OutputSDMode.OneSD);
-                rd.GetEnumValue<OutputSDMode>(element, "OutSDMode", false, ref outSDMode, OutputSDMode.OneSD);
-                rd.GetBoolValue(element, "IsNightMode", false, ref isNightMode, false);
-                rd.GetRealValue(element, "VesselMinSpeed", false, ref vesselMinSpeed, 0.1);
-                rd.GetRealValue(element, "VesselMaxSpeed", false, ref vesselMaxSpeed, 1.0);
-                rd.GetRealValue(element, "BubbleTrailInterval", false, ref bubbleTrailInterval, 5.0);
-                rd.GetIntValue(element, "BubbleTrailLength", false, ref bubbleTrailLength, 5);
-                rd.GetRealValue(element, "BubbleTrailScaleRadius", false, ref bubbleTrailScaleRadius, 20.0);
+                rd.GetEnumValue<OutputSDMode>(element, "InSDMode", false, out inSDMode, OutputSDMode.OneSD);
+                rd.GetEnumValue<OutputSDMode>(element, "OutSDMode", false, out outSDMode, OutputSDMode.OneSD);
+                rd.GetBoolValue(element, "IsNightMode", false, out isNightMode, false);
+                rd.GetRealValue(element, "VesselMinSpeed", false, out vesselMinSpeed, 0.1);
+                rd.GetRealValue(element, "VesselMaxSpeed", false, out vesselMaxSpeed, 1.0);
+                rd.GetRealValue(element, "BubbleTrailInterval", false, out bubbleTrailInterval, 5.0);
+                rd.GetIntValue(element, "BubbleTrailLength", false, out bubbleTrailLength, 5);
+                rd.GetRealValue(element, "BubbleTrailScaleRadius", false, out bubbleTrailScaleRadius, 20.0);
 
                 // There is no fallback value here. Validate accepts a null or empty identifier
                 // unchanged.
                 rd.GetStringValue(element, "Identifier", false, out ident);
                 // rxType is assigned through ref, not through the ReceiverType property, so
                 // loading never triggers SetRxType. The ports read from IOParam are kept.
-                rd.GetEnumValue<ReceiverType>(element, "ReceiverType", false, ref rxType, ReceiverType.LD5);
-                rd.GetIntValue(element, "DefaultPortLD5", false, ref defaultPortLD5, 9011);
-                rd.GetIntValue(element, "DefaultPortLD6", false, ref defaultPortLD6, 5601);
-                rd.GetIntValue(element, "DefaultPortLD7", false, ref defaultPortLD7, 9011);
-                rd.GetIntValue(element, "DefaultPortLD7LBand", false, ref defaultPortLD7LBand, 9003);
+                rd.GetEnumValue<ReceiverType>(element, "ReceiverType", false, out rxType, ReceiverType.LD5);
+                rd.GetIntValue(element, "DefaultPortLD5", false, out defaultPortLD5, 9011);
+                rd.GetIntValue(element, "DefaultPortLD6", false, out defaultPortLD6, 5601);
+                rd.GetIntValue(element, "DefaultPortLD7", false, out defaultPortLD7, 9011);
+                rd.GetIntValue(element, "DefaultPortLD7LBand", false, out defaultPortLD7LBand, 9003);
 
                 // Validate runs only after every tag has been read, so an out-of-range file value
                 // is clamped rather than rejected.
@@ -421,9 +422,9 @@ namespace Dravonix.Work
 
                 // Missing tags fall back to 0, not to the 10 by 10 set by the parameterless
                 // constructor. Example: a file with only Ident gives a 0 by 0 outline.
-                rd.GetIntValue(element, "Ident", false, ref ident, 0);
-                rd.GetRealValue(element, "Length", false, ref length, 0.0);
-                rd.GetRealValue(element, "Width", false, ref width, 0.0);
+                rd.GetIntValue(element, "Ident", false, out ident, 0);
+                rd.GetRealValue(element, "Length", false, out length, 0.0);
+                rd.GetRealValue(element, "Width", false, out width, 0.0);
             }
             catch (Exception e)
             {
@@ -492,11 +493,11 @@ namespace Dravonix.Work
 
                 // Every tag is optional, so a missing tag gives the same value as a new instance.
                 // A missing Ident gives 0.
-                rd.GetIntValue(element, "Ident", false, ref ident, 0);
-                rd.GetStringValue(element, "Name", false, ref name, "");
-                rd.GetEnumValue<TargetState>(element, "Status", false, ref status, TargetState.Blank);
-                rd.GetRealValue(element, "Latitude", false, ref latitude, 0.0);
-                rd.GetRealValue(element, "Longitude", false, ref longitude, 0.0);
+                rd.GetIntValue(element, "Ident", false, out ident, 0);
+                rd.GetStringValue(element, "Name", false, out name, "");
+                rd.GetEnumValue<TargetState>(element, "Status", false, out status, TargetState.Blank);
+                rd.GetRealValue(element, "Latitude", false, out latitude, 0.0);
+                rd.GetRealValue(element, "Longitude", false, out longitude, 0.0);
             }
             catch (Exception e)
             {

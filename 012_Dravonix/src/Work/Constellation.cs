@@ -105,7 +105,7 @@ namespace Dravonix.Work
             }
 
             //remove any GPS SV that no longer appear
-            if(gsv.Mode == ConstellationMode.GPS || gsv.Mode == ConstellationMode.GPSGlonass)
+            if(gsv.Mode == ConstellationMode.GPS || gsv.Mode == ConstellationMode.GPSGlo)
             {
                 int count = gps.Count;
                 // Walks backwards so RemoveAt does not shift the indexes still to be visited.
@@ -118,7 +118,7 @@ namespace Dravonix.Work
                     }
                 }
             }
-            else if(gsv.Mode == ConstellationMode.Glonass || gsv.Mode == ConstellationMode.GPSGlonass)
+            else if(gsv.Mode == ConstellationMode.Glo || gsv.Mode == ConstellationMode.GPSGlo)
             {
                 //remove any Glo SV that no longer appear
                 int count = glonass.Count;
@@ -131,15 +131,15 @@ namespace Dravonix.Work
                     }
                 }
             }
-            else if(gsv.Mode == ConstellationMode.Undefined && gsv.Talker == "GL")
+            else if(gsv.Mode == ConstellationMode.Empty && gsv.Talker == "GL")
             {
                 glonass.Clear();
             }
-            else if (gsv.Mode == ConstellationMode.Undefined && gsv.Talker == "GP")
+            else if (gsv.Mode == ConstellationMode.Empty && gsv.Talker == "GP")
             {
                 gps.Clear();
             }
-            else if(gsv.Mode == ConstellationMode.Undefined && gsv.Talker == "GN")
+            else if(gsv.Mode == ConstellationMode.Empty && gsv.Talker == "GN")
             {
                 gps.Clear();
                 glonass.Clear();
@@ -173,7 +173,7 @@ namespace Dravonix.Work
             if (gsa.Mode == ConstellationMode.GPS)
             { ResetGPSPresent(); }
 
-            if (gsa.Mode == ConstellationMode.Glonass)
+            if (gsa.Mode == ConstellationMode.Glo)
             { ResetGlonassPresent(); }
 
             foreach (int sv in gsa.SVs)

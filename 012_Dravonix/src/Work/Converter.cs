@@ -6,6 +6,7 @@ using IXMETRA.IO;
 using IXMETRA.IO.NMEA;
 using IXMETRA.IO.RTCM;
 using IXMETRA.Coord;
+using Telegram = IXMETRA.IO.NMEA.Telegram;
 
 using Dravonix.LBandDecoder;
 
@@ -178,14 +179,14 @@ namespace Dravonix.Work {
         private void Type59InputStateChanged(object sender, EventArgs e) {
             // The limit is shortened only on the first change from None to OK. A later recovery
             // from a timeout keeps the running limit.
-            if (working.Type59 == ArrivalState.None && type59Input.State == ArrivalState.OK) {
+            if (working.Type59 == ArrivalState.NotReceived && type59Input.State == ArrivalState.OK) {
                 msInputLimitType59 = Type59TimeOutMS;
             }
             working.Type59 = type59Input.State;
             if (!decoding) FireStatusChanged();
         }
         private void VTGInputStateChanged(object sender, EventArgs e) {
-            if (working.VTG == ArrivalState.None) {
+            if (working.VTG == ArrivalState.NotReceived) {
                 // Incomplete also counts as a first arrival here, because a VTG without usable
                 // data still shows that the sentence is flowing.
                 if (vtgInput.State == ArrivalState.OK || vtgInput.State == ArrivalState.Incomplete) {
@@ -233,7 +234,7 @@ namespace Dravonix.Work {
             if (headingEnabled) {
                 // Records an arrival flagged as not valid at the current time. An enabled heading
                 // input that has never sent anything is then timed against msInputLimitHeading.
-                if (headingInput.State == ArrivalState.None) {
+                if (headingInput.State == ArrivalState.NotReceived) {
                     headingInput.Updated(a, false);
                 }
                 headingInput.Check(a, msInputLimitHeading);
@@ -316,7 +317,7 @@ namespace Dravonix.Work {
                     Telegram tel = mess.TheTelegram;
                     if ( thsBuilder.Accepts(tel.Type) ) {
                         THSMessage ths = thsBuilder.Construct(tel) as THSMessage;
-                        if ( ( ( ths != null ) ) && ( ths.Mode != THSMode.Invalid ) ) {
+                        if ( ( ( ths != null ) ) && ( ths.Mode != THSMode.NotValid ) ) {
                             usingMainInputForHeading = false;
                             bool check = working.SetFromTHS(ths);
                             headingInput.Updated(headingParser.StartMS, check);
@@ -420,7 +421,7 @@ namespace Dravonix.Work {
                         gsaJoiner.AddMessage(gsa);
                         GSAMessageJoiner jointer = gsaJoiner.GetMessageJoiner(gsa.Mode);
                         if ( jointer.IsExtended ) {
-                            ExtendedGSAMessage extendedGSA = jointer.ExtendedMessage;
+                            GSAMessageExtended extendedGSA = jointer.ExtendedMessage;
                             bool check = working.SetFromGSA(extendedGSA);
                             gsaInput.Updated(parser.StartMS, check);
                         }
@@ -459,7 +460,7 @@ namespace Dravonix.Work {
                 }
                 if ( ( headingComplementary ) && ( headingType == HeadingType.THS ) && ( thsBuilder.Accepts(telegram.Type) ) ) {
                     THSMessage ths = thsBuilder.Construct(telegram) as THSMessage;
-                    if ( ( ths != null ) && ( ths.Mode != THSMode.Invalid ) ) {
+                    if ( ( ths != null ) && ( ths.Mode != THSMode.NotValid ) ) {
                         if ( ( headingInput.GetAge(parser.StartMS) > msInputLimit ) || ( usingMainInputForHeading ) ) {
                             usingMainInputForHeading = true;
                             bool check = working.SetFromTHS(ths);

@@ -26,10 +26,10 @@ namespace Dravonix.Work
         public void AddGSA(ConstellationMode mode)
         {
             // Undefined mode carries no system, so it leaves every counter untouched.
-            if (mode == ConstellationMode.Undefined)
+            if (mode == ConstellationMode.Empty)
             { return; }
 
-            if (mode == ConstellationMode.GPSGlonass)
+            if (mode == ConstellationMode.GPSGlo)
             {
                 gsaGPSReceived++;
                 gsaGloReceived++;
@@ -42,7 +42,7 @@ namespace Dravonix.Work
                 return;
             }
 
-            if (mode == ConstellationMode.Glonass)
+            if (mode == ConstellationMode.Glo)
             {
                 gsaGloReceived++;
                 return;
@@ -58,17 +58,17 @@ namespace Dravonix.Work
                 gsvGPSReceived++;
                 both = true;
             }
-            else if (mode == ConstellationMode.Glonass)
+            else if (mode == ConstellationMode.Glo)
             {
                 gsvGloReceived++;
             }
-            else if (mode == ConstellationMode.GPSGlonass)
+            else if (mode == ConstellationMode.GPSGlo)
             {
                 gsvGPSReceived++;
                 gsvGloReceived++;
                 both = true;
             }
-            else if (mode == ConstellationMode.Undefined)
+            else if (mode == ConstellationMode.Empty)
             {
                 return;
             }
@@ -86,7 +86,7 @@ namespace Dravonix.Work
 
         public void ResetGSVReceived()
         {
-            ResetGSVReceived(ConstellationMode.GPSGlonass);
+            ResetGSVReceived(ConstellationMode.GPSGlo);
         }
 
         public void ResetGSVReceived(ConstellationMode mode)
@@ -96,14 +96,14 @@ namespace Dravonix.Work
                 case ConstellationMode.GPS:
                     gsvGPSReceived = 0;
                     break;
-                case ConstellationMode.Glonass:
+                case ConstellationMode.Glo:
                     gsvGloReceived = 0;
                     break;
-                case ConstellationMode.GPSGlonass:
+                case ConstellationMode.GPSGlo:
                     gsvGPSReceived = 0;
                     gsvGloReceived = 0;
                     break;
-                case ConstellationMode.Undefined:
+                case ConstellationMode.Empty:
                 default:
                     break;
             }

@@ -5,6 +5,7 @@ using IXMETRA.IO;
 using IXMETRA.IO.NMEA;
 using IXMETRA.IO.RTCM;
 using IXMETRA.Sharp;
+using Telegram = IXMETRA.IO.NMEA.Telegram;
 
 namespace Dravonix.Work
 {
@@ -21,7 +22,7 @@ namespace Dravonix.Work
             // Unlike the base 12-slot GSA, this always writes 24 SV fields, padding unused ones
             // with empty items; SVs past 24 are not written.
             Telegram telegram = new Telegram(Type, Talker, string.Empty);
-            if (SelectionMode == GSASelectionMode.GSASelectionModeNone)
+            if (SelectionMode == GSASelectionMode.NotPresent)
             {
                 telegram.AddEmptyItem();
             }
@@ -30,7 +31,7 @@ namespace Dravonix.Work
                 // The selection mode enum value is its NMEA character.
                 telegram.AddItem(((char)SelectionMode).ToString());
             }
-            if (FixMode == GSAFixMode.GSAFixModeNone)
+            if (FixMode == GSAFixMode.NotPresent)
             {
                 telegram.AddEmptyItem();
             }
@@ -53,7 +54,7 @@ namespace Dravonix.Work
             }
             // Each DOP is written only when its own validity flag is set; otherwise its field
             // stays empty to keep field positions.
-            if ((DOPState & GSADOPState.DOPDataValidPDOP) == GSADOPState.DOPDataValidPDOP)
+            if ((DOPState & GSADOP.PDOP) == GSADOP.PDOP)
             {
                 telegram.AddItem(Utility.CreateFormatString(0, 1, DOPDP), PDOP);
             }
@@ -61,7 +62,7 @@ namespace Dravonix.Work
             {
                 telegram.AddEmptyItem();
             }
-            if ((DOPState & GSADOPState.DOPDataValidHDOP) == GSADOPState.DOPDataValidHDOP)
+            if ((DOPState & GSADOP.HDOP) == GSADOP.HDOP)
             {
                 telegram.AddItem(Utility.CreateFormatString(0, 1, DOPDP), HDOP);
             }
@@ -69,7 +70,7 @@ namespace Dravonix.Work
             {
                 telegram.AddEmptyItem();
             }
-            if ((DOPState & GSADOPState.DOPDataValidVDOP) == GSADOPState.DOPDataValidVDOP)
+            if ((DOPState & GSADOP.VDOP) == GSADOP.VDOP)
             {
                 telegram.AddItem(Utility.CreateFormatString(0, 1, DOPDP), VDOP);
             }

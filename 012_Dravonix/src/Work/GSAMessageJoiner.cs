@@ -40,7 +40,7 @@ namespace Dravonix.Work
             if (gsa != null)
             {
                 // Messages with no constellation mode are accepted by every joiner.
-                if (gsa.Mode == mode || gsa.Mode == ConstellationMode.None)
+                if (gsa.Mode == mode || gsa.Mode == ConstellationMode.Empty)
                     Add(gsa);
             }
         }

@@ -22,8 +22,8 @@ namespace Dravonix.Work
             // One joiner per constellation mode; each message goes to all three, and each joiner
             // filters by mode itself.
             gps = new GSAMessageJoiner(ConstellationMode.GPS);
-            glo = new GSAMessageJoiner(ConstellationMode.GLONASS);
-            gpsGlo = new GSAMessageJoiner(ConstellationMode.GPSPlusGLONASS);
+            glo = new GSAMessageJoiner(ConstellationMode.Glo);
+            gpsGlo = new GSAMessageJoiner(ConstellationMode.GPSGlo);
         }
 
         /// <summary>
@@ -45,9 +45,9 @@ namespace Dravonix.Work
             {
                 case ConstellationMode.GPS:
                     return gps;
-                case ConstellationMode.GLONASS:
+                case ConstellationMode.Glo:
                     return glo;
-                case ConstellationMode.GPSPlusGLONASS:
+                case ConstellationMode.GPSGlo:
                     return gpsGlo;
                 // Unrecognised modes fall back to the GPS joiner.
                 default:

@@ -147,13 +147,13 @@ namespace Dravonix.Work
 			}
 			else
 			{
-				dispatcher.BeginInvoke(new Action(() =>
+				dispatcher.BeginInvoke(new System.Action(() =>
 	                {
 		                PerformProcessInput(args);
 	                }),
 					DispatcherPriority.Input);
 
-				dispatcher.BeginInvoke(new Action(() =>
+				dispatcher.BeginInvoke(new System.Action(() =>
 				{
 					OnSimulatedKeyPress();
 				}),

@@ -51,7 +51,7 @@ namespace Dravonix.Work
             }
             else
             {
-                if (openResult == OpenResult.DoesntExist)
+                if (openResult == OpenResult.NotFound)
                 {
                     XDocument newDoc = WriteToXDoc();
                     fileSystem.WriteXMLFile(configPath, newDoc);

@@ -96,7 +96,7 @@ namespace Dravonix.Work
                     }
                     break;
                 // A missing file is created from the Reset defaults plus the LD6 marker check.
-                case OpenResult.FileNotFound:
+                case OpenResult.NotFound:
                     isLD6 = GetIsLD6State();
                     XDocument newXDoc2 = this.WriteToXDoc();
                     fileSystem.WriteXMLFile(configPath, newXDoc2);
@@ -217,7 +217,7 @@ namespace Dravonix.Work
                 QuickXML q = QuickXML.Reader(element);
 
                 q.GetRealValue(element, "TimeOut", true, out this.timeOut);
-                q.GetBoolValue(element, "IsLD6", true, ref this.isLD6);
+                q.GetBoolValue(element, "IsLD6", true, out this.isLD6);
                 q.GetEnumValue<WindowMode>(element, "WindowMode", true, out this.windowMode);
                 q.GetEnumValue<UpdateMode>(element, "UpdateMode", true, out this.updateMode);
                 q.GetRealValue(element, "UpdateIntervalSeconds", true, out this.updateIntervalSeconds);
@@ -243,26 +243,26 @@ namespace Dravonix.Work
                 q.GetRealValue(element, "HeadingToRed", true, out this.headingToRed);
                 q.GetRealValue(element, "HeadingToAmber", true, out this.headingToAmber);
 
-                q.GetRealValue(element, "LBandSignalToRed", false, ref this.lbandSignalToRed, defaultValue: lbandSignalToRedDefault); //"NotRequired" is for backward compatability
-                q.GetRealValue(element, "LBandSignalToAmber", false, ref this.lbandSignalToAmber, defaultValue: lbandSignalToAmberDefault); //"NotRequired" is for backward compatability
+                q.GetRealValue(element, "LBandSignalToRed", false, out this.lbandSignalToRed, defValue: lbandSignalToRedDefault); //"NotRequired" is for backward compatability
+                q.GetRealValue(element, "LBandSignalToAmber", false, out this.lbandSignalToAmber, defValue: lbandSignalToAmberDefault); //"NotRequired" is for backward compatability
 
                 q.GetIntValue(element, "VTGBufferLength", true, out this.vtgBufferLength);
                 q.GetRealValue(element, "TrackPlotMaxScaleRadius", true, out this.trackPlotMaxScaleRadius);
 
                 q.GetRealValue(element, "VesselMinSpeedMax", true, out this.vesselMinSpeedMax);
                 q.GetRealValue(element, "VesselMaxSpeedMax", true, out this.vesselMaxSpeedMax);
-                q.GetBoolValue(element, "UseFallbackHeading", true, ref this.useFallbackHeading);
-                q.GetBoolValue(element, "DisableSVRotation", true, ref this.disableSVRotation);
+                q.GetBoolValue(element, "UseFallbackHeading", true, out this.useFallbackHeading);
+                q.GetBoolValue(element, "DisableSVRotation", true, out this.disableSVRotation);
                 q.GetRealValue(element, "TargetRangeDisplayCentreLimit", true, out this.targetRangeDisplayCentreLimit);
                 q.GetRealValue(element, "TargetRangeDisplayOuterLimit", true, out this.targetRangeDisplayOuterLimit);
-                q.GetBoolValue(element, "UseTargetMapAnimations", true, ref this.useTargetMapAnimations);
+                q.GetBoolValue(element, "UseTargetMapAnimations", true, out this.useTargetMapAnimations);
                 q.GetRealValue(element, "TargetMapInnerRadiusPx", true, out this.targetMapInnerRadiusPx);
                 q.GetRealValue(element, "TargetMapOuterMarginPx", true, out this.targetMapOuterMarginPx);
                 q.GetRealValue(element, "TargetMapAnimationDuration", true, out this.targetMapAnimationDuration);
 
                 // Port tags are optional on read; a file without them loads with 9061 and 9011.
-                q.GetIntValue(element, "DefaultPortHeadingExternal", false, ref this.defaultPortHeadingExternal, defaultPortHeadingExternalDefault);
-                q.GetIntValue(element, "DefaultPortHeadingInternal", false, ref this.defaultPortHeadingInternal, defaultPortHeadingInternalDefault);
+                q.GetIntValue(element, "DefaultPortHeadingExternal", false, out this.defaultPortHeadingExternal, defaultPortHeadingExternalDefault);
+                q.GetIntValue(element, "DefaultPortHeadingInternal", false, out this.defaultPortHeadingInternal, defaultPortHeadingInternalDefault);
 
                 // Clamping runs only here, after every tag has been read; values set through the
                 // properties or by Copy are never range-checked.

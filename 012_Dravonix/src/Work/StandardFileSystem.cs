@@ -73,5 +73,118 @@ namespace Dravonix.Work
             }
             return WriteResult.Error;
         }
+
+        /// <summary>
+        /// Open a text file.
+        /// </summary>
+        public OpenResult OpenTextFile(string path, out string text)
+        {
+            text = null;
+            if (!File.Exists(path))
+            {
+                return OpenResult.NotFound;
+            }
+            try
+            {
+                text = File.ReadAllText(path);
+            }
+            catch (System.UnauthorizedAccessException)
+            {
+                return OpenResult.NoPermission;
+            }
+            catch (System.Exception)
+            {
+                return OpenResult.Corrupt;
+            }
+            return OpenResult.Success;
+        }
+
+        /// <summary>
+        /// Open a binary file for reading.
+        /// </summary>
+        public OpenResult OpenBinaryFile(string path, out Stream stream)
+        {
+            stream = null;
+            if (!File.Exists(path))
+            {
+                return OpenResult.NotFound;
+            }
+            try
+            {
+                stream = File.OpenRead(path);
+            }
+            catch (System.UnauthorizedAccessException)
+            {
+                return OpenResult.NoPermission;
+            }
+            catch (System.Exception)
+            {
+                return OpenResult.Corrupt;
+            }
+            return OpenResult.Success;
+        }
+
+        /// <summary>
+        /// Write a text file.
+        /// </summary>
+        public WriteResult WriteTextFile(string path, string text)
+        {
+            return Write(path, () => File.WriteAllText(path, text));
+        }
+
+        /// <summary>
+        /// Write a binary file.
+        /// </summary>
+        public WriteResult WriteBinaryFile(string path, Bytes bytes)
+        {
+            return Write(path, () => WriteBytes(path, FileMode.Create, bytes));
+        }
+
+        /// <summary>
+        /// Append to a text file.
+        /// </summary>
+        public WriteResult AppendTextFile(string path, string toAdd)
+        {
+            return Write(path, () => File.AppendAllText(path, toAdd));
+        }
+
+        /// <summary>
+        /// Append to a binary file.
+        /// </summary>
+        public WriteResult AppendBinaryFile(string path, Bytes bytes)
+        {
+            return Write(path, () => WriteBytes(path, FileMode.Append, bytes));
+        }
+
+        private static void WriteBytes(string path, FileMode mode, Bytes bytes)
+        {
+            using (FileStream file = new FileStream(path, mode, FileAccess.Write))
+            {
+                file.Write(bytes.Data, 0, bytes.Length);
+            }
+        }
+
+        private static WriteResult Write(string path, System.Action write)
+        {
+            bool fileExists = File.Exists(path);
+            try
+            {
+                string dir = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
+                {
+                    Directory.CreateDirectory(dir);
+                }
+                write();
+            }
+            catch (System.Exception)
+            {
+                return WriteResult.Error;
+            }
+            if (fileExists)
+            {
+                return WriteResult.Overwritten;
+            }
+            return WriteResult.Created;
+        }
     }
 }

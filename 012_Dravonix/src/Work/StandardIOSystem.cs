@@ -386,7 +386,7 @@ namespace Dravonix.Work
         // A parameter change resets the state to the not-yet-open state for its type: ComPort
         // starts as unable to open, ClientSocket as not connected.
         var current = IOSystemConnectionState.None;
-        if (device.Param.IoType == StandardParam.IOType.ComPort)
+        if (device.Param.IoType == StandardParam.IOType.SerialPort)
         {
           current = IOSystemConnectionState.UnableToOpenHandle;
         }
@@ -405,7 +405,7 @@ namespace Dravonix.Work
           SetConnectionState(IOSystemConnectionState.Working);
           return;
         }
-        if (device.Param.IoType == StandardParam.IOType.ComPort)
+        if (device.Param.IoType == StandardParam.IOType.SerialPort)
         {
           SetConnectionState(IOSystemConnectionState.NotConnected);
           return;

@@ -17,7 +17,7 @@ namespace Dravonix.Work {
       this.elev = elev;
       this.azi = azi;
       this.hasPosition = true;
-      this.mode = isUsed ? SVStatusMode.Tracked : SVStatusMode.NotTracked;
+      this.mode = isUsed ? SVStatusMode.Used : SVStatusMode.NotUsed;
       this.isRising = null;
       }
 
@@ -44,7 +44,7 @@ namespace Dravonix.Work {
     public StandardSVInfo(int ident, bool isUsed) {
       this.ident = ident;
       this.hasPosition = false;
-      this.mode = isUsed ? SVStatusMode.Tracked : SVStatusMode.NotTracked;
+      this.mode = isUsed ? SVStatusMode.Used : SVStatusMode.NotUsed;
       this.isRising = null;
       }
 
@@ -102,7 +102,7 @@ namespace Dravonix.Work {
     /// </summary>
     /// <param name="isUsed">is it used or not.</param>
     public void StatsUpdate(bool isUsed) {
-      this.mode = isUsed ? SVStatusMode.Tracked : SVStatusMode.NotTracked;
+      this.mode = isUsed ? SVStatusMode.Used : SVStatusMode.NotUsed;
       }
 
     /// <summary>

@@ -255,7 +255,7 @@ namespace Dravonix.Work
         /// </summary>
         public bool SetFromGST(GSTMessage gst, OutputSDMode inputSDMode, OutputSDMode outputSDMode)
         {
-            if ((gst.Available & GSTErrorFlags.GSTFlagsLatLonAlt) != GSTErrorFlags.GSTFlagsLatLonAlt)
+            if ((gst.Available & (GSTAvailable.SDLatitude | GSTAvailable.SDLongitude | GSTAvailable.SDHeight)) != (GSTAvailable.SDLatitude | GSTAvailable.SDLongitude | GSTAvailable.SDHeight))
             {
                 return false;
             }
@@ -300,7 +300,7 @@ namespace Dravonix.Work
 
             // DOP values are taken only when PDOP, HDOP and VDOP are all flagged valid, so the
             // stored pair never mixes old and new readings.
-            if ((gsa.DOPState & (GSADOPState.DOPDataValidPDOP | GSADOPState.DOPDataValidHDOP | GSADOPState.DOPDataValidVDOP)) == (GSADOPState.DOPDataValidPDOP | GSADOPState.DOPDataValidHDOP | GSADOPState.DOPDataValidVDOP))
+            if ((gsa.DOPState & (GSADOP.PDOP | GSADOP.HDOP | GSADOP.VDOP)) == (GSADOP.PDOP | GSADOP.HDOP | GSADOP.VDOP))
             {
                 hdop = gsa.HDOP;
                 pdop = gsa.PDOP;

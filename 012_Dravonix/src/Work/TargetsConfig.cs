@@ -71,7 +71,7 @@ namespace Dravonix.Work
                     fileSystem.WriteXMLFile(this.configPath, defaultDoc);
                 }
             }
-            else if (result == OpenResult.NoFile)
+            else if (result == OpenResult.NotFound)
             {
                 XDocument defaultDoc = WriteToXDoc();
                 fileSystem.WriteXMLFile(this.configPath, defaultDoc);
@@ -153,8 +153,6 @@ namespace Dravonix.Work
                 AddVesselShape(vShape);
             }
 
-            // Only the listed scalar settings are taken from cfg; rangeBearingBufferLength keeps
-            // its current value.
             antOffsetForward = cfg.AntOffsetForward;
             antOffsetRight = cfg.AntOffsetRight;
             vesselLength = cfg.VesselLength;
@@ -162,6 +160,7 @@ namespace Dravonix.Work
             selectedVesselShape = cfg.SelectedVesselShape;
             vesselScaleMode = cfg.VesselScaleMode;
             vesselRefPoint = cfg.VesselRefPoint;
+            rangeBearingBufferLength = cfg.RangeBearingBufferLength;
         }
         
         // save the config
@@ -213,17 +212,17 @@ namespace Dravonix.Work
                 // These three tags are read as optional. When SelectedVesselShape is absent it
                 // falls back to 0, and VesselRefPoint to Centre, not to the Antenna value used by
                 // Reset.
-                xml.GetIntValue(element, "SelectedVesselShape", false, ref selectedVesselShape, 0);
-                xml.GetEnumValue<VesselScaleMode>(element, "VesselScaleMode", false, ref vesselScaleMode, VesselScaleMode.Auto);
-                xml.GetEnumValue<VesselRefPoint>(element, "VesselRefPoint", false, ref vesselRefPoint, VesselRefPoint.Centre);
+                xml.GetIntValue(element, "SelectedVesselShape", false, out selectedVesselShape, 0);
+                xml.GetEnumValue<VesselScaleMode>(element, "VesselScaleMode", false, out vesselScaleMode, VesselScaleMode.Auto);
+                xml.GetEnumValue<VesselRefPoint>(element, "VesselRefPoint", false, out vesselRefPoint, VesselRefPoint.Centre);
 
                 // Offsets, size and buffer length are read as required. They are clamped by
                 // Validate only after every tag has been read.
-                xml.GetRealValue(element, "AntOffsetForward", true, ref antOffsetForward, 0);
-                xml.GetRealValue(element, "AntOffsetRight", true, ref antOffsetRight, 0);
-                xml.GetRealValue(element, "VesselLength", true, ref vesselLength, 0);
-                xml.GetRealValue(element, "VesselWidth", true, ref vesselWidth, 0);
-                xml.GetIntValue(element, RANGE_BEARING_BUFFER_LENGTH, true, ref rangeBearingBufferLength, 10);
+                xml.GetRealValue(element, "AntOffsetForward", true, out antOffsetForward, 0);
+                xml.GetRealValue(element, "AntOffsetRight", true, out antOffsetRight, 0);
+                xml.GetRealValue(element, "VesselLength", true, out vesselLength, 0);
+                xml.GetRealValue(element, "VesselWidth", true, out vesselWidth, 0);
+                xml.GetIntValue(element, RANGE_BEARING_BUFFER_LENGTH, true, out rangeBearingBufferLength, 10);
                 // Validate clamps out-of-range values rather than rejecting them, so a read with
                 // extreme numbers still returns true.
                 Validate();

@@ -119,15 +119,22 @@ namespace Dravonix.Work
 
             // Messages lacking speed or course are skipped only for that quantity, so the two
             // means can be taken over different message counts.
+            double sumX = 0;
+            double sumY = 0;
             foreach (VTGMessage vtg in vtgMessages)
             {
                 if (vtg.HasKnots) statsSpeed.Update(vtg.Knots);
-                if (vtg.HasCOG) statsCOG.Update(vtg.COG);
+                if (vtg.HasCOG)
+                {
+                    SAngle cog = SAngle.FromDegrees(vtg.COG);
+                    sumX += cog.Cos;
+                    sumY += cog.Sin;
+                }
             }
 
-            // Courses are averaged as plain degree values, so 350 and 10 average to 180, not 0;
-            // the heading is normalised only when read through COGMeanDegrees.
-            meanCOG = SAngle.FromDegrees(statsCOG.Mean);
+            // Courses are averaged as unit vectors, so 350 and 10 average to 0, not 180; the
+            // heading is normalised when read through COGMeanDegrees.
+            meanCOG = SAngle.ArcTan(sumY, sumX);
             meanSOG = statsSpeed.Mean;
         }
 

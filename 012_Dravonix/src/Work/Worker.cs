@@ -66,7 +66,7 @@ namespace Dravonix.Work
 
 			// A static switch on StandardIOSystem, so it applies to every client socket the I/O
 			// system opens, and it must be set before InitDevices opens any.
-			if (this.userConfig.ReceiverType == ReceiverType.StarFire)
+			if (this.userConfig.ReceiverType == ReceiverType.LD5)
 				StandardIOSystem.UseUncheckedClientSockets = true;
 			else
 				StandardIOSystem.UseUncheckedClientSockets = false;
@@ -473,7 +473,7 @@ namespace Dravonix.Work
 		public void ReConnectPorts()
 		{
 			// Only a StarFire receiver reconnects, and only the position and L-band devices.
-			if (this.userConfig.ReceiverType == ReceiverType.StarFire)
+			if (this.userConfig.ReceiverType == ReceiverType.LD5)
 			{
 				this.ioSystem.ReconnectDevice(Worker.DeviceName);
 				this.ioSystem.ReconnectDevice(Worker.LBandDeviceName);

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using IXMETRA;
-using IXMETRA.Constants;
-using IXMETRA.Exceptions;
-using IXMETRA.Maths;
 
 
 namespace IXMETRA.GNSS
@@ -148,11 +145,11 @@ namespace IXMETRA.GNSS
 
             gpsTextTable = new TextTable();
             gpsTextTable.AddColumn("Pararmeter", "OMEGA DOT" );
-            gpsTextTable.AddColumn("IODE1", "0000000000.000000000000000000", TextTable.Align.RIGHT);
+            gpsTextTable.AddColumn("IODE1", "0000000000.000000000000000000", TextTable.Align.Right);
 
             glonassTextTable = new TextTable();
             glonassTextTable.AddColumn("Parameter", "DeltaDracDot: " );
-            glonassTextTable.AddColumn("Parameter", "0000000000.000000000000000000", TextTable.Align.RIGHT);
+            glonassTextTable.AddColumn("Parameter", "0000000000.000000000000000000", TextTable.Align.Right);
 
             this.Height = (int)gpsTextTable.FullHeight(25) + 2000;
 
@@ -691,11 +688,11 @@ namespace IXMETRA.GNSS
             AddEntry(g, glonassTextTable, string.Format("{0}", activeGlonass.Channel)  , 1);
             AddEntry(g, glonassTextTable, string.Format("{0}", activeGlonass.Health)   , 1);
             AddEntry(g, glonassTextTable, string.Format("{0}", activeGlonass.DNA)      , 1);
-            AddEntry(g, glonassTextTable, activeGlonass.Lambda.ToString("f4")          , 1);
+            AddEntry(g, glonassTextTable, activeGlonass.Lambda.ToString("f4", null)          , 1);
             AddEntry(g, glonassTextTable, string.Format("{0:f2}s", activeGlonass.TLambda), 1);
             AddEntry(g, glonassTextTable, string.Format("{0:f6}", activeGlonass.Eccent)   , 1);
-            AddEntry(g, glonassTextTable, activeGlonass.Perigee.ToString("f2")          , 1);
-            AddEntry(g, glonassTextTable, activeGlonass.DeltaI.ToString("f4")           , 1);
+            AddEntry(g, glonassTextTable, activeGlonass.Perigee.ToString("f2", null)          , 1);
+            AddEntry(g, glonassTextTable, activeGlonass.DeltaI.ToString("f4", null)           , 1);
             AddEntry(g, glonassTextTable, string.Format("{0:f3}", activeGlonass.DeltaDrac), 1);
             AddEntry(g, glonassTextTable, string.Format("{0:f5}", activeGlonass.DeltaDracDot), 1);
             AddEntry(g, glonassTextTable, string.Format("{0:f7}s", activeGlonass.TauN), 1);

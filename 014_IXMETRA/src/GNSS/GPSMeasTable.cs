@@ -29,22 +29,22 @@ namespace IXMETRA.GNSS
     {
       this.meas = null;
       this.textTable = new TextTable();
-      this.textTable.AddColumn("PRN", "00", TextTable.Align.Center);
-      this.textTable.AddColumn("Elev", "  00.0  ", TextTable.Align.Center);
-      this.textTable.AddColumn("Azi", " 000.0  ", TextTable.Align.Center);
-      this.textTable.AddColumn("Freq", " 000.0  ", TextTable.Align.Center);
+      this.textTable.AddColumn("PRN", "00", TextTable.Align.Centre);
+      this.textTable.AddColumn("Elev", "  00.0  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("Azi", " 000.0  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("Freq", " 000.0  ", TextTable.Align.Centre);
 
-      this.textTable.AddColumn("SNR", "000.00", TextTable.Align.Center);
-      this.textTable.AddColumn("Range", "    0000000000.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("RangeSD", "    00.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("CycleSlipRet", "  PossibleSlip  ", TextTable.Align.Center);
-      this.textTable.AddColumn("Dopler", "    0000.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("DopplerSD", "    00.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("SmoothRange", "    0000000000.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("SmoothRangeSD", "    00.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("LockTime", "    000.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("Phase", "    0000000000.00  ", TextTable.Align.Center);
-      this.textTable.AddColumn("PhaseSD", "    00.00  ", TextTable.Align.Center);
+      this.textTable.AddColumn("SNR", "000.00", TextTable.Align.Centre);
+      this.textTable.AddColumn("Range", "    0000000000.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("RangeSD", "    00.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("CycleSlipRet", "  PossibleSlip  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("Dopler", "    0000.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("DopplerSD", "    00.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("SmoothRange", "    0000000000.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("SmoothRangeSD", "    00.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("LockTime", "    000.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("Phase", "    0000000000.00  ", TextTable.Align.Centre);
+      this.textTable.AddColumn("PhaseSD", "    00.00  ", TextTable.Align.Centre);
 
       // The column must be set before any row is written; WriteDetailsToRow also resets it per
       // row.

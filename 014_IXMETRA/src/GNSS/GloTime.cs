@@ -101,7 +101,7 @@ namespace IXMETRA.GNSS
 			int year = refDate.Year;
 			// Start of the four-year cycle containing the year, for example 2021 becomes 2020.
 			leapYear = year - year % 4;
-			Date lhs = new Date(1, Month.Jan, leapYear);
+			Date lhs = new Date(1, Month.January, leapYear);
 			int refDay = refDate - lhs;
 			int dayOffset = day - refDay;
 			while (dayOffset < -730)
@@ -126,7 +126,7 @@ namespace IXMETRA.GNSS
 
 		public Date GetDate()
 		{
-			return new Date(1, Month.Jan, leapYear) + (day - 1);
+			return new Date(1, Month.January, leapYear) + (day - 1);
 		}
 
 		public int LeapYear
@@ -186,7 +186,7 @@ namespace IXMETRA.GNSS
 			int year = day.Year;
 			leapYear = year - year % 4;
 			// Day is 1-based, so 1 January of the leap year is day 1.
-			this.day = day - new Date(1, Month.Jan, leapYear) + 1;
+			this.day = day - new Date(1, Month.January, leapYear) + 1;
 			seconds = now.TimeOfDay.TotalSeconds;
 		}
 
@@ -246,7 +246,7 @@ namespace IXMETRA.GNSS
 		/// </summary>
 		public static double CalcSiderealTime(Date day)
 		{
-			int julianDayNumber = new Date(1, Month.Jan, 2000).GetJulianDayNumber();
+			int julianDayNumber = new Date(1, Month.January, 2000).GetJulianDayNumber();
 			int daysSinceEpoch = day.GetJulianDayNumber() - julianDayNumber;
 			double centuries = (double)daysSinceEpoch / 36525.0;
 			double centuriesSquared = centuries * centuries;

@@ -20,21 +20,21 @@ namespace IXMETRA.GNSS {
 			textTable = new TextTable();
 			// The second argument is sample text; the table presumably sizes each column from it,
 			// so widen the sample if values can grow.
-			textTable.AddColumn("Slot", "00", TextTable.Align.Centered);
-			textTable.AddColumn("Elev", "  00.0  ", TextTable.Align.Centered);
-			textTable.AddColumn("Azi", " 000.0  ", TextTable.Align.Centered);
-			textTable.AddColumn("Freq", " 000.0  ", TextTable.Align.Centered);
-			textTable.AddColumn("SNR", "000.00", TextTable.Align.Centered);
-			textTable.AddColumn("Range", "    0000000000.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("RangeSD", "    00.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("CycleSlipRet", "  PossibleSlip  ", TextTable.Align.Centered);
-			textTable.AddColumn("Dopler", "    0000.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("DopplerSD", "    00.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("SmoothRange", "    0000000000.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("SmoothRangeSD", "    00.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("LockTime", "    000.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("Phase", "    0000000000.00  ", TextTable.Align.Centered);
-			textTable.AddColumn("PhaseSD", "    00.00  ", TextTable.Align.Centered);
+			textTable.AddColumn("Slot", "00", TextTable.Align.Centre);
+			textTable.AddColumn("Elev", "  00.0  ", TextTable.Align.Centre);
+			textTable.AddColumn("Azi", " 000.0  ", TextTable.Align.Centre);
+			textTable.AddColumn("Freq", " 000.0  ", TextTable.Align.Centre);
+			textTable.AddColumn("SNR", "000.00", TextTable.Align.Centre);
+			textTable.AddColumn("Range", "    0000000000.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("RangeSD", "    00.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("CycleSlipRet", "  PossibleSlip  ", TextTable.Align.Centre);
+			textTable.AddColumn("Dopler", "    0000.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("DopplerSD", "    00.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("SmoothRange", "    0000000000.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("SmoothRangeSD", "    00.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("LockTime", "    000.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("Phase", "    0000000000.00  ", TextTable.Align.Centre);
+			textTable.AddColumn("PhaseSD", "    00.00  ", TextTable.Align.Centre);
 			// Column index 4 is the first detail column, after Slot, Elev, Azi and Freq.
 			ResetCurrentCol();
 			size = new Size();

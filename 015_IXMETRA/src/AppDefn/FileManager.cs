@@ -174,7 +174,7 @@ namespace IXMETRA.AppDefn
 
 		public void OnOpen()
 		{
-			OpenFileDialog dialog = new OpenFileDialog();
+			System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
 
 			dialog.Title = "Open " + appName;
 			
@@ -194,7 +194,7 @@ namespace IXMETRA.AppDefn
 		
 		public void OnArchive()
 		{
-			SaveFileDialog dialog = new SaveFileDialog();
+			System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog();
 			
 			dialog.Title = "Archive " + appName;
 									
@@ -217,7 +217,7 @@ namespace IXMETRA.AppDefn
 		
 		public void OnRename()
 		{
-			SaveFileDialog dialog = new SaveFileDialog();
+			System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog();
 			
 			dialog.Title = "Rename " + appName;
 									

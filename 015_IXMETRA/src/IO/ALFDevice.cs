@@ -144,7 +144,7 @@ namespace IXMETRA.IO
 							new OrderedBinaryReader(reader, ByteOrder.PC);
 						ALFHeader.ControlType type =
 							(ALFHeader.ControlType)oreader.ReadInt16();
-						if (type == ALFHeader.ControlType.LiveID)
+						if (type == ALFHeader.ControlType.Live)
 							return true;
 					}
 					catch (Exception )

@@ -763,29 +763,29 @@ namespace IXMETRA.IO
 			BytesReader reader = new BytesReader(message.Data);
 			OrderedBinaryReader oReader = new OrderedBinaryReader(reader, ByteOrder.PC);
 
-			ALFMessage.ControlSubID subID = (ALFMessage.ControlSubID)oReader.ReadShort();
+			ALFHeader.ControlType subID = (ALFHeader.ControlType)oReader.ReadShort();
 			switch (subID)
 			{
-				case ALFMessage.ControlSubID.StateID:
+				case ALFHeader.ControlType.State:
 					ReadStateMessage(oReader);
 					break;
-				case ALFMessage.ControlSubID.NameID:
+				case ALFHeader.ControlType.Name:
 					ReadNameMessage(oReader);
 					break;
-				case ALFMessage.ControlSubID.StartID:
+				case ALFHeader.ControlType.Start:
 					startCount++;
 					break;
-				case ALFMessage.ControlSubID.SizeID:
+				case ALFHeader.ControlType.Size:
 					ReadSizeMessage(oReader);
 					break;
-				case ALFMessage.ControlSubID.VersionID:
+				case ALFHeader.ControlType.Version:
 					ReadVersionMessage(oReader);
 					break;
-				case ALFMessage.ControlSubID.LiveID:
+				case ALFHeader.ControlType.Live:
 					startCount++;
 					break;
-				case ALFMessage.ControlSubID.LoggerID:
-				case ALFMessage.ControlSubID.ChangeID:
+				case ALFHeader.ControlType.Logger:
+				case ALFHeader.ControlType.Change:
 					break;
 			}
 		}

@@ -834,7 +834,7 @@ namespace IXMETRA.IO
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
 
             // Message Header    
-            writer.WriteShort(ALFControlType.Control);
+            writer.WriteShort((short)ALFHeader.ControlType.State);
             writer.WriteDateTime(now);
 
             int nStream = streams.Count;
@@ -866,7 +866,7 @@ namespace IXMETRA.IO
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
 
             // Message Header    
-            writer.Write((short)ALFControlType.Name);
+            writer.Write((short)ALFHeader.ControlType.Name);
             writer.Write(inputString);
             writer.Flush();
 
@@ -887,7 +887,7 @@ namespace IXMETRA.IO
 
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
             // Message Header    
-            writer.Write((short)ALFControlType.Change);
+            writer.Write((short)ALFHeader.ControlType.Change);
             writer.Write(offset);
             writer.Flush();
 
@@ -908,7 +908,7 @@ namespace IXMETRA.IO
 
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
             // Message Header    
-            writer.Write((short)ALFControlType.Size);
+            writer.Write((short)ALFHeader.ControlType.Size);
             writer.Write((int)nRecord);
             writer.WriteDateTime(lastWrite);
             writer.Flush();
@@ -928,7 +928,7 @@ namespace IXMETRA.IO
             messageWriter.Position = 0;
 
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
-            writer.Write((short)ALFControlType.Version);
+            writer.Write((short)ALFHeader.ControlType.Version);
             version.WriteTo(writer);
             writer.Flush();
 
@@ -949,7 +949,7 @@ namespace IXMETRA.IO
 
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
             // Message Header    
-            writer.Write((short)ALFControlType.Start);
+            writer.Write((short)ALFHeader.ControlType.Start);
             writer.Flush();
 
             // Write a Control Message
@@ -987,7 +987,7 @@ namespace IXMETRA.IO
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
 
             // Message Header    
-            writer.Write((short)ALFControlType.Live);
+            writer.Write((short)ALFHeader.ControlType.Live);
             writer.Flush();
 
             // Write a Control Message

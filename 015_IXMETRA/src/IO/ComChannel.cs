@@ -778,8 +778,9 @@ namespace IXMETRA.IO
             else if (sendBuffer.Length > 0)
             {
 
-                // When data is already waiting, the queued data goes out first and the new bytes
-                // are left out of the send. They are still echoed below.
+                // When data is already waiting, the new bytes join it and the whole queue goes
+                // out in order.
+                sendBuffer.Add(bytes);
                 SendBufferedBytes();
             }
             else

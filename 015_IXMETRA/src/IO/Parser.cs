@@ -211,11 +211,11 @@ namespace IXMETRA.IO
          {
             name = _name;
             desc = _desc;
+            activity = new Activity.Group();
          }
 
          public void AddActivity(Activity _activity)
          {
-            // activity is never assigned in the shown code.
             activity.Add(_activity);
          }
          public ToolStripMenuItem CreateMenu(string title, Activity.Group.Link link)

@@ -30,9 +30,9 @@ namespace IXMETRA.IO
             updateCount = 0;
             // The timer is only registered when a UI timer exists; the sized constructor assumes
             // that it does.
-            if (Timer.HasUI)
+            if (IXMETRA.Timer.HasUI)
             {
-                Timer.UI.RepeatOnWindow(this, 2000, OnCycle);
+                IXMETRA.Timer.UI.RepeatOnWindow(this, 2000, OnCycle);
             }
         }
 
@@ -47,7 +47,7 @@ namespace IXMETRA.IO
             box.TheFont = new Font("Trebuchet", fontSize, FontStyle.Regular);
             box.UpdateSize(ClientSize.Width, ClientSize.Height);
             updateCount = 0;
-            Timer.UI.RepeatOnWindow(this, 2000, OnCycle);
+            IXMETRA.Timer.UI.RepeatOnWindow(this, 2000, OnCycle);
         }
 
         public void ConnectTo(IDevice device)

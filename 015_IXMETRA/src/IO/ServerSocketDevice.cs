@@ -414,7 +414,7 @@ namespace IXMETRA.IO
           {
             return;
           }
-          wait.Init(Now.X + 250);
+          wait.Init(new ClockTick().Tick + 250);
           AttemptConnect(false);
         }
       }

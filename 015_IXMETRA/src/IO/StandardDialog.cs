@@ -105,7 +105,7 @@ namespace IXMETRA.IO
 			// A scroller is built whenever there is something to watch. With a device, it is only
 			// shown when that device is live, but it stays connected either way.
 			if (channel != null || device != null) {
-				scrollPanel = new ScrollPanel(ScrollPanel.Style.Table_Time);
+				scrollPanel = new ScrollPanel();
 				
 				scrollPanel.BackColor = Color.White;
 				

@@ -119,7 +119,9 @@ namespace Lorlerix.API.CorrectionDevice
         /// <summary>
         /// Gating cannot be judged because the position is too old.
         /// </summary>
-        PositionTooOld
+        PositionTooOld,
+        NoGeoGating,
+        GeoGating
     }
 
     public delegate void LBandMessageHandler(object sender, ILBandMessage message);

@@ -152,7 +152,7 @@ namespace Lorlerix.API.GNSSDevice
     public enum PPSInterval { Off, msec100, msec200, msec500, sec1, sec2, sec5, sec10 };
     public enum PPSTimingAlignment { TimeSys, UTC, RxClock, GLONASS }
 
-    public enum PPPSolutionType { Unknown, None, Apex, Ultra }
+    public enum PPPSolutionType { Unknown, None, Apex, Ultra, PPP, Lorlerix, Auto, PALM3, LBAS, DLP, SynchroPPP, PPPAPEX, PPPULTRA, NONE }
 
     
 }

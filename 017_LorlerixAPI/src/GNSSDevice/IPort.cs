@@ -90,6 +90,10 @@ namespace Lorlerix.API.GNSSDevice
         new IMessageSupportConfig this[int index] { get; }
         IEnumerable<IMessageSupportConfig> Configs { get; }
         new IMessageSupportConfig Find(string name);
+        /// <summary>
+        /// Output interval of the port's messages, as the receiver names it (e.g. "sec1").
+        /// </summary>
+        string Interval { get; set; }
 
     }
 }

@@ -21,7 +21,7 @@ namespace Lorlerix.API.CorrectionDevice
             Enabled = false;
             Frequency = freq;
             TransmissionRate = rate;
-            Band = ChannelBandType.L_BAND;
+            Band = ChannelBandType.LBand;
         }
 
         //--------------------------------------------------------

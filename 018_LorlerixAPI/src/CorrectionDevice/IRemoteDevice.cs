@@ -2,10 +2,7 @@ using System.IO.Ports;
 using System.Xml.XPath;
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.IO.UIP;
 using IXMETRA.IO.RTCM;
-using IXMETRA.IO.NMEA.Sentences;
-using IXMETRA.IO.Ports;
 
 namespace Lorlerix.API.CorrectionDevice
 {

@@ -113,6 +113,11 @@ namespace Lorlerix.API.CorrectionDevice
 			get { return message.Content; }
 		}
 
+		public bool IsValid
+		{
+			get { return message.IsValid; }
+		}
+
 		#endregion
 
 	}

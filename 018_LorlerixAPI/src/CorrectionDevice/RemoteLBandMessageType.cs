@@ -3,9 +3,7 @@ using System.Xml.XPath;
 using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.IO.RTCM;
-using IXMETRA.IO.UIP;
 using IXMETRA.GNSS;
-using IXMETRA.IO.Ports;
 
 namespace Lorlerix.API.CorrectionDevice
 {

@@ -1,5 +1,4 @@
 using System;
-using Lorlerix.API.Settings;
 using IXMETRA;
 using IXMETRA.IO;
 using System.IO;

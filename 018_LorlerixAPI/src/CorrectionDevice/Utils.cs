@@ -1,8 +1,6 @@
 using System;
 
 using Lorlerix.API.CorrectionDevice;
-using Lorlerix.API.Settings;
-using Lorlerix.API.UHFDataLink;
 using IXMETRA.IO;
 
 namespace Lorlerix.API.CorrectionDevice

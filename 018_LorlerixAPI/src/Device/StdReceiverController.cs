@@ -165,7 +165,7 @@ namespace Lorlerix.API.Device
 			System.Diagnostics.Trace.WriteLine(string.Format("{0}: connecting to {1}", moduleInfo.DisplayName, connections));
 			IOComponent internalConnection = new IOComponent(this.ThreadID);
 			// The default control link is TCP to the configured host and config port.
-			internalConnection.Param = new StandardParam(StandardParam.IOType.TCP, connections.Host, connections.ConfigPort);
+			internalConnection.Param = new StandardParam(StandardParam.IOType.ClientSocket, connections.Host, connections.ConfigPort);
 			this.StartController(connections, internalConnection);
 		}
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using IXMETRA;
-using IXMETRA.Applications;
 
 namespace Lorlerix.API.GNSSDevice
 {

@@ -655,10 +655,10 @@ namespace Lorlerix.API.GNSSDevice
                 switch (ggaMessage.Quality)
                 {
                     case 1:
-                        position.FixInfo.Mode = PositionMode.Autonomous;
+                        position.FixInfo.Mode = PositionMode.StandAlone;
                         break;
                     case 2:
-                        position.FixInfo.Mode = PositionMode.DGPS;
+                        position.FixInfo.Mode = PositionMode.Differential;
                         break;
                     case 3:
                     case 4:
@@ -672,13 +672,13 @@ namespace Lorlerix.API.GNSSDevice
                         break;
                     case 0:
                     default:
-                        position.FixInfo.Mode = PositionMode.Invalid;
+                        position.FixInfo.Mode = PositionMode.NoPosition;
                         break;
                 }
             }
             else
             {
-                position.FixInfo.Mode = PositionMode.Invalid;
+                position.FixInfo.Mode = PositionMode.NoPosition;
             }
 
             // 108 is the diff-info feature's type ID, added in the constructor.

@@ -7,7 +7,7 @@ namespace Lorlerix.API.GNSSDevice
     /// Timing pulse settings; new instances default to 1 Hz, rising edge, zero delay and GPS
     /// alignment.
     /// </summary>
-    public class PPSParameters : IPPSParametersConfig
+    public class PPSParameters : IPPSParametersConfig, ICloneable
     {
         #region Events/Delegates
         public event DataUpdateHandler ParametersChanged;
@@ -48,10 +48,10 @@ namespace Lorlerix.API.GNSSDevice
 
         public void SetToDefault()
         {
-            ppsInterval = PPSInterval._1Hz;
-            markerPolarity = MarkerPolarity.Rising;
+            ppsInterval = PPSInterval.sec1;
+            markerPolarity = MarkerPolarity.RisingEdge;
             delayNS = 0;
-            alignment = PPSTimingAlignment.GPS;
+            alignment = PPSTimingAlignment.TimeSys;
         }
 
         public void Copy(IPPSParameters toCopy)

@@ -185,6 +185,7 @@ namespace Lorlerix.API.GNSSDevice
             this.SetWellKnownMessage("RMC", ref this.rmc);
             this.SetWellKnownMessage("ZDA", ref this.zda);
             this.SetWellKnownMessage("HDT", ref this.hdt);
+            this.hrp = this.Find("HRP") ?? new MessageNotSupported("HRP");
         }
 
         /// <summary>
@@ -216,6 +217,7 @@ namespace Lorlerix.API.GNSSDevice
         public IMessageSupportConfig RMC { get { return this.rmc; } }
         public IMessageSupportConfig ZDA { get { return this.zda; } }
         public IMessageSupportConfig HDT { get { return this.hdt; } }
+        public IMessageSupportConfig HRP { get { return this.hrp; } }
 
         public IMessageSupportConfig this[int index] { get { return this.messages[index]; } }
 
@@ -250,6 +252,7 @@ namespace Lorlerix.API.GNSSDevice
         IMessageSupport IPort.RMC { get { return this.rmc; } }
         IMessageSupport IPort.ZDA { get { return this.zda; } }
         IMessageSupport IPort.HDT { get { return this.hdt; } }
+        IMessageSupport IPort.HRP { get { return this.hrp; } }
 
         public int Count { get { return this.messages.Count; } }
 
@@ -320,6 +323,7 @@ namespace Lorlerix.API.GNSSDevice
         private IMessageSupportConfig rmc;
         private IMessageSupportConfig zda;
         private IMessageSupportConfig hdt;
+        private IMessageSupportConfig hrp;
 
         private List<IMessageSupportConfig> messages;
 

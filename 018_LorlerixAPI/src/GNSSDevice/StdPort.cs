@@ -175,6 +175,19 @@ namespace Lorlerix.API.GNSSDevice {
 		IMessageSupport IPort.HDT {
 			get { return ports[14]; }
 		} // HDT	
+
+		/// <summary>
+		/// This port has no HRP output; the entry stays unsupported and outside the list.
+		/// </summary>
+		public IMessageSupportConfig HRP {
+			get { return hrp; }
+		} // HRP
+
+		IMessageSupport IPort.HRP {
+			get { return hrp; }
+		} // HRP
+
+		private readonly IMessageSupportConfig hrp = new MessageNotSupported("HRP");
 				
 		public int Count {
 			get { return ports.Count; }

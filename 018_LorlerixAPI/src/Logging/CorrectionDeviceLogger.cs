@@ -1,17 +1,13 @@
 using System;
 using Lorlerix.API.CorrectionDevice;
-using Lorlerix.API.Settings;
 using System.IO.Ports;
 using IXMETRA.IO;
-using Lorlerix.API.UHFDataLink;
 using System.Collections;
 using System.IO;
 
 #pragma warning disable 1030
-using IXMETRA.Threading;
 #pragma warning restore 1030
 
-using Mode = IXMETRA.GNSS.RangingData.Velocity.Reference;
 using System.Collections.Generic;
 
 

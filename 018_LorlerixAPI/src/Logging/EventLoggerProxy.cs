@@ -112,7 +112,7 @@ namespace Lorlerix.API.Logging {
         }
 
         /// <summary>
-        /// Remote history is re-sent as new events, then the local backlog is flushed. hasHistory
+        /// Remote history is raised locally as received events, then the local backlog is flushed. hasHistory
         /// becomes true only after both steps succeed.
         /// </summary>
         bool DecodeHistory(Telegram telegram) {
@@ -124,7 +124,7 @@ namespace Lorlerix.API.Logging {
 
                 int n = history.Count;
                 for (int i = 0; i < n; i++) {
-                    AddEvent(history[i]);
+                    OnEventReceived(history[i]);
                 }
                 EmptyBuffer();
                 
@@ -153,6 +153,7 @@ namespace Lorlerix.API.Logging {
                     case EventType.Information:   accepted = (AcceptedTypes & AcceptedTypeMask.Information) == AcceptedTypeMask.Information; break;
                     case EventType.Update:        accepted = (AcceptedTypes & AcceptedTypeMask.Update) == AcceptedTypeMask.Update; break;
                     case EventType.Warning:       accepted = (AcceptedTypes & AcceptedTypeMask.Warning) == AcceptedTypeMask.Warning; break;
+                    case EventType.Error:         accepted = (AcceptedTypes & AcceptedTypeMask.Error) == AcceptedTypeMask.Error; break;
                 }
 
                 if (accepted)
@@ -190,7 +191,7 @@ namespace Lorlerix.API.Logging {
                 return;
             }
 
-            Telegram tele = filter.Create((int)EventLoggerMessageType.NewEvent);
+            Telegram tele = filter.Create((int)EventLoggerMessageType.AddEvent);
             tele.SetBody(report);
             device.SendTelegram(tele);
         }
@@ -208,6 +209,11 @@ namespace Lorlerix.API.Logging {
             }
         }
                 
+        /// <summary>
+        /// Mask for a program that forwards its events to the hub and takes every kind back.
+        /// </summary>
+        public const AcceptedTypeMask SendToHub = AcceptedTypeMask.All;
+
         [FlagsAttribute]
         public enum AcceptedTypeMask : int {
             Warning = 1,
@@ -217,6 +223,18 @@ namespace Lorlerix.API.Logging {
             Update = 16,
             Information = 32,
             Exception = 64,
+            Error = 128,
+            Warnings = Warning,
+            Errors = Error,
+            Alarms = Alarm,
+            Events = Information | Good | Update | ConfigChange,
+            ErrorReport = Error | Exception,
+            InfoReport = Information,
+            Trace = Information,
+            CommsStatus = Warning | Good,
+            ConfigurationChange = ConfigChange,
+            Mask_Info = Information,
+            Mask_Comms = CommsStatus,
             /// <summary>
             /// 255 also covers bits above Exception.
             /// </summary>

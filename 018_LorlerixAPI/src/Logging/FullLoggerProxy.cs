@@ -3,7 +3,7 @@ using System.IO;
 
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.IO.ALFStream;
+using static IXMETRA.IO.ALFStream;
 
 using Type = IXMETRA.IO.ALFStream.Type;
 

@@ -1,6 +1,5 @@
 using System;
 using Lorlerix.API.Device;
-using Lorlerix.API.Settings;
 using Lorlerix.API.CorrectionDevice;
 using IXMETRA.IO;
 using System.IO;

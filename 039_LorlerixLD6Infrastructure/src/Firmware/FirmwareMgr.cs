@@ -63,6 +63,10 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
             {
                 return configFile;
             }
+            set
+            {
+                configFile = value;
+            }
         }
 
         public static string ExpectedFirmwareVersionsFile
@@ -70,6 +74,10 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
             get
             {
                 return updateVersionsFile;
+            }
+            set
+            {
+                updateVersionsFile = value;
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using IXMETRA.Selection;
 
 namespace IXMETRA.IO.NMEA
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace IXMETRA.IO.NMEA
 {
@@ -43,8 +44,8 @@ namespace IXMETRA.IO.NMEA
             ch =  text[0];
          }
          
-         // Both TryParse calls use the current culture.
-         if (double.TryParse(text, out r))
+         // Both TryParse calls use the invariant culture: NMEA numbers always use a decimal point.
+         if (double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out r))
          {
             mode = TelegramMode.Number;
             int pos = text.IndexOf('.');
@@ -53,7 +54,7 @@ namespace IXMETRA.IO.NMEA
             else dp = 0;
          }
          
-         if (int.TryParse(text, out z))
+         if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out z))
          {
             mode = TelegramMode.Integer;
          }

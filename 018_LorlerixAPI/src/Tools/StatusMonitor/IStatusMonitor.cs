@@ -8,6 +8,7 @@ using IXMETRA.IO;
 using IXMETRA.IO.RTCM;
 using IXMETRA.IO.NMEA;
 using IXMETRA.Sharp;
+using IMessage = Lorlerix.API.Device.IMessage;
 
 namespace Lorlerix.API.Tools.StatusMonitor
 {

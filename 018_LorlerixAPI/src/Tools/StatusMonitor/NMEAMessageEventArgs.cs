@@ -1,4 +1,5 @@
 using System;
+using Lorlerix.API.Device;
 namespace Lorlerix.API.Tools.StatusMonitor
 {
     public class NMEAMessageEventArgs : EventArgs

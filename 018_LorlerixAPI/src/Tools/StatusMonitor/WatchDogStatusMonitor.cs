@@ -140,7 +140,7 @@ namespace Lorlerix.API.Tools.StatusMonitor
 
         private void OKChanged( object sender, EventArgs args )
         {
-            NewState( monitor.IsOK ? ErrorLevelMode.Healthy : ErrorLevelMode.Error );
+            NewState( monitor.IsOK ? ErrorLevelMode.Good : ErrorLevelMode.Error );
         }
 
         private void NewState( ErrorLevelMode newMode )

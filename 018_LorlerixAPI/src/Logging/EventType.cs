@@ -1,0 +1,58 @@
+namespace Lorlerix.API.Logging
+{
+    /// <summary>
+    /// Kind of an event report. Written by name into .evt files and as its number in telegrams,
+    /// so new members go at the end.
+    /// </summary>
+    public enum EventType
+    {
+        Unknown,
+        Information,
+        Warning,
+        Error,
+        Exception,
+        Good,
+        Update,
+        Normal,
+        Initialisation,
+        Alarm,
+        AlarmWarning,
+        AlarmWarning_AlreadyAcknowledged,
+        AlarmError,
+        AlarmFailure,
+        AlarmCleared,
+        ConfigChange,
+        ConfigurationChanged,
+        SystemException,
+        SystemUpdated,
+        Critical,
+        Debug,
+        Details,
+        Failure,
+        Info,
+        Interface,
+        InformationUpdate,
+        CommandRsp,
+        Message,
+        Trace,
+        Configuration,
+        AppSettings,
+        SystemError,
+        Status,
+        New,
+        LDC,
+        Event,
+        DeviceDriver,
+        Standard,
+        Report,
+        OBS,
+        HWFault,
+        ERROR,
+        EXCEPTION,
+        FATAL,
+        WARN,
+        debug,
+        warning,
+        alert
+    }
+}
