@@ -1,7 +1,6 @@
 namespace Dravonix.View {
     using System.Windows;
     using System.Windows.Controls;
-    using IXMETRA.Windows.Controls;
 
     // $BEGINIGNORE$
     public partial class BlackButton : UserControl {

@@ -3,9 +3,7 @@ namespace Dravonix.View {
     using System.Windows.Controls;
     using System.Windows.Ink;
     using System.Windows.Media.Animation;
-    using IXMETRA.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using IXMETRA.Windows;
     using IXMETRA;
     using Dravonix.Model;
 

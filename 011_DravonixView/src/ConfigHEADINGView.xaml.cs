@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using IXMETRA;
-using IXMETRA.View;
 
 using Dravonix.Model;
 using Dravonix.Work;
@@ -62,8 +61,8 @@ namespace Dravonix.View
         private void InitTypes()
         {
 
-            SelectionHolder.AddSelector(comboBoxType, "Serial Port", IOSystemType.StdSerial);
-            SelectionHolder.AddSelector(comboBoxType, "TCP/IP", IOSystemType.TcpIp);
+            SelectionHolder.AddSelector(comboBoxType, "Serial Port", IOSystemType.SerialPort);
+            SelectionHolder.AddSelector(comboBoxType, "TCP/IP", IOSystemType.ClientSocket);
 
         }
         public void SetPorts(IArray<IOSystemPortInfo> commPorts)

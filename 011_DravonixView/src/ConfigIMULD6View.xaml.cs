@@ -4,11 +4,7 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using IXMETRA;
 using Dravonix.Model;
-using Dravonix.Model.ControlModel;
-using Dravonix.Model.RFMeasure;
-using Dravonix.Model.SharedModel;
 using Dravonix.Work;
-using IXMETRA.System.Windows;
 
 namespace Dravonix.View
 {

@@ -4,8 +4,6 @@ namespace Dravonix.View {
     using System.Windows.Controls;
     using Dravonix.Model;
     using IXMETRA;
-    using IXMETRA.Windows;
-    using IXMETRA.Windows.Controls;
 
 
     // $BEGINIGNORE$
@@ -32,19 +30,19 @@ namespace Dravonix.View {
             // Items appear in call order; each label is shown and its enum value is held behind
             // it, so the two must be kept in step by hand.
             SelectionHolder.AddSelector(this.comboBoxLength, "Zero", BubblePlotRange.Zero);
-            SelectionHolder.AddSelector(this.comboBoxLength, "5", BubblePlotRange.Five);
-            SelectionHolder.AddSelector(this.comboBoxLength, "10", BubblePlotRange.Ten);
-            SelectionHolder.AddSelector(this.comboBoxLength, "15", BubblePlotRange.Fifteen);
+            SelectionHolder.AddSelector(this.comboBoxLength, "5", BubblePlotRange.n5);
+            SelectionHolder.AddSelector(this.comboBoxLength, "10", BubblePlotRange.n10);
+            SelectionHolder.AddSelector(this.comboBoxLength, "15", BubblePlotRange.n15);
 
             // Seven choices from 1 to 30 seconds; the label text is independent of the enum name,
             // so renaming one does not change the other.
-            SelectionHolder.AddSelector(this.comboBoxInterval, "1 second", BubblePlotInterval.OneSec);
-            SelectionHolder.AddSelector(this.comboBoxInterval, "5 seconds", BubblePlotInterval.FiveSec);
-            SelectionHolder.AddSelector(this.comboBoxInterval, "10 seconds", BubblePlotInterval.TenSec);
-            SelectionHolder.AddSelector(this.comboBoxInterval, "15 seconds", BubblePlotInterval.FifteenSec);
-            SelectionHolder.AddSelector(this.comboBoxInterval, "20 seconds", BubblePlotInterval.TwentySec);
-            SelectionHolder.AddSelector(this.comboBoxInterval, "25 seconds", BubblePlotInterval.TwentyFiveSec);
-            SelectionHolder.AddSelector(this.comboBoxInterval, "30 seconds", BubblePlotInterval.ThirtySecs);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "1 second", BubblePlotInterval.s1);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "5 seconds", BubblePlotInterval.s5);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "10 seconds", BubblePlotInterval.s10);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "15 seconds", BubblePlotInterval.s15);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "20 seconds", BubblePlotInterval.s20);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "25 seconds", BubblePlotInterval.s25);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "30 seconds", BubblePlotInterval.s30);
         }
 
     }

@@ -32,27 +32,27 @@ namespace Dravonix.View
 
         /// <summary>
         /// Each label is the shown text and the second argument is its enum value. Change them
-        /// together, for example "5" pairs with Five.
+        /// together, for example "5" pairs with n5.
         /// </summary>
         private void InitBubbleTrailBoxes()
         {
             //          comboBoxLength
-            this.comboBoxLength.AddSelector("Zero", BubblePlotRange.Zero);
+            SelectionHolder.AddSelector(this.comboBoxLength, "Zero", BubblePlotRange.Zero);
             // The length options appear in the order added: Zero, 5, 10, 15.
-            this.comboBoxLength.AddSelector("5", BubblePlotRange.Five);
-            this.comboBoxLength.AddSelector("10", BubblePlotRange.Ten);
-            this.comboBoxLength.AddSelector("15", BubblePlotRange.Fifteen);
+            SelectionHolder.AddSelector(this.comboBoxLength, "5", BubblePlotRange.n5);
+            SelectionHolder.AddSelector(this.comboBoxLength, "10", BubblePlotRange.n10);
+            SelectionHolder.AddSelector(this.comboBoxLength, "15", BubblePlotRange.n15);
 
             //          comboBoxInterval
-            this.comboBoxInterval.AddSelector("1 second", BubblePlotInterval.OneSecond);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "1 second", BubblePlotInterval.s1);
             // There are seven intervals from 1 to 30 seconds. Each label's number matches its enum
-            // name, for example "25 seconds" is TwentyFiveSeconds.
-            this.comboBoxInterval.AddSelector("5 seconds", BubblePlotInterval.FiveSeconds);
-            this.comboBoxInterval.AddSelector("10 seconds", BubblePlotInterval.TenSeconds);
-            this.comboBoxInterval.AddSelector("15 seconds", BubblePlotInterval.FifteenSeconds);
-            this.comboBoxInterval.AddSelector("20 seconds", BubblePlotInterval.TwentySeconds);
-            this.comboBoxInterval.AddSelector("25 seconds", BubblePlotInterval.TwentyFiveSeconds);
-            this.comboBoxInterval.AddSelector("30 seconds", BubblePlotInterval.ThirtySeconds);
+            // name, for example "25 seconds" is s25.
+            SelectionHolder.AddSelector(this.comboBoxInterval, "5 seconds", BubblePlotInterval.s5);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "10 seconds", BubblePlotInterval.s10);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "15 seconds", BubblePlotInterval.s15);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "20 seconds", BubblePlotInterval.s20);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "25 seconds", BubblePlotInterval.s25);
+            SelectionHolder.AddSelector(this.comboBoxInterval, "30 seconds", BubblePlotInterval.s30);
         }
     }
 }

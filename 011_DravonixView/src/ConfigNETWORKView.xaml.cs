@@ -4,8 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using IXMETRA;
 using Dravonix.Model;
-using Dravonix.Model.ControlModel;
-using Dravonix.Model.SharedModel;
 using Dravonix.Work;
 
 namespace Dravonix.View

@@ -35,10 +35,10 @@ namespace Dravonix.View
 
             // The label and value are the same letter, so the selected value is the hemisphere
             // letter itself.
-            this.comboBoxNS.AddSelector("N", "N");
-            this.comboBoxNS.AddSelector("S", "S");
-            this.comboBoxEW.AddSelector("E", "E");
-            this.comboBoxEW.AddSelector("W", "W");
+            SelectionHolder.AddSelector(this.comboBoxNS, "N", "N");
+            SelectionHolder.AddSelector(this.comboBoxNS, "S", "S");
+            SelectionHolder.AddSelector(this.comboBoxEW, "E", "E");
+            SelectionHolder.AddSelector(this.comboBoxEW, "W", "W");
 
         }
     }

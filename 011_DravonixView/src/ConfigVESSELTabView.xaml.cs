@@ -4,10 +4,7 @@ using System.Windows.Media.Animation;
 
 using IXMETRA;
 
-using Dravonix.CatData;
 using Dravonix.Work;
-using Dravonix.Entity;
-using Dravonix.Device;
 using Dravonix.Model;
 
 namespace Dravonix.View
@@ -40,9 +37,9 @@ namespace Dravonix.View
       // The reference point offers two choices, Antenna and Centre, each tied to its
       // VesselRefPoint value.
       SelectionHolder.AddSelector<VesselRefPoint>(
-          refPointBox, "Antenna", VesselRefPoint.ANTENNA);
+          refPointBox, "Antenna", VesselRefPoint.Antenna);
       SelectionHolder.AddSelector<VesselRefPoint>(
-          refPointBox, "Centre", VesselRefPoint.CENTRE);
+          refPointBox, "Centre", VesselRefPoint.Centre);
     }
   }
 }

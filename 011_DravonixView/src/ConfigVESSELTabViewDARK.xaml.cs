@@ -15,13 +15,13 @@ namespace Dravonix.View
     public partial class ConfigVESSELTabViewDARK : UserControl
     {
         /// <summary>
-        /// The labels are display text. "Centre" is tied to VesselRefPoint.Center, so the label's
+        /// The labels are display text. "Centre" is tied to VesselRefPoint.Centre, so the label's
         /// spelling differs from the enum name.
         /// </summary>
         void AddComboBoxItems()
         {
-            refPointBox.AddSelector("Antenna", VesselRefPoint.Antenna);
-            refPointBox.AddSelector("Centre", VesselRefPoint.Center);
+            SelectionHolder.AddSelector(refPointBox, "Antenna", VesselRefPoint.Antenna);
+            SelectionHolder.AddSelector(refPointBox, "Centre", VesselRefPoint.Centre);
         }
 
         TextTracker textTracker;

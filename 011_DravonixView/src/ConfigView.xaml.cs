@@ -3,7 +3,6 @@ namespace Dravonix.View {
     using System.Windows;
     using System.Windows.Controls;
     using IXMETRA;
-    using IXMETRA.Windows;
     using Dravonix.Work;
     using Dravonix.Model;
 

@@ -122,7 +122,7 @@ namespace Dravonix.View
                     if (this.updatePending == false)
                     {
                         this.updatePending = true;
-                        this.Dispatcher.BeginInvoke((Action)delegate
+                        this.Dispatcher.BeginInvoke((System.Action)delegate
                         {
                             this.PerformUpdate();
                             this.updatePending = false;

@@ -102,7 +102,7 @@ namespace Dravonix.View
                     if (!updatePending)
                     {
                         updatePending = true;
-                        Dispatcher.BeginInvoke(new Action(() =>
+                        Dispatcher.BeginInvoke(new System.Action(() =>
                         {
                             PerformUpdate();
                             updatePending = false;

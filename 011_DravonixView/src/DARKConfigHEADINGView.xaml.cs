@@ -40,8 +40,8 @@ namespace Dravonix.View
 
 		private void InitTypes()
 		{
-			 SelectionHolder.AddSelector<IOSystemType>(comboBoxType, "Serial Port", IOSystemType.Serial);
-			 SelectionHolder.AddSelector<IOSystemType>(comboBoxType, "TCP/IP", IOSystemType.Network);
+			 SelectionHolder.AddSelector<IOSystemType>(comboBoxType, "Serial Port", IOSystemType.SerialPort);
+			 SelectionHolder.AddSelector<IOSystemType>(comboBoxType, "TCP/IP", IOSystemType.ClientSocket);
 		}
 		public void SetPorts(IArray<IOSystemPortInfo> commPorts)
 		{

@@ -122,7 +122,7 @@ namespace Dravonix.View
                     if (!beamUpdatePending)
                     {
                         beamUpdatePending = true;
-                        Dispatcher.BeginInvoke(new Action(() =>
+                        Dispatcher.BeginInvoke(new System.Action(() =>
                         {
                             UpdateBeams();
                             beamUpdatePending = false;
@@ -146,7 +146,7 @@ namespace Dravonix.View
                     if (!bubbleUpdatePending)
                     {
                         bubbleUpdatePending = true;
-                        Dispatcher.BeginInvoke(new Action(() =>
+                        Dispatcher.BeginInvoke(new System.Action(() =>
                         {
                             UpdateBubbles();
                             bubbleUpdatePending = false;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Dravonix.Model;
 using System.Windows.Media.Effects;
-using IXMETRA.View;
 using IXMETRA;
 using Dravonix.Work;
 

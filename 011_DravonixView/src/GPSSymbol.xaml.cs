@@ -2,9 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using Dravonix.Model.DUModel;
-using Dravonix.Model.SharedModel;
-using IXMETRA.System.Windows;
 
 namespace Dravonix.View
 {

@@ -5,7 +5,6 @@ namespace Dravonix.View {
     using System.Windows;
     using System.Windows.Controls;
     using IXMETRA;
-    using IXMETRA.Windows;
     using Dravonix.Model;
     using System.ComponentModel;
     using System.Windows.Threading;
@@ -97,7 +96,7 @@ namespace Dravonix.View {
                         // ApplicationIdle defers the redraw until higher-priority work, including
                         // layout, is done.
                         this.Dispatcher.BeginInvoke(
-                            (Action)(
+                            (System.Action)(
                                 () => {
                                             this.UpdateBeams();
                                             this.beamUpdatePending = false;
@@ -117,7 +116,7 @@ namespace Dravonix.View {
                     if (!this.bubbleUpdatePending) {
                         this.bubbleUpdatePending = true;
                         this.Dispatcher.BeginInvoke(
-                            (Action)(
+                            (System.Action)(
 
                                 () => {
                                             this.UpdateBubbles();

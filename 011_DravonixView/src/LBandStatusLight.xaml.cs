@@ -31,12 +31,12 @@ namespace Dravonix.View
 
             // Stopped equals the metadata default, so this assignment raises no changed callback.
             // The explicit call below replaces the RedButton declared in XAML with the grey light.
-            Status = LBandLightStatus.Stopped;
+            Status = LBandLightStatus.NoLock;
             AssertColour();
         }
 
         public static readonly DependencyProperty StatusProperty =
-            DependencyProperty.Register("Status", typeof(LBandLightStatus), typeof(LBandStatusLight), new FrameworkPropertyMetadata(LBandLightStatus.Stopped, PropertyChangedCallback));
+            DependencyProperty.Register("Status", typeof(LBandLightStatus), typeof(LBandStatusLight), new FrameworkPropertyMetadata(LBandLightStatus.NoLock, PropertyChangedCallback));
 
         private static void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -51,16 +51,16 @@ namespace Dravonix.View
         {
             switch (Status) 
             {
-                case LBandLightStatus.Stopped:
+                case LBandLightStatus.NoLock:
                     buttonViewBox.Child = greyButton;
                     break;
-                case LBandLightStatus.FullyFunctional:
+                case LBandLightStatus.Good:
                     buttonViewBox.Child = greenButton;
                     break;
-                case LBandLightStatus.Invalid:
+                case LBandLightStatus.Poor:
                     buttonViewBox.Child = redButton;
                     break;
-                case LBandLightStatus.NoSignal:
+                case LBandLightStatus.Medium:
                     buttonViewBox.Child = orangeButton;
                     break;               
             }

@@ -10,13 +10,13 @@ namespace Dravonix.View
         /// One instance of each colour is created once and swapped into the viewbox as needed.
         /// </summary>
         GreenButtonDark greenButton;
-        RedButton_Dark redButton;
+        RedButton redButton;
         GrayButton_Dark greyButton;
         /// <summary>
         /// Defaults to Off. Every change runs AssertColour, so bindings update the shown light.
         /// </summary>
         public static readonly DependencyProperty OnOffStatusProperty = DependencyProperty.Register(
-          "OnOffStatus", typeof(OnOffLightStatus), typeof(OnOffLight_Dark), new FrameworkPropertyMetadata(OnOffLightStatus.Off, new PropertyChangedCallback(PropertyChangedCallback)));
+          "OnOffStatus", typeof(OnOffLightStatus), typeof(OnOffLight_Dark), new FrameworkPropertyMetadata(OnOffLightStatus.Unavalible, new PropertyChangedCallback(PropertyChangedCallback)));
 
         private static void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -32,11 +32,11 @@ namespace Dravonix.View
             InitializeComponent();
             greenButton = new GreenButtonDark();
             greyButton = new GrayButton_Dark();
-            redButton = new RedButton_Dark();
+            redButton = new RedButton();
 
             // Off equals the registered default, so no change callback fires here. That is why
             // AssertColour is called explicitly next.
-            OnOffStatus = OnOffLightStatus.Off;
+            OnOffStatus = OnOffLightStatus.Unavalible;
             AssertColour();
         }
 
@@ -45,11 +45,11 @@ namespace Dravonix.View
         /// </summary>
         private void AssertColour()
         {
-            if (OnOffStatus == OnOffLightStatus.On)
+            if (OnOffStatus == OnOffLightStatus.InUse)
             {
                 buttonViewBox.Child = greenButton;
             }
-            else if (OnOffStatus == OnOffLightStatus.Off)
+            else if (OnOffStatus == OnOffLightStatus.Unavalible)
             {
                 buttonViewBox.Child = greyButton;
             }

@@ -8,7 +8,7 @@ namespace Dravonix.View
 	{
 		#region Dependency Property Code
 
-		public static readonly DependencyProperty OnOffStatusProperty = DependencyProperty.Register("OnOffStatus", typeof(OnOffLightStatus), typeof(OnOffLight), new FrameworkPropertyMetadata(OnOffLightStatus.Off, new PropertyChangedCallback(PropertyChangedCallback)));
+		public static readonly DependencyProperty OnOffStatusProperty = DependencyProperty.Register("OnOffStatus", typeof(OnOffLightStatus), typeof(OnOffLight), new FrameworkPropertyMetadata(OnOffLightStatus.Unavalible, new PropertyChangedCallback(PropertyChangedCallback)));
 
 		public OnOffLightStatus OnOffStatus
 		{
@@ -51,7 +51,7 @@ namespace Dravonix.View
 			greenButton = new GreenButton();
 			greyButton = new GreyButton();
 			redButton = new RedButton();
-			OnOffStatus = OnOffLightStatus.Off;
+			OnOffStatus = OnOffLightStatus.Unavalible;
 			// Off equals the registered default, so setting it raises no change callback; this
 			// call shows the first face.
 			AssertColour();
@@ -60,9 +60,9 @@ namespace Dravonix.View
 		private void AssertColour()
 		{
 			// Any status other than On shows the grey face.
-			if (OnOffStatus == OnOffLightStatus.On)
+			if (OnOffStatus == OnOffLightStatus.InUse)
 				buttonViewBox.Child = greenButton;
-			else if (OnOffStatus == OnOffLightStatus.Off)
+			else if (OnOffStatus == OnOffLightStatus.Unavalible)
 				buttonViewBox.Child = greyButton;
 			else buttonViewBox.Child = greyButton;
 		} // AssertColour

@@ -29,12 +29,12 @@ namespace Dravonix.View
     void InitBaud()
     {
       // 230400 is left out of the baud choices.
-      SelectionHolder.SetSelectionsExcept(comboBoxBaud, typeof(IOSystemBaudRates), "b", "", IOSystemBaudRates._230400);
+      SelectionHolder.SetSelectionsExcept(comboBoxBaud, typeof(IOSystemBaudRates), "b", "", IOSystemBaudRates.b230400);
     }
     void InitDataBits()
     {
       // Only data-bit sizes other than 5 and 6 are offered.
-      SelectionHolder.SetSelectionsExcept(comboBoxDataBits, typeof(IOSystemDataBits), "d", "", IOSystemDataBits._5, IOSystemDataBits._6);
+      SelectionHolder.SetSelectionsExcept(comboBoxDataBits, typeof(IOSystemDataBits), "d", "", IOSystemDataBits.d5, IOSystemDataBits.d6);
     }
     void InitStopBits()
     {

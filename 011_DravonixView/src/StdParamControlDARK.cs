@@ -27,7 +27,7 @@ namespace Dravonix.View {
         private void InitBaud() {
             SelectionHolder.SetSelectionsExcept(
 				this.comboBoxBaud, typeof(IOSystemBaudRates), "b", 
-				"", IOSystemBaudRates.Baud230400
+				"", IOSystemBaudRates.b230400
 				);
         }
 
@@ -37,7 +37,7 @@ namespace Dravonix.View {
         private void InitDataBits() {
             SelectionHolder.SetSelectionsExcept(
 				this.comboBoxDataBits, typeof(IOSystemDataBits), "d", "",
-				IOSystemDataBits.Five, IOSystemDataBits.Six
+				IOSystemDataBits.d5, IOSystemDataBits.d6
 				);
         }
 

@@ -32,7 +32,7 @@ namespace Dravonix.View
         private void InitHeadingType()
         {
             // The choices are taken from the HeadingType type rather than listed here.
-            this.comboBoxHeadingType.SetSelections(typeof(HeadingType));
+            SelectionHolder.SetSelections(this.comboBoxHeadingType, typeof(HeadingType));
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Dravonix.Model;
-using IXMETRA.System.Windows;
 
 namespace Dravonix.View
 {

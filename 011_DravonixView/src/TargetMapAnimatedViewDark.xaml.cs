@@ -8,7 +8,6 @@ using System.Linq;
 using IXMETRA;
 
 using Dravonix.Model;
-using Dravonix.Entity;
 using Dravonix.Work;
 
 namespace Dravonix.View

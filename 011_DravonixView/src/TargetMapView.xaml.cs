@@ -134,7 +134,7 @@ namespace Dravonix.View
 					if(!updatePending)		// make sure we don't queue another update while one is pending
 					{
 						updatePending = true;	// then mark this so we don't do it again until current finishes
-						this.Dispatcher.BeginInvoke((Action)(() =>
+						this.Dispatcher.BeginInvoke((System.Action)(() =>
 						{
 							PerformUpdate();	// then call it when the application is idle.
 							// The flag is cleared only after the update, so notifications raised

@@ -64,7 +64,7 @@ namespace Dravonix.View
                     // Set before queueing, so notifications that arrive before the queued call
                     // runs are dropped rather than queued again.
                     updatePending = true;
-                    Dispatcher.BeginInvoke((Action)(() =>
+                    Dispatcher.BeginInvoke((System.Action)(() =>
                     {
                         this.PerformUpdate();
                         // Cleared only after the update has run, so the next notification queues a

@@ -23,7 +23,7 @@ namespace Dravonix.View {
         public static readonly DependencyProperty StatusProperty = DependencyProperty.Register(
 			"Status", typeof(TrafficLightStatus), typeof(TrafficLight),
             new FrameworkPropertyMetadata(
-				TrafficLightStatus.Green,
+				TrafficLightStatus.OK,
 				new PropertyChangedCallback(PropertyChangedCallback)
 				)
         );
@@ -41,7 +41,7 @@ namespace Dravonix.View {
 
             // Green is already the default, so this set raises no change callback. The explicit
             // call below is what replaces the placeholder button from the XAML.
-            this.Status = TrafficLightStatus.Green;
+            this.Status = TrafficLightStatus.OK;
             this.AssertColour();
         }
 
@@ -55,12 +55,12 @@ namespace Dravonix.View {
         /// </summary>
         private void AssertColour() {
             switch (this.Status) {
-                case TrafficLightStatus.Green:      this.buttonViewBox.Child = this.greenButton;  break;
-                case TrafficLightStatus.Blue:       this.buttonViewBox.Child = this.blueButton;   break;
-                case TrafficLightStatus.Orange:     this.buttonViewBox.Child = this.orangeButton; break;
-                case TrafficLightStatus.Red:        this.buttonViewBox.Child = this.redButton;    break;
-                case TrafficLightStatus.Black:      this.buttonViewBox.Child = this.blackButton;  break;
-                case TrafficLightStatus.Initial:
+                case TrafficLightStatus.OK:      this.buttonViewBox.Child = this.greenButton;  break;
+                case TrafficLightStatus.Initialising:       this.buttonViewBox.Child = this.blueButton;   break;
+                case TrafficLightStatus.Warning:     this.buttonViewBox.Child = this.orangeButton; break;
+                case TrafficLightStatus.Alarm:        this.buttonViewBox.Child = this.redButton;    break;
+                case TrafficLightStatus.Unknown:      this.buttonViewBox.Child = this.blackButton;  break;
+                case TrafficLightStatus.NOTSET:
                 default:                            this.buttonViewBox.Child = this.greyButton;   break;
             }
         }

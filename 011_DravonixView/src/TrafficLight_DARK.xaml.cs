@@ -8,7 +8,7 @@ namespace Dravonix.View
 	{
 		#region Dependency Property Code
 
-		public static readonly DependencyProperty StatusProperty = DependencyProperty.Register("Status", typeof(TrafficLightStatus), typeof(TrafficLight_DARK), new FrameworkPropertyMetadata(TrafficLightStatus.Green, new PropertyChangedCallback(PropertyChangedCallback)));
+		public static readonly DependencyProperty StatusProperty = DependencyProperty.Register("Status", typeof(TrafficLightStatus), typeof(TrafficLight_DARK), new FrameworkPropertyMetadata(TrafficLightStatus.OK, new PropertyChangedCallback(PropertyChangedCallback)));
 
 		public TrafficLightStatus Status
 		{
@@ -47,7 +47,7 @@ namespace Dravonix.View
 		#region Private Data
 
 		private GreenButtonDark greenButton;
-		private RedButton_Dark	redButton;
+		private RedButton	redButton;
 		private OrangeButton_DARK orangeButton;
 		private BlueButton		blueButton;
 		private BlackButton		blackButton;
@@ -70,12 +70,12 @@ namespace Dravonix.View
 			InitializeComponent();
 			// The faces must exist before AssertColour runs, since it places them in the view box.
 			greenButton = new GreenButtonDark();
-			redButton = new RedButton_Dark();
+			redButton = new RedButton();
 			orangeButton = new OrangeButton_DARK();
 			blueButton = new BlueButton();
 			blackButton = new BlackButton();
 			greyButton = new GrayButton_Dark();
-			Status = TrafficLightStatus.Green;
+			Status = TrafficLightStatus.OK;
 			// Green equals the registered default, so setting it raises no change callback; this
 			// call shows the first face.
 			AssertColour();
@@ -85,19 +85,19 @@ namespace Dravonix.View
 		{
 			switch(Status)
 			{
-			case TrafficLightStatus.Green:
+			case TrafficLightStatus.OK:
 				buttonViewBox.Child = greenButton;
 				break;
-			case TrafficLightStatus.Blue:
+			case TrafficLightStatus.Initialising:
 				buttonViewBox.Child = blueButton;
 				break;
-			case TrafficLightStatus.Orange:
+			case TrafficLightStatus.Warning:
 				buttonViewBox.Child = orangeButton;
 				break;
-			case TrafficLightStatus.Red:
+			case TrafficLightStatus.Alarm:
 				buttonViewBox.Child = redButton;
 				break;
-			case TrafficLightStatus.Black:
+			case TrafficLightStatus.Unknown:
 				buttonViewBox.Child = blackButton;
 				break;
 			// Any status without its own case shows the grey face.

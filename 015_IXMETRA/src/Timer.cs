@@ -1256,7 +1256,7 @@ namespace IXMETRA
    {
       Timer timer = null;
       // TryGetValue leaves timer null when the thread has no registration.
-      all.TryGetValue(thread, out timer);
+      lock (all) all.TryGetValue(thread, out timer);
       return timer;
    }
 
@@ -1270,15 +1270,15 @@ namespace IXMETRA
       // Find and Current return.
       timer.threadID = thread.ManagedThreadId;
       
-      if (all == null)
+      // Timer threads register from many threads at once, so the shared table is locked.
+      lock (all)
       {
-         all = new Dictionary<Thread, Timer> ();
+         if (all.ContainsKey(thread))
+         {
+            return ;
+         }
+         all.Add(thread, timer) ;
       }
-      if (all.ContainsKey(thread))
-      {
-         return ;
-      }
-      all.Add(thread, timer) ;
    }
 
    /// <summary>
@@ -1286,7 +1286,7 @@ namespace IXMETRA
    /// </summary>
    public static void Remove(Thread thread)
    {
-      all.Remove(thread) ;
+      lock (all) all.Remove(thread) ;
    }
 
    private static bool outputTimerStats = false ;

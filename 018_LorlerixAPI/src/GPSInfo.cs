@@ -1,3 +1,5 @@
+using System;
+
 namespace Lorlerix.API
 {
     /// <summary>
@@ -11,6 +13,11 @@ namespace Lorlerix.API
         {
         }
 
+        public GPSInfo(int ident, string type)
+            : this(ident, type, type)
+        {
+        }
+
         public GPSInfo(int ident, string type, string desc)
         {
             InfoID = ident;
@@ -21,5 +28,9 @@ namespace Lorlerix.API
         public int InfoID { get; protected set; }
         public string InfoType { get; protected set; }
         public string Description { get; protected set; }
+        /// <summary>
+        /// When the message was received.
+        /// </summary>
+        public DateTime When { get; set; }
     }
 }

@@ -18,6 +18,7 @@ namespace Lorlerix.Device.AddInSideAdapters
     public class DeviceAdapter : ContractBase, IDeviceContract
     {
         private DeviceAddInView view;
+        private INativeHandleContract visual;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -50,13 +51,18 @@ namespace Lorlerix.Device.AddInSideAdapters
         }
 
         /// <summary>
-        /// Asked for an INativeHandleContract, returns the view's visual part.
+        /// Asked for an INativeHandleContract, returns the view's visual part. The view is adapted
+        /// once, and the same contract is returned to every later query.
         /// </summary>
         public override IContract QueryContract(string contractIdentifier)
         {
             if (contractIdentifier.Equals(typeof(INativeHandleContract).AssemblyQualifiedName))
             {
-                return FrameworkElementAdapters.ViewToContractAdapter(view);
+                if (visual == null)
+                {
+                    visual = FrameworkElementAdapters.ViewToContractAdapter(view);
+                }
+                return visual;
             }
             return base.QueryContract(contractIdentifier);
         }

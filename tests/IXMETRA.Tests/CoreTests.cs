@@ -39,6 +39,22 @@ namespace IXMETRA.Tests
         }
     }
 
+    public class TimerRegistryTests
+    {
+        [Fact]
+        public void TimerThreadsMadeAtOnceAreAllRegistered()
+        {
+            TimerThread[] threads = new TimerThread[64];
+            System.Threading.Tasks.Parallel.For(0, threads.Length, i =>
+                threads[i] = new TimerThread("registry " + i, 0x7B00 + i, 10));
+            foreach (TimerThread t in threads)
+            {
+                Assert.Same(t.TheTimer, IXMETRA.Timer.Find(t.TheThread));
+                IXMETRA.Timer.Remove(t.TheThread);
+            }
+        }
+    }
+
     public class SocketDeviceTests
     {
         static int FreePort()

@@ -161,7 +161,7 @@ namespace IXMETRA.GNSS
       IList<IAlmanacGlonassSV> SVs { get; }
    }
 
-   public interface IAlmanac
+   public interface IAlmanac : IFlattenable
    {
       IAlmanacGPSSVSet SV { get; }
       IAlmanacGlonassSVSet GloSV { get; }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using IXMETRA.Coord;
+using IXMETRA.IO;
 
 namespace IXMETRA.GNSS
 {
@@ -52,7 +54,7 @@ namespace IXMETRA.GNSS
       IGPSEphemeride GetEphem(int index);
    }
 
-   public interface IGPSEphemeris
+   public interface IGPSEphemeris : IFlattenable
    {
       int NmrSV { get; }
       bool Contains(PRN prn);
@@ -242,6 +244,43 @@ namespace IXMETRA.GNSS
          result.Clock = Af0 + Af1 * dtc + Af2 * dtc * dtc + F * E * RootA * sinE;
          return true;
       }
+      internal static void WriteTo(BinaryWriter writer, IGPSEphemeride e)
+      {
+         GPSEphemeride g = e as GPSEphemeride ?? new GPSEphemeride();
+         e.PRN.WriteTo(writer);
+         Almanac.WriteTime(writer, g.ToA);
+         Almanac.WriteTime(writer, e.ToE);
+         Almanac.WriteTime(writer, e.ToC);
+         writer.Write(e.IODE); writer.Write(e.IODC); writer.Write(e.Health);
+         writer.Write(g.URA); writer.Write(g.FitInterval); writer.Write(g.L2Codes); writer.Write(g.HasL2PData);
+         foreach (double v in new[] { e.RootA, e.E, e.Crc, e.Crs, e.Tgd, e.Af0, e.Af1, e.Af2 })
+            writer.Write(v);
+         foreach (SAngle a in new[] { e.I0, e.M0, e.Omega, e.Omega0, e.OmegaDot, e.IDot, e.DeltaN, e.Cuc, e.Cus, e.Cic, e.Cis })
+            writer.Write(a.AsRadian.Value);
+      }
+
+      internal static GPSEphemeride ReadFrom(BinaryReader reader)
+      {
+         GPSEphemeride e = new GPSEphemeride();
+         PRN prn = new PRN();
+         if (!prn.ReadFrom(reader))
+            return null;
+         e.PRN = prn;
+         e.ToA = Almanac.ReadTime(reader);
+         e.ToE = Almanac.ReadTime(reader);
+         e.ToC = Almanac.ReadTime(reader);
+         e.IODE = reader.ReadInt32(); e.IODC = reader.ReadInt32(); e.Health = reader.ReadInt32();
+         e.URA = reader.ReadInt32(); e.FitInterval = reader.ReadInt32(); e.L2Codes = reader.ReadInt32(); e.HasL2PData = reader.ReadBoolean();
+         e.RootA = reader.ReadDouble(); e.E = reader.ReadDouble(); e.Crc = reader.ReadDouble(); e.Crs = reader.ReadDouble();
+         e.Tgd = reader.ReadDouble(); e.Af0 = reader.ReadDouble(); e.Af1 = reader.ReadDouble(); e.Af2 = reader.ReadDouble();
+         e.I0 = SAngle.FromRadians(reader.ReadDouble()); e.M0 = SAngle.FromRadians(reader.ReadDouble());
+         e.Omega = SAngle.FromRadians(reader.ReadDouble()); e.Omega0 = SAngle.FromRadians(reader.ReadDouble());
+         e.OmegaDot = SAngle.FromRadians(reader.ReadDouble()); e.IDot = SAngle.FromRadians(reader.ReadDouble());
+         e.DeltaN = SAngle.FromRadians(reader.ReadDouble()); e.Cuc = SAngle.FromRadians(reader.ReadDouble());
+         e.Cus = SAngle.FromRadians(reader.ReadDouble()); e.Cic = SAngle.FromRadians(reader.ReadDouble());
+         e.Cis = SAngle.FromRadians(reader.ReadDouble());
+         return e;
+      }
    }
 
    /// <summary>
@@ -321,5 +360,65 @@ namespace IXMETRA.GNSS
       {
          svs.Clear();
       }
+
+      #region IFlattenable
+
+      public int BytesRequired { get { return Encode().Length; } }
+
+      public bool Decode(Bytes bytes)
+      {
+         return ReadFrom(new BinaryReader(new MemoryStream(bytes.GetData())));
+      }
+
+      public Bytes Encode()
+      {
+         MemoryStream stream = new MemoryStream();
+         BinaryWriter writer = new BinaryWriter(stream);
+         WriteTo(writer);
+         writer.Flush();
+         return new Bytes(stream.ToArray());
+      }
+
+      /// <summary>
+      /// Every ephemeris of every satellite, oldest first so that reading them back keeps the
+      /// order. False, with this set unchanged, on data that are not a whole set.
+      /// </summary>
+      public bool ReadFrom(BinaryReader reader)
+      {
+         var read = new SortedDictionary<int, GPSEphemerisSV>();
+         try
+         {
+            int n = reader.ReadInt32();
+            for (int i = 0; i < n; i++)
+            {
+               GPSEphemeride e = GPSEphemeride.ReadFrom(reader);
+               if (e == null)
+                  return false;
+               GPSEphemerisSV sv;
+               if (!read.TryGetValue(e.PRN.Value, out sv))
+                  read.Add(e.PRN.Value, sv = new GPSEphemerisSV(e.PRN));
+               sv.Add(e, MaxPerSV);
+            }
+         }
+         catch (Exception)
+         {
+            return false;
+         }
+         svs = read;
+         return true;
+      }
+
+      public void WriteTo(BinaryWriter writer)
+      {
+         var all = new List<IGPSEphemeride>();
+         foreach (GPSEphemerisSV sv in svs.Values)
+            for (int i = sv.NmrEphem - 1; i >= 0; i--)
+               all.Add(sv.GetEphem(i));
+         writer.Write(all.Count);
+         foreach (IGPSEphemeride e in all)
+            GPSEphemeride.WriteTo(writer, e);
+      }
+
+      #endregion
    }
 }

@@ -242,13 +242,14 @@ namespace IXMETRA.GNSS
 
 		/// <summary>
 		/// Returns mean sidereal time for the start of the given day, in seconds. It uses a cubic
-		/// in Julian centuries counted from 1 January 2000.
+		/// in Julian centuries counted from J2000.0 (1 January 2000, 12h), so 0h of a day is half
+		/// a day before its Julian day number.
 		/// </summary>
 		public static double CalcSiderealTime(Date day)
 		{
 			int julianDayNumber = new Date(1, Month.January, 2000).GetJulianDayNumber();
 			int daysSinceEpoch = day.GetJulianDayNumber() - julianDayNumber;
-			double centuries = (double)daysSinceEpoch / 36525.0;
+			double centuries = (daysSinceEpoch - 0.5) / 36525.0;
 			double centuriesSquared = centuries * centuries;
 			double sidereal = new TimeOfDay(6, 41, 50.54841).Seconds + 8640184.812866 * centuries + 0.093104 * centuriesSquared - 6.2E-06 * centuriesSquared * centuries;
 			// Reduced to hours and wrapped into a single 24-hour day before being converted back

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using IXMETRA.Coord;
+using IXMETRA.IO;
 
 namespace IXMETRA.GNSS
 {
@@ -109,7 +111,7 @@ namespace IXMETRA.GNSS
       IGlonassEphemeride GetEphem(int index);
    }
 
-   public interface IGlonassEphemeris
+   public interface IGlonassEphemeris : IFlattenable
    {
       int NmrSV { get; }
       bool Contains(Slot slot);
@@ -169,6 +171,46 @@ namespace IXMETRA.GNSS
       public void SetClock(GlonassClock _clock) { clock = _clock; }
       public void SetStatus(GlonassStatus _status) { status = _status; }
       public void SetM(GlonassM _m) { m = _m; }
+
+      static void Write(BinaryWriter writer, ECEF e)
+      {
+         writer.Write(e.X); writer.Write(e.Y); writer.Write(e.Z);
+      }
+
+      static ECEF ReadECEF(BinaryReader reader)
+      {
+         double x = reader.ReadDouble(), y = reader.ReadDouble();
+         return new ECEF(x, y, reader.ReadDouble());
+      }
+
+      internal static void WriteTo(BinaryWriter writer, IGlonassEphemeride e)
+      {
+         e.Slot.WriteTo(writer);
+         Almanac.WriteTime(writer, e.GPSTime);
+         writer.Write(e.Posn.DayNo); writer.Write(e.Posn.Tk); writer.Write(e.Posn.Tb); writer.Write(e.Posn.En);
+         Write(writer, e.Posn.Position); Write(writer, e.Posn.Velocity); Write(writer, e.Posn.Acceleration);
+         writer.Write(e.M.IsM); writer.Write(e.M.FT);
+         writer.Write(e.Clock.Tau); writer.Write(e.Clock.Gamma); writer.Write(e.Clock.TauSys);
+         writer.Write(e.Status.Channel); writer.Write(e.Status.BN);
+         writer.Write(e.Status.P1); writer.Write(e.Status.P2); writer.Write(e.Status.P3); writer.Write(e.Status.P4);
+      }
+
+      internal static GlonassEphemeride ReadFrom(BinaryReader reader)
+      {
+         GlonassEphemeride e = new GlonassEphemeride();
+         Slot slot = new Slot();
+         if (!slot.ReadFrom(reader))
+            return null;
+         e.SetSlot(slot);
+         e.SetGPSTime(Almanac.ReadTime(reader));
+         e.posn.DayNo = reader.ReadInt32(); e.posn.Tk = reader.ReadDouble(); e.posn.Tb = reader.ReadDouble(); e.posn.En = reader.ReadInt32();
+         e.posn.Position = ReadECEF(reader); e.posn.Velocity = ReadECEF(reader); e.posn.Acceleration = ReadECEF(reader);
+         e.m.IsM = reader.ReadBoolean(); e.m.FT = reader.ReadInt32();
+         e.clock.Tau = reader.ReadDouble(); e.clock.Gamma = reader.ReadDouble(); e.clock.TauSys = reader.ReadDouble();
+         e.status.Channel = reader.ReadInt32(); e.status.BN = reader.ReadInt32();
+         e.status.P1 = reader.ReadInt32(); e.status.P2 = reader.ReadInt32(); e.status.P3 = reader.ReadInt32(); e.status.P4 = reader.ReadInt32();
+         return e;
+      }
    }
 
    /// <summary>
@@ -237,5 +279,64 @@ namespace IXMETRA.GNSS
       {
          svs.Clear();
       }
+
+      #region IFlattenable
+
+      public int BytesRequired { get { return Encode().Length; } }
+
+      public bool Decode(Bytes bytes)
+      {
+         return ReadFrom(new BinaryReader(new MemoryStream(bytes.GetData())));
+      }
+
+      public Bytes Encode()
+      {
+         MemoryStream stream = new MemoryStream();
+         BinaryWriter writer = new BinaryWriter(stream);
+         WriteTo(writer);
+         writer.Flush();
+         return new Bytes(stream.ToArray());
+      }
+
+      /// <summary>
+      /// As GPSEphemeris.ReadFrom: oldest first, unchanged on bad data.
+      /// </summary>
+      public bool ReadFrom(BinaryReader reader)
+      {
+         var read = new SortedDictionary<int, GlonassEphemerisSV>();
+         try
+         {
+            int n = reader.ReadInt32();
+            for (int i = 0; i < n; i++)
+            {
+               GlonassEphemeride e = GlonassEphemeride.ReadFrom(reader);
+               if (e == null)
+                  return false;
+               GlonassEphemerisSV sv;
+               if (!read.TryGetValue(e.Slot.Value, out sv))
+                  read.Add(e.Slot.Value, sv = new GlonassEphemerisSV(e.Slot));
+               sv.Add(e, MaxPerSV);
+            }
+         }
+         catch (Exception)
+         {
+            return false;
+         }
+         svs = read;
+         return true;
+      }
+
+      public void WriteTo(BinaryWriter writer)
+      {
+         var all = new List<IGlonassEphemeride>();
+         foreach (GlonassEphemerisSV sv in svs.Values)
+            for (int i = sv.NmrEphem - 1; i >= 0; i--)
+               all.Add(sv.GetEphem(i));
+         writer.Write(all.Count);
+         foreach (IGlonassEphemeride e in all)
+            GlonassEphemeride.WriteTo(writer, e);
+      }
+
+      #endregion
    }
 }

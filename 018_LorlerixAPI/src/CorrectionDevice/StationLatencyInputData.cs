@@ -353,7 +353,7 @@ namespace Lorlerix.API.CorrectionDevice
         public HFStationLatencyInputData( ICorrectionDevice device, RTCMComponent rtcmComponent ) :
             base( ServiceDirectory.HF, device, rtcmComponent )
         {
-            EnsureBand( ChannelBandType.MSSBand );
+            EnsureBand( ChannelBandType.HF );
         }
 
         protected override void Setup()
@@ -370,7 +370,7 @@ namespace Lorlerix.API.CorrectionDevice
             for ( int index = 0; index < Device.ChannelCount; index++ )
             {
                 IChannel channel = Device.GetChannel( index );
-                if ( channel.Band != ChannelBandType.MSSBand )
+                if ( channel.Band != ChannelBandType.HF )
                 {
                     continue;
                 }

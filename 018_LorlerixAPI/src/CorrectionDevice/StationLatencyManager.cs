@@ -159,7 +159,7 @@ namespace Lorlerix.API.CorrectionDevice
             StationLatencyInputData ialaInput = new StationLatencyInputData(ServiceDirectory.MF, device, rtcmSource);
             // The MF input listens on the beacon band and passes only RTCM message types 1, 2, 3,
             // 9 and 15.
-            ialaInput.EnsureBand(ChannelBandType.Beacon);
+            ialaInput.EnsureBand(ChannelBandType.MF);
             ialaInput.ClientFilter = this.BuildMessageFilter(ialaTypes);
             this.AddService(ialaInput, rtcmSource);
             return ialaInput;
@@ -181,7 +181,7 @@ namespace Lorlerix.API.CorrectionDevice
             StationLatencyInputData uhfInput = new StationLatencyInputData(ServiceDirectory.UHF, device, rtcmSource);
             // The UHF input gets no client filter, so every message from the RTCM source reaches
             // it.
-            uhfInput.EnsureBand(ChannelBandType.UHF_421);
+            uhfInput.EnsureBand(ChannelBandType.UHF);
             this.AddService(uhfInput, rtcmSource);
             return uhfInput;
         }        
@@ -242,7 +242,7 @@ namespace Lorlerix.API.CorrectionDevice
             // The isG2 flag does not change what is built; Ultra with and without it yields the
             // same input.
             UltraStationLatencyInputData ultraInput = new UltraStationLatencyInputData(device, rtcmSource);
-            ultraInput.EnsureBand(ChannelBandType.L_BAND);
+            ultraInput.EnsureBand(ChannelBandType.LBand);
             this.AddService(ultraInput, rtcmSource);
             return ultraInput;
         }
@@ -264,7 +264,7 @@ namespace Lorlerix.API.CorrectionDevice
             // The isG2 flag does not change what is built; Apex with and without it yields the
             // same input.
             ApexStationLatencyInputData apexInput = new ApexStationLatencyInputData(device, rtcmSource);
-            apexInput.EnsureBand(ChannelBandType.L_BAND);
+            apexInput.EnsureBand(ChannelBandType.LBand);
             this.AddService(apexInput, rtcmSource);
             return apexInput;
         }
@@ -283,7 +283,7 @@ namespace Lorlerix.API.CorrectionDevice
             }
 
             StationLatencyInputData stdInput = new StationLatencyInputData(ServiceDirectory.Standard, device, rtcmSource);
-            stdInput.EnsureBand(ChannelBandType.L_BAND);
+            stdInput.EnsureBand(ChannelBandType.LBand);
 
             // Both filters are combined: only stations with ID 100 or above, and only message type
             // 1, reach the Std input.
@@ -309,7 +309,7 @@ namespace Lorlerix.API.CorrectionDevice
                 return input;
             }
             StationLatencyInputData stdPlusInput = new StationLatencyInputData(ServiceDirectory.StandardPlus, device, rtcmSource);
-            stdPlusInput.EnsureBand(ChannelBandType.L_BAND);
+            stdPlusInput.EnsureBand(ChannelBandType.LBand);
             // Std Plus passes only RTCM message type 15.
             stdPlusInput.ClientFilter = this.BuildMessageFilter(PPPTypes);
             this.AddService(stdPlusInput, rtcmSource);
@@ -330,7 +330,7 @@ namespace Lorlerix.API.CorrectionDevice
             }
 
             StationLatencyInputData glonassInput = new StationLatencyInputData(ServiceDirectory.Glonass, device, rtcmSource);
-            glonassInput.EnsureBand(ChannelBandType.L_BAND);
+            glonassInput.EnsureBand(ChannelBandType.LBand);
             // GLONASS passes only RTCM message type 31 (0x1f).
             glonassInput.ClientFilter = this.BuildMessageFilter(glonassTypes);
             this.AddService(glonassInput, rtcmSource);

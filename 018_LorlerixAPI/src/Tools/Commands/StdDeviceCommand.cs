@@ -35,8 +35,12 @@ namespace Lorlerix.API.Tools.Commands
             this.completion = completion;
         }
 
+        /// <summary>
+        /// A text command answered by a line matching the pattern; a command given without a line
+        /// end is sent with "\r\n".
+        /// </summary>
         public StdDeviceCommand(string command, string responsePattern)
-            : this(command)
+            : this(command.EndsWith("\n") || command.EndsWith("\r") ? command : command + "\r\n")
         {
             if (responsePattern != null)
             {
