@@ -15,8 +15,7 @@ namespace Dravonix.View
     public partial class ConfigVESSELTabViewDARK : UserControl
     {
         /// <summary>
-        /// The labels are display text. "Centre" is tied to VesselRefPoint.Centre, so the label's
-        /// spelling differs from the enum name.
+        /// The labels are display text. "Centre" is tied to VesselRefPoint.Centre.
         /// </summary>
         void AddComboBoxItems()
         {

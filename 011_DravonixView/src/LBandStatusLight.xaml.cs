@@ -29,7 +29,7 @@ namespace Dravonix.View
             orangeButton = new OrangeButton();
             greyButton = new GreyButton();
 
-            // Stopped equals the metadata default, so this assignment raises no changed callback.
+            // NoLock equals the metadata default, so this assignment raises no changed callback.
             // The explicit call below replaces the RedButton declared in XAML with the grey light.
             Status = LBandLightStatus.NoLock;
             AssertColour();

@@ -13,7 +13,7 @@ namespace Dravonix.View
         RedButton redButton;
         GrayButton_Dark greyButton;
         /// <summary>
-        /// Defaults to Off. Every change runs AssertColour, so bindings update the shown light.
+        /// Defaults to Unavalible. Every change runs AssertColour, so bindings update the shown light.
         /// </summary>
         public static readonly DependencyProperty OnOffStatusProperty = DependencyProperty.Register(
           "OnOffStatus", typeof(OnOffLightStatus), typeof(OnOffLight_Dark), new FrameworkPropertyMetadata(OnOffLightStatus.Unavalible, new PropertyChangedCallback(PropertyChangedCallback)));
@@ -34,14 +34,14 @@ namespace Dravonix.View
             greyButton = new GrayButton_Dark();
             redButton = new RedButton();
 
-            // Off equals the registered default, so no change callback fires here. That is why
+            // Unavalible equals the registered default, so no change callback fires here. That is why
             // AssertColour is called explicitly next.
             OnOffStatus = OnOffLightStatus.Unavalible;
             AssertColour();
         }
 
         /// <summary>
-        /// Any status other than On, including Off, shows the grey light.
+        /// Any status other than InUse, including Unavalible, shows the grey light.
         /// </summary>
         private void AssertColour()
         {

@@ -52,14 +52,14 @@ namespace Dravonix.View
 			greyButton = new GreyButton();
 			redButton = new RedButton();
 			OnOffStatus = OnOffLightStatus.Unavalible;
-			// Off equals the registered default, so setting it raises no change callback; this
+			// Unavalible equals the registered default, so setting it raises no change callback; this
 			// call shows the first face.
 			AssertColour();
 		} // OnOffLight
 
 		private void AssertColour()
 		{
-			// Any status other than On shows the grey face.
+			// Any status other than InUse shows the grey face.
 			if (OnOffStatus == OnOffLightStatus.InUse)
 				buttonViewBox.Child = greenButton;
 			else if (OnOffStatus == OnOffLightStatus.Unavalible)

@@ -39,7 +39,7 @@ namespace Dravonix.View {
             this.blackButton  = new BlackButton();
             this.greyButton   = new GreyButton();
 
-            // Green is already the default, so this set raises no change callback. The explicit
+            // OK is already the default, so this set raises no change callback. The explicit
             // call below is what replaces the placeholder button from the XAML.
             this.Status = TrafficLightStatus.OK;
             this.AssertColour();
@@ -51,7 +51,7 @@ namespace Dravonix.View {
         }
 
         /// <summary>
-        /// Initial, and any value outside the named cases, shows the grey button.
+        /// NOTSET, and any value outside the named cases, shows the grey button.
         /// </summary>
         private void AssertColour() {
             switch (this.Status) {

@@ -76,7 +76,7 @@ namespace Dravonix.View
 			blackButton = new BlackButton();
 			greyButton = new GrayButton_Dark();
 			Status = TrafficLightStatus.OK;
-			// Green equals the registered default, so setting it raises no change callback; this
+			// OK equals the registered default, so setting it raises no change callback; this
 			// call shows the first face.
 			AssertColour();
 		} // TrafficLight_DARK

@@ -154,12 +154,22 @@ namespace Lorlerix.API
         public void UpdateEphemeris(IGPSEphemeride ephemeride)
         {
             gpsEphemeris.Update(ephemeride);
-            Fire(GPSEphemerisChanged);
+            OnGPSEphemerisChanged();
         }
 
         public void UpdateGlonassEphemeris(IGlonassEphemeride ephemeride)
         {
             glonassEphemeris.Update(ephemeride);
+            OnGlonassEphemerisChanged();
+        }
+
+        internal void OnGPSEphemerisChanged()
+        {
+            Fire(GPSEphemerisChanged);
+        }
+
+        internal void OnGlonassEphemerisChanged()
+        {
             Fire(GlonassEphemerisChanged);
         }
 

@@ -108,6 +108,12 @@ namespace Lorlerix.API
                     if (data.Length != length)
                         return false;
                     IPositionFeature feature = Find(ident);
+                    if (feature == null)
+                    {
+                        feature = CreateKnown(ident);
+                        if (feature != null)
+                            features.Add(feature);
+                    }
                     if (feature != null && !feature.Decode(new Bytes(data)))
                         return false;
                 }
@@ -116,15 +122,31 @@ namespace Lorlerix.API
             return true;
         }
 
+        /// <summary>
+        /// A new feature of a type this assembly holds, so features read from the wire come back
+        /// even into a position that did not have them; null for other ids, which are skipped.
+        /// </summary>
+        private static IPositionFeature CreateKnown(int ident)
+        {
+            switch (ident)
+            {
+                case DOPFeature.DOP_ID: return new DOPFeature();
+                case FixInfoFeature.FIXINFO_ID: return new FixInfoFeature();
+                case HeadingInfoFeature.HEADINGINFO_ID: return new HeadingInfoFeature();
+                case GeoidSeparationFeature.GEOIDSEPARATION_ID: return new GeoidSeparationFeature();
+                default: return null;
+            }
+        }
+
         public void WriteTo(BinaryWriter writer)
         {
             writer.Write(features.Count);
             foreach (IPositionFeature feature in features)
             {
-                byte[] data = feature.Encode().GetData();
+                Bytes data = feature.Encode();
                 writer.Write(feature.TypeID);
                 writer.Write(data.Length);
-                writer.Write(data);
+                writer.Write(data.GetData(), 0, data.Length);
             }
         }
     }
@@ -163,7 +185,6 @@ namespace Lorlerix.API
         public event EventHandler VelocityChanged;
         public event EventHandler FixInfoChanged;
         public event EventHandler ConstellationChanged;
-        public event EventHandler UTCTimeChanged;
 
         public int Ident { get { return ident; } set { ident = value; } }
 
@@ -202,7 +223,7 @@ namespace Lorlerix.API
         public DateTime UTCTime
         {
             get { return utcTime; }
-            set { utcTime = value; Fire(UTCTimeChanged); }
+            set { utcTime = value; }
         }
 
         public IPositionFeatures Features { get { return features; } }

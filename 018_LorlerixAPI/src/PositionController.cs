@@ -241,7 +241,7 @@ namespace Lorlerix.API
             }
         }
         
-        public void OnTelegram (Telegram telegram)
+        public void OnTelegram (IXMETRA.IO.Telegram telegram)
         {
             // A telegram whose body does not decode leaves the listeners' last good position in
             // place rather than pushing a partial one.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.Tools;
 using Lorlerix.Device.AddInAPIs;
 using Lorlerix.LD6.Infrastructure;
@@ -69,11 +69,11 @@ namespace Lorlerix.Device.TTP
                 return (module.AntennaState == "on");
             }
         }
-        public Dictionary<string, List<Version>> HardwareSoftwareVersions
+        public Dictionary<string, List<System.Version>> HardwareSoftwareVersions
         {
             get
             {
-                Dictionary<string, List<Version>> result = new Dictionary<string,List<Version>>();
+                Dictionary<string, List<System.Version>> result = new Dictionary<string,List<System.Version>>();
                 // Only maps for this module's device type are used; a later map with the same
                 // hardware version overwrites an earlier one.
                 foreach (VersionMapping map in VersionMappingManager.Instance.VersionMaps)
@@ -82,7 +82,7 @@ namespace Lorlerix.Device.TTP
                     {
                         continue;
                     }
-                    List<Version> versions = new List<Version>();
+                    List<System.Version> versions = new List<System.Version>();
                     foreach (string ver in map.SoftwareVersions)
                     {
                         string[] numbers = ver.Split('.');
@@ -109,7 +109,7 @@ namespace Lorlerix.Device.TTP
                         // or an unparsable part, throws and is skipped.
                         try
                         {
-                            versions.Add(new Version(major, minor, build, rev));
+                            versions.Add(new System.Version(major, minor, build, rev));
                         }
                         catch (Exception)
                         {

@@ -59,6 +59,8 @@ namespace Lorlerix.Device.TTP {
             this.param = new List<string>( );
             Reset( );
         }
+        public Message( string operation, string type ) : this( operation, type, false ) {
+        }
         public Message( string operation, string type, bool isQuery ) {
             this.operation = operation;
             this.type = type;

@@ -595,7 +595,7 @@ namespace Lorlerix.LD6.Infrastructure
             fixSection.Add(PositionService.dGlonass, dGlonassFix);
             fixSection.Add(PositionService.Apex, apexFix);
             fixSection.Add(PositionService.GFS, externalFix);
-            fixSection.Add(PositionService.GLONASS, externalFix);
+            fixSection.Add(PositionService.Glonass, externalFix);
             // Invalid and Unknown are mapped to non-FIX names. GetFixNumber would take their last
             // character, "n" or "a".
             fixSection.Add(PositionService.Invalid, "Unknown");
@@ -607,7 +607,7 @@ namespace Lorlerix.LD6.Infrastructure
             serviceDescription.Add(PositionService.dGlonass, "dGlonass");
             serviceDescription.Add(PositionService.Apex, "Apex");
             serviceDescription.Add(PositionService.GFS, "GNSS Free Service");
-            serviceDescription.Add(PositionService.GLONASS, "3rd Party");
+            serviceDescription.Add(PositionService.Glonass, "3rd Party");
             serviceDescription.Add(PositionService.Unknown, "Extra");
             serviceDescription.Add(PositionService.Invalid, "Unknown");
         }

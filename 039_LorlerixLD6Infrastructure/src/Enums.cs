@@ -87,7 +87,6 @@ namespace Lorlerix.LD6.Infrastructure
         TTP,
         Network_RA,
         Single,
-        PORT0,
         PORT_0,
         PORT_1,
         PORT_2,

@@ -139,23 +139,23 @@ namespace Lorlerix.LD6.Infrastructure {
             var errorLevelMode = (API.ErrorLevelMode)value;
 
             switch (errorLevelMode) {
-                case API.ErrorLevelMode.WARNING:
+                case API.ErrorLevelMode.Warning:
                     return new System.Windows.Media.Imaging.BitmapImage(
                         new System.Uri("pack://application:,,,/Lorlerix.Device.Generic.UI;component/Images/amber.png",
                         System.UriKind.Absolute));
-                case API.ErrorLevelMode.ERROR:
+                case API.ErrorLevelMode.Error:
                     return new System.Windows.Media.Imaging.BitmapImage(
                         new System.Uri("pack://application:,,,/Lorlerix.Device.Generic.UI;component/Images/red.png",
                         System.UriKind.Absolute));
-                case API.ErrorLevelMode.GOOD:
+                case API.ErrorLevelMode.Good:
                     return new System.Windows.Media.Imaging.BitmapImage(
                         new System.Uri("pack://application:,,,/Lorlerix.Device.Generic.UI;component/Images/green.png",
                         System.UriKind.Absolute));
-                case API.ErrorLevelMode.DISABLED:
+                case API.ErrorLevelMode.Disabled:
                     return new System.Windows.Media.Imaging.BitmapImage(
                         new System.Uri("pack://application:,,,/Lorlerix.Device.Generic.UI;component/Images/disabled.png",
                         System.UriKind.Absolute));
-                case API.ErrorLevelMode.UNKNOWN:
+                case API.ErrorLevelMode.Unknown:
                     return new System.Windows.Media.Imaging.BitmapImage(
                         new System.Uri("pack://application:,,,/Lorlerix.Device.Generic.UI;component/Images/unknown.png",
                         System.UriKind.Absolute));
@@ -187,19 +187,19 @@ namespace Lorlerix.LD6.Infrastructure {
             var errorLevelMode = (API.ErrorLevelMode)value;
 
             switch (errorLevelMode) {
-                case API.ErrorLevelMode.WARNING:
+                case API.ErrorLevelMode.Warning:
                     return (System.Windows.Media.SolidColorBrush)System.Windows.Application.Current.Resources["WarningLevelBrush"];
 
-                case API.ErrorLevelMode.ERROR:
+                case API.ErrorLevelMode.Error:
                     return (System.Windows.Media.SolidColorBrush)System.Windows.Application.Current.Resources["ErrorLevelBrush"];
 
-                case API.ErrorLevelMode.GOOD:
+                case API.ErrorLevelMode.Good:
                     return (System.Windows.Media.SolidColorBrush)System.Windows.Application.Current.Resources["GoodLevelBrush"];
 
-                case API.ErrorLevelMode.DISABLED:
+                case API.ErrorLevelMode.Disabled:
                     return (System.Windows.Media.SolidColorBrush)System.Windows.Application.Current.Resources["DisabledLevelBrush"];
 
-                case API.ErrorLevelMode.UNKNOWN:
+                case API.ErrorLevelMode.Unknown:
                     return (System.Windows.Media.SolidColorBrush)System.Windows.Application.Current.Resources["UnknownLevelBrush"];
             }
 

@@ -105,5 +105,23 @@ namespace IXMETRA.GNSS.Tests
          var got = Parse(bytes);
          Assert.Equal(3, Assert.Single(got).GetType());
       }
+
+      [Fact]
+      public void Type52ReadsSignedClocksFromParsedMessage()
+      {
+         // constel 0, base type 18, 5 s since base, then 9-bit clocks -3, 7, -256.
+         var bytes = new Bytes();
+         bool was29 = false, was30 = false;
+         Make(52, 10, 0, new uint[] { 0x090BFD, 0x03C000 }).Encode(ref was29, ref was30, bytes, false, false);
+         var type52 = new Type52(GPSTime.Now, Assert.Single(Parse(bytes)));
+         Assert.True(type52.IsValid);
+         Assert.True(type52.IsGPS);
+         Assert.Equal(18, type52.BaseMessageType);
+         Assert.Equal(5, type52.TimeSinceBaseMessage);
+         Assert.Equal(3, type52.NmrSV);
+         Assert.Equal(-3, type52.GetClock(0).Clock);
+         Assert.Equal(7, type52.GetClock(1).Clock);
+         Assert.Equal(-256, type52.GetClock(2).Clock);
+      }
    }
 }

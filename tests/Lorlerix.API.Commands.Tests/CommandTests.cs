@@ -21,7 +21,7 @@ namespace Lorlerix.API.Commands.Tests
             LineDevice device = new LineDevice(port, line => line == "$PQRY,1" ? "$PRSP,1,OK" : null);
             SocketDirect link = new SocketDirect(port);
             IXMETRA.Timer timer = new IXMETRA.Timer();
-            CommandQueue queue = new CommandQueue(new DeviceCommandSender(link.SendMessage), TimeSpan.FromMilliseconds(150));
+            CommandQueue queue = new CommandQueue(new DeviceCommandSender(link.SendMessage), TimeSpan.FromMilliseconds(250));
             queue.CheckingInterval = TimeSpan.FromMilliseconds(20);
             queue.ResendTimer = timer;
             link.Client.OnBytes += b => queue.CheckResponse(b);
@@ -37,7 +37,7 @@ namespace Lorlerix.API.Commands.Tests
 
                 queue.AddCommand(new StdDeviceCommand("$PQRY,1\r\n", @"^\$PRSP,1,OK"));
                 StdDeviceCommand unanswered = new StdDeviceCommand("$PQRY,2\r\n", @"^\$PRSP,2");
-                unanswered.ExpiryAge = TimeSpan.FromMilliseconds(700);
+                unanswered.ExpiryAge = TimeSpan.FromMilliseconds(900);
                 queue.AddCommand(unanswered);
 
                 Assert.True(Loopback.CycleUntil(() => expired.Count == 1, 8000, cycle), "unanswered command never expired");

@@ -8,6 +8,8 @@ using System.Threading;
 using IXMETRA.IO;
 using Lorlerix.API.Device;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Lorlerix.API.Commands.Tests
 {
     static class Loopback

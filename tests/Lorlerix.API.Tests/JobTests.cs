@@ -108,6 +108,64 @@ namespace Lorlerix.API.Tests
         }
 
         [Fact]
+        public void EventsReportedWhileTheHubIsDownAreSentAfterItsHistoryArrives()
+        {
+            int port = Loopback.FreePort();
+            IXMETRA.Timer timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(System.Threading.Thread.CurrentThread, timer);
+            CheckedClientSocketDevice client = new CheckedClientSocketDevice("127.0.0.1", port);
+            TelegramDevice link = new TelegramDevice();
+            link.Device = client;
+            EventLoggerProxy proxy = new EventLoggerProxy(true);
+            proxy.Device = link;
+            EventLogger log = new EventLogger();
+            log.Proxy = proxy;
+            ServerSocketDevice server = null;
+            try
+            {
+                log.ReportEvent("Queued while down", EventType.Warning);
+                Assert.Equal(1, log.History.Count);
+
+                server = new ServerSocketDevice(port);
+                TelegramDevice hub = new TelegramDevice();
+                hub.Device = server;
+                TelegramFilter filter = new TelegramFilter(EventLoggerProxy.Header1, EventLoggerProxy.Header2);
+                List<string> added = new List<string>();
+                hub.TelegramReceived += t =>
+                {
+                    if (t.Head.three == (int)EventLoggerMessageType.RequestHistory)
+                    {
+                        EventHistory history = new EventHistory();
+                        history.Add(new EventReport("Hub started", EventType.Information));
+                        Telegram reply = filter.Create((int)EventLoggerMessageType.History);
+                        reply.SetBody(history);
+                        hub.SendTelegram(reply);
+                    }
+                    else if (t.Head.three == (int)EventLoggerMessageType.AddEvent)
+                    {
+                        EventReport r = new EventReport();
+                        r.Decode(t.Body);
+                        added.Add(r.Desc);
+                        Telegram echo = filter.Create((int)EventLoggerMessageType.NewEvent);
+                        echo.SetBody(t.Body);
+                        hub.SendTelegram(echo);
+                    }
+                };
+                ServerSocketDevice s = server;
+                Assert.True(Loopback.CycleUntil(() => log.Count == 2, () => { s.Cycle(); client.Cycle(); timer.Cycle(); }), "buffer not replayed");
+                Assert.Equal(new[] { "Queued while down" }, added.ToArray());
+                Assert.Equal(new[] { "Queued while down", "Hub started" }, log.History.Select(r => r.Desc).ToArray());
+                Assert.Equal(0, proxy.Buffer.Count);
+            }
+            finally
+            {
+                IXMETRA.Timer.Remove(System.Threading.Thread.CurrentThread);
+                client.Close();
+                if (server != null) server.Close();
+            }
+        }
+
+        [Fact]
         public void EventsOfAKindTheMaskRefusesAreNotTakenFromTheHub()
         {
             int port = Loopback.FreePort();
@@ -231,9 +289,8 @@ namespace Lorlerix.API.Tests
                 watchDog.SetStatus(0);
                 Assert.True(Loopback.CycleUntil(() => monitor.IsOK, cycle), "not OK again after an update");
 
-                server.Close();
-                Action clientSide = () => { client.Cycle(); proxy.Cycle(null, EventArgs.Empty); timer.Cycle(); };
-                Assert.True(Loopback.CycleUntil(() => proxy.Link == WatchDogLink.LinkFailed && !monitor.IsOK, clientSide), "lost link not seen");
+                link.Device = null;
+                Assert.True(Loopback.CycleUntil(() => proxy.Link == WatchDogLink.LinkFailed && !monitor.IsOK, cycle), "lost link not seen");
                 Assert.Equal("Link failed", monitor.Status);
             }
             finally

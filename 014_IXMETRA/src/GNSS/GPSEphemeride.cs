@@ -365,19 +365,8 @@ namespace IXMETRA.GNSS
 
       public int BytesRequired { get { return Encode().Length; } }
 
-      public bool Decode(Bytes bytes)
-      {
-         return ReadFrom(new BinaryReader(new MemoryStream(bytes.GetData())));
-      }
-
-      public Bytes Encode()
-      {
-         MemoryStream stream = new MemoryStream();
-         BinaryWriter writer = new BinaryWriter(stream);
-         WriteTo(writer);
-         writer.Flush();
-         return new Bytes(stream.ToArray());
-      }
+      public bool Decode(Bytes bytes) { return Flat.Decode(this, bytes); }
+      public Bytes Encode() { return Flat.Encode(this); }
 
       /// <summary>
       /// Every ephemeris of every satellite, oldest first so that reading them back keeps the

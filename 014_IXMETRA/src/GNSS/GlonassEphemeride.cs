@@ -284,19 +284,8 @@ namespace IXMETRA.GNSS
 
       public int BytesRequired { get { return Encode().Length; } }
 
-      public bool Decode(Bytes bytes)
-      {
-         return ReadFrom(new BinaryReader(new MemoryStream(bytes.GetData())));
-      }
-
-      public Bytes Encode()
-      {
-         MemoryStream stream = new MemoryStream();
-         BinaryWriter writer = new BinaryWriter(stream);
-         WriteTo(writer);
-         writer.Flush();
-         return new Bytes(stream.ToArray());
-      }
+      public bool Decode(Bytes bytes) { return Flat.Decode(this, bytes); }
+      public Bytes Encode() { return Flat.Encode(this); }
 
       /// <summary>
       /// As GPSEphemeris.ReadFrom: oldest first, unchanged on bad data.

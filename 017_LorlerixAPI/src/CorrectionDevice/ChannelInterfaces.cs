@@ -8,7 +8,7 @@ namespace Lorlerix.API.CorrectionDevice
     /// <summary>
     /// The radio band a correction channel is received on.
     /// </summary>
-    public enum ChannelBandType { Unknown, HF, MF, LBand, UHF }
+    public enum ChannelBandType { Unknown, HF, MF, LBand, UHF, OTHER }
 
     public delegate void ChannelDeletedHandler(string channel);
 

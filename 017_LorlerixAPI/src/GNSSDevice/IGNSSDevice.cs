@@ -85,6 +85,17 @@ namespace Lorlerix.API.GNSSDevice
         IDataItem<String> PVTMode { get; }
         IDataItem<String> RTKEnabled { get; }
         IDataItem<String> COM4BaudRate { get; }
+
+        IDataItem<Degree> PSRElevMask { get; }
+        IDataItem<Degree> PPPElevMask { get; }
+        IDataItem<uint> DQI { get; }
+        IDataItem<String> SBASMode { get; }
+        IDataItem<String> COM1BaudRate { get; }
+        IDataItem<String> COM2BaudRate { get; }
+        IDataItem<String> Com2DataInOut { get; }
+        IDataItem<String> RTCMv2Compatibility { get; }
+        IDataItem<String> NmeaMsg { get; }
+        IDataItem<Degree> HeadOffset { get; }
     }
 
     /// <summary>
@@ -110,9 +121,31 @@ namespace Lorlerix.API.GNSSDevice
 
         IDataItemConfig<String> PVTMode { get;}
         IDataItemConfig<String> COM4BaudRate { get; }
+
+        IDataItemConfig<PPPSolutionType> PPPType { get; }
+        IDataItemConfig<String> RTKEnabled { get; }
+        IDataItemConfig<Degree> PSRElevMask { get; }
+        IDataItemConfig<Degree> PPPElevMask { get; }
+        IDataItemConfig<uint> DQI { get; }
+        IDataItemConfig<String> SBASMode { get; }
+        IDataItemConfig<String> COM1BaudRate { get; }
+        IDataItemConfig<String> COM2BaudRate { get; }
+        IDataItemConfig<String> Com2DataInOut { get; }
+        IDataItemConfig<String> RTCMv2Compatibility { get; }
+        IDataItemConfig<String> NmeaMsg { get; }
+        IDataItemConfig<Degree> HeadOffset { get; }
     }
 
-    public enum MarkerPolarity { RisingEdge, FallingEdge };
+    /// <summary>
+    /// Receivers name the two edges differently; the other names are aliases of the two values.
+    /// </summary>
+    public enum MarkerPolarity
+    {
+        RisingEdge, FallingEdge,
+        Low2High = RisingEdge, LOW2HIGH = RisingEdge, LeadingEdge = RisingEdge, Positive = RisingEdge, POSITIVE = RisingEdge,
+        Inactive = RisingEdge,
+        High2Low = FallingEdge, HIGH2LOW = FallingEdge, MarkFalling = FallingEdge, Negative = FallingEdge, NEGATIVE = FallingEdge,
+    };
 
     public interface IPPSParameters
     {

@@ -1370,7 +1370,7 @@ namespace Lorlerix.API.CorrectionDevice
 				// An unknown beam is appended as a new L-band channel, and its index is the last
 				// one in the list.
 				StdChannel channel = new StdChannel(beamInfo.Index);
-				channel.Band = ChannelBandType.Lband;
+				channel.Band = ChannelBandType.LBand;
 				channel.Frequency = beamInfo.Frequency;
 				channel.TransmissionRate = beamInfo.DataRate;
 				channel.ChannelExtrasConfig["channelenabled"] = beamInfo.Enabled.ToString();
@@ -1475,7 +1475,7 @@ namespace Lorlerix.API.CorrectionDevice
 				if(index < 0)
 				{
 					StdChannel channel = new StdChannel(tableEntry.ChannelId);
-					channel.Band = ChannelBandType.Lband;
+					channel.Band = ChannelBandType.LBand;
 					channel.Frequency= tableEntry.Frequency;
 					channel.TransmissionRate = tableEntry.DataRate;
 					channel.ChannelExtrasConfig["channelenabled"] = tableEntry.Enabled.ToString();

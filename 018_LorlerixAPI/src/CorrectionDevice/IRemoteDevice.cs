@@ -45,6 +45,12 @@ namespace Lorlerix.API.CorrectionDevice
         StartChannelMonitorWithChannel = 15,
         /// <summary>Stop all channel monitors</summary>
         StopChannelMonitors = 16,
+        InitInfo = InitData,
+        LBandMessage = LBandMessageReceived,
+        StatusInfo = StatusValueChanged,
+        ChangeActiveChannel = ActiveChannelChanged,
+        RemovedChannel = ChannelDeleted,
+        StartChannelMonitor = StartChannelMonitorWithIndex,
     }
 
     /// <summary>

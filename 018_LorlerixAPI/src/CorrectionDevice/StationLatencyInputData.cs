@@ -4,6 +4,7 @@ using Lorlerix.API.Device;
 using Lorlerix.API.Tools;
 using IXMETRA.GNSS;
 using IXMETRA.IO.RTCM;
+using IXMETRA.AppDefn.IO;
 
 namespace Lorlerix.API.CorrectionDevice
 {

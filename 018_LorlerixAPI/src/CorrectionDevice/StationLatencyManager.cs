@@ -5,6 +5,7 @@ namespace Lorlerix.API.CorrectionDevice
     using Lorlerix.API.Device;
     using Lorlerix.API.Tools;
     using System.Collections.Generic;
+    using IXMETRA.AppDefn.IO;
 
     /// <summary>
     /// Manages multiple station latency input data sets.

@@ -143,6 +143,18 @@ namespace Lorlerix.API.CorrectionDevice
             streamSelection[streamID ?? ""] = selection;
         }
 
+        /// <summary>
+        /// Gives the station a selection of its own for each stream, equal to its overall one.
+        /// </summary>
+        public void ResetStreams(ICollection<string> streamIDs)
+        {
+            streamSelection = new Dictionary<string, bool>();
+            foreach (string stream in streamIDs)
+            {
+                streamSelection[stream] = Selected;
+            }
+        }
+
         public ICollection<string> StreamIDs
         {
             get { return new List<string>(streamSelection.Keys); }

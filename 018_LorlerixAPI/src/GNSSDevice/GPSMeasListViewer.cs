@@ -53,19 +53,19 @@ public class GPSMeasListViewer : Form
 		list = new IXMETRA.GNSS.GPSMeasList();
 		textTable = new IXMETRA.TextTable();
 		
-		textTable.AddColumn("PRN", " 00.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("Freqy", " CA ", IXMETRA.TextTable.Align.CenterClipStart);
-		textTable.AddColumn("SNR", "000.00", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("Range", "    0000000000.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("RangeSD", "    00.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("CycleSlipRet", "  PossibleSlip  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("Dopler", "    0000.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("DopplerSD", "    00.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("SmoothRange", "    0000000000.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("SmoothRandeSD", "    00.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("LockTime", "    000.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("Phase", "    0000000000.00  ", IXMETRA.TextTable.Align.RightClipStart);
-		textTable.AddColumn("PhaseSD", "    00.00  ", IXMETRA.TextTable.Align.RightClipStart);
+		textTable.AddColumn("PRN", " 00.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("Freqy", " CA ", IXMETRA.TextTable.Align.Centre);
+		textTable.AddColumn("SNR", "000.00", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("Range", "    0000000000.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("RangeSD", "    00.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("CycleSlipRet", "  PossibleSlip  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("Dopler", "    0000.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("DopplerSD", "    00.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("SmoothRange", "    0000000000.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("SmoothRandeSD", "    00.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("LockTime", "    000.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("Phase", "    0000000000.00  ", IXMETRA.TextTable.Align.Right);
+		textTable.AddColumn("PhaseSD", "    00.00  ", IXMETRA.TextTable.Align.Right);
 	}
 
 	void WriteDetailsToRow( Graphics g, int iRow, IXMETRA.GNSS.IGPSMeas meas )

@@ -1,5 +1,5 @@
 using System;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 
 namespace Lorlerix.Device.TTP.Code
 {

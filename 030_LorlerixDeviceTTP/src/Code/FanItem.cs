@@ -1,4 +1,4 @@
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 
 namespace Lorlerix.Device.TTP.Code
 {

@@ -6,7 +6,6 @@ using System.ServiceProcess;
 using IXMETRA.IO;
 using IXMETRA.AppDefn;
 using Lorlerix.Utils;
-using Lorlerix.API.Log4Net;
 using Lorlerix.LD6.Infrastructure;
 
 namespace Lorlerix.Device.TTP.Code
@@ -205,10 +204,9 @@ namespace Lorlerix.Device.TTP.Code
 						case Decoder.Status.Prompt:
 							{
                                 // The saved message is matched by the SentMessage text of the
-                                // header that came before this prompt. If the prompt arrives
-                                // before any header, messageHeader is still null and this call
-                                // throws.
-                                Message lastMessage = RemoveMatchingFromSentMessages(messageHeader);
+                                // header that came before this prompt. A prompt that arrives
+                                // before any header matches nothing.
+                                Message lastMessage = messageHeader == null ? null : RemoveMatchingFromSentMessages(messageHeader);
                                 if (lastMessage != null)
                                 {
                                     prompt.UpdateFromOriginal(lastMessage);

@@ -5,7 +5,6 @@ using TDriver = System.Timers.Timer;
 using System.ServiceProcess;
 using System.Net;
 
-using Lorlerix.Device.Components;
 using Lorlerix.LD6.Infrastructure;
 using System.Diagnostics;
 
@@ -149,17 +148,17 @@ namespace Lorlerix.Device.TTP.Code
                                 // the stop condition.
                                 switch (moduleType)
                                 {
-                                    case DeviceType.Lband:
+                                    case DeviceType.LBAND:
                                         {
                                             count1 += Settings.App.LbandPortCount;
                                             break;
                                         }
-                                    case DeviceType.Gnss1:
+                                    case DeviceType.GNSS1:
                                         {
                                             count1 += Settings.App.Gnss1PortCount;
                                             break;
                                         }
-                                    case DeviceType.Gnss2:
+                                    case DeviceType.GNSS2:
                                         {
                                             count1 += Settings.App.Gnss2PortCount;
                                             break;
@@ -174,7 +173,7 @@ namespace Lorlerix.Device.TTP.Code
                                             count1 += Settings.App.IalaPortCount;
                                             break;
                                         }
-                                    case DeviceType.Uhf:
+                                    case DeviceType.UHF:
                                         {
                                             count1 += Settings.App.UhfPortCount;
                                             break;

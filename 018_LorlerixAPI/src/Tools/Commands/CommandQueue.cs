@@ -6,10 +6,10 @@ using Lorlerix.API.Device;
 namespace Lorlerix.API.Tools.Commands
 {
     /// <summary>
-    /// Sends queued device commands one at a time through a DeviceCommandSender. The head command
-    /// is sent when it reaches the front, re-sent every ResendInterval while unanswered, and taken
-    /// off the queue once it completes, is cancelled or expires. Responses are matched through
-    /// CheckResponse.
+    /// Sends queued device commands through a DeviceCommandSender. Each command is sent when it is
+    /// added, re-sent every ResendInterval while it stays in the queue, and taken off once it
+    /// completes, is cancelled or expires. CheckResponse offers a response to the sent commands in
+    /// queue order; the first that matches takes it.
     /// </summary>
     public class CommandQueue
     {
@@ -30,8 +30,7 @@ namespace Lorlerix.API.Tools.Commands
         private IXMETRA.Timer resendTimer;
         private IXMETRA.Timer activeTimer;
         private bool running;
-        private bool headSent;
-        private DateTime lastSent;
+        private readonly Dictionary<IDeviceCommand, DateTime> lastSent = new Dictionary<IDeviceCommand, DateTime>();
 
         public CommandQueue(DeviceCommandSender sender)
         {
@@ -146,12 +145,12 @@ namespace Lorlerix.API.Tools.Commands
             lock (sync)
             {
                 commands.Clear();
-                headSent = false;
+                lastSent.Clear();
             }
         }
 
         /// <summary>
-        /// Sends the head command at once, whether or not resending is enabled.
+        /// Sends every queued command at once, whether or not resending is enabled.
         /// </summary>
         public void ResendNow()
         {
@@ -168,8 +167,7 @@ namespace Lorlerix.API.Tools.Commands
         }
 
         /// <summary>
-        /// Offers a response to the command that was sent; returns the command it answers, or
-        /// null.
+        /// Offers a response to the sent commands; returns the command it answers, or null.
         /// </summary>
         public IDeviceCommand CheckResponse(Bytes response)
         {
@@ -180,15 +178,22 @@ namespace Lorlerix.API.Tools.Commands
             IDeviceCommand matched = null;
             lock (sync)
             {
-                if (commands.Count == 0 || !headSent)
+                foreach (IDeviceCommand command in commands.ToArray())
                 {
-                    return null;
-                }
-                IDeviceCommand head = commands[0];
-                matched = head.Matches(response);
-                if (matched != null && head.CanDeleteWhenMatched && commands.Count > 0 && commands[0] == head)
-                {
-                    Remove(head, OnCommandCompleted);
+                    if (!lastSent.ContainsKey(command))
+                    {
+                        continue;
+                    }
+                    matched = command.Matches(response);
+                    if (matched == null)
+                    {
+                        continue;
+                    }
+                    if (command.CanDeleteWhenMatched && commands.Contains(command))
+                    {
+                        Remove(command, OnCommandCompleted);
+                    }
+                    break;
                 }
             }
             if (matched != null)
@@ -224,7 +229,7 @@ namespace Lorlerix.API.Tools.Commands
         private void Remove(IDeviceCommand command, CommandQueueHandler handler)
         {
             commands.Remove(command);
-            headSent = false;
+            lastSent.Remove(command);
             if (handler != null)
             {
                 handler(this, command);
@@ -232,45 +237,27 @@ namespace Lorlerix.API.Tools.Commands
         }
 
         /// <summary>
-        /// Retires a finished head and sends the next one while sending is due.
+        /// Retires the finished sent commands and sends those that are due.
         /// </summary>
         private void Service(bool force)
         {
             lock (sync)
             {
-                IDeviceCommand justSent = null;
-                while (commands.Count > 0)
+                foreach (IDeviceCommand command in commands.ToArray())
                 {
-                    IDeviceCommand head = commands[0];
-                    if (headSent)
+                    if (!commands.Contains(command))
                     {
-                        if (head.CompletionCriteriaMet)
-                        {
-                            if (commands.Count > 0 && commands[0] == head) Remove(head, OnCommandCompleted);
-                            continue;
-                        }
-                        if (head.IsCancelled)
-                        {
-                            if (commands.Count > 0 && commands[0] == head) Remove(head, OnCommandCancelled);
-                            continue;
-                        }
-                        if (head.HasExpired)
-                        {
-                            if (commands.Count > 0 && commands[0] == head) Remove(head, OnCommandExpired);
-                            continue;
-                        }
-                        if (commands.Count == 0 || commands[0] != head)
-                        {
-                            continue;
-                        }
+                        continue;
+                    }
+                    DateTime sentAt;
+                    bool sent = lastSent.TryGetValue(command, out sentAt);
+                    if (sent && Retire(command))
+                    {
+                        continue;
                     }
 
                     bool due;
-                    if (head == justSent)
-                    {
-                        due = false;
-                    }
-                    else if (force)
+                    if (force)
                     {
                         due = true;
                     }
@@ -278,31 +265,55 @@ namespace Lorlerix.API.Tools.Commands
                     {
                         due = false;
                     }
-                    else if (!headSent)
+                    else if (!sent)
                     {
                         due = true;
                     }
                     else
                     {
-                        CommandScript script = head as CommandScript;
-                        due = (DateTime.Now - lastSent) >= resendInterval || (script != null && script.SendPending);
+                        CommandScript script = command as CommandScript;
+                        due = (DateTime.Now - sentAt) >= resendInterval || (script != null && script.SendPending);
                     }
                     if (!due)
                     {
-                        return;
+                        continue;
                     }
 
-                    force = false;
-                    if (!headSent)
+                    if (!sent)
                     {
-                        head.Restart();
+                        command.Restart();
                     }
-                    headSent = true;
-                    lastSent = DateTime.Now;
-                    justSent = head;
-                    head.Send(sender);
+                    lastSent[command] = DateTime.Now;
+                    command.Send(sender);
+                    if (commands.Contains(command))
+                    {
+                        Retire(command);
+                    }
                 }
             }
+        }
+
+        /// <summary>
+        /// Takes a sent command off the queue once it has completed, been cancelled or expired.
+        /// </summary>
+        private bool Retire(IDeviceCommand command)
+        {
+            if (command.CompletionCriteriaMet)
+            {
+                if (commands.Contains(command)) Remove(command, OnCommandCompleted);
+                return true;
+            }
+            if (command.IsCancelled)
+            {
+                if (commands.Contains(command)) Remove(command, OnCommandCancelled);
+                return true;
+            }
+            if (command.HasExpired)
+            {
+                if (commands.Contains(command)) Remove(command, OnCommandExpired);
+                return true;
+            }
+            return !commands.Contains(command);
         }
 
         public override string ToString()

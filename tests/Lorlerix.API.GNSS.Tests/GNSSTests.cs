@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using IXMETRA;
+using IXMETRA.Coord;
+using IXMETRA.GNSS;
+using IXMETRA.IO;
+using Lorlerix.API.GNSSDevice;
+using Xunit;
+
+namespace Lorlerix.API.GNSS.Tests
+{
+    static class Loopback
+    {
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Runs the step until done or 8 s pass.
+        /// </summary>
+        public static bool CycleUntil(Func<bool> done, System.Action step)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < 8000)
+            {
+                step();
+                if (done()) return true;
+                Thread.Sleep(10);
+            }
+            return false;
+        }
+    }
+
+    public class GNSSDeviceMirrorTests
+    {
+        [Fact]
+        public void StubServedOnLoopbackIsMirroredByProxy()
+        {
+            ReceiverDevice receiver = new ReceiverDevice();
+            receiver.ModuleInfo.DisplayName = "OEM628";
+            receiver.ModuleInfo.SerialNumber = "BFN12345";
+            receiver.ModuleInfo.Model = "D2LR0RCCR";
+            receiver.ModuleInfo.ValidModels = new List<string> { "D2LR0RCCR", "D2SR0RCCR" };
+
+            int port = Loopback.FreePort();
+            ServerSocketDevice server = new ServerSocketDevice(port);
+            TelegramDevice served = new TelegramDevice();
+            served.Device = server;
+            GNSSDeviceStub stub = new GNSSDeviceStub();
+            stub.TelegramDevice = served;
+            stub.GNSS = receiver;
+
+            CheckedClientSocketDevice client = new CheckedClientSocketDevice("127.0.0.1", port);
+            TelegramDevice link = new TelegramDevice();
+            link.Device = client;
+            GNSSDeviceProxy proxy = new GNSSDeviceProxy();
+            proxy.TelegramDevice = link;
+            List<IPosition> received = new List<IPosition>();
+            proxy.Observation.PositionReceived += p => received.Add(p);
+
+            System.Action cycle = () =>
+            {
+                server.Cycle();
+                client.Cycle();
+                stub.Cycle(null, EventArgs.Empty);
+                proxy.Cycle(null, EventArgs.Empty);
+            };
+            try
+            {
+                Assert.True(Loopback.CycleUntil(() => proxy.Module.DisplayName == "OEM628", cycle), "module never mirrored");
+                Assert.Equal("BFN12345", proxy.Module.SerialNumber);
+                Assert.Equal("D2LR0RCCR", proxy.Module.Model);
+                Assert.Equal(new[] { "D2LR0RCCR", "D2SR0RCCR" }, proxy.Module.ValidModels);
+                Assert.True(Loopback.CycleUntil(() => proxy.Control.SNRMask.Value == 30, cycle), "settings never mirrored");
+                Assert.Equal(10.0, proxy.Control.PvtElevMask.Value.Value, 6);
+
+                // A position observed by the receiver reaches the proxy with its features.
+                Position position = new Position();
+                position.AddFeature(new DOPFeature());
+                position.Geog = new Geog(new Latitude(Angle.FromDegrees(57.15)), new Longitude(Angle.FromDegrees(-2.1)), 45.5);
+                FixInfo fix = new FixInfo();
+                fix.NmrSV = 9;
+                fix.IsCurrent = true;
+                position.FixInfo = fix;
+                position.Find<DOPFeature>(DOPFeature.DOP_ID).DOP.Set(2.0, 1.8, 1.2, 1.4, 0.9);
+                received.Clear();
+                receiver.Obs.UpdatePosition(position);
+                Assert.True(Loopback.CycleUntil(() => received.Count > 0 && received[received.Count - 1].FixInfo.NmrSV == 9, cycle), "position never mirrored");
+                IPosition mirrored = proxy.Position;
+                Assert.Equal(57.15, mirrored.Geog.Phi.AsDegree.Value, 6);
+                Assert.Equal(45.5, mirrored.Geog.Height, 6);
+                Assert.True(mirrored.FixInfo.IsCurrent);
+                DOPFeature dop = Position.Find<DOPFeature>(DOPFeature.DOP_ID, mirrored);
+                Assert.NotNull(dop);
+                Assert.Equal(1.2, dop.DOP.HDOP, 6);
+
+                // A setting set through the proxy is set on the receiver as from outside, and
+                // the receiver's value comes back to the proxy.
+                proxy.Control.PvtElevMask.Value = new Degree(15);
+                Assert.True(Loopback.CycleUntil(() => receiver.Settings.pvtElevMask.Value.Value == 15.0, cycle), "setting never reached the receiver");
+                Assert.Equal(new[] { "PvtElevMask" }, receiver.Settings.SetFromOutside);
+
+                // A value the receiver reports itself is mirrored, without being sent back.
+                receiver.Settings.snrMask.InternalSetValue(35);
+                Assert.True(Loopback.CycleUntil(() => proxy.Control.SNRMask.Value == 35, cycle), "receiver change never mirrored");
+                Assert.Equal(new[] { "PvtElevMask" }, receiver.Settings.SetFromOutside);
+            }
+            finally
+            {
+                client.Close();
+                server.Close();
+            }
+        }
+    }
+
+    public class PositionSetTests
+    {
+        static Position MakePosition(int ident, PositionService service, int nmrSV, double hdop)
+        {
+            Position position = new Position();
+            position.AddFeature(new DOPFeature());
+            position.AddFeature(new HeadingInfoFeature());
+            position.Ident = ident;
+            position.Geog = new Geog(new Latitude(Angle.FromDegrees(50.0 + ident)), new Longitude(Angle.FromDegrees(1.5)), 10.0 * ident);
+            FixInfo fix = new FixInfo();
+            fix.Service = service;
+            fix.NmrSV = nmrSV;
+            fix.SetDOP(hdop, hdop + 0.5);
+            position.FixInfo = fix;
+            position.Velocity = new Velocity(4.5, new Heading(90.0));
+            position.Constellation.AddSV(new PRN(12), SAngle.FromRadians(0.5), SAngle.FromRadians(1.0), 42.0, SVInfoFlags.UsedInPositionFix);
+            position.Find<DOPFeature>(DOPFeature.DOP_ID).DOP.Set(hdop, true);
+            HeadingInfo heading = new HeadingInfo();
+            heading.SetHeading(new Heading(270.0));
+            position.UpdateFeature(new HeadingInfoFeature(heading));
+            return position;
+        }
+
+        [Fact]
+        public void PositionSetWithTwoPositionsRoundTripsThroughATelegram()
+        {
+            PositionSet set = new PositionSet();
+            set.AddPosition(MakePosition(1, PositionService.Standard, 8, 1.1));
+            set.AddPosition(MakePosition(2, PositionService.Ultra, 11, 0.7));
+
+            Telegram telegram = new Telegram(4, 4, 1);
+            OrderedBinaryWriter writer = (OrderedBinaryWriter)telegram.GetWriter(set.BytesRequired);
+            set.WriteTo(writer);
+            writer.Close();
+
+            PositionSet decoded = new PositionSet();
+            Assert.True(decoded.Decode(telegram.Body));
+            Assert.Equal(2, decoded.NmrPosition);
+            for (int i = 0; i < 2; i++)
+            {
+                IPosition original = set[i], copy = decoded[i];
+                Assert.Equal(original.Ident, copy.Ident);
+                Assert.Equal(original.Geog.Phi.AsDegree.Value, copy.Geog.Phi.AsDegree.Value, 9);
+                Assert.Equal(original.Geog.Height, copy.Geog.Height, 9);
+                Assert.Equal(original.FixInfo.Service, copy.FixInfo.Service);
+                Assert.Equal(original.FixInfo.NmrSV, copy.FixInfo.NmrSV);
+                Assert.Equal(original.FixInfo.HDOP, copy.FixInfo.HDOP, 9);
+                Assert.Equal(4.5, copy.Velocity.SpeedOverGround, 9);
+                Assert.Equal(1, copy.Constellation.GPS.NmrSV);
+                Assert.Equal(12, copy.Constellation.GPS.GetSV(0).PRN.Value);
+                Assert.True(copy.Constellation.GPS.GetSV(0).IsUsed);
+                Assert.Equal(42.0, copy.Constellation.GPS.GetSV(0).SNR, 9);
+                Assert.Equal(original.FixInfo.HDOP, Position.FindValue<DOPFeature, DOP>(DOPFeature.DOP_ID, copy).HDOP, 9);
+                Assert.Equal(270.0, Position.FindValue<HeadingInfoFeature, HeadingInfo>(HeadingInfoFeature.HEADINGINFO_ID, copy).Value.Value, 9);
+            }
+        }
+
+        [Fact]
+        public void CorruptTelegramBodyIsRejected()
+        {
+            PositionSet set = new PositionSet();
+            set.AddPosition(MakePosition(1, PositionService.Standard, 8, 1.1));
+            Bytes truncated = set.Encode();
+            truncated.Length = truncated.Length - 5;
+            Assert.False(new PositionSet().Decode(truncated));
+        }
+
+        [Fact]
+        public void RankSortPutsTheBestServiceFirstAndKeepsFeatures()
+        {
+            PositionSet incoming = new PositionSet();
+            incoming.AddPosition(MakePosition(1, PositionService.Standard, 8, 1.1));
+            incoming.AddPosition(MakePosition(2, PositionService.Ultra, 11, 0.7));
+
+            PositionSet ranked = new PositionSet();
+            ranked.AddFeature(new DOPFeature());
+            ranked.RankSort(incoming);
+
+            Assert.Equal(2, ranked.NmrPosition);
+            Assert.Equal(PositionService.Ultra, ranked[0].FixInfo.Service);
+            Assert.Equal(PositionService.Standard, ranked[1].FixInfo.Service);
+            Assert.Equal(0.7, Position.FindValue<DOPFeature, DOP>(DOPFeature.DOP_ID, ranked[0]).HDOP, 9);
+            Assert.NotNull(Position.Find<HeadingInfoFeature>(HeadingInfoFeature.HEADINGINFO_ID, ranked[1]));
+        }
+    }
+}
