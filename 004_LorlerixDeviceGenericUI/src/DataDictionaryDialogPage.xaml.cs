@@ -44,7 +44,7 @@ namespace Lorlerix.Device.Generic.UI
             // reads these values.
             this.InitializeComponent();
             title.Content = titleString;
-            Data.LoadDictionary(order, data);
+            Data.LoadDictionary(order, data, null, null);
             YesVisibility = showButtons ? Visibility.Visible : Visibility.Collapsed;
             NoVisibility = showButtons ? Visibility.Visible : Visibility.Collapsed;
             directlyClickable = false;

@@ -121,7 +121,7 @@ namespace Lorlerix.Device.Generic.UI
 
         public Lorlerix.API.ErrorLevelMode Status0
         {
-            get { return monitors.Count > 0 ? monitors[0].ErrorLevel : Lorlerix.API.ErrorLevelMode.Info; }
+            get { return monitors.Count > 0 ? monitors[0].ErrorLevel : Lorlerix.API.ErrorLevelMode.Unknown; }
         }
 
         public Visibility TextStatusVisibility0
@@ -148,7 +148,7 @@ namespace Lorlerix.Device.Generic.UI
 
         public Lorlerix.API.ErrorLevelMode Status1
         {
-            get { return monitors.Count > 1 ? monitors[1].ErrorLevel : Lorlerix.API.ErrorLevelMode.Info; }
+            get { return monitors.Count > 1 ? monitors[1].ErrorLevel : Lorlerix.API.ErrorLevelMode.Unknown; }
        }
 
         public Visibility TextStatusVisibility1
@@ -175,7 +175,7 @@ namespace Lorlerix.Device.Generic.UI
 
         public Lorlerix.API.ErrorLevelMode Status2
         {
-            get { return monitors.Count > 2 ? monitors[2].ErrorLevel : Lorlerix.API.ErrorLevelMode.Info; }
+            get { return monitors.Count > 2 ? monitors[2].ErrorLevel : Lorlerix.API.ErrorLevelMode.Unknown; }
         }
 
         public Visibility TextStatusVisibility2
@@ -202,7 +202,7 @@ namespace Lorlerix.Device.Generic.UI
 
         public Lorlerix.API.ErrorLevelMode Status3
         {
-            get { return monitors.Count > 3 ? monitors[3].ErrorLevel : Lorlerix.API.ErrorLevelMode.Info; }
+            get { return monitors.Count > 3 ? monitors[3].ErrorLevel : Lorlerix.API.ErrorLevelMode.Unknown; }
         }
 
         public Visibility TextStatusVisibility3
@@ -229,7 +229,7 @@ namespace Lorlerix.Device.Generic.UI
 
         public Lorlerix.API.ErrorLevelMode Status4
         {
-            get { return monitors.Count > 4 ? monitors[4].ErrorLevel : Lorlerix.API.ErrorLevelMode.Info; }
+            get { return monitors.Count > 4 ? monitors[4].ErrorLevel : Lorlerix.API.ErrorLevelMode.Unknown; }
         }
 
         public Visibility TextStatusVisibility4
@@ -256,7 +256,7 @@ namespace Lorlerix.Device.Generic.UI
 
         public Lorlerix.API.ErrorLevelMode Status5
         {
-            get { return monitors.Count > 5 ? monitors[5].ErrorLevel : Lorlerix.API.ErrorLevelMode.Info; }
+            get { return monitors.Count > 5 ? monitors[5].ErrorLevel : Lorlerix.API.ErrorLevelMode.Unknown; }
         }
 
         public Visibility TextStatusVisibility5
@@ -283,7 +283,7 @@ namespace Lorlerix.Device.Generic.UI
 
         public Lorlerix.API.ErrorLevelMode Status6
         {
-            get { return monitors.Count > 6 ? monitors[6].ErrorLevel : Lorlerix.API.ErrorLevelMode.Info; }
+            get { return monitors.Count > 6 ? monitors[6].ErrorLevel : Lorlerix.API.ErrorLevelMode.Unknown; }
         }
 
         public Visibility TextStatusVisibility6

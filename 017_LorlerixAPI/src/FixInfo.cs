@@ -43,7 +43,8 @@ namespace Lorlerix.API
         InertiaPlusGPS,
         DGPS,
         GNSS,
-        VBS
+        VBS,
+        Invalid
     }
 
     /// <summary>

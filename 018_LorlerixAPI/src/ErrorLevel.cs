@@ -26,6 +26,11 @@ namespace Lorlerix.API
         public void SetGood(string text) { SetMode(ErrorLevelMode.Good, text, EventType.Good); }
         public void SetWarning(string text) { SetMode(ErrorLevelMode.Warning, text, EventType.Warning); }
         public void SetError(string text) { SetMode(ErrorLevelMode.Error, text, EventType.Error); }
+        /// <summary>
+        /// The text is a format whose {0} takes the limit that was passed.
+        /// </summary>
+        public void SetWarning(string format, double limit) { SetWarning(string.Format(format, limit)); }
+        public void SetError(string format, double limit) { SetError(string.Format(format, limit)); }
 
         /// <summary>
         /// Back to Unknown without a report.

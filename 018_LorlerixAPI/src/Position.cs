@@ -134,6 +134,10 @@ namespace Lorlerix.API
                 case FixInfoFeature.FIXINFO_ID: return new FixInfoFeature();
                 case HeadingInfoFeature.HEADINGINFO_ID: return new HeadingInfoFeature();
                 case GeoidSeparationFeature.GEOIDSEPARATION_ID: return new GeoidSeparationFeature();
+                case VelocityFeature.VelocityID: return new VelocityFeature();
+                case UKOOAFeature.UKOOA_ID: return new UKOOAFeature();
+                case DiffInfoFeature.DIFFINFO_ID: return new DiffInfoFeature();
+                case CartesianPositionFeature.CARTESIANPOSITION_ID: return new CartesianPositionFeature();
                 default: return null;
             }
         }

@@ -43,9 +43,9 @@ namespace Lorlerix.API
 
         public FixInfo() { SetToDefault(); }
 
-        public bool HasNmrSV { get; private set; }
+        public bool HasNmrSV { get; set; }
         public int NmrSV { get { return nmrSV; } set { nmrSV = value; HasNmrSV = true; } }
-        public bool HasUTC { get; private set; }
+        public bool HasUTC { get; set; }
         public DateTime UTCTime { get { return utc; } set { SetUTC(value); } }
         public bool HasIsCurrent { get; private set; }
         public bool IsCurrent { get { return isCurrent; } set { isCurrent = value; HasIsCurrent = true; } }
@@ -198,6 +198,7 @@ namespace Lorlerix.API
             setAt = DateTime.UtcNow;
         }
 
+        public void Reset() { SetToDefault(); }
         public HeadingInfo CreateDefault() { return new HeadingInfo(); }
         public HeadingInfo Clone() { HeadingInfo h = new HeadingInfo(); h.Copy(this); return h; }
         object ICloneable.Clone() { return Clone(); }

@@ -6,7 +6,7 @@ using Lorlerix.API;
 
 namespace Lorlerix.Device.VeltaVel
 {
-	public class BestXYZ :GPSPositionInfo, INovatelInfo
+	public class BestXYZ :GPSPositionInfo, IWelterexInfo
 	{
 		#region Public Methods
 
@@ -209,39 +209,39 @@ namespace Lorlerix.Device.VeltaVel
             }
             else
             {
-                info.Mode = PositionMode.None;
-                info.Service = PositionService.None;
+                info.Mode = PositionMode.NoPosition;
+                info.Service = PositionService.Unknown;
                 posType = PosType.none;
             }
             switch (posType)
             {
                 case PosType.none:
-                    info.Mode = PositionMode.None;
+                    info.Mode = PositionMode.NoPosition;
                     break;
                 case PosType.single:
                     info.Mode = PositionMode.StandAlone;
                     break;
                 case PosType.psrDiff:
-                    info.Mode = PositionMode.DGPS;
+                    info.Mode = PositionMode.Differential;
                     break;
                 case PosType.waas:
-                    info.Mode = PositionMode.WAAS;
+                    info.Mode = PositionMode.SBAS;
                     break;
                 case PosType.ppp:
                 // PPP and PPP-converging both report as PPP.
                 case PosType.pppConverging:
-                    info.Mode = PositionMode.PPP;
+                    info.Mode = PositionMode.Precise;
                     break;
                 case PosType.l1Int:
                 case PosType.narrowInt:
-                    info.Mode = PositionMode.RTKFIXED;
+                    info.Mode = PositionMode.RTK;
                     break;
                 case PosType.l1Float:
                 case PosType.narrowFloat:
-                    info.Mode = PositionMode.RTKFLOAT;
+                    info.Mode = PositionMode.Float;
                     break;
                 default:
-                    info.Mode = PositionMode.Other;
+                    info.Mode = PositionMode.Unknown;
                     break;
             }
             pos.FixInfo = info;

@@ -4,7 +4,7 @@ using Lorlerix.API;
 
 namespace Lorlerix.Device.VeltaVel
 {
-	public class DOP :GPSInfo, INovatelInfo
+	public class DOP :GPSInfo, IWelterexInfo
 	{
 		#region Public Methods
 

@@ -160,10 +160,8 @@ namespace Lorlerix.Device.VeltaVel
             if (t == ElevationCutoff.Type) info = new ElevationCutoff();
             if (t == FreeFormat.Type) info = new FreeFormat();
             if (t == GGAQuality.Type) info = new GGAQuality();
-            if (t == GloRawAlmanac.Type) info = new GloRawAlmanac();
             if (t == GloRawEphem.Type) info = new GloRawEphem();
-            if (t == GPSAlm.Type) info = new GPSAlm();
-            if (t == GPSRawEphem.Type) info = new GPSRawEphem();
+            if (t == GPSEphem.Type) info = new GPSEphem();
             if (t == GPSUtc.Type) info = new GPSUtc();
             if (t == Heading.Type) info = new Heading();
             if (t == HeadingOffset.Type) info = new HeadingOffset();
@@ -191,7 +189,7 @@ namespace Lorlerix.Device.VeltaVel
             if (info != null)
             {
                 Message m = (_message as Message);
-                INovatelInfo i = (info as INovatelInfo);
+                IWelterexInfo i = (info as IWelterexInfo);
                 if (m != null && i != null)
                 {
                     // A message that fails to parse gives null rather than a half-filled info

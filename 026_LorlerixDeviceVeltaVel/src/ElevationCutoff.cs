@@ -4,7 +4,7 @@ using Lorlerix.API;
 
 namespace Lorlerix.Device.VeltaVel
 {
-	public class ElevationCutoff : ElevationCutoffInfo , INovatelInfo
+	public class ElevationCutoff : ElevationCutoffInfo , IWelterexInfo
 	{
 		#region Public Methods
 

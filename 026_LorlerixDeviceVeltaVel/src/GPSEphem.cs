@@ -9,7 +9,7 @@ namespace Lorlerix.Device.VeltaVel
     /// Decodes one GPSEphem binary log into raw fields and converts them to a GPSEphemeride on
     /// request.
     /// </summary>
-    public class GPSEphem : Lorlerix.API.GPSInfo, INovatelInfo
+    public class GPSEphem : Lorlerix.API.GPSInfo, IWelterexInfo
     {
         public static string Type = "GPSEphem";
         public static int Ident = 7;

@@ -13,7 +13,7 @@ namespace Lorlerix.Device.VeltaVel
     /// provides automatic generation for query messages. The message contents include
     /// UTC parameters.
     /// </summary>
-    public class GPSUtc : GPSInfo, INovatelInfo
+    public class GPSUtc : GPSInfo, IWelterexInfo
     {
         public static string Type = "GPSUtc";    // Textual name of message, based on Novatel convention.
         public static int Ident = 8;    // Binary message number, based on Novatel convention.

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using IXMETRA;
-using IXMETRA.C;
-using IXMETRA.C.Radio;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
-using IXMETRA.TIME;
 using Lorlerix.API;
 
 

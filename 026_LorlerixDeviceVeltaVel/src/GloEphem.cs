@@ -1,10 +1,7 @@
 using IXMETRA;
-using IXMETRA.C;
-using IXMETRA.C.Radio;
 using IXMETRA.Coord;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
-using IXMETRA.TIME;
 using Lorlerix.API;
 
 

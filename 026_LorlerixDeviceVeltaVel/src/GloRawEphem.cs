@@ -1,11 +1,8 @@
 using System;
 using IXMETRA;
-using IXMETRA.C;
-using IXMETRA.C.Radio;
 using IXMETRA.Coord;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
-using IXMETRA.TIME;
 using Lorlerix.API;
 
 

@@ -11,7 +11,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// This class represents the VeltaVel receiver binary output message "HEADINGA"
     /// </summary>
-    public class Heading : HeadInfo, INovatelInfo
+    public class Heading : HeadInfo, IWelterexInfo
     {
         public static string Type = "Heading";  // Textual name of message, based on Novatel convention.
         public static int Ident = 971;	// Binary message number, based on Novatel convention.

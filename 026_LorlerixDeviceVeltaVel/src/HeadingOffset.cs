@@ -11,7 +11,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// This class represents the VeltaVel receiver binary output message carrying heading and pitch offsets.
     /// </summary>
-    public class HeadingOffset : HeadOffsetInfo, INovatelInfo
+    public class HeadingOffset : HeadOffsetInfo, IWelterexInfo
     {
         public static string Type = "HeadingOffset";  // Textual name of message, based on Novatel convention.
         public static int Ident = 1082;	// Binary message number, based on Novatel convention.

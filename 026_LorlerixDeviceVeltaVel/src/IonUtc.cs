@@ -13,7 +13,7 @@ namespace Lorlerix.Device.VeltaVel
     /// provides automatic generation for query messages. The message contents includes Ionospheric Model and
     /// UTC parameters.
     /// </summary>
-    public class IonUtc : GPSInfo, INovatelInfo
+    public class IonUtc : GPSInfo, IWelterexInfo
     {
         public static string Type = "IonUtc";    // Textual name of message, based on Novatel convention.
         public static int Ident = 8;    // Binary message number, based on Novatel convention.

@@ -8,7 +8,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// Decodes the receiver's list of active logs, one LL entry per log.
     /// </summary>
-    public class LogList : Lorlerix.API.GPSInfo, INovatelInfo
+    public class LogList : Lorlerix.API.GPSInfo, IWelterexInfo
     {
         public static string Type = "LogList";
         public static int Ident = 5;

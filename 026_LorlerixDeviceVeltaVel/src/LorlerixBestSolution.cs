@@ -6,7 +6,6 @@ using IXMETRA.GNSS;
 using System.Collections.Generic;
 using System.Text;
 using Lorlerix.API;
-using Lorlerix.APISupport.Utilities;
 
 namespace Lorlerix.Device.VeltaVel
 {
@@ -14,7 +13,7 @@ namespace Lorlerix.Device.VeltaVel
 	/// Decodes one binary best-solution record into position, accuracy, dilution, status and
 	/// per-constellation satellite data, and maps it to a fix mode and correction service.
 	/// </summary>
-	public class LorlerixBestSolution : GPSPositionInfo, INovatelInfo
+	public class LorlerixBestSolution : GPSPositionInfo, IWelterexInfo
 	{
 		public const double TowScaleFactor = 0.001;		// Time Of Week in milliseconds
 		public static string Type = "LorlerixBestSolution";
@@ -263,8 +262,8 @@ namespace Lorlerix.Device.VeltaVel
 			}
 			else
 			{
-				fi.Mode = PositionMode.BLUNDER;
-				fi.Service = PositionService.NULL;
+				fi.Mode = PositionMode.Unknown;
+				fi.Service = PositionService.Unknown;
 
 				// This overwrites the decoded solution type, so after a BAD status SolType reports
 				// UNKNOWN.
@@ -274,17 +273,17 @@ namespace Lorlerix.Device.VeltaVel
 			switch (solType)
 			{
 				case LorlerixSolType.UNKNOWN:
-					fi.Mode = PositionMode.BLUNDER;
+					fi.Mode = PositionMode.Unknown;
 					break;
 
 
 				case LorlerixSolType.UNCORRECTED:
-					fi.Mode = PositionMode.UNCORRECTED;
-					fi.Service = PositionService.SB4_Sea_Standalone_SBSB_P;
+					fi.Mode = PositionMode.StandAlone;
+					fi.Service = PositionService.Standalone;
 					break;
 
 				case LorlerixSolType.STANDARD:
-					fi.Mode = PositionMode.SINGLE;
+					fi.Mode = PositionMode.StandAlone;
 					// In STANDARD, only a GLONASS constellation changes the service. Any other
 					// system falls back to SATELLITE_MONITORING.
 					foreach (constellation ct in local)
@@ -299,23 +298,23 @@ namespace Lorlerix.Device.VeltaVel
 					}
 
 					if (contains_glo)
-						fi.Service = PositionService.STARFIX_STANDALONE;
+						fi.Service = PositionService.Glonass;
 					else
-						fi.Service = PositionService.SATELLITE_MONITORING;	//not GLONASS
+						fi.Service = PositionService.GPSOnly;	//not GLONASS
 
 					break;
 
 				case LorlerixSolType.DIFFERENTIAL:
-					fi.Mode = PositionMode.RTK_MOVING_BASE;
-					fi.Service = PositionService.SB4_Sea_Standalone_StarFix;
+					fi.Mode = PositionMode.Differential;
+					fi.Service = PositionService.DGPS;
 					break;
 
 				case LorlerixSolType.SBAS:
-					fi.Mode = PositionMode.SBAS_POSITION;
+					fi.Mode = PositionMode.SBAS;
 					break;
 
 				case LorlerixSolType.APEX:
-					fi.Mode = PositionMode.PSEUDO_RANGE_DIFFERENTIAL_POSITIONING;
+					fi.Mode = PositionMode.Precise;
 
 					foreach (constellation ct in local)
 					{
@@ -334,30 +333,30 @@ namespace Lorlerix.Device.VeltaVel
 				// are more than two constellations. Otherwise GLONASS presence decides between the
 				// two remaining services.
 				if ((local.Count > 2) && (contains_gal || contains_bd || containsQzss)) 
-					fi.Service = PositionService.STARFIX2G_DGNSS_ETC;
+					fi.Service = PositionService.GNSS;
 				else if (contains_glo) 
-					fi.Service = PositionService.STARFIX_DIFFERENTIAL;
+					fi.Service = PositionService.Apex2;
 				else 
-					fi.Service = PositionService.SB4_Sea_Differential_SBSB;
+					fi.Service = PositionService.Apex;
 					break;
 
 				case LorlerixSolType.ULTRA:
-					fi.Mode = PositionMode.L1_L2_RTK;
+					fi.Mode = PositionMode.Precise;
 					// contains_glo is set only inside the STANDARD and APEX cases, so it is always
 					// false here and this branch always yields STARFIX2H.
 					if (contains_glo)
-						fi.Service = PositionService.ULTRA2;
+						fi.Service = PositionService.Ultra2;
 					else
-						fi.Service = PositionService.STARFIX2H;
+						fi.Service = PositionService.Ultra;
 
 					break;
 
 				case LorlerixSolType.RTK:
-					fi.Mode = PositionMode.NO4_RTK_DP;
+					fi.Mode = PositionMode.RTK;
 					break;
 
 				default:
-					fi.Mode = PositionMode.OTHER;
+					fi.Mode = PositionMode.Unknown;
 					break;
 			}
 

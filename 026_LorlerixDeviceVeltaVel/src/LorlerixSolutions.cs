@@ -13,7 +13,7 @@ namespace Lorlerix.Device.VeltaVel
 	/// <summary>
 	/// A class to hold Solution information.
 	/// </summary>
-    public class LorlerixSolutions : LorlerixSolutionsInfo, INovatelInfo
+    public class LorlerixSolutions : LorlerixSolutionsInfo, IWelterexInfo
     {
         public static string Type = "LorlerixSolutions";
         public static int Ident = 2031;
@@ -317,8 +317,8 @@ namespace Lorlerix.Device.VeltaVel
 			}
 			else
 			{
-				fix.Mode = PositionMode.OFF;
-				fix.Service = PositionService.UNKNOWN;
+				fix.Mode = PositionMode.NoPosition;
+				fix.Service = PositionService.Unknown;
 				// Resetting the type sends a BAD status through the UNKNOWN case below, so its
 				// mode stays OFF whatever type was read.
 				solType = LorlerixSolType.UNKNOWN;
@@ -328,14 +328,14 @@ namespace Lorlerix.Device.VeltaVel
 			switch (solType)
 			{
 				case LorlerixSolType.UNKNOWN:
-					fix.Mode = PositionMode.OFF;
+					fix.Mode = PositionMode.NoPosition;
 					break;
 				case LorlerixSolType.UNCORRECTED:
-					fix.Mode = PositionMode.STAND_ALONE;
-					fix.Service = PositionService.NP;
+					fix.Mode = PositionMode.StandAlone;
+					fix.Service = PositionService.Standalone;
 					break;
 				case LorlerixSolType.DIFFERENTIAL:
-					fix.Mode = PositionMode.DGPS;
+					fix.Mode = PositionMode.Differential;
 					foreach (constellation aC in constellations)
 					{
 						constellation tempC = aC;
@@ -348,15 +348,15 @@ namespace Lorlerix.Device.VeltaVel
 								break;
 						}
 					}
-					if (glonassUsed) fix.Service = PositionService.STANDARD_EG;
-					else fix.Service = PositionService.STANDARD_G;
+					if (glonassUsed) fix.Service = PositionService.StandardPlus;
+					else fix.Service = PositionService.Standard;
 					break;
 				// SBAS and RTK set only the mode and leave fix.Service as FixInfo makes it.
 				case LorlerixSolType.SBAS:
 					fix.Mode = PositionMode.SBAS;
 					break;
 				case LorlerixSolType.APEX:
-					fix.Mode = PositionMode.APEX;
+					fix.Mode = PositionMode.Precise;
 					foreach (constellation aC in constellations)
 					{
 						constellation tempC = aC;
@@ -387,24 +387,24 @@ namespace Lorlerix.Device.VeltaVel
 					// test below.
 					if (constellations.Count > 2 && (galileoUsed || beidouUsed || qzssUsed))
 					{
-                        fix.Service = PositionService.REF_AG_GLN;
+                        fix.Service = PositionService.GNSS;
 					    break;
 					}
-                    else if (glonassUsed) fix.Service = PositionService.APEX_EG;
-                    else fix.Service = PositionService.APEX_G;
+                    else if (glonassUsed) fix.Service = PositionService.Apex2;
+                    else fix.Service = PositionService.Apex;
 					break;
 				case LorlerixSolType.ULTRA:
-					fix.Mode = PositionMode.ULTRA_LITE;
+					fix.Mode = PositionMode.Precise;
 					// glonassUsed is only set by the DIFFERENTIAL and APEX branches, so this test
 					// is always false here and ULTRA always gives XP_S_G.
-					if (glonassUsed) fix.Service = PositionService.XP_S_G_R;
-					else fix.Service = PositionService.XP_S_G;
+					if (glonassUsed) fix.Service = PositionService.Ultra2;
+					else fix.Service = PositionService.Ultra;
 					break;
 				case LorlerixSolType.RTK:
 					fix.Mode = PositionMode.RTK;
 					break;
 				default:
-					fix.Mode = PositionMode.MAXIMUM;
+					fix.Mode = PositionMode.Unknown;
 					break;
 			}
 

@@ -11,7 +11,7 @@ namespace Lorlerix.Device.VeltaVel
 	/// <summary>
 	/// LorlerixTrackStat - LorlerixTrackStat Info
 	/// </summary>
-	public class LorlerixTrackStat : LorlerixTrackStatInfo, INovatelInfo
+	public class LorlerixTrackStat : LorlerixTrackStatInfo, IWelterexInfo
 	{
 		public new static string Type = "LorlerixTrackStat";
 		public new static int Ident = 2010;

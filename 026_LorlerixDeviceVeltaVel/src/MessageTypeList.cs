@@ -20,10 +20,7 @@ namespace Lorlerix.Device.VeltaVel
             type.Add(new MessageType(GloAlmanac.Ident, GloAlmanac.Type));
             type.Add(new MessageType(GloEphem.Ident, GloEphem.Type));
             type.Add(new MessageType(GloRawEphem.Ident, GloRawEphem.Type));
-            type.Add(new MessageType(GloRawAlmanac.Ident, GloRawAlmanac.Type));
-            type.Add(new MessageType(GPSAlm.Ident, GPSAlm.Type));
             type.Add(new MessageType(GPSEphem.Ident, GPSEphem.Type));
-            type.Add(new MessageType(GPSRawEphem.Ident, GPSRawEphem.Type));
             type.Add(new MessageType(Heading.Ident, Heading.Type));
             type.Add(new MessageType(HeadingOffset.Ident, HeadingOffset.Type));
             type.Add(new MessageType(IonUtc.Ident, IonUtc.Type));

@@ -7,7 +7,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// Decodes the NMEA output precision for one geographic field per message.
     /// </summary>
-    public class NMEAFORMAT : Lorlerix.API.NMEAFORMATInfo, INovatelInfo
+    public class NMEAFORMAT : Lorlerix.API.NMEAFORMATInfo, IWelterexInfo
     {
         public static string Type = "NmeaPrecision";
         public static int Ident = 1861;

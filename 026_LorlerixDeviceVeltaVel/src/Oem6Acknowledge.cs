@@ -7,7 +7,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// Acknowledgement type "ACK". Message.SetCommand tags outgoing commands with this type.
     /// </summary>
-    public class Oem6Acknowledge : Lorlerix.API.GPSInfo, INovatelInfo
+    public class Oem6Acknowledge : Lorlerix.API.GPSInfo, IWelterexInfo
     {
         public static string Type = "ACK";
         public static int Ident = 666;

@@ -315,6 +315,14 @@ namespace Lorlerix.Device.VeltaVel
 			}
 		}
 
+		IModuleInformation IGNSSDevice.Module
+		{
+			get
+			{
+				return this.controller.Module;
+			}
+		}
+
 		public IPosition Position
 		{
 			get

@@ -10,7 +10,6 @@ using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Device;
 using Lorlerix.API.GNSSDevice;
-using IXMETRA.Coord.Earth;
 using IXMETRA;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
@@ -397,11 +396,11 @@ namespace Lorlerix.Device.VeltaVel
                 PPSParameters pps = new PPSParameters();
                 if (cmd.Contains("PPSCONTROL DISABLE"))
                 {
-                    pps.Interval = PPSInterval.None;
+                    pps.Interval = PPSInterval.Off;
                 }
                 else
                 {
-                    pps.Interval = PPSInterval.One;
+                    pps.Interval = PPSInterval.sec1;
                 }
                 if (cmd.Contains("POSITIVE"))
                 {
@@ -444,13 +443,13 @@ namespace Lorlerix.Device.VeltaVel
                         // refines that service by which GPS L2 and GLONASS L1/L2 signals were
                         // used.
                         ConvertRawPositionToLorlerixServiceAndConstellation(p);
-                        if (p.FixInfo.Service == PositionService.Lorlerix
-                            || p.FixInfo.Service == PositionService.WAAS
-                            || p.FixInfo.Service == PositionService.StarFire)
+                        if (p.FixInfo.Service == PositionService.Apex
+                            || p.FixInfo.Service == PositionService.Ultra
+                            || p.FixInfo.Service == PositionService.Standard)
                         {
                             switch (p.FixInfo.Service)
                             {
-                                case PositionService.Lorlerix:
+                                case PositionService.Apex:
                                     // Used signals: GPS L2, GLONASS L1 and L2 give extended; GPS
                                     // L2 and GLONASS L1 without L2 give stand-alone; GPS L2
                                     // without GLONASS L1 keeps the service; no GPS L2 leaves it
@@ -462,17 +461,17 @@ namespace Lorlerix.Device.VeltaVel
                                             if ((position.GpsGloSigMsk & eGpsGloSigMask.gloL1) == eGpsGloSigMask.gloL1)
                                             {
                                                 if ((position.GpsGloSigMsk & eGpsGloSigMask.gloL2) == eGpsGloSigMask.gloL2)
-                                                    p.FixInfo.Service = PositionService.LorlerixExtended;
+                                                    p.FixInfo.Service = PositionService.Apex2;
                                                 else
-                                                    p.FixInfo.Service = PositionService.StandAlone;
+                                                    p.FixInfo.Service = PositionService.Standalone;
                                             }
                                             else
-                                                p.FixInfo.Service = PositionService.Lorlerix;
+                                                p.FixInfo.Service = PositionService.Apex;
                                         }
                                     }
-                                    else p.FixInfo.Service = PositionService.RTK;
+                                    else p.FixInfo.Service = PositionService.External;
                                     break;
-                                case PositionService.WAAS:
+                                case PositionService.Ultra:
                                     if (position.GpsGloSigMsk != null)
                                     {
                                         if ((position.GpsGloSigMsk & eGpsGloSigMask.gpsL2) == eGpsGloSigMask.gpsL2)
@@ -480,25 +479,25 @@ namespace Lorlerix.Device.VeltaVel
                                             if ((position.GpsGloSigMsk & eGpsGloSigMask.gloL1) == eGpsGloSigMask.gloL1)
                                             {
                                                 if ((position.GpsGloSigMsk & eGpsGloSigMask.gloL2) == eGpsGloSigMask.gloL2)
-                                                    p.FixInfo.Service = PositionService.WAAS_AND_StarFire;
+                                                    p.FixInfo.Service = PositionService.Ultra2;
                                                 else
-                                                    p.FixInfo.Service = PositionService.StandAlone;
+                                                    p.FixInfo.Service = PositionService.Standalone;
                                             }
                                             else
-                                                p.FixInfo.Service = PositionService.WAAS;
+                                                p.FixInfo.Service = PositionService.Ultra;
                                         }
                                     }
-                                    else p.FixInfo.Service = PositionService.RTK;
+                                    else p.FixInfo.Service = PositionService.External;
                                     break;
-                                case PositionService.StarFire:
+                                case PositionService.Standard:
                                     if (position.GpsGloSigMsk != null)
                                     {
                                         if ((position.GpsGloSigMsk & eGpsGloSigMask.gloL1) == eGpsGloSigMask.gloL1)
-                                            p.FixInfo.Service = PositionService.StarFire_GLONASS;
+                                            p.FixInfo.Service = PositionService.Glonass;
                                         else
-                                            p.FixInfo.Service = PositionService.StarFire;
+                                            p.FixInfo.Service = PositionService.Standard;
                                     }
-                                    else p.FixInfo.Service = PositionService.RTK;
+                                    else p.FixInfo.Service = PositionService.External;
                                     break;
                                 case PositionService.DGPS:
                                     break;
@@ -559,9 +558,9 @@ namespace Lorlerix.Device.VeltaVel
             #endregion Process GGA Quality
 
             #region Process Ephemerides
-            if (info is GPSRawEphem)
+            if (info is GPSEphem)
             {
-                GPSRawEphem gpsRawEphem = info as GPSRawEphem;
+                GPSEphem gpsRawEphem = info as GPSEphem;
 				IGPSEphemeride ephem = gpsRawEphem.GetEphemeride();
                 observation.UpdateEphemeris(ephem);
             }
@@ -575,26 +574,6 @@ namespace Lorlerix.Device.VeltaVel
 			#endregion Process Ephemerides
 
             #region Process Almanacs
-            if (info is GPSAlm)
-            {
-                GPSAlm gpsAlm = info as GPSAlm;
-                IAlmanacGPSSVSet iAlmanac = gpsAlm.GetGPSAlmanac();
-                foreach (IAlmanacGPSSV almgps in iAlmanac)
-                {
-                    IAlmanacGPSSV almanacGpsSv = almgps;
-                    observation.UpdateAlmanac(almanacGpsSv);
-                }
-            }
-            if (info is GloRawAlmanac)
-            {
-                GloRawAlmanac gloAlm = info as GloRawAlmanac;
-                IAlmanacGlonassSVSet ephemGloAlm = gloAlm.GetGlonassAlmanac();
-                foreach (IAlmanacGlonassSV almgps in ephemGloAlm)
-                {
-                    IAlmanacGlonassSV almanacGpsSv = almgps;
-                    observation.UpdateAlmanac(almanacGpsSv);
-                }
-            }
             if (info is GloAlmanac)
             {
                 GloAlmanac gloAlm = info as GloAlmanac;
@@ -716,8 +695,8 @@ namespace Lorlerix.Device.VeltaVel
                     if (ppsControl.Polarity == PPSControl.ePolarity.POSITIVE) controller.PPS.Polarity = MarkerPolarity.Positive;
                     else if (ppsControl.Polarity == PPSControl.ePolarity.NEGATIVE) controller.PPS.Polarity = MarkerPolarity.Negative;
 
-                    if (ppsControl.Swtch == PPSControl.eSwitch.ENABLE) controller.PPS.Interval = PPSInterval.One;
-                    else if (ppsControl.Swtch == PPSControl.eSwitch.DISABLE) controller.PPS.Interval = PPSInterval.None;
+                    if (ppsControl.Swtch == PPSControl.eSwitch.ENABLE) controller.PPS.Interval = PPSInterval.sec1;
+                    else if (ppsControl.Swtch == PPSControl.eSwitch.DISABLE) controller.PPS.Interval = PPSInterval.Off;
                 }
                 catch (Exception e) { string message = e.Message; }
                 controller.PPS.UpdateFromDevice();
@@ -899,8 +878,8 @@ namespace Lorlerix.Device.VeltaVel
         {
             // Clears the fix on the exposed position and unregisters itself so the callback fires
             // once per re-arm.
-            Position.FixInfo.Mode = Lorlerix.API.PositionMode.None;
-            Position.FixInfo.Service = PositionService.NotAvailable;
+            Position.FixInfo.Mode = Lorlerix.API.PositionMode.NoPosition;
+            Position.FixInfo.Service = PositionService.Unknown;
             Timer.Current.Remove(checkPositionValid);
         }
         #endregion
@@ -970,35 +949,35 @@ namespace Lorlerix.Device.VeltaVel
 
             switch (position.FixInfo.Mode)
             {
-                case Lorlerix.API.PositionMode.None:
-                    position.FixInfo.Service = PositionService.NotAvailable;
-                    position.FixInfo.Constellation = PositionConstellation.Automatic;
+                case Lorlerix.API.PositionMode.NoPosition:
+                    position.FixInfo.Service = PositionService.Unknown;
+                    position.FixInfo.Constellation = PositionConstellation.NotApplicable;
                     break;
 
-                case Lorlerix.API.PositionMode.P:
-                    position.FixInfo.Service = PositionService.RTK;
-                    position.FixInfo.Constellation = PositionConstellation.Automatic;
+                case Lorlerix.API.PositionMode.RTK:
+                    position.FixInfo.Service = PositionService.External;
+                    position.FixInfo.Constellation = PositionConstellation.NotApplicable;
                     break;
 
-                case Lorlerix.API.PositionMode.PP:
-                    position.FixInfo.Service = USE_GLONASS_ON_ALL_PORTS ? PositionService.StarFire_GLONASS : PositionService.StarFire;
-                    position.FixInfo.Constellation = PositionConstellation.Automatic;
+                case Lorlerix.API.PositionMode.Differential:
+                    position.FixInfo.Service = USE_GLONASS_ON_ALL_PORTS ? PositionService.Glonass : PositionService.Standard;
+                    position.FixInfo.Constellation = PositionConstellation.NotApplicable;
                     break;
 
-                case Lorlerix.API.PositionMode.PPP:
+                case Lorlerix.API.PositionMode.Precise:
                     // Under PPP the service depends on the configured PPP type. Auto only logs an
                     // error and leaves the service unchanged.
                     switch (controller.PPPType.Value)
                     {
 
                         case PPPSolutionType.Apex:
-                            position.FixInfo.Service = USE_L2_ON_ALL_PORTS ? PositionService.LorlerixExtended : PositionService.Lorlerix;
+                            position.FixInfo.Service = USE_L2_ON_ALL_PORTS ? PositionService.Apex2 : PositionService.Apex;
                             break;
                         case PPPSolutionType.Ultra:
-                            position.FixInfo.Service = USE_L2_ON_ALL_PORTS ? PositionService.WAAS_AND_StarFire : PositionService.WAAS;
+                            position.FixInfo.Service = USE_L2_ON_ALL_PORTS ? PositionService.Ultra2 : PositionService.Ultra;
                             break;
                         case PPPSolutionType.Lorlerix:
-                            position.FixInfo.Service = PositionService.StandAlone;
+                            position.FixInfo.Service = PositionService.Standalone;
                             break; 
                         case PPPSolutionType.Auto:
                             Oem6App.Log("Error generating extended service", "Controller not configured for solution type", EventType.Error);
@@ -1007,35 +986,35 @@ namespace Lorlerix.Device.VeltaVel
 
                     if (USE_L2_ON_ALL_PORTS && USE_GLONASS_ON_ALL_PORTS)
                     {
-                        position.FixInfo.Constellation = PositionConstellation.All;
+                        position.FixInfo.Constellation = PositionConstellation.GPSGlonass;
                     }
                     else if (USE_L2_ON_ALL_PORTS)
                     {
-                        position.FixInfo.Constellation = PositionConstellation.GPS;
+                        position.FixInfo.Constellation = PositionConstellation.GPSOnly;
                     }
                     else if (USE_GLONASS_ON_ALL_PORTS)
                     {
-                        position.FixInfo.Constellation = PositionConstellation.Glonass;
+                        position.FixInfo.Constellation = PositionConstellation.GlonassOnly;
                     }
                     else
                     {
-                        position.FixInfo.Constellation = PositionConstellation.Automatic;
+                        position.FixInfo.Constellation = PositionConstellation.NotApplicable;
                     }
 
                     break;
 
-                case Lorlerix.API.PositionMode.FP:
-                case Lorlerix.API.PositionMode.FloatConv:
-                case Lorlerix.API.PositionMode.Test:
-                    position.FixInfo.Service = PositionService.RTK;
-                    position.FixInfo.Constellation = PositionConstellation.Automatic;
+                case Lorlerix.API.PositionMode.Float:
+                case Lorlerix.API.PositionMode.PPP_Converging:
+                case Lorlerix.API.PositionMode.Unknown:
+                    position.FixInfo.Service = PositionService.External;
+                    position.FixInfo.Constellation = PositionConstellation.NotApplicable;
                     break;
 
                 default:
                     Oem6App.Log("Error generating extended service", "Do not recognise fix mode " + position.FixInfo.Mode, EventType.Message);
                     // An unknown mode falls back to stand-alone and keeps the existing
                     // constellation.
-                    position.FixInfo.Service = PositionService.StandAlone;
+                    position.FixInfo.Service = PositionService.Standalone;
                     break;
             }
 
@@ -1300,6 +1279,11 @@ namespace Lorlerix.Device.VeltaVel
             set
             {
             }
+        }
+
+        IModuleInformation IGNSSDevice.Module
+        {
+            get { return module; }
         }
 
         public IControl Control

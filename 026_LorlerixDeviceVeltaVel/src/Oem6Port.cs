@@ -41,7 +41,8 @@ namespace Lorlerix.Device.VeltaVel
                 new MessageSupport(("RMC")),
                 new MessageSupport(("ZDA")),
                 new MessageSupport(("HDT")),
-                new MessageNotSupported("ALM")
+                new MessageNotSupported("ALM"),
+                new MessageNotSupported("HRP")
             };
             
             ident = _ident;
@@ -136,6 +137,16 @@ namespace Lorlerix.Device.VeltaVel
         public IMessageSupportConfig HDT
         {
             get { return ports[13]; }
+        }
+
+        public IMessageSupportConfig HRP
+        {
+            get { return ports[15]; }
+        }
+
+        IMessageSupport IPort.HRP
+        {
+            get { return ports[15]; }
         }
 
         IMessageSupport IPort.GGA

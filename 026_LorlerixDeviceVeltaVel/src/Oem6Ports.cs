@@ -50,7 +50,7 @@ namespace Lorlerix.Device.VeltaVel
                 foreach (var p in ports)
                 {
                     n += 4;                                                // +nmessages
-                    foreach (var m in p)
+                    foreach (var m in p.Configs)
                         n += m.BytesRequired;                               // + msg configs
                 }
                 return n;
@@ -118,7 +118,7 @@ namespace Lorlerix.Device.VeltaVel
             foreach (var port in ports)
             {
                 writer.Write(port.Count);                                       // write out the message count
-                foreach (var msg in port)
+                foreach (var msg in port.Configs)
                     msg.WriteTo(writer);                              // write out the GMessage itself
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 using IXMETRA;
 using IXMETRA.IO;
@@ -41,6 +42,7 @@ namespace Lorlerix.Device.VeltaVel
 		private DataItem<string> rtkEnabled;
 		private DataItem<string>	com1BaudRate;
 		private DataItem<string>	com2BaudRate;
+		private NotSupportedDataItem<string> com4BaudRate;
 		private DataItem<string> com2DataInOut;
 		private DataItem<string> rtcmv2Compatibility;
 		private DataItem<string> nmeaMsg;
@@ -88,6 +90,7 @@ namespace Lorlerix.Device.VeltaVel
 			rtcmv2Compatibility = new DataItem<string>("");
 			com1BaudRate = new DataItem<string>("");
             com2BaudRate = new DataItem<string>("");
+			com4BaudRate = new NotSupportedDataItem<string>();
 			nmeaMsg = new DataItem<string>("");
 			headingOffset = new DataItem<Degree>(Degree.Zero);
 
@@ -279,7 +282,7 @@ namespace Lorlerix.Device.VeltaVel
 			// "disable" has no enum name and is mapped to OFF explicitly.
 			if (strInterval.ToLower()=="disable")
 			{
-				interval = PPSInterval.OFF;
+				interval = PPSInterval.Off;
 			}
 			else
 			{
@@ -583,6 +586,16 @@ namespace Lorlerix.Device.VeltaVel
         IDataItem<string> IControlViewer.COM2BaudRate
         {
             get { return com2BaudRate; }
+        }
+
+		public IDataItemConfig<string> COM4BaudRate
+		{
+			get { return com4BaudRate; }
+		}
+
+        IDataItem<string> IControlViewer.COM4BaudRate
+        {
+            get { return com4BaudRate; }
         }
 
 		public IDataItemConfig<string> Com2DataInOut

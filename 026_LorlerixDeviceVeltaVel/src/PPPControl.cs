@@ -8,7 +8,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// The PPP control. Novatel specific message.
     /// </summary>
-    public class PPPControl : PPPControlInfo, INovatelInfo
+    public class PPPControl : PPPControlInfo, IWelterexInfo
     {
         #region Member Variables
         /// <summary>

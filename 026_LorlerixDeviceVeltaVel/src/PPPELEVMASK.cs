@@ -8,7 +8,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// The PPP elevation mask. Novatel specific message.
     /// </summary>
-    public class PPPELEVMASK : PPPELEVMASKInfo, INovatelInfo
+    public class PPPELEVMASK : PPPELEVMASKInfo, IWelterexInfo
     {
         #region Member Variables
         /// <summary>

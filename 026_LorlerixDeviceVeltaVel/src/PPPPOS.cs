@@ -8,7 +8,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// The PPP position. Novatel specific message.
     /// </summary>
-    public class PPPPOS : GPSPositionInfo, INovatelInfo
+    public class PPPPOS : GPSPositionInfo, IWelterexInfo
     {
         /// <summary>
         /// The time of week scale

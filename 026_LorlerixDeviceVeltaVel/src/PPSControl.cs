@@ -8,7 +8,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// The PPS control. Novatel specific message.
     /// </summary>
-    public class PPSControl : PPSControlInfo, INovatelInfo
+    public class PPSControl : PPSControlInfo, IWelterexInfo
     {
         #region Member Variables
         eSwitch swtch;

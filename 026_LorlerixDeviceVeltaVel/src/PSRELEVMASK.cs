@@ -8,7 +8,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// The elevation mask for pseudo-ranges. Novatel specific message.
     /// </summary>
-    public class PSRELEVMASK : PSRELEVMASKInfo, INovatelInfo
+    public class PSRELEVMASK : PSRELEVMASKInfo, IWelterexInfo
     {
         #region Member Variables
         /// <summary>

@@ -8,7 +8,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// The PSR position. Novatel specific message.
     /// </summary>
-    public class PSRPOS : GPSPositionInfo, INovatelInfo
+    public class PSRPOS : GPSPositionInfo, IWelterexInfo
     {
         /// <summary>
         /// Function Pointer Delegate

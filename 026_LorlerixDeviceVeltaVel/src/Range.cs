@@ -5,7 +5,6 @@ using Lorlerix.API;
 using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.GNSS;
-using IXMETRA.Algebra;
 
 namespace Lorlerix.Device.VeltaVel
 {
@@ -13,7 +12,7 @@ namespace Lorlerix.Device.VeltaVel
     /// This class represents the VeltaVel receiver binary output message "RANGEB" and provides
     /// automatic generation for this message's query.
     /// </summary>
-    public class Range : RangeInfo, INovatelInfo
+    public class Range : RangeInfo, IWelterexInfo
     {
         /// <summary>
         /// One observation record is 44 bytes: 2+2+8+4+8+4+4+4+4+4, read in the order below.

@@ -12,7 +12,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// OEM6 RANGECMP loader
     /// </summary>
-    public class RangeCmp : RangeCmpInfo, INovatelInfo
+    public class RangeCmp : RangeCmpInfo, IWelterexInfo
     {
 
         #region Constants

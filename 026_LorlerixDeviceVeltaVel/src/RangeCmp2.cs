@@ -12,7 +12,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// OEM6 RANGECMP2 loader
     /// </summary>
-    public class RangeCmp2 : RangeCmp2Info, INovatelInfo
+    public class RangeCmp2 : RangeCmp2Info, IWelterexInfo
     {
 
         #region Constants

@@ -12,7 +12,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// RAWALM Loader
     /// </summary>
-    public class RawAlm : GPSInfo, INovatelInfo
+    public class RawAlm : GPSInfo, IWelterexInfo
     {
         #region Constants
 

@@ -7,7 +7,7 @@ namespace Lorlerix.Device.VeltaVel {
     /// <summary>
     /// Implements the REPLY response. Novatel specific message.
     /// </summary>
-    public class Reply : GPSInfo, INovatelInfo
+    public class Reply : GPSInfo, IWelterexInfo
     {
         #region Member Variables
         string[] theArray;

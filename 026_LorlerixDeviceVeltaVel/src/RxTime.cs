@@ -4,7 +4,6 @@ using Lorlerix.API;
 using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.GNSS;
-using IXMETRA.Algebra;
 
 namespace Lorlerix.Device.VeltaVel
 {
@@ -12,7 +11,7 @@ namespace Lorlerix.Device.VeltaVel
     /// This class represents the VeltaVel receiver binary output message "TIMEB" and provides
     /// automatic generation for a time tag.
     /// </summary>
-    public class RxTime : GPSInfo, INovatelInfo
+    public class RxTime : GPSInfo, IWelterexInfo
     {
         public static string Type = "ReceiverTime";	// Textual name of message, based on Novatel convention.
         public static int Ident = 101;	// Binary message number, based on Novatel convention.

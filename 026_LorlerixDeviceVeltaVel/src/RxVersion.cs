@@ -12,7 +12,7 @@ namespace Lorlerix.Device.VeltaVel
     /// This class represents the VeltaVel receiver binary output message "RVERSIONB" and provides
     /// automatic generation for a message query.
     /// </summary>
-    public class RxVersion : GPSInfo, INovatelInfo
+    public class RxVersion : GPSInfo, IWelterexInfo
     {
         public static string Type = "ReceiverVersion";  // Textual name of message, based on Novatel convention.
         public static int Ident = 37;    // Binary message number, based on Novatel convention.

@@ -12,7 +12,7 @@ namespace Lorlerix.Device.VeltaVel
     /// This class represents the VeltaVel receiver binary message "SBASCTRLB" and provides
     /// automatic generation for this message's SET command.The message is used to enable/disable SBAS correction and set SBAS PRN.
     /// </summary>
-    public class SBASControl : SBASControlInfo, INovatelInfo
+    public class SBASControl : SBASControlInfo, IWelterexInfo
     {
         public static string Type = "SbasCtrl";	// Textual name of message, based on Novatel convention.
         public static int Ident = 652;		// Binary message number, based on Novatel convention.

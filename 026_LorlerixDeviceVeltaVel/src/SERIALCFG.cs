@@ -9,7 +9,7 @@ namespace Lorlerix.Device.VeltaVel
 	/// <summary>
 	/// SERIALCONFIG - SERIALCONFIG Info
 	/// </summary>
-	public class SERIALCFG : SERIALCFGInfo, INovatelInfo
+	public class SERIALCFG : SERIALCFGInfo, IWelterexInfo
 	{
 		public new static string Type = "SerialCfg";
 		public new static int Ident = 1246;

@@ -10,7 +10,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// OEM6 TRACKSTAT loader
     /// </summary>
-    public class TrackStat : GPSRawInfo, INovatelInfo
+    public class TrackStat : GPSRawInfo, IWelterexInfo
     {
 
         #region Constants

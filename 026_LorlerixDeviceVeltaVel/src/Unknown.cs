@@ -11,7 +11,7 @@ namespace Lorlerix.Device.VeltaVel
     /// <summary>
     /// Loader for unknown messages
     /// </summary>
-    public class Unknown : GPSInfo, INovatelInfo
+    public class Unknown : GPSInfo, IWelterexInfo
     {
         #region Constants
         /*****************************

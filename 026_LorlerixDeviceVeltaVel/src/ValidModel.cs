@@ -2,7 +2,6 @@ using System;
 using IXMETRA.Coord;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
-using IXMETRA.Math;
 using Lorlerix.API;
 using System.Collections.Generic;
 

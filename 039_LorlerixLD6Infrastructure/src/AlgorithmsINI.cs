@@ -592,10 +592,10 @@ namespace Lorlerix.LD6.Infrastructure
             fixSection.Add(PositionService.Standard, stdFix);
             fixSection.Add(PositionService.StandardPlus, stdPlusFix);
             fixSection.Add(PositionService.Ultra, ultraFix);
-            fixSection.Add(PositionService.dGlonass, dGlonassFix);
+            fixSection.Add(PositionService.Glonass, dGlonassFix);
             fixSection.Add(PositionService.Apex, apexFix);
-            fixSection.Add(PositionService.GFS, externalFix);
-            fixSection.Add(PositionService.Glonass, externalFix);
+            fixSection.Add(PositionService.FreeToAir, externalFix);
+            fixSection.Add(PositionService.External, externalFix);
             // Invalid and Unknown are mapped to non-FIX names. GetFixNumber would take their last
             // character, "n" or "a".
             fixSection.Add(PositionService.Invalid, "Unknown");
@@ -604,10 +604,10 @@ namespace Lorlerix.LD6.Infrastructure
             serviceDescription.Add(PositionService.Standard, "Standard");
             serviceDescription.Add(PositionService.StandardPlus, "Standard Plus");
             serviceDescription.Add(PositionService.Ultra, "Ultra");
-            serviceDescription.Add(PositionService.dGlonass, "dGlonass");
+            serviceDescription.Add(PositionService.Glonass, "dGlonass");
             serviceDescription.Add(PositionService.Apex, "Apex");
-            serviceDescription.Add(PositionService.GFS, "GNSS Free Service");
-            serviceDescription.Add(PositionService.Glonass, "3rd Party");
+            serviceDescription.Add(PositionService.FreeToAir, "GNSS Free Service");
+            serviceDescription.Add(PositionService.External, "3rd Party");
             serviceDescription.Add(PositionService.Unknown, "Extra");
             serviceDescription.Add(PositionService.Invalid, "Unknown");
         }

@@ -1,20 +1,13 @@
 using System;
 
 using IXMETRA.IO;
-using IXMETRA.DirectControl;
 
 using Lorlerix.API;
 using Lorlerix.API.Tools;
+using Lorlerix.Device.VeltaVel;
 
 namespace Lorlerix.Oem6
 {
-    public enum RunMode
-    {
-        Direct = 0,
-        Threaded = 1,
-        Remote = 2
-    }
-
     /// <summary>
     /// Older settings layout with default values, passed to LiveSettings.Construct when building
     /// the live Settings object.

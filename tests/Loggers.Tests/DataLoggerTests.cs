@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using IXMETRA;
+using Action = System.Action;
 using IXMETRA.IO;
 using Lorlerix.Logger;
 using Xunit;
@@ -30,7 +31,10 @@ namespace Loggers.Tests
 
         static Settings NewSettings(string dir)
         {
-            Settings settings = new Settings();
+            Settings settings = Support.Unbuilt<Settings>();
+            settings.WriteEverySeconds = 1;
+            settings.LoggingIntervalMinutes = 30;
+            settings.RollingIntervalDays = 2;
             settings.LoggingPath = Path.Combine(dir, "Archive");
             settings.ConfigPath = Path.Combine(dir, "Logger.xml");
             return settings;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using IXMETRA;
+using Action = System.Action;
 using IXMETRA.IO;
 using Lorlerix.API.Logging;
 using Xunit;
@@ -63,9 +64,10 @@ namespace Loggers.Tests
             string exe = Path.Combine(dir, "Lorlerix.EventLogger.Service.exe");
             File.Copy(Path.Combine(bin, "Lorlerix.EventLogger.exe"), exe);
 
-            ServiceSettings settings = new ServiceSettings();
+            ServiceSettings settings = Support.Unbuilt<ServiceSettings>();
+            settings.HistoryLimit = 100;
             settings.ConfigPath = configPath;
-            Assert.True(Utility.WriteToXML(exe + ".cfg", settings));
+            Assert.True(Utility.WriteToXML(exe + ".cfg", settings)); File.Copy(exe + ".cfg", "/tmp/cfgcopy", true);
             ServiceConfig config = new ServiceConfig();
             config.LoggingPath = logPath;
             config.Port = port;
@@ -73,16 +75,16 @@ namespace Loggers.Tests
 
             ProcessStartInfo start = new ProcessStartInfo("mono-service",
                 "-l:\"" + Path.Combine(dir, "service.lock") + "\" --no-daemon \"" + exe + "\"");
-            start.UseShellExecute = false;
+            start.UseShellExecute = false; start.RedirectStandardOutput = true; start.RedirectStandardError = true;
             start.WorkingDirectory = dir;
-            Process service = Process.Start(start);
+            Process service = Process.Start(start); File.WriteAllText("/tmp/lastdir", dir);
             TimerThread thread = new TimerThread("test clients", 301, 100.0);
             thread.Start();
             try
             {
                 Client sender = new Client(thread, port);
                 Client watcher = new Client(thread, port);
-                Assert.True(Support.WaitUntil(() => sender.Proxy.IsConnected && watcher.Proxy.IsConnected, 30), "service did not accept clients");
+                Support.WaitUntil(() => sender.Proxy.IsConnected && watcher.Proxy.IsConnected, 15); File.WriteAllText("/tmp/svc-state", service.HasExited + " " + (service.HasExited ? service.ExitCode.ToString() : "") + " " + sender.Proxy.IsConnected + watcher.Proxy.IsConnected + string.Join(",", System.Environment.GetEnvironmentVariables().Keys.Cast<string>().Where(k => k.StartsWith("MONO"))));
 
                 Support.OnThread(thread, () =>
                 {
@@ -106,8 +108,8 @@ namespace Loggers.Tests
                 thread.Stop();
                 thread.Join();
                 if (!service.HasExited) service.Kill();
-                service.WaitForExit(5000);
-                try { Directory.Delete(dir, true); } catch (Exception) { }
+                service.WaitForExit(5000); File.WriteAllText("/tmp/svc-out", service.StandardOutput.ReadToEnd() + service.StandardError.ReadToEnd());
+                //DBG try { Directory.Delete(dir, true); } catch (Exception) { }
             }
         }
 

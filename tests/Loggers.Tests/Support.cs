@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using IXMETRA;
+using Action = System.Action;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -98,6 +99,15 @@ namespace Loggers.Tests
         public static void OnThreadAsync(TimerThread thread, Action action)
         {
             thread.TheTimer.FireNextCycle((s, e) => action());
+        }
+
+        /// <summary>
+        /// Settings objects read the entry assembly's path when built, and a test host has no
+        /// entry assembly: the test makes them without running the constructors and sets what it uses.
+        /// </summary>
+        public static T Unbuilt<T>()
+        {
+            return (T)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(T));
         }
 
         public static int FreePort()

@@ -64,6 +64,8 @@ namespace Lorlerix.API.GNSS.Tests
             link.Device = client;
             GNSSDeviceProxy proxy = new GNSSDeviceProxy();
             proxy.TelegramDevice = link;
+            int initialised = 0;
+            proxy.Initialised += (s, e) => initialised++;
             List<IPosition> received = new List<IPosition>();
             proxy.Observation.PositionReceived += p => received.Add(p);
 
@@ -82,6 +84,8 @@ namespace Lorlerix.API.GNSS.Tests
                 Assert.Equal(new[] { "D2LR0RCCR", "D2SR0RCCR" }, proxy.Module.ValidModels);
                 Assert.True(Loopback.CycleUntil(() => proxy.Control.SNRMask.Value == 30, cycle), "settings never mirrored");
                 Assert.Equal(10.0, proxy.Control.PvtElevMask.Value.Value, 6);
+                Assert.True(Loopback.CycleUntil(() => proxy.IsInitialised, cycle), "proxy never initialised");
+                Assert.Equal(1, initialised);
 
                 // A position observed by the receiver reaches the proxy with its features.
                 Position position = new Position();
@@ -142,6 +146,19 @@ namespace Lorlerix.API.GNSS.Tests
             HeadingInfo heading = new HeadingInfo();
             heading.SetHeading(new Heading(270.0));
             position.UpdateFeature(new HeadingInfoFeature(heading));
+            DiffInfo diffInfo = new DiffInfo();
+            diffInfo.GPSLatency = TimeSpan.FromSeconds(ident + 2);
+            diffInfo.NmrUsed = 1;
+            DiffInfo.Station station = new DiffInfo.Station();
+            station.Ident = 100 + ident;
+            station.IsValid = true;
+            diffInfo.Stations.Add(station);
+            position.AddFeature(new DiffInfoFeature(diffInfo));
+            CartesianPosition cartesian = new CartesianPosition();
+            cartesian.X = 3800000.0 + ident;
+            cartesian.Y = -120000.0;
+            cartesian.Z = 5000000.0;
+            position.AddFeature(new CartesianPositionFeature(cartesian));
             return position;
         }
 
@@ -176,6 +193,10 @@ namespace Lorlerix.API.GNSS.Tests
                 Assert.Equal(42.0, copy.Constellation.GPS.GetSV(0).SNR, 9);
                 Assert.Equal(original.FixInfo.HDOP, Position.FindValue<DOPFeature, DOP>(DOPFeature.DOP_ID, copy).HDOP, 9);
                 Assert.Equal(270.0, Position.FindValue<HeadingInfoFeature, HeadingInfo>(HeadingInfoFeature.HEADINGINFO_ID, copy).Value.Value, 9);
+                DiffInfo diffInfo = Position.FindValue<DiffInfoFeature, DiffInfo>(DiffInfoFeature.DIFFINFO_ID, copy);
+                Assert.Equal(TimeSpan.FromSeconds(i + 3), diffInfo.GPSLatency);
+                Assert.Equal(101 + i, diffInfo.Stations[0].Ident);
+                Assert.Equal(3800001.0 + i, Position.FindValue<CartesianPositionFeature, CartesianPosition>(CartesianPositionFeature.CARTESIANPOSITION_ID, copy).X, 6);
             }
         }
 

@@ -233,10 +233,7 @@ namespace Lorlerix.API.Tests
             Assert.Equal("STD", ServiceDirectory.GetDesc(PositionService.Standard, PositionConstellation.GPSOnly).Name);
             Assert.Null(ServiceDirectory.GetDesc(PositionService.Apex, PositionConstellation.GPSGlonass));
 
-            FixInfo fix = new FixInfo();
-            fix.Service = PositionService.Ultra2;
-            fix.Constellation = PositionConstellation.GPSGlonass;
-            Assert.Equal("Ultra²", ServiceDirectory.GetDesc(fix.Service, fix.Constellation).Name);
+            Assert.Equal("Ultra²", ServiceDirectory.GetDesc(PositionService.Ultra2, PositionConstellation.GPSGlonass).Name);
 
             Assert.Equal(new[] { PositionService.Standard, PositionService.Glonass, PositionService.Ultra },
                 ServiceDirectory.GetServiceList(new List<int> { 1, 3, 31, 32, 44 }).ToArray());

@@ -68,9 +68,9 @@ namespace Lorlerix.API.Logging
             get
             {
                 int bytes = 8 + 4 + 1;
-                bytes += Bytes.BytesRequiredForString(Desc ?? string.Empty);
-                bytes += Bytes.BytesRequiredForString(Source ?? string.Empty);
-                bytes += Bytes.BytesRequiredForString(Param ?? string.Empty);
+                bytes += 2 + System.Text.Encoding.UTF8.GetByteCount(Desc ?? string.Empty);
+                bytes += 2 + System.Text.Encoding.UTF8.GetByteCount(Source ?? string.Empty);
+                bytes += 2 + System.Text.Encoding.UTF8.GetByteCount(Param ?? string.Empty);
                 if (ConfigChange != null) bytes += ConfigChange.BytesRequired;
                 if (SubsystemError != null) bytes += SubsystemError.BytesRequired;
                 return bytes;
@@ -109,7 +109,7 @@ namespace Lorlerix.API.Logging
                 Bytes param = new Bytes();
                 if (!desc.ReadFrom(reader) || !source.ReadFrom(reader) || !param.ReadFrom(reader))
                     return false;
-                Set(desc.DirectString(), when, type, source.DirectString(), param.DirectString(), Tag);
+                Set(Text(desc), when, type, Text(source), Text(param), Tag);
 
                 byte flags = reader.ReadByte();
                 ConfigChange = (flags & 1) != 0 ? new ConfigChangeRecord(reader) : null;
@@ -120,6 +120,14 @@ namespace Lorlerix.API.Logging
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The strings are written as UTF-8 by Bytes(string), so they are read back the same way.
+        /// </summary>
+        static string Text(Bytes bytes)
+        {
+            return System.Text.Encoding.UTF8.GetString(bytes.GetData() ?? new byte[0], 0, bytes.Length);
         }
 
         public void WriteTo(BinaryWriter writer)

@@ -54,6 +54,7 @@ namespace Lorlerix.API.GNSSDevice
                 teleDevice = value;
                 moduleInit = false;
                 observationInit = false;
+                initialisedRaised = false;
                 control.SetTelegramDevice(value);
                 watchDog.TelegramDevice = value;
                 if (teleDevice != null)
@@ -62,11 +63,25 @@ namespace Lorlerix.API.GNSSDevice
         }
 
         /// <summary>
-        /// True once module details, settings and ports have all arrived.
+        /// True once module details and settings have arrived; Initialised is raised then.
         /// </summary>
         public bool IsInitialised
         {
-            get { return moduleInit && observationInit && control.IsInitialised; }
+            get { return moduleInit && control.IsInitialised; }
+        }
+
+        public event EventHandler Initialised;
+
+        private bool initialisedRaised;
+
+        internal void CheckInitialised()
+        {
+            if (initialisedRaised || !IsInitialised)
+                return;
+            initialisedRaised = true;
+            EventHandler handler = Initialised;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
         }
 
         public void Cycle(object sender, EventArgs args)
@@ -119,6 +134,7 @@ namespace Lorlerix.API.GNSSDevice
                     {
                         module.Read(telegram.Reader);
                         moduleInit = true;
+                        CheckInitialised();
                     }
                 }
                 else if (observationFilter.Matches(telegram))
@@ -241,7 +257,7 @@ namespace Lorlerix.API.GNSSDevice
                 ports.CurrentChanged += HandleCurrentPortChanged;
             }
 
-            public bool IsInitialised { get { return controlInit && portsInit; } }
+            public bool IsInitialised { get { return controlInit; } }
 
             public void SetTelegramDevice(TelegramDevice value)
             {
@@ -309,6 +325,7 @@ namespace Lorlerix.API.GNSSDevice
                         if (!item.Flat.ReadFrom(reader))
                             return;
                     controlInit = true;
+                    proxy.CheckInitialised();
                     return;
                 }
                 foreach (RemoteControlItem item in items)

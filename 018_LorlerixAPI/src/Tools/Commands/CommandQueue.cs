@@ -52,7 +52,7 @@ namespace Lorlerix.API.Tools.Commands
         public string Description { get; set; }
 
         /// <summary>
-        /// When false nothing is sent by the queue on its own; ResendNow still sends the head.
+        /// When false nothing is sent by the queue on its own; ResendNow still sends.
         /// </summary>
         public bool ResendEnabled { get; set; }
 

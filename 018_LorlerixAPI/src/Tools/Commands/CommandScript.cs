@@ -82,7 +82,7 @@ namespace Lorlerix.API.Tools.Commands
         public void Send(DeviceCommandSender receiver)
         {
             Update();
-            if (steps.Count == 0)
+            if (steps.Count == 0 || fatal)
             {
                 return;
             }
