@@ -118,7 +118,77 @@ namespace Lorlerix.Device.PacificADL
 		/// <summary>
 		/// channel table operations
 		/// </summary>
-		CHANNELTABLE = 0x70
+		CHANNELTABLE = 0x70,
+		/// <summary>
+		/// product serial, a sub command of CHANNELTABLE
+		/// </summary>
+		PRODUCTSERIAL = SubCommandCodes.GETPRODUCTSERIAL
+	}
+
+	/// <summary>
+	/// I am a reset type.
+	/// </summary>
+	public enum PCADLReset : byte
+	{
+		/// <summary>
+		/// I am a normal reset.
+		/// </summary>
+		Cold = 0,
+		/// <summary>
+		/// I am a special reset
+		/// </summary>
+		Warm = 1,
+		/// <summary>
+		/// I am a hard reset
+		/// </summary>
+		Hard = 2
+	}
+
+	/// <summary>
+	/// Protocol codes of SETPROT/GETPROT.
+	/// </summary>
+	public enum PCADLProtocol : byte
+	{
+		T_T_O = 0x00,
+		T_TERM = 0x01,
+		PACKET = 0x02,
+		TrimMarkII = 0x05,
+		TrimTalk450S = 0x06,
+		SATEL = 0x07,
+		TT450S = 0x08,
+		TrimMark3 = 0x09
+	}
+
+	/// <summary>
+	/// Modulation codes of SETMOD/GETMOD.
+	/// </summary>
+	public enum PCADLModulation : byte
+	{
+		GMSK = 0x00,
+		FOURFSK = 0x01
+	}
+
+	/// <summary>
+	/// Forward error correction codes of SETFEC/GETFEC.
+	/// </summary>
+	public enum PCADLFEC : byte
+	{
+		OFF = 0x00,
+		ON = 0x01
+	}
+
+	/// <summary>
+	/// Link speed codes of SETLINK/GETLINK.
+	/// </summary>
+	public enum PCADLLinkSpeed : byte
+	{
+		T9600 = 0x00,
+		T1200 = 0x01,
+		SPEED4800 = 0x02,
+		SPEED9600 = 0x03,
+		SPEED19200 = 0x04,
+		SPEED8000 = 0x05,
+		SPEED16000 = 0x06
 	}
 
     /// <summary>

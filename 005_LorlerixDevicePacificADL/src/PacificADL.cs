@@ -12,6 +12,7 @@ using IXMETRA.AppDefn.IO;
 using IXMETRA.IO;
 using IXMETRA.IO.RTCM;
 using System.Diagnostics;
+using IChannel = Lorlerix.API.CorrectionDevice.IChannel;
 
 namespace Lorlerix.Device.PacificADL
 {

@@ -10,6 +10,7 @@ using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools;
 using Lorlerix.API.Tools.Commands;
+using IChannel = Lorlerix.API.CorrectionDevice.IChannel;
 
 namespace Lorlerix.Device.SolviTix
 {

@@ -138,6 +138,7 @@ namespace Lorlerix.API
                 case UKOOAFeature.UKOOA_ID: return new UKOOAFeature();
                 case DiffInfoFeature.DIFFINFO_ID: return new DiffInfoFeature();
                 case CartesianPositionFeature.CARTESIANPOSITION_ID: return new CartesianPositionFeature();
+                case GNSSDevice.NMEADataFeature.NMEADATA_ID: return new GNSSDevice.NMEADataFeature();
                 default: return null;
             }
         }

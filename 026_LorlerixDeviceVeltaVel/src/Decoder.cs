@@ -160,6 +160,7 @@ namespace Lorlerix.Device.VeltaVel
             if (t == ElevationCutoff.Type) info = new ElevationCutoff();
             if (t == FreeFormat.Type) info = new FreeFormat();
             if (t == GGAQuality.Type) info = new GGAQuality();
+            if (t == GloAlmanac.Type) info = new GloAlmanac();
             if (t == GloRawEphem.Type) info = new GloRawEphem();
             if (t == GPSEphem.Type) info = new GPSEphem();
             if (t == GPSUtc.Type) info = new GPSUtc();
@@ -173,10 +174,12 @@ namespace Lorlerix.Device.VeltaVel
             if (t == PPPELEVMASK.Type) info = new PPPELEVMASK();
             if (t == PPSControl.Type) info = new PPSControl();
             if (t == PSRELEVMASK.Type) info = new PSRELEVMASK();
+            if (t == PSRPOS.Type) info = new PSRPOS();
             if (t == Reply.Type) info = new Reply();
             if (t == RxVersion.Type) info = new RxVersion();
             if (t == RxTime.Type) info = new RxTime();
             if (t == "Range") info = new Range();
+            if (t == "RangeCmp") info = new RangeCmp();
             if (t == "RangeCmp2") info = new RangeCmp2();
             if (t == RawAlm.Type) info = new RawAlm();
             if (t == SBASControl.Type) info = new SBASControl();

@@ -99,9 +99,9 @@ namespace Lorlerix.Device.VeltaVel
                 // The GPS path requires all bits in 0x00070000 of the tracking status to be zero.
                 if ((local.chTrkStat & 0x00070000) == 0)
                 {
-                    // The signal code is masked and then shifted by 21, e.g. 0x01000000 gives 8.
-                    UInt32 chnl = (local.chTrkStat & 0x0F800000) >> 21;
-                    switch ((local.chTrkStat & 0x0F800000) >> 21)
+                    // The signal code is masked and then shifted by 21, e.g. 0x01200000 gives 9.
+                    UInt32 chnl = (local.chTrkStat & 0x03E00000) >> 21;
+                    switch ((local.chTrkStat & 0x03E00000) >> 21)
                     {
                         case 0: return SignalType.GPSL1CA;
                         case 5: return SignalType.GPSL2P;
@@ -117,9 +117,9 @@ namespace Lorlerix.Device.VeltaVel
 
             public SignalType FindFreq(GlonassFrequency freq)
             {
-                if ((local.chTrkStat & 0x00070000) == 1)
+                if ((local.chTrkStat & 0x00070000) == 0x00010000)
                 {
-                    switch (local.chTrkStat & 0x0F800000)
+                    switch ((local.chTrkStat & 0x03E00000) >> 21)
                     {
                         case 0: return SignalType.GLOL1CA;
                         case 1: return SignalType.GLOL2CA;
@@ -355,7 +355,7 @@ namespace Lorlerix.Device.VeltaVel
                 isL1Primary = false;
             }
 
-            UInt32 channel = (s.local.chTrkStat & 0x0F800000) >> 21;
+            UInt32 channel = (s.local.chTrkStat & 0x03E00000) >> 21;
             // The frequency index comes from bits 5 to 9 of the tracking status, e.g. 0x00A0 gives
             // 5.
             int reportedFrequencyIndex = ((int)s.local.chTrkStat & 0x03F0) >> 5;

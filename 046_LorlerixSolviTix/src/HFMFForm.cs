@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 
 using IXMETRA;
+using Timer = IXMETRA.Timer;
 
 using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;

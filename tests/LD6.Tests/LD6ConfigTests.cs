@@ -255,6 +255,37 @@ namespace LD6.Tests
         }
 
         [Fact]
+        public void AlgorithmsLiveConfigurationIsMadeFromTheFallback()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "ld6algo-" + Guid.NewGuid().ToString("N"));
+            string fallback = Path.Combine(root, "c", "RTMFVC", "rtmfvc.ini");
+            string live = Path.Combine(root, "d", "RTMFVC", "rtmfvc.ini");
+            Directory.CreateDirectory(Path.Combine(root, "c", "RTMFVC", "CalcFiles"));
+            Directory.CreateDirectory(Path.Combine(root, "d", "RTMFVC", "CalcFiles"));
+            try
+            {
+                File.WriteAllText(fallback, "[INPUT_7]\r\nenabled=1\r\n");
+                File.WriteAllText(Path.Combine(root, "c", "RTMFVC", "CalcFiles", "geoid.dat"), "fallback geoid");
+                File.WriteAllText(Path.Combine(root, "c", "RTMFVC", "CalcFiles", "beams.dat"), "fallback beams");
+                File.WriteAllText(Path.Combine(root, "d", "RTMFVC", "CalcFiles", "beams.dat"), "edited beams");
+                AlgorithmsINI.FallbackLocation = fallback;
+                AlgorithmsINI.INILocation = live;
+                var errors = new List<string>();
+
+                Assert.True(AlgorithmsINI.EnsureLiveConfiguration(errors));
+
+                Assert.Empty(errors);
+                Assert.Equal("[INPUT_7]\r\nenabled=1\r\n", File.ReadAllText(live));
+                Assert.Equal("fallback geoid", File.ReadAllText(Path.Combine(root, "d", "RTMFVC", "CalcFiles", "geoid.dat")));
+                Assert.Equal("edited beams", File.ReadAllText(Path.Combine(root, "d", "RTMFVC", "CalcFiles", "beams.dat")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void MissingManifestReadsAsNull()
         {
             Assert.Null(Manifest.ReadManifest(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))));

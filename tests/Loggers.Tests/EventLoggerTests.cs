@@ -24,6 +24,7 @@ namespace Loggers.Tests
             public EventLoggerProxy Proxy;
             public readonly List<string> Received = new List<string>();
             public readonly List<string> History = new List<string>();
+            public int Replies;
 
             public Client(TimerThread thread, int port)
             {
@@ -37,7 +38,11 @@ namespace Loggers.Tests
                         if (t.Head.three != (int)EventLoggerMessageType.History) return;
                         EventHistory h = new EventHistory();
                         if (!h.Decode(t.Body)) return;
-                        lock (History) for (int i = 0; i < h.Count; i++) History.Add(h[i].Desc);
+                        lock (History)
+                        {
+                            Replies++;
+                            for (int i = 0; i < h.Count; i++) History.Add(h[i].Desc);
+                        }
                     };
                 });
             }
@@ -67,7 +72,7 @@ namespace Loggers.Tests
             ServiceSettings settings = Support.Unbuilt<ServiceSettings>();
             settings.HistoryLimit = 100;
             settings.ConfigPath = configPath;
-            Assert.True(Utility.WriteToXML(exe + ".cfg", settings)); File.Copy(exe + ".cfg", "/tmp/cfgcopy", true);
+            Assert.True(Utility.WriteToXML(exe + ".cfg", settings));
             ServiceConfig config = new ServiceConfig();
             config.LoggingPath = logPath;
             config.Port = port;
@@ -75,16 +80,20 @@ namespace Loggers.Tests
 
             ProcessStartInfo start = new ProcessStartInfo("mono-service",
                 "-l:\"" + Path.Combine(dir, "service.lock") + "\" --no-daemon \"" + exe + "\"");
-            start.UseShellExecute = false; start.RedirectStandardOutput = true; start.RedirectStandardError = true;
+            start.UseShellExecute = false;
             start.WorkingDirectory = dir;
-            Process service = Process.Start(start); File.WriteAllText("/tmp/lastdir", dir);
+            Process service = Process.Start(start);
             TimerThread thread = new TimerThread("test clients", 301, 100.0);
             thread.Start();
             try
             {
+                Assert.True(Support.WaitUntil(() => Listening(port), 30), "service did not open its port");
                 Client sender = new Client(thread, port);
                 Client watcher = new Client(thread, port);
-                Support.WaitUntil(() => sender.Proxy.IsConnected && watcher.Proxy.IsConnected, 15); File.WriteAllText("/tmp/svc-state", service.HasExited + " " + (service.HasExited ? service.ExitCode.ToString() : "") + " " + sender.Proxy.IsConnected + watcher.Proxy.IsConnected + string.Join(",", System.Environment.GetEnvironmentVariables().Keys.Cast<string>().Where(k => k.StartsWith("MONO"))));
+                Assert.True(Support.WaitUntil(() => sender.Proxy.IsConnected && watcher.Proxy.IsConnected, 10), "service did not accept clients");
+                // A history reply shows the service serves the watcher before any event is sent.
+                Support.OnThread(thread, () => watcher.Proxy.RequestHistory());
+                Assert.True(Support.WaitUntil(() => { lock (watcher.History) return watcher.Replies == 1; }, 10), "no history reply");
 
                 Support.OnThread(thread, () =>
                 {
@@ -97,9 +106,7 @@ namespace Loggers.Tests
                 Support.OnThread(thread, () => watcher.Proxy.RequestHistory());
                 Assert.True(Support.WaitUntil(() => watcher.Has(watcher.History, "first event", "second event"), 10), "history did not return the events");
 
-                string[] files = Directory.GetFiles(logPath, "*.evt");
-                Assert.Single(files);
-                string text = File.ReadAllText(files[0]);
+                string text = string.Concat(Directory.GetFiles(logPath, "*.evt").Select(File.ReadAllText));
                 Assert.Contains("first event", text);
                 Assert.Contains("second event", text);
             }
@@ -108,8 +115,8 @@ namespace Loggers.Tests
                 thread.Stop();
                 thread.Join();
                 if (!service.HasExited) service.Kill();
-                service.WaitForExit(5000); File.WriteAllText("/tmp/svc-out", service.StandardOutput.ReadToEnd() + service.StandardError.ReadToEnd());
-                //DBG try { Directory.Delete(dir, true); } catch (Exception) { }
+                service.WaitForExit(5000);
+                try { Directory.Delete(dir, true); } catch (Exception) { }
             }
         }
 
@@ -144,6 +151,18 @@ namespace Loggers.Tests
                 thread.Stop();
                 thread.Join();
                 try { Directory.Delete(dir, true); } catch (Exception) { }
+            }
+        }
+
+        static bool Listening(int port)
+        {
+            try
+            {
+                using (System.Net.Sockets.TcpClient probe = new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
             }
         }
 

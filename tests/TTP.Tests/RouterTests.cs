@@ -52,8 +52,18 @@ namespace TTP.Tests
                 Timer.InitUITimer(50);
             }
             TTPBoard.Logger = Events;
+            // The router's prompt on connect is what the LD6 start-up waits for (PrepareRouterState).
+            Prompt connectPrompt = null;
+            TTPBoard.InfoArrivedHandler onInfo = info => connectPrompt = connectPrompt ?? info as Prompt;
+            TTPBoard.Instance.InfoArrived += onInfo;
             TTPBoard.Instance.InitDriver("127.0.0.1", port, ConfigurationDB.TheConfigurationDB);
-            Assert.True(Pump(() => TTPBoard.Instance.IsOpen && WaitForLog("connected", 0)), "router link did not open");
+            // Asked before the link is up: the first send is lost, and the prompt on connect has
+            // to bring it out again.
+            TTPBoard.Instance.GetModules();
+            bool answered = Pump(() => connectPrompt != null && TTPBoard.TheModules.Count == 3);
+            TTPBoard.Instance.InfoArrived -= onInfo;
+            Assert.True(answered, "no prompt on connect or no module list:\n" + ReadLog());
+            Assert.Null(connectPrompt.OriginalType);
         }
 
         /// <summary>
@@ -104,6 +114,7 @@ namespace TTP.Tests
                 StandIn.Kill();
             }
             StandIn.Dispose();
+            Directory.Delete(ConfigFolder, true);
         }
     }
 
@@ -182,7 +193,10 @@ namespace TTP.Tests
             Assert.Equal(EventType.Error, report.Type);
             Assert.Equal("getSerialLine,COM15", report.Param);
         }
+    }
 
+    public class DecoderTests
+    {
         [Fact]
         public void ThermalErrorHeaderNamesEachStoppedFan()
         {

@@ -28,5 +28,6 @@ namespace Lorlerix.API.GNSSDevice
         SBASModeChange,
         NMEAMsgChange,
         HeadingOffsetChange,
+        COM4BaudRateChange,
     }
 }

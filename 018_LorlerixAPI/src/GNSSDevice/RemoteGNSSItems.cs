@@ -91,7 +91,7 @@ namespace Lorlerix.API.GNSSDevice
                 Make(control.NmeaMsg, ControlMessageType.NMEAMsgChange),
                 Make(control.HeadOffset, ControlMessageType.HeadingOffsetChange),
                 Make(control.RTKEnabled, null),
-                Make(control.COM4BaudRate, null),
+                Make(control.COM4BaudRate, ControlMessageType.COM4BaudRateChange),
                 Make(control.COM1BaudRate, null),
                 Make(control.COM2BaudRate, null),
                 Make(control.Com2DataInOut, null),

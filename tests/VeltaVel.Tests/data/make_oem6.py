@@ -25,9 +25,11 @@ bestxyz = struct.pack('<II3d3fII3d3f4sfff8B', 0, 16, X, Y, Z, 1.5, 1.2, 2.0, 0, 
                       b'0\0\0\0', 0.0, 0.0, 0.0, 9, 8, 8, 0, 0, 0, 0, 0x01)
 psrpos = struct.pack('<II3dff3fIff8B', 0, 16, 51.47, -0.29, 45.0, 47.0, 61.0, 1.2, 1.0, 2.0, 0, 0.0, 0.0,
                      9, 8, 0, 0, 0, 0, 0, 0x01)
-def obs(prn, psr, cno):
-    return struct.pack('<hhdfdffffI', prn, 0, psr, 0.05, -psr / 0.19, 0.01, -1200.0, cno, 300.0, 0x00000000)
-rng = struct.pack('<I', 2) + obs(5, 21000123.5, 45.0) + obs(12, 22500456.25, 41.0)
+# tracking status: bit 27 primary L1 channel, bits 16-18 system (1 GLONASS), bits 21-25 signal
+def obs(prn, psr, cno, status):
+    return struct.pack('<hhdfdffffI', prn, 0, psr, 0.05, -psr / 0.19, 0.01, -1200.0, cno, 300.0, status)
+rng = struct.pack('<I', 5) + obs(5, 21000123.5, 45.0, 0x08000000) + obs(5, 21000125.0, 38.0, 9 << 21) + \
+      obs(12, 22500456.25, 41.0, 0x08000000) + obs(38, 19800321.0, 44.0, 0x08010000) + obs(38, 19800323.0, 36.0, 0x00010000 | 5 << 21)
 gpsephem = struct.pack('<IHBBhBBBBHBBBBfIfffffdfdfdIfdfdfdffHH', MS // 1000, WEEK, 5, 0, WEEK, 1, 0, 0, 0, 33, 33, 33, 0, 0,
                        0.0, 388800, 0.0, 0.0, 1.0e-5, 10.0, 4.5e-9, 0.5, 1.0e-6, 0.01, 1.0e-6, 5153.7, 388800,
                        1.0e-7, 1.2, 1.0e-7, 0.96, 200.0, 0.8, -8.0e-9, 1.0e-10, WEEK, WEEK)

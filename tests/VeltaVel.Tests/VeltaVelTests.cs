@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using IXMETRA.GNSS;
+using IXMETRA.IO;
+using Lorlerix.API;
+using Lorlerix.Device.VeltaVel;
+using Xunit;
+
+namespace VeltaVel.Tests
+{
+    static class Loopback
+    {
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static byte[] Data(string name)
+        {
+            return File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(typeof(Loopback).Assembly.Location), "data", name));
+        }
+
+        /// <summary>
+        /// Runs body on a thread of its own with an IXMETRA timer registered for it, as the
+        /// service's timer thread has; rethrows what it throws. Bounded to 20 s.
+        /// </summary>
+        public static void OnTimerThread(Action<IXMETRA.Timer> body)
+        {
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                IXMETRA.Timer timer = new IXMETRA.Timer();
+                IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+                try { body(timer); }
+                catch (Exception e) { failure = e; }
+                finally { IXMETRA.Timer.Remove(Thread.CurrentThread); }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            Assert.True(thread.Join(20000), "timed out");
+            if (failure != null) throw new Exception(failure.Message, failure);
+        }
+
+        public static bool CycleUntil(IXMETRA.Timer timer, Func<bool> done)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < 10000)
+            {
+                timer.Cycle();
+                if (done()) return true;
+                Thread.Sleep(5);
+            }
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Loopback stand-in for the receiver's control port: plays the logs every 300 ms once
+    /// connected, echoes every command line followed by "<OK" and sends the version log when
+    /// asked for it.
+    /// </summary>
+    class Receiver : IDisposable
+    {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        public readonly List<string> Commands = new List<string>();
+        volatile bool closing;
+
+        public Receiver(byte[] logs, byte[] versionReply)
+        {
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = client.GetStream();
+                        new Thread(() =>
+                        {
+                            try
+                            {
+                                while (!closing)
+                                {
+                                    lock (stream) stream.Write(logs, 0, logs.Length);
+                                    Thread.Sleep(300);
+                                }
+                            }
+                            catch (IOException) { }
+                            catch (ObjectDisposedException) { }
+                        }) { IsBackground = true }.Start();
+                        StringBuilder line = new StringBuilder();
+                        int b;
+                        while (!closing && (b = stream.ReadByte()) >= 0)
+                        {
+                            if (b != '\r' && b != '\n') { line.Append((char)b); continue; }
+                            if (line.Length == 0) continue;
+                            string cmd = line.ToString();
+                            line.Clear();
+                            lock (Commands) Commands.Add(cmd);
+                            byte[] reply = cmd == "LOG VERSIONB" ? versionReply : Encoding.ASCII.GetBytes(cmd + "\r\n\r\n<OK\r\n[COM1]");
+                            lock (stream) stream.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+        public int Count(string cmd)
+        {
+            lock (Commands) return Commands.Count(c => c == cmd);
+        }
+
+        public void Dispose()
+        {
+            closing = true;
+            listener.Stop();
+        }
+    }
+
+    public class VeltaVelTests
+    {
+        [Fact]
+        public void DecoderTakesTheLogsAndDropsTheOneWithABadCrc()
+        {
+            Oem6Parser parser = new Oem6Parser("test");
+            List<GPSInfo> infos = new List<GPSInfo>();
+            parser.OnGPSInfo += info => infos.Add(info);
+
+            // BESTXYZ, PSRPOS, BESTXYZ with its CRC spoilt, RANGE, GPSEPHEM, IONUTC
+            parser.Parse(new Bytes(Loopback.Data("oem6-logs.bin")));
+
+            Assert.Equal(new[] { "BestXYZ", "PSRPOS", "Range", "GPSEphem", "IonUtc" }, infos.Select(i => i.GetType().Name).ToArray());
+            Position position = ((BestXYZ)infos[0]).GetPosition();
+            Assert.Equal(51.498949, position.Geog.Phi.AsDegree.Value, 5);
+            Assert.Equal(-0.289493, position.Geog.Lambda.AsDegree.Value, 5);
+            Assert.Equal(PositionMode.StandAlone, position.FixInfo.Mode);
+            // GPS L1 and L2 P(Y), GLONASS L1 C/A and L2 P, by the signal field of the tracking status
+            Range range = (Range)infos[2];
+            GPSMeasSet gps = new GPSMeasSet();
+            range.GetMeasSet(gps);
+            Assert.Equal(3, gps.All.Count);
+            Assert.Equal(1, gps.All.Count(m => m.Freqy == GPSFreqy.L2));
+            GlonassMeasSet glonass = new GlonassMeasSet();
+            range.GetGlonassMeasSet(glonass);
+            Assert.Equal(2, glonass.All.Count);
+            Assert.Equal(1, glonass.All.Count(m => m.Frequency == GlonassFrequency.L2));
+        }
+
+        [Fact]
+        public void CommandIsResentUntilTheReceiverAcknowledgesIt()
+        {
+            Loopback.OnTimerThread(timer =>
+            {
+                Oem6Device device = new Oem6Device(timer);
+                device.ResendInterval = 0;
+                List<string> sent = new List<string>();
+                device.BytesOut += bytes => sent.Add(bytes.DirectString().Trim());
+                Oem6Parser parser = new Oem6Parser("control");
+                parser.OnGPSInfo += device.OnGPSInfo;
+
+                device.SendAscii("LOG VERSIONB", "Version", 3, RxVersion.Ident);
+                device.SendAscii("ECHO ON", "Turn Echo On", 202);
+                device.Cycle();
+                device.Cycle();
+                // neither is answered yet: both stay queued, and the first goes again in turn
+                device.Cycle();
+                Assert.Equal(new[] { "LOG VERSIONB", "ECHO ON", "LOG VERSIONB" }, sent);
+                Assert.Equal(2, device.BytesMessageCount);
+
+                // "<OK" acknowledges the command in flight only
+                parser.Parse(new Bytes("LOG VERSIONB\r\n\r\n<OK\r\n[COM1]"));
+                Assert.Equal(1, device.BytesMessageCount);
+                device.Cycle();
+                Assert.Equal("ECHO ON", sent.Last());
+
+                // a command asking for a log is acknowledged when that log arrives
+                device.SendAscii("LOG VERSIONB", "Version", 3, RxVersion.Ident);
+                byte[] version = Loopback.Data("oem6-version.bin");
+                int frame = Array.IndexOf(version, (byte)0xAA);
+                parser.Parse(new Bytes(version.Skip(frame).ToArray()));
+                Assert.Equal(1, device.BytesMessageCount);
+                parser.Parse(new Bytes("ECHO ON\r\n\r\n<OK\r\n[COM1]"));
+                Assert.Equal(0, device.BytesMessageCount);
+                sent.Clear();
+                device.Cycle();
+                Assert.Empty(sent);
+            });
+        }
+
+        [Fact]
+        public void ServiceDriverServesWhatTheReceiverSends()
+        {
+            using (Receiver receiver = new Receiver(Loopback.Data("oem6-logs.bin"), Loopback.Data("oem6-version.bin")))
+            {
+                Loopback.OnTimerThread(timer =>
+                {
+                    Settings settings = new Settings();
+                    settings.Mode = RunMode.Direct;
+                    settings.HostName = "127.0.0.1";
+                    settings.HostPort = receiver.Port;
+                    settings.RemotePort = Loopback.FreePort();
+                    settings.PositionOutPort = Loopback.FreePort();
+                    settings.LoggingPort = Loopback.FreePort();
+                    settings.Data2PortName = "";
+                    settings.Data2Listener = false;
+                    settings.AlmanacPath = Path.Combine(Path.GetTempPath(), "veltavel-test-almanac.data");
+                    settings.OutputLorlerixPositionService = true;
+                    Oem6Driver driver = new Oem6Driver(timer, settings);
+
+                    RemoteOem6 proxy = new RemoteOem6(timer, "127.0.0.1", settings.RemotePort);
+                    int measurements = 0;
+                    driver.Observation.MeasChanged += set => measurements++;
+                    TcpClient positions = new TcpClient("127.0.0.1", settings.PositionOutPort);
+                    try
+                    {
+                        Assert.True(Loopback.CycleUntil(timer, () => driver.Module.FirmwareVersion == "OEM060710RN0000"), "version never decoded");
+                        Assert.True(Loopback.CycleUntil(timer, () => proxy.Module.FirmwareVersion == "OEM060710RN0000"), "version never served");
+                        Assert.Equal("VV0012345", proxy.Module.SerialNumber);
+                        Assert.True(Loopback.CycleUntil(timer, () => proxy.IsInitialised && proxy.Position.Geog != null
+                            && Math.Abs(proxy.Position.Geog.Phi.AsDegree.Value - 51.498949) < 1e-5), "position never served");
+
+                        Assert.True(Loopback.CycleUntil(timer, () => positions.Available > 0), "no position telegram");
+                        Assert.True(Loopback.CycleUntil(timer, () => measurements > 0), "measurements never decoded");
+
+                        // every command sent at start reaches the receiver; answered, none goes again
+                        string[] atStart = { "LOG COM2 BESTXYZB ONTIME 1", "LOG COM2 PSRDOP2B ONCHANGED", "LOG NMEAFORMATB",
+                            "LOG ELEVATIONCUTOFFB", "LOG PSRELEVMASKB", "LOG PPPELEVMASKB", "LOG VERSIONB", "LOG PPSCONTROLB",
+                            "LOG SBASCONTROLB", "LOG GGAQUALITYB", "LOG PPPSOURCEB", "ECHO ON" };
+                        Assert.True(Loopback.CycleUntil(timer, () => atStart.All(c => receiver.Count(c) > 0)), "commands at start not all sent");
+                        Stopwatch sw = Stopwatch.StartNew();
+                        Loopback.CycleUntil(timer, () => sw.ElapsedMilliseconds > 1500);
+                        Assert.All(atStart, c => Assert.Equal(1, receiver.Count(c)));
+                    }
+                    finally
+                    {
+                        positions.Close();
+                    }
+                });
+            }
+        }
+    }
+}
