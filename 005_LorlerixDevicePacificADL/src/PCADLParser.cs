@@ -57,8 +57,7 @@ namespace Lorlerix.Device.PacificADL
         }
 
         /// <summary>
-        /// Any frame still incomplete when a buffer ends is dropped, because the state returns to
-        /// Data after every call; a reply split across two reads is lost.
+        /// Plain data pending when a buffer ends is flushed to listeners.
         /// </summary>
         public void Parse(Bytes bytes)
         {
@@ -89,9 +88,13 @@ namespace Lorlerix.Device.PacificADL
                 }
 
                 // Exceptions while parsing are swallowed, so a throwing listener also ends
-                // processing of the rest of this buffer silently.
-                this.OutputData();
-                this.MoveToDataState();
+                // processing of the rest of this buffer silently. A frame still incomplete
+                // keeps its state, so the next read completes it.
+                if (this.state == State.Data)
+                {
+                    this.OutputData();
+                    this.MoveToDataState();
+                }
             }
             catch (Exception)
             {
@@ -274,9 +277,12 @@ namespace Lorlerix.Device.PacificADL
             if (handler != null)
             {
                 // Validation runs only when someone listens; with no listener the message is
-                // dropped unchecked.
+                // dropped unchecked. A frame whose checksum fails is dropped.
                 this.message.Validate();
-                handler(this.message);
+                if (this.message.IsValid)
+                {
+                    handler(this.message);
+                }
             }
         }
         #endregion

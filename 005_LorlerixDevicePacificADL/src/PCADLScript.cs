@@ -340,7 +340,7 @@ namespace Lorlerix.Device.PacificADL
 				for (int i = 0; i < commands.Count; i++)
 				{
 					// Step 4a: Break on max-per
-					if (i > cMaxCommandsPerMessage)
+					if (i >= cMaxCommandsPerMessage)
 						break;
 
 					// Step 4b: Lookup string...

@@ -3,15 +3,12 @@ using System.IO;
 
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.Geodesy;
 using IXMETRA.GNSS;
 using Lorlerix.API;
 using Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
-using Lorlerix.API.XMLCorrector;
 using System.Runtime.Remoting.Messaging;
-using IXMETRA.Geographic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
@@ -428,7 +425,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         /// Static, so the last constructed instance sets the source for all of them.
         /// </summary>
         private static string logSource = "GNSS AsteRx";
-        public static void Log(string message, Object detail, EventType eventType)
+        public static void Log(string message, Object detail, EventType eventType = EventType.ConfigChange)
         {
             EventLogger.TheEventLog.ReportEvent(logSource, message, detail.ToString(), eventType);
             System.Diagnostics.Trace.WriteLine(string.Format("AsteRx LOG: {0} = {1} - {2} ", eventType, message, detail));

@@ -738,7 +738,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
           {
             gloPVT = true;
           }
-          else if ((resid.TypeOfSignal == SignalType.GPS_L1_CA) ||
+          else if ((resid.TypeOfSignal == SignalType.GPS_L1CA) ||
                     (resid.TypeOfSignal == SignalType.GPS_L2PY))
           {
             gpsPVT = true;
@@ -748,32 +748,32 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 
       switch (position.FixInfo.Mode)
       {
-        case PositionMode.Autonomous:
-          position.FixInfo.Service = PositionService.None;
-          position.FixInfo.Constellation = PositionConstellation.Unknown;
+        case PositionMode.StandAlone:
+          position.FixInfo.Service = PositionService.Unknown;
+          position.FixInfo.Constellation = PositionConstellation.NotApplicable;
           break;
-        case PositionMode.DGNSS:
-          position.FixInfo.Service = PositionService.None;
-          position.FixInfo.Constellation = PositionConstellation.Unknown;
+        case PositionMode.Differential:
+          position.FixInfo.Service = PositionService.Unknown;
+          position.FixInfo.Constellation = PositionConstellation.NotApplicable;
           break;
         case PositionMode.SBAS:
           // Any GLONASS satellite in the solution selects the GLONASS-capable variant of the
           // service.
-          position.FixInfo.Service = (gloPVT) ? PositionService.SBAS_OFFSET_GRS : PositionService.SBAS_OFFSET;
-          position.FixInfo.Constellation = PositionConstellation.Unknown;
+          position.FixInfo.Service = (gloPVT) ? PositionService.Glonass : PositionService.Standard;
+          position.FixInfo.Constellation = PositionConstellation.NotApplicable;
           break;
-        case PositionMode.PPP:
+        case PositionMode.Precise:
           // PPPType.Value is read with no null check on PPPType.
           switch (this.controller.PPPType.Value)
           {
             case PPPSolutionType.Apex:
-              position.FixInfo.Service = (gloPVT) ? PositionService.APEX_OFFSETLBAS : PositionService.APEX_OFFSET;
+              position.FixInfo.Service = (gloPVT) ? PositionService.Apex2 : PositionService.Apex;
               break;
             case PPPSolutionType.Ultra:
-              position.FixInfo.Service = (gloPVT) ? PositionService.ULTRA_OFFSETLBAS : PositionService.ULTRA_OFFSET;
+              position.FixInfo.Service = (gloPVT) ? PositionService.Ultra2 : PositionService.Ultra;
               break;
             case PPPSolutionType.None:
-              position.FixInfo.Service = PositionService.Uninitialised;
+              position.FixInfo.Service = PositionService.Invalid;
               break;
             case PPPSolutionType.Auto:
               //Device will've already been through autoselect if it has got this far, so be more 
@@ -785,30 +785,30 @@ namespace Lorlerix.Device.SeptentrioAsteRx
           }
           if (gloPVT && gpsPVT)
           {
-            position.FixInfo.Constellation = PositionConstellation.GPS_GLONASS;
+            position.FixInfo.Constellation = PositionConstellation.GPSGlonass;
           }
           else if (gpsPVT)
           {
-            position.FixInfo.Constellation = PositionConstellation.GPS_ONLY;
+            position.FixInfo.Constellation = PositionConstellation.GPSOnly;
           }
           else if (gloPVT)
           {
-            position.FixInfo.Constellation = PositionConstellation.GLONASS_ONLY;
+            position.FixInfo.Constellation = PositionConstellation.GlonassOnly;
           }
           else
           {
-            position.FixInfo.Constellation = PositionConstellation.Unknown;
+            position.FixInfo.Constellation = PositionConstellation.NotApplicable;
           }
           break;
-        case PositionMode.RTK_FixedAmbiguity:
-        case PositionMode.RTK_FloatAmbiguity:
-          position.FixInfo.Service = PositionService.None;
-          position.FixInfo.Constellation = PositionConstellation.Unknown;
+        case PositionMode.RTK:
+        case PositionMode.Float:
+          position.FixInfo.Service = PositionService.Unknown;
+          position.FixInfo.Constellation = PositionConstellation.NotApplicable;
           break;
         default:
           AsteRxApp.Log("Error generating extended service", "Do not recognise fix mode " +
                 position.FixInfo.Mode, EventType.ERROR);
-          position.FixInfo.Service = PositionService.Uninitialised;
+          position.FixInfo.Service = PositionService.Invalid;
           break;
       }
     }

@@ -7,8 +7,6 @@ using Lorlerix.API.GNSSDevice;
 using IXMETRA.IO;
 using IXMETRA.GNSS;
 using IXMETRA.Coord;
-using IXMETRA.Data;
-using IXMETRA.Utils;
 using System.Text.RegularExpressions;
 using Lorlerix.API.Logging;
 

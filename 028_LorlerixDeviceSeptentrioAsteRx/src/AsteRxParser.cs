@@ -1,5 +1,6 @@
 using System;
 using IXMETRA;
+using IXMETRA.IO;
 using IXMETRA.GNSS;
 using Lorlerix.API;
 using Lorlerix.API.Device;

@@ -620,5 +620,41 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         }
 
         #endregion
+
+        #region Items this receiver does not have
+
+        private readonly NotSupportedDataItem<IXMETRA.Degree> psrElevMask = new NotSupportedDataItem<IXMETRA.Degree>();
+        private readonly NotSupportedDataItem<IXMETRA.Degree> pppElevMask = new NotSupportedDataItem<IXMETRA.Degree>();
+        private readonly NotSupportedDataItem<uint> dqi = new NotSupportedDataItem<uint>();
+        private readonly NotSupportedDataItem<string> sbasMode = new NotSupportedDataItem<string>();
+        private readonly NotSupportedDataItem<string> com1BaudRate = new NotSupportedDataItem<string>();
+        private readonly NotSupportedDataItem<string> com2BaudRate = new NotSupportedDataItem<string>();
+        private readonly NotSupportedDataItem<string> com2DataInOut = new NotSupportedDataItem<string>();
+        private readonly NotSupportedDataItem<string> rtcmv2Compatibility = new NotSupportedDataItem<string>();
+        private readonly NotSupportedDataItem<string> nmeaMsg = new NotSupportedDataItem<string>();
+        private readonly NotSupportedDataItem<IXMETRA.Degree> headOffset = new NotSupportedDataItem<IXMETRA.Degree>();
+
+        public IDataItemConfig<IXMETRA.Degree> PSRElevMask { get { return psrElevMask; } }
+        IDataItem<IXMETRA.Degree> IControlViewer.PSRElevMask { get { return psrElevMask; } }
+        public IDataItemConfig<IXMETRA.Degree> PPPElevMask { get { return pppElevMask; } }
+        IDataItem<IXMETRA.Degree> IControlViewer.PPPElevMask { get { return pppElevMask; } }
+        public IDataItemConfig<uint> DQI { get { return dqi; } }
+        IDataItem<uint> IControlViewer.DQI { get { return dqi; } }
+        public IDataItemConfig<string> SBASMode { get { return sbasMode; } }
+        IDataItem<string> IControlViewer.SBASMode { get { return sbasMode; } }
+        public IDataItemConfig<string> COM1BaudRate { get { return com1BaudRate; } }
+        IDataItem<string> IControlViewer.COM1BaudRate { get { return com1BaudRate; } }
+        public IDataItemConfig<string> COM2BaudRate { get { return com2BaudRate; } }
+        IDataItem<string> IControlViewer.COM2BaudRate { get { return com2BaudRate; } }
+        public IDataItemConfig<string> Com2DataInOut { get { return com2DataInOut; } }
+        IDataItem<string> IControlViewer.Com2DataInOut { get { return com2DataInOut; } }
+        public IDataItemConfig<string> RTCMv2Compatibility { get { return rtcmv2Compatibility; } }
+        IDataItem<string> IControlViewer.RTCMv2Compatibility { get { return rtcmv2Compatibility; } }
+        public IDataItemConfig<string> NmeaMsg { get { return nmeaMsg; } }
+        IDataItem<string> IControlViewer.NmeaMsg { get { return nmeaMsg; } }
+        public IDataItemConfig<IXMETRA.Degree> HeadOffset { get { return headOffset; } }
+        IDataItem<IXMETRA.Degree> IControlViewer.HeadOffset { get { return headOffset; } }
+
+        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using IXMETRA;
 using Lorlerix.API;
 using IXMETRA.IO;
 using System.Text.RegularExpressions;

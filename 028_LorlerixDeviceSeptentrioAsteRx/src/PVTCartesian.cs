@@ -121,7 +121,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 				// A receiver error means the rest of the body holds no solution; the finally-less
 				// early return skips the reset below, but fields were already cleared by Zero at
 				// entry only up to mode and error.
-				if (error != (byte)PVTError.None)
+				if (error != (byte)PVTError.NoError)
 				{
 					valid = false;
 					return valid;
@@ -196,7 +196,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 			// null.
 			Position position = new Position();
 
-			if (this.Error != PVTError.None)
+			if (this.Error != PVTError.NoError)
 				return null;
 				
 			Spheroid wgs84 = Spheroid.WGS84;
@@ -223,20 +223,20 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 			switch (Mode)
 			{
 				case PVTMode.NotAvailable:
-					fix.Mode = PositionMode.NotAvailable;
+					fix.Mode = PositionMode.NoPosition;
 					break;
 				case PVTMode.StandAlone:
-					fix.Mode = PositionMode.Autonomous;
+					fix.Mode = PositionMode.StandAlone;
 					break;
 				case PVTMode.Differential:
-					fix.Mode = PositionMode.DGPS;
+					fix.Mode = PositionMode.Differential;
 					break;
 				case PVTMode.SBAS:
 					fix.Mode = PositionMode.SBAS;
 					break;
 				// Fixed location is reported as PPP, the same as the precise modes.
 				case PVTMode.FixedLocation:
-					fix.Mode = PositionMode.PPP;
+					fix.Mode = PositionMode.Precise;
 					break;
 				case PVTMode.RTKFixedAmbiguities:
 				case PVTMode.RTKFloatAmbiguities:
@@ -246,7 +246,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 					break;
 				case PVTMode.PreciseFixed:
 				case PVTMode.PreciseFloat:
-					fix.Mode = PositionMode.PPP;
+					fix.Mode = PositionMode.Precise;
 					break;
 				default:
 					fix.Mode = PositionMode.Unknown;
@@ -256,10 +256,10 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 			switch(SolutionType)
 			{
 				case PVTSolutionType.TwoD:
-					fix.Service = PositionService.Float;
+					fix.Service = PositionService.PVT2D;
 					break;
 				case PVTSolutionType.ThreeD:
-					fix.Service = PositionService.Fixed;
+					fix.Service = PositionService.PVT3D;
 					break;
 			}
 

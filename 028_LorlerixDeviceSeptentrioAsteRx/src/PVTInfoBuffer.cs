@@ -5,7 +5,7 @@ using IXMETRA.Coord;
 using Lorlerix.API;
 using IXMETRA.GNSS;
 using IXMETRA.LinearAlgebra;
-using IXMETRA.Coord.Grid;
+using static IXMETRA.Coord.Grid;
 
 namespace Lorlerix.Device.SeptentrioAsteRx
 {

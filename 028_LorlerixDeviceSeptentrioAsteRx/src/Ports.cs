@@ -44,6 +44,10 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 			StreamID = streamID;
 		}
 		public string StreamID { get; set; }
+		/// <summary>
+		/// UpdatePort sends NMEA output at sec1.
+		/// </summary>
+		public string Interval { get; set; } = "sec1";
 		public IMessageSupportConfig GGA { get { return ports[0]; } }
 		public IMessageSupportConfig GLL { get { return ports[1]; } }
 		public IMessageSupportConfig VTG { get { return ports[2]; } }

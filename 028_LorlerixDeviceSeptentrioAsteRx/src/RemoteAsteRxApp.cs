@@ -1,7 +1,6 @@
 using System;
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.Geodesy;
 using IXMETRA.GNSS;
 using Lorlerix.API;
 using Lorlerix.API.GNSSDevice;

@@ -28,6 +28,16 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 
     public enum SVConstellation { Unknown, GPS, Glonass, Galileo, SBAS }
 
+    /// <summary>
+    /// SatVisibility's rise/set byte; 255 when the elevation rate is unknown.
+    /// </summary>
+    public enum SVDirection { Setting, Rising, Unknown = 255 }
+
+    /// <summary>
+    /// SatVisibility's source of the azimuth and elevation; 255 when unknown.
+    /// </summary>
+    public enum InfoSource { Almanac = 1, Ephemeris = 2, Unknown = 255 }
+
     [Flags]
     public enum PVTAlertFlag { IntegrityMonitored = 0, IntegrityFailedRAIM = 1, IntegrityFailedHPCA = 2, GalileoIonoStormActive = 4 }
 

@@ -1,5 +1,4 @@
 using Lorlerix.API.Tools;
-using Lorlerix.API.Device.Configuration;
 
 namespace Lorlerix.Device.SeptentrioAsteRx
 {

@@ -1,6 +1,5 @@
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.Geodesy;
 using IXMETRA.GNSS;
 using Lorlerix.API;
 using Lorlerix.API.GNSSDevice;

@@ -237,6 +237,7 @@ namespace VeltaVel.Tests
 
                         Assert.True(Loopback.CycleUntil(timer, () => positions.Available > 0), "no position telegram");
                         Assert.True(Loopback.CycleUntil(timer, () => measurements > 0), "measurements never decoded");
+                        Assert.True(Loopback.CycleUntil(timer, () => driver.Observation.GPSEphemeris.NmrSV == 1), "ephemeris never decoded");
 
                         // every command sent at start reaches the receiver; answered, none goes again
                         string[] atStart = { "LOG COM2 BESTXYZB ONTIME 1", "LOG COM2 PSRDOP2B ONCHANGED", "LOG NMEAFORMATB",
