@@ -1,4 +1,5 @@
 using System;
+using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.GNSS;
 

@@ -750,7 +750,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx {
             // Carrier counts as present unless both parts hold their do-not-use values.
             hasCarrierPhase = s1.carrierLSB != 0 || s1.carrierMSB != -128;
             if (hasCodePhase && hasCarrierPhase) {
-                double waveLen = freq.GetChannelWavelength(byteSignal);
+                double waveLen = freq.CalcWaveLength(byteSignal);
                 phase = (code / waveLen) + ((s1.carrierMSB * 65536) + s1.carrierLSB) * TowScaleFactor;
                 if (measType1 != null)
                     measType1.SetPhase(phase);
@@ -813,7 +813,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx {
                 if (hasDoppler && hasDoppOffset) {
                     // The ratio is the type 2 wavelength over the type 1 wavelength, ignoring the
                     // channel.
-                    double ratio = f2.WaveLength / freq.WaveLength;
+                    double ratio = f2.CalcWaveLength(0) / freq.CalcWaveLength(0);
                     double dopp = (doppler * ratio) + ((dOffset * 65535) + s2.dopplerOffsetLSB) * 0.0001;
                     m2.SetDoppler(-dopp);
                 }
@@ -831,7 +831,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx {
                 bool hasCarrierOffset = (s2.carrierMSB != -128 || s2.carrierLSB != 0);
                 if (hasCodeOffset && hasCarrierOffset) {
                     // Here the channel wavelength from the type 1 block is used.
-                    double lambda = f2.GetChannelWavelength(byteSignal);
+                    double lambda = f2.CalcWaveLength(byteSignal);
                     double p = (codeRange / lambda) + ((s2.carrierMSB * 65536) + s2.carrierLSB) * TowScaleFactor;
                     m2.SetPhase(p);
                 }

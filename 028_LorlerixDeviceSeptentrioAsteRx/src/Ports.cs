@@ -124,7 +124,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		/// Layout: two 4-byte integers (current index, port count), then per port a 4-byte message
 		/// count followed by each message's bytes.
 		/// </summary>
-		public int BytesRequired { get { int nBytes = 8; foreach (IPortConfig port in ports) { nBytes += 4; foreach (IMessageSupportConfig msg in port) { nBytes += msg.BytesRequired; } } return nBytes; } }
+		public int BytesRequired { get { int nBytes = 8; foreach (IPortConfig port in ports) { nBytes += 4; foreach (IMessageSupportConfig msg in port.Configs) { nBytes += msg.BytesRequired; } } return nBytes; } }
 		public bool Decode(IXMETRA.IO.Bytes bytes) { Stream stream = new IXMETRA.IO.BytesReader(bytes); IXMETRA.IO.OrderedBinaryReader reader = new IXMETRA.IO.OrderedBinaryReader(stream, ByteOrder.PC); return ReadFrom(reader); }
 		public IXMETRA.IO.Bytes Encode() { IXMETRA.IO.Bytes bytes = new IXMETRA.IO.Bytes(); bytes.Capacity = BytesRequired; Stream stream = new IXMETRA.IO.BytesWriter(bytes); IXMETRA.IO.OrderedBinaryWriter writer = new IXMETRA.IO.OrderedBinaryWriter(stream, ByteOrder.PC); WriteTo(writer); return bytes; }
 		public bool ReadFrom(BinaryReader reader)
@@ -155,7 +155,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		{
 			writer.Write(currentIndex);
 			writer.Write(ports.Count);
-			foreach (IPortConfig port in ports) { writer.Write(((IPort)port).Count); foreach (IMessageSupportConfig support in port) { support.WriteTo(writer); } }
+			foreach (IPortConfig port in ports) { writer.Write(((IPort)port).Count); foreach (IMessageSupportConfig support in port.Configs) { support.WriteTo(writer); } }
 		}
 		public void SetPort(int index, IPortConfig port) { ports[index] = port; readPorts[index] = port; }
 		public int Length { get { return nPort; } }

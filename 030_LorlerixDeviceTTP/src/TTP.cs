@@ -146,7 +146,7 @@ namespace Lorlerix.Device.TTP
             {
                 messages.Add("Error " + code + ": " + detail);
             }
-            Log("Router error " + code, detail, code == ErrorCode.ThermalError ? EventType.Critical : EventType.Error);
+            Log("Router error " + code, detail, EventType.Error);
         }
 
         public void OnVersion()
