@@ -462,7 +462,7 @@ namespace Lorlerix.AsteRx
     /// </summary>
     void Cycle( object sender, EventArgs args )
     {
-      string now = IXMETRA.GNSS.GPSTime.UTCNow.ToLongTimeString();
+      string now = IXMETRA.GNSS.GPSTime.Now.UTC.ToLongTimeString();
       // This compares the formatted strings, not the times. With a seconds-level format,
       // "12:00:00" followed by "12:00:01" gives one label update per second.
       if( utcNow != now )
@@ -628,14 +628,14 @@ namespace Lorlerix.AsteRx
     /// <param name="gpsMeas">GPS measurements</param>
     private void OnGPSMeasurement( IXMETRA.GNSS.IGPSMeasSet gpsMeas )
     {
-      Lorlerix.API.GNSSDevice.GPSMeasViewer.ReDraw();
+      Lorlerix.API.GNSSDevice.GPSMeasViewer.ReDraw( gpsMeas );
     }
 
     /// <summary>Local response to a Glonass measurement set.</summary>
     /// <param name="gloMeas">Glonass measurements</param>
     private void OnGlonassMeasurement( IXMETRA.GNSS.IGlonassMeasSet gloMeas )
     {
-      IXMETRA.GNSS.GlonassMeasViewer.ReDraw();
+      IXMETRA.GNSS.GlonassMeasViewer.ReDraw( gloMeas );
     }
 
     private void ViewPosition( object sender, EventArgs e )

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 
 using IXMETRA;
 using Lorlerix.API.Tools;
-using Lorlerix.API.Positioning;
 using Lorlerix.Device.SeptentrioAsteRx;
 
 namespace Lorlerix.AsteRx

@@ -7,7 +7,6 @@ using IXMETRA.GNSS;
 using IXMETRA.IO;
 
 using Lorlerix.API;
-using Lorlerix.API.Data.DataPackets;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools;
 using Lorlerix.API.GNSSDevice;
