@@ -8,8 +8,6 @@ using IXMETRA;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.API.CorrectionDevice;
-using Lorlerix.Work.Environment;
-using Lorlerix.Work.Action;
 using Lorlerix.Device.SeptentrioLBR1;
 
 namespace Lorlerix.Demod

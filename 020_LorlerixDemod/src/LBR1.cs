@@ -6,6 +6,7 @@ using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
 using Lorlerix.API.CorrectionDevice;
+using IChannel = Lorlerix.API.CorrectionDevice.IChannel;
 
 namespace Lorlerix.Demod
 {
@@ -346,6 +347,11 @@ namespace Lorlerix.Demod
             {
                 // There is no raw message content; callers get null.
                 get { return null; }
+            }
+
+            public bool IsValid
+            {
+                get { return true; }
             }
         }
     }

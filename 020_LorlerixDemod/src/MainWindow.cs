@@ -5,7 +5,6 @@ using IXMETRA.IO;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
-using Lorlerix.Work.Demod;
 
 namespace Lorlerix.Demod
 {

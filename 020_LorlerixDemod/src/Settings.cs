@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 
 using Lorlerix.API.Tools;
-using Lorlerix.API.DataProviderSubscriber;
 using Lorlerix.API;
 using IXMETRA;
 

@@ -385,10 +385,9 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		{
 			if (PortKnown)
 			{
-				// Note that enabling sends "-PVTCartesian" and disabling sends "+PVTCartesian" on
-				// the same stream and ident, so the later call replaces the earlier one while
-				// queued.
-				SendAscii("setSBFOutput,"+trackSVOutputStream+","+ControlPort+",-PVTCartesian,sec1","Enable Position Output",MessageID.SetSBFOutput(trackSVOutputStream));
+				// Enabling and disabling use the same stream and ident, so the later call replaces
+				// the earlier one while queued.
+				SendAscii("setSBFOutput,"+trackSVOutputStream+","+ControlPort+",+PVTCartesian,sec1","Enable Position Output",MessageID.SetSBFOutput(trackSVOutputStream));
 				AsteRxApp.Log("Enabling SV tracking", "", EventType.Info);
 			}
 		}
@@ -396,7 +395,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		{
 			if (PortKnown)
 			{
-				SendAscii("setSBFOutput,"+trackSVOutputStream+","+ControlPort+",+PVTCartesian,sec1","Disable Position Output",MessageID.SetSBFOutput(trackSVOutputStream));
+				SendAscii("setSBFOutput,"+trackSVOutputStream+","+ControlPort+",-PVTCartesian,sec1","Disable Position Output",MessageID.SetSBFOutput(trackSVOutputStream));
 				AsteRxApp.Log("Disabling SV tracking", "", EventType.Info);
 			}
 		}

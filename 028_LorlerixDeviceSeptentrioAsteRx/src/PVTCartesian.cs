@@ -278,7 +278,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		
 		//Fix and error
 		public PVTMode Mode { get { return (PVTMode)(mode & 0x0F); } }
-		public PVTSolutionType SolutionType { get { return (PVTSolutionType)(mode & 0x80); } }
+		public PVTSolutionType SolutionType { get { return (PVTSolutionType)((mode & 0x80) >> 7); } }
 		public PVTError Error { get { return (PVTError)error; } }
 		
 		//Position

@@ -17,7 +17,6 @@ namespace Lorlerix.Device.Topcon112T
     using Lorlerix.Device.Generic.UI;
     using Lorlerix.Utils;
     using IXMETRA.IO;
-    using IXMETRA.Utils;
     using Lorlerix.LD6.Infrastructure;
     #endregion
 

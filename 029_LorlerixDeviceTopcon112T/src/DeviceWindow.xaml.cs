@@ -6,7 +6,6 @@ using Lorlerix.LD6;
 using Lorlerix.LD6.Infrastructure;
 using System.Windows.Input;
 using Lorlerix.Device.AddInViews;
-using IXMETRA.Timer;
 
 namespace Lorlerix.Device.Topcon112T
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.API.Logging;
-using IXMETRA.Timer;
 using Lorlerix.LD6.Infrastructure;
 
 namespace Lorlerix.Device.Topcon112T

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using Lorlerix.API.Logging;
-using IXMETRA.Timer;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.LD6;

@@ -11,11 +11,9 @@ using IXMETRA.AppDefn;
 using IXMETRA.IO;
 using IXMETRA.AppDefn.IO;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Add_In_Views;
-using Lorlerix.LD6.Infrastructure.UI.Add_In;
-using Lorlerix.LD6.Infrastructure.UI.Add_In.DynamicUserControls;
-using Lorlerix.LD6.Infrastructure.UI.Add_In.Graphs;
 using System.IO.Ports;
+using Parity = System.IO.Ports.Parity;
+using StopBits = System.IO.Ports.StopBits;
 using Lorlerix.Device.Generic;
 using Lorlerix.API.Device;
 using Lorlerix.API;
@@ -155,12 +153,16 @@ namespace Lorlerix.Device.Topcon112T
 
 #pragma warning disable 0067
 
+        public event BytesHandler OnBytes;
+        public event BytesHandler OnSendBytes;
+        public event TimedInputHandler TimedInputReceived;
+
 /// <summary>
         /// Overriden from IDevice, not make sense here.
         /// </summary>
         public DeviceStates State
         {
-            get { return DeviceStates.Not_Ready; }
+            get { return DeviceStates.RED; }
             set { }
         }
 
@@ -171,8 +173,8 @@ namespace Lorlerix.Device.Topcon112T
             {
                 // The order matters here. Demo mode always reports Ok, even when the controller is
                 // inactive.
-                if(Settings.App.DemoMode) return ErrorLevelMode.Ok;
-                if(!this.ControllerActive) return ErrorLevelMode.Neutral;
+                if(Settings.App.DemoMode) return ErrorLevelMode.Good;
+                if(!this.ControllerActive) return ErrorLevelMode.Unknown;
                 return this.monitor.ErrorLevel;
             }
         }
@@ -512,7 +514,7 @@ namespace Lorlerix.Device.Topcon112T
             // The secondary data channel is rebuilt on every call. Its data only feeds the decoder
             // and the secondary monitor.
             ioData2Comp = new IOComponent(threadID);
-            ioData2Comp.Param = new StandardParam(StandardParam.IOType.Sockets, connections.Host, connections.SecondaryDataPort);
+            ioData2Comp.Param = new StandardParam(StandardParam.IOType.ClientSocket, connections.Host, connections.SecondaryDataPort);
             BytesIO.DualConnect(ioData2Comp.BytesIO);
             BytesIO.SetReceiveAction(OnData2Data);
 
@@ -665,7 +667,7 @@ namespace Lorlerix.Device.Topcon112T
                 TimeSpan deltaTime = DateTime.Now - topComp.LastMessage;
                 if (deltaTime.Seconds > 15) //Try this for 15 seconds ... 
                 {
-                    State = DeviceStates.Not_Ready; //red
+                    State = DeviceStates.RED; //red
                 }
             }
             else if(topComp.NumberSV < 4)
@@ -673,12 +675,12 @@ namespace Lorlerix.Device.Topcon112T
                 TimeSpan deltaTime = DateTime.Now - topComp.LastMessage;
                 if (deltaTime.Seconds > 15) //Try this for 15 seconds ...
                 {
-                    State = DeviceStates.Ready_Alert;
+                    State = DeviceStates.AMBER;
                 }
             }
             else
             {
-                State = DeviceStates.Ready; //green
+                State = DeviceStates.GREEN; //green
             }
         }
 
@@ -850,14 +852,14 @@ namespace Lorlerix.Device.Topcon112T
             // Reconnects only when the state is unknown or the socket parameters differ, so
             // repeated calls with the same host and port keep the existing link.
             if ((connectionState == ConnectionState.unKnown) ||
-				(instance.Param.IoType != StandardParam.IOType.Sockets) ||
+				(instance.Param.IoType != StandardParam.IOType.ClientSocket) ||
 				(!host.Equals(instance.Param.Host)) ||
 				(instance.Param.Port != port))
 			{
 				// The old nodes must be removed before the parameters are replaced, otherwise the
 				// old and new links would both stay wired.
 				Disconnect();
-				instance.Param = new StandardParam(StandardParam.IOType.Sockets, host, port);
+				instance.Param = new StandardParam(StandardParam.IOType.ClientSocket, host, port);
 				WireUpConnection();
 			}
          }

@@ -9,9 +9,7 @@ using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
 using Lorlerix.LD6.Infrastructure;
-using IXMETRA.Math;
 using IXMETRA.Coord;
-using Lorlerix.Utils.Conversion;
 using IXMETRA.GNSS;
 using System.Windows;
 using IXMETRA.IO.NMEA;
@@ -434,7 +432,7 @@ namespace Lorlerix.Device.Topcon112T
         {
             int pos = reply.IndexOf("=");
             // Only "fall", ignoring case, gives negative polarity; any other value gives positive.
-            Polarity = (String.Compare(reply.Substring(pos + 1, reply.Length - pos - 1), "fall", true) == 0) ? Polarity.Negative : Polarity.Positive;
+            Polarity = (String.Compare(reply.Substring(pos + 1, reply.Length - pos - 1), "fall", true) == 0) ? Polarity.High2Low : Polarity.Low2High;
             Topcon112T.Instance.OnEventMarker();
         }
 
@@ -616,7 +614,7 @@ namespace Lorlerix.Device.Topcon112T
         /// <summary>
         /// A null message or a message with no content is dropped without raising MessageSent.
         /// </summary>
-        public void SendMessage(IMessage message)
+        public void SendMessage(Lorlerix.API.Device.IMessage message)
         {
             if (message == null)
             {

@@ -161,7 +161,7 @@ namespace Lorlerix.Device.Topcon112T
         public void SetEventMarker(Polarity pol)
         {
             String command = "set,/par/dev/event/a/edge,";
-            command += (pol == Polarity.Positive) ? "rise" : "fall";
+            command += (pol == Polarity.Low2High) ? "rise" : "fall";
             SendMessage(command);
         }
         #endregion

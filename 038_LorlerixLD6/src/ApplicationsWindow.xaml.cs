@@ -5,7 +5,6 @@ using System.ComponentModel;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.LD6.StateMachine;
-using Lorlerix.LD6.StateMachine.Main;
 using System.Diagnostics;
 using System.ServiceProcess;
 

@@ -12,7 +12,6 @@ using System.Windows.Interop;
 
 using IXMETRA;
 using IXMETRA.AppDefn;
-using IXMETRA.AppDefn.NavMenu;
 
 using Lorlerix.API;
 using Lorlerix.Device.HostViews;

@@ -4,18 +4,12 @@ using System.Windows.Forms;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.Generic;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.API.Utilities;
 using Lorlerix.LD6.Properties;
 using System.Threading;
 using Lorlerix.API.Logging;
-using IXMETRA.Device;
-using Lorlerix.LD6.Infrastructure.DataLog;
-using Lorlerix.API.Archive;
-using Lorlerix.LD6.Infrastructure.Setup;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP;
 using Lorlerix.Utils;
-using Lorlerix.LD6.Infrastructure.SDL;
 
 
 namespace Lorlerix.LD6

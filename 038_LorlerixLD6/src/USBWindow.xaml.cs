@@ -1106,13 +1106,13 @@ namespace Lorlerix.LD6
             }
         }
 
-        private Version ManifestVersion(Manifest manifest)
+        private System.Version ManifestVersion(Manifest manifest)
         {
             Regex threeFormatRegularExpression = new Regex(@"^(\d+)\.(\d+)\.(\d+)$");
             Match match = threeFormatRegularExpression.Match(manifest.Version);
             if (match.Success)
             {
-                return new Version(Convert.ToInt32(match.Groups[1].Value), Convert.ToInt32(match.Groups[2].Value), Convert.ToInt32(match.Groups[3].Value), 0);
+                return new System.Version(Convert.ToInt32(match.Groups[1].Value), Convert.ToInt32(match.Groups[2].Value), Convert.ToInt32(match.Groups[3].Value), 0);
             }
             else
             {
@@ -1120,7 +1120,7 @@ namespace Lorlerix.LD6
                 match = fourFormatRegularExpression.Match(manifest.Version);
                 if (match.Success)
                 {
-                    return new Version(Convert.ToInt32(match.Groups[1].Value), Convert.ToInt32(match.Groups[2].Value), Convert.ToInt32(match.Groups[3].Value), Convert.ToInt32(match.Groups[4].Value));
+                    return new System.Version(Convert.ToInt32(match.Groups[1].Value), Convert.ToInt32(match.Groups[2].Value), Convert.ToInt32(match.Groups[3].Value), Convert.ToInt32(match.Groups[4].Value));
                 }
                 else
                 {
@@ -1128,12 +1128,12 @@ namespace Lorlerix.LD6
                     match = oldFormatRegularExpression.Match(manifest.Version);
                     if (match.Success)
                     {
-                        return new Version(Convert.ToInt32(match.Groups[1].Value), Convert.ToInt32(match.Groups[2].Value), 0, Convert.ToInt32(match.Groups[3].Value));
+                        return new System.Version(Convert.ToInt32(match.Groups[1].Value), Convert.ToInt32(match.Groups[2].Value), 0, Convert.ToInt32(match.Groups[3].Value));
                     }
                 }
             }
 
-            return new Version(0, 0, 0, 0);
+            return new System.Version(0, 0, 0, 0);
         }
 
         /// <summary>
@@ -1202,7 +1202,7 @@ namespace Lorlerix.LD6
                                             }
                                             else if (idealVersion.Revision <= 0)
                                             {
-                                                Version manifestVersion = this.ManifestVersion(m);
+                                                System.Version manifestVersion = this.ManifestVersion(m);
                                                 if (manifestVersion.CompareTo(idealVersion) >= 0)
                                                 {
                                                     if (manifestVersion.Revision == 0 || manifestVersion.Build > idealVersion.Build || manifestVersion.Minor > idealVersion.Minor || manifestVersion.Major > idealVersion.Major)
@@ -1213,7 +1213,7 @@ namespace Lorlerix.LD6
                                             }
                                             else
                                             {
-                                                idealVersion = new Version(this.currentVersion.Major, this.currentVersion.Minor, this.currentVersion.Build);
+                                                idealVersion = new System.Version(this.currentVersion.Major, this.currentVersion.Minor, this.currentVersion.Build);
                                                 if (this.ManifestVersion(m).CompareTo(idealVersion) >= 0)
                                                 {
                                                     this.importManifests.Add(m);

@@ -186,7 +186,7 @@ namespace Lorlerix.Logger
                             StringBuilder line2 = new StringBuilder();
 
                             // Read the data array
-                            int narray = message.Length;
+                            int narray = message.Data.Length;
                             // Show at most the first 20 bytes, as decimal values and as
                             // characters. For example, bytes 72 and 105 give "72, 105" and "Hi".
                             if (narray > 20) narray = 20;

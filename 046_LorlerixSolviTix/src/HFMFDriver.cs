@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using IXMETRA.AppDefn;
 using IXMETRA.AppDefn.IO;
 using IXMETRA.Coord;
 using IXMETRA.IO;
@@ -106,7 +105,7 @@ namespace Lorlerix.SolviTix
 				ggaParser.MessageDecoded += OnGGA;
 				ggaInput = new IOComponent(hfmfDirect.ThreadID);
 				ggaInput.Param = StandardParam.ClientSocket(Settings.App.GGAHost, Settings.App.GGAPort);
-				ggaInput.BytesIO.SetReceiveAction(new Callback<Bytes>(ggaParser.Parse));
+				ggaInput.Receive += new BytesHandler(ggaParser.Parse);
 			}
 		}
 

@@ -249,13 +249,15 @@ namespace Lorlerix.SolviTix
 			if (button == channel1Update)
 			{
 				textBox = channel1Frequency;
-				rate = (int) channel1Rate.SelectedItem;
+				// A rate the list does not offer leaves no selection; the device's rate is kept.
+				rate = (channel1Rate.SelectedItem != null) ? (int) channel1Rate.SelectedItem : driver.CorrectionDevice.GetChannel (0).TransmissionRate;
 				originalChannel = driver.CorrectionDevice.GetChannel (0);
 			}
 			else
 			{
 				textBox = channel2Frequency;
-				rate = (int) channel2Rate.SelectedItem;
+				// A rate the list does not offer leaves no selection; the device's rate is kept.
+				rate = (channel2Rate.SelectedItem != null) ? (int) channel2Rate.SelectedItem : driver.CorrectionDevice.GetChannel (1).TransmissionRate;
 				originalChannel = driver.CorrectionDevice.GetChannel (1);
 			}
 			

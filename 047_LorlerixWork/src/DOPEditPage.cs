@@ -8,7 +8,7 @@ using IXMETRA.GNSS;
 
 using Lorlerix.API;
 using Lorlerix.API.Logging;
-using Lorlerix.API.LorlerixColours;
+using static Lorlerix.API.LorlerixColours;
 
 namespace Lorlerix.Work
 {
@@ -157,7 +157,7 @@ namespace Lorlerix.Work
 			}
 		}
 
-		public override void OnResize(EventArgs e)
+		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize(e);
 			SetRedraw();

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DayNightColour=IXMETRA.DayNightColour;
-using Standard=Lorlerix.API.Scaler.Standard;
+using static Lorlerix.API.Scaler;
 using LorlerixColours=Lorlerix.API.LorlerixColours;
 using Beam=Lorlerix.API.CorrectionDevice.Beam;
 using BeamList=Lorlerix.API.CorrectionDevice.BeamList;
@@ -76,7 +76,7 @@ namespace Lorlerix.Work
                 }
             }
 
-            public override void OnResize(EventArgs e)
+            protected override void OnResize(EventArgs e)
             {
                 base.OnResize (e);
                 SetRedraw();
@@ -322,7 +322,7 @@ namespace Lorlerix.Work
                 }
             }
 
-            public override void OnResize(EventArgs e)
+            protected override void OnResize(EventArgs e)
             {
                 base.OnResize (e);
                 SetRedraw();
@@ -637,7 +637,7 @@ namespace Lorlerix.Work
                 }
             }
 
-            public override void OnResize(EventArgs e)
+            protected override void OnResize(EventArgs e)
             {
                 base.OnResize (e);
                 SetRedraw();
@@ -848,7 +848,7 @@ namespace Lorlerix.Work
                 }
             }
 
-            public override void OnResize(EventArgs e)
+            protected override void OnResize(EventArgs e)
             {
                 base.OnResize (e);
                 SetRedraw();
@@ -1393,7 +1393,7 @@ namespace Lorlerix.Work
                 }
             }
 
-            public override void OnResize(EventArgs e)
+            protected override void OnResize(EventArgs e)
             {
                 base.OnResize (e);
                 SetRedraw();
@@ -1543,7 +1543,7 @@ namespace Lorlerix.Work
                 }
             }
 
-            public override void OnResize(EventArgs e)
+            protected override void OnResize(EventArgs e)
             {
                 base.OnResize (e);
                 SetRedraw();
@@ -1872,7 +1872,7 @@ namespace Lorlerix.Work
                 mouseIsDown=false;
             }
 
-            public override void OnResize(EventArgs e)
+            protected override void OnResize(EventArgs e)
             {
                 base.OnResize (e);
                 SetRedraw();

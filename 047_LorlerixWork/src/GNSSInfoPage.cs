@@ -130,7 +130,7 @@ namespace Lorlerix.Work
 		
 		#region Overrides
 
-		public override void OnResize( EventArgs e )
+		protected override void OnResize( EventArgs e )
 		{
 			base.OnResize( e );
 

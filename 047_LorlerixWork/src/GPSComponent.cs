@@ -4,6 +4,7 @@ using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.AppDefn;
 using Lorlerix.API;
+using GNSSDevice = Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Device;
 using Lorlerix.Work.Ashtech;
 using Lorlerix.Work.GNSS;

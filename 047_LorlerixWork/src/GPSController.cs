@@ -9,9 +9,10 @@ using IXMETRA.AppDefn;
 using IXMETRA.AppDefn.IO;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 
 using Lorlerix.API;
+using GNSSDevice = Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
 

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
 using IXMETRA.AppDefn;
-using IXMETRA.Windows.Forms;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 
@@ -103,7 +102,7 @@ public class MainWindow : ViewComponent, IPageChanger
 
 
 
-  public override void OnResize(System.EventArgs e)
+  protected override void OnResize(System.EventArgs e)
   {
     int height=ClientSize.Height;
 

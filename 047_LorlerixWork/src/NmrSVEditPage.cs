@@ -206,7 +206,7 @@ namespace Lorlerix.Work
             }
         }
 
-        public override void OnResize(EventArgs e)
+        protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
             base.SetRedraw();

@@ -212,7 +212,7 @@ namespace Lorlerix.Work {
 		/// Setting reverse swaps the ends.
 		/// </summary>
 		public void FillRectangle(Graphics g, IColour colour, double left, double top, double width, double height, bool reverse) {
-			Colour black = Colour.Black;
+			IColour black = Colour.Black;
 			if (!reverse) {
 				this.FillRectangle(g, black, colour, left, top, width, height);
 			}

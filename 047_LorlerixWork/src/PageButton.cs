@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using IXMETRA;
 using Lorlerix.API;
-using Lorlerix.Sharp;
 
 namespace Lorlerix.Work
 {

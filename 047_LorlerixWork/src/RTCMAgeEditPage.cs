@@ -6,7 +6,6 @@ using IXMETRA.Forms;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
 using Lorlerix.API;
-using IXMETRA.Diagnostics;
 using Lorlerix.API.Logging;
 
 namespace Lorlerix.Work
@@ -216,7 +215,7 @@ namespace Lorlerix.Work
 			}
 		}
 
-		public override void OnResize(System.EventArgs e)
+		protected override void OnResize(System.EventArgs e)
 		{
 			base.OnResize(e);
 			SetRedraw();

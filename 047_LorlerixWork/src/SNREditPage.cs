@@ -6,8 +6,6 @@
  
  using IXMETRA;
  using IXMETRA.Forms;
- using IXMETRA.Service;
- using IXMETRA.Service.Ports;
  using IXMETRA.GNSS;
 
  using Lorlerix.API;
@@ -146,7 +144,7 @@
 	 } // try .. finally.
 	} // SNREditPage.
 
-	public override void OnResize(EventArgs e)
+	protected override void OnResize(EventArgs e)
 	{
 	 base.OnResize(e);
 	 SetRedraw();
@@ -438,7 +436,7 @@
 	  UpdateControls();
 	} // Default.
 
-    public override void OnPaint(PaintEventArgs e)
+    protected override void OnPaint(PaintEventArgs e)
 	{ base.OnPaint(e);
       Graphics g = e.Graphics;
       g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;	 

@@ -161,7 +161,7 @@ namespace Lorlerix.Work
 			}
 		}
 
-		public override void OnResize(EventArgs e)
+		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize(e);
 			SetRedraw();

@@ -8,7 +8,6 @@ using System.Management;
 
 using System.Windows.Forms;
 
-using Lorlerix.Sharp;
 
 using Lorlerix.API;
 
@@ -174,7 +173,7 @@ public class SolutionEditPage : Page {
 		}
 	}
 
-	public override void OnResize(EventArgs e)
+	protected override void OnResize(EventArgs e)
 	{
 		base.OnResize(e);
 		SetRedraw();

@@ -154,6 +154,34 @@ namespace Loggers.Tests
             }
         }
 
+        [Fact]
+        public void HistoryLimitSetBeforeTheLoggerStartsHoldsInTheLogItWrites()
+        {
+            string dir = Support.TempDir();
+            try
+            {
+                Support.OnUI(() =>
+                {
+                    // As Program does in window mode: the limit is set before the logger starts.
+                    EventLogger.TheEventLog.History.HistoryLimit = 1;
+                    ServiceConfig config = new ServiceConfig();
+                    config.LoggingPath = dir;
+                    config.Port = Support.FreePort();
+                    Lorlerix.EventLogger.LoggerApp app = new Lorlerix.EventLogger.LoggerApp(config, Lorlerix.EventLogger.LoggerApp.Mode.App);
+                    app.EventLogger.Add(new EventReport("older", EventType.Information));
+                    app.EventLogger.Add(new EventReport("newer", EventType.Information));
+                    IEventHistory history = app.EventLogger.History;
+                    history.HistoryLimit = 100;
+                    Assert.Equal(1, history.Count);
+                    Assert.Equal("newer", history[0].Desc);
+                });
+            }
+            finally
+            {
+                try { Directory.Delete(dir, true); } catch (Exception) { }
+            }
+        }
+
         static bool Listening(int port)
         {
             try

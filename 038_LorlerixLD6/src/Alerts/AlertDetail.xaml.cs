@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
 using System.ComponentModel;

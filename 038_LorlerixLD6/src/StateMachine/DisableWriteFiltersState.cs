@@ -1,7 +1,7 @@
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.Logger;
 using Lorlerix.LD6.Infrastructure;
+using Lorlerix.Utils;
 using System;
 
 namespace Lorlerix.LD6.StateMachine

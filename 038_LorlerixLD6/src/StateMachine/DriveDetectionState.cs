@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools;
 using Lorlerix.API.Tools.StateMachine;
@@ -8,7 +8,6 @@ using Lorlerix.Device.Generic.UI;
 using Lorlerix.LD6.Alerts;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.LD6.StateMachine.TTPState;
-using Lorlerix.Logger;
 using Page = Lorlerix.Device.Generic.UI.DialogPage;
 
 namespace Lorlerix.LD6.StateMachine

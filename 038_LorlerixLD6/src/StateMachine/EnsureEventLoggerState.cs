@@ -10,6 +10,6 @@ namespace Lorlerix.LD6.StateMachine
 	public class EnsureEventLoggerState : ServiceStartingState<EnsureEventLoggerState>
 	{
 		public EnsureEventLoggerState()
-			: base("Ensuring Event Logger", DeviceType.Logger, EnsureNoFailedUpgradeState.Instance, EnsureNoFailedUpgradeState.Instance) { }
+			: base("Ensuring Event Logger", DeviceType.EVENTLOGGER, EnsureNoFailedUpgradeState.Instance, EnsureNoFailedUpgradeState.Instance) { }
 	}
 }

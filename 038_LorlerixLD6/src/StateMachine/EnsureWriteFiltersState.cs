@@ -4,6 +4,7 @@ using System.Windows;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.LD6.Infrastructure;
+using Lorlerix.Utils;
 
 namespace Lorlerix.LD6.StateMachine
 {

@@ -6,7 +6,6 @@ using IXMETRA.IO;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools;
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.Device.ConfigurationStore;
 using Lorlerix.Device.HostViews;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;
@@ -51,7 +50,9 @@ namespace Lorlerix.LD6.StateMachine
       public enum HostUpdate
       {
          Services,
-         UnitID
+         UnitID,
+         Checked,
+         LBandInitialised
       }
 
       public enum ShutdownAction
@@ -265,7 +266,7 @@ namespace Lorlerix.LD6.StateMachine
       private void LD6_StateChanging(State from, State to)
       {
          SplashScreen.UpdateProgress();
-         SplashScreen.UpdateStatusTextWithStatus(to.Name);
+         SplashScreen.UpdateStatusTextWithStatus(to.Name, TypeOfMessage.Green);
       }
 
       private void TTPInfoArrived(ITTPInfo info)
@@ -398,7 +399,7 @@ namespace Lorlerix.LD6.StateMachine
          }
       }
 
-      public void host_ApplicationRequested(HostObject host, string appID)
+      public void host_ApplicationRequested(Device.HostViews.HostObject host, string appID)
       {
          LD6State ld6State = CurrentState as LD6State;
          if (ld6State != null && !InTransition)

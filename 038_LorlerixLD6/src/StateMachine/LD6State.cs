@@ -1,7 +1,6 @@
 using System.Linq;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP;
-using Lorlerix.Logger;
 using Lorlerix.Utils.Win32;
 
 namespace Lorlerix.LD6.StateMachine

@@ -2,7 +2,7 @@ using System;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP.Code;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.DataSetConfiguration;
+using static Lorlerix.LD6.Infrastructure.DataSetConfiguration;
 using Lorlerix.Device.TTP;
 using Lorlerix.API.Logging;
 

@@ -14,7 +14,7 @@ namespace Lorlerix.LD6.StateMachine
         private static PreRunState instance = new PreRunState();
 
         PreRunState()
-            : base(name: "Pre-run Configuration", onSuccess: RunState.Instance)
+            : base(name: "Pre-run Configuration")
         {
 
         }

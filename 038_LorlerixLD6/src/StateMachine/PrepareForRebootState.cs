@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Threading;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.API.Tools.StateMachine.TTPStates;
 using Lorlerix.Device.Generic.UI;
-using Lorlerix.LD6.Status;
 using Lorlerix.LD6.StateMachine.FactoryReset;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.Utils;

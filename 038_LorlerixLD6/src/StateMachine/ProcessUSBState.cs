@@ -38,7 +38,7 @@ namespace Lorlerix.LD6.StateMachine
         /// <summary>
         /// Only one event is kept; a second call before OnExecute replaces the first.
         /// </summary>
-        public void AddPendingEvent( USBInfo info, DriveDetectorEventArgs detectorInfo ) {
+        public void AddPendingEvent( LD6.USBInfo info, DriveDetectorEventArgs detectorInfo ) {
             pendingInfo = info;
             pendingDetectorInfo = detectorInfo;
         }
@@ -52,10 +52,10 @@ namespace Lorlerix.LD6.StateMachine
             }
         }
 
-        public override void OnUSBDetectorEvent( USBInfo info, DriveDetectorEventArgs detectorInfo ) {
+        public override void OnUSBDetectorEvent( LD6.USBInfo info, DriveDetectorEventArgs detectorInfo ) {
             // Only DriveDetected is acted on; other USB events are ignored here.
             switch( info ) {
-                case USBInfo.DriveDetected:
+                case LD6.USBInfo.DriveDetected:
                     if( usbWindow == null ) {
                         usbWindow = new USBWindow( ld6.USBDetector, ld6.AddinHost.Version, ld6.AddinHost.UnitID );
                         usbWindow.Closed += usbWindow_Closed;

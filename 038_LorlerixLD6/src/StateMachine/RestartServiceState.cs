@@ -9,7 +9,7 @@ using Lorlerix.Utils;
 namespace Lorlerix.LD6.StateMachine
 {
     /// <summary>
-    /// Stops and starts the Windows service behind the TTP port of the chosen device type, then
+    /// Stops and starts the Windows service behind the SERVICE port of the chosen device type, then
     /// goes to RunState.
     /// </summary>
     public class RestartServiceState : LD6State
@@ -51,11 +51,11 @@ namespace Lorlerix.LD6.StateMachine
 
             string serviceName = null;
 
-            // The service name comes from the first mapping whose port is TTP; other ports of the
+            // The service name comes from the first mapping whose port is SERVICE; other ports of the
             // same device are ignored.
             foreach (DevicePortMapping mapping in DevicePortMapping.PortMappings[ServiceToRestart])
             {
-                if(mapping.DevicePort == DevicePort.TTP)
+                if(mapping.DevicePort == DevicePort.SERVICE)
                 {
                     serviceName = mapping.ServiceName;
                     break;

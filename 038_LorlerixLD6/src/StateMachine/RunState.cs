@@ -129,7 +129,7 @@ namespace Lorlerix.LD6.StateMachine
                }
                else if (action == LD6.ShutdownAction.QCMode)
                {
-                  firstVisited = ServiceStoppingState<StopAlgorithmsState>.Instance;
+                  firstVisited = ServiceStoppingState<QCMode.StopAlgorithmsState>.Instance;
                }
                else // LD6.ShutdownAction.LD6Mode
                {

@@ -22,13 +22,13 @@ namespace Lorlerix.LD6.StateMachine
 		protected ServiceStartingState(string stateName, DeviceType device, LD6State onSuccess, LD6State onFailure)
 			: base(stateName, onFailure)
 		{
-			// Fallback name when the device has no Realtime mapping; it is then used as the
+			// Fallback name when the device has no SERVICE mapping; it is then used as the
 			// service name, so the start attempt fails with this text in the message.
 			String result = ((object)device).ToString() + ": 'No service defined'";
-			// The first Realtime mapping wins; any later Realtime entries for the same device are
+			// The first SERVICE mapping wins; any later SERVICE entries for the same device are
 			// ignored.
 			foreach (DevicePortMapping map in DevicePortMapping.PortMappings[device])
-				if (map.DevicePort == DevicePort.Realtime)
+				if (map.DevicePort == DevicePort.SERVICE)
 				{
 					result = map.ServiceName;
 					break;

@@ -27,13 +27,13 @@ namespace Lorlerix.LD6.StateMachine
         protected ServiceStoppingState(string stateName, DeviceType device, LD6State onSuccess, LD6State onFailure)
             : base(stateName, onFailure)
         {
-            // Falls back to a placeholder name when the device has no LD3_to_LD6 port mapping, so
+            // Falls back to a placeholder name when the device has no SERVICE port mapping, so
             // a missing service shows up by device name.
             string serviceName = device.ToString() + ": 'No service defined'";
 
             foreach (DevicePortMapping mapping in DevicePortMapping.PortMappings[device])
             {
-                if (mapping.DevicePort == DevicePort.LD3_to_LD6)
+                if (mapping.DevicePort == DevicePort.SERVICE)
                 {
                     serviceName = mapping.ServiceName;
                     break;

@@ -1,5 +1,4 @@
 using Lorlerix.API.Device;
-using Lorlerix.API.Extensions.Tools.StateMachine;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.LD6.StateMachine.QCMode;

@@ -1,7 +1,6 @@
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API;
 using Lorlerix.API.Tools;
-using Lorlerix.API.Tools.Post;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.Utils.Win32;

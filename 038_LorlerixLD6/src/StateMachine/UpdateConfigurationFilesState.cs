@@ -139,7 +139,7 @@ namespace Lorlerix.LD6.StateMachine
 					cfg.Add(input);
 				}
 				// Update logger config
-				SimpleConfig config = new SimpleConfig(Settings.App.LoggerSettingsPath, "Settings");
+				SimpleConfig config = new SimpleConfig(Infrastructure.Settings.App.LoggerSettingsPath, "Settings");
 				string path = config.Read("ConfigPath", null as string);
 				// Without a configured path the built config is discarded and only logged, and the
 				// state still moves on.

@@ -45,7 +45,7 @@ namespace Lorlerix.LD6.StateMachine
             {
                 DeviceType type = modules.CurrentModule.DeviceType;
 
-                if (type == DeviceType.LBand)                 // We only need to know about the LBand card.
+                if (type == DeviceType.LBAND)                 // We only need to know about the LBand card.
                 {
                     // A non-empty UnitID is taken to mean the card is already up, so no waiting is
                     // needed.

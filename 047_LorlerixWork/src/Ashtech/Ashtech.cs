@@ -7,7 +7,6 @@ using IXMETRA.IO.RTCM;
 
 using IXMETRA.Coord;
 using IXMETRA.GNSS;
-using IXMETRA.Math.Interval;
 using IXMETRA.Sharp;
 
 using Lorlerix.API;
@@ -606,17 +605,17 @@ namespace Lorlerix.Work.Ashtech
       get { return TheHeader.RTCMType == 19 ? true : false; }
     }
 
-    public override bool IsRefStation
+    public bool IsRefStation
     {
       get { return false; }
     }
 
-    public override bool IsIALA
+    public bool IsIALA
     {
       get { return true; }
     }
 
-    public override bool Extract(IXMETRA.IO.RTCM.Message message)
+    public bool Extract(IXMETRA.IO.RTCM.Message message)
     {
       bool done = false;
 

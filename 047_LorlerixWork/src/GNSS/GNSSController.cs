@@ -6,7 +6,6 @@ using IXMETRA.IO;
 using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.API.GNSSDevice;
-using Lorlerix.Sharp;
 
 namespace Lorlerix.Work.GNSS
 {

@@ -3,7 +3,6 @@ using IXMETRA.GNSS;
 using IXMETRA.IO;
 using Lorlerix.API;
 using Lorlerix.API.GNSSDevice;
-using Lorlerix.Sharp;
 
 namespace Lorlerix.Work.GNSS
 {

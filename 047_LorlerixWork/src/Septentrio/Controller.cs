@@ -5,7 +5,6 @@ using Lorlerix.API;
 using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.GNSS;
-using Lorlerix.GPSControl;
 
 namespace Lorlerix.Work.Septentrio
 {

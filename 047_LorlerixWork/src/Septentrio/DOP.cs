@@ -8,7 +8,6 @@ using IXMETRA;
 using IXMETRA.IO;
 
 using Lorlerix.API;
-using Lorlerix.Sharp;
 
 #endregion
 
@@ -32,8 +31,8 @@ namespace Lorlerix.Work.Septentrio
 		private ushort tdop;
 		private ushort hdop;
 		private ushort vdop;
-		private readonly double32 hpl;
-		private readonly double32 vpl;
+		private readonly ValidFloat hpl = new ValidFloat();
+		private readonly ValidFloat vpl = new ValidFloat();
 		public void Zero()
 		{
 			nrSV = 0;

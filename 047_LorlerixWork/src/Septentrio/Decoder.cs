@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Diagnostics;
 using Lorlerix.API;
-using Lorlerix.Sharp;
 using IXMETRA;
 using IXMETRA.IO;
 using IXMETRA.GNSS;

@@ -23,7 +23,7 @@ namespace Lorlerix.Work.Septentrio
 		/// <summary>
 		/// A query message built from Type alone, with the query flag set and no payload.
 		/// </summary>
-		public static readonly Lorlerix.API.Message Query = new Lorlerix.API.Message(GloAlm.Type, true);
+		public static readonly Message Query = new Message(GloAlm.Type, true);
 
 		// Reset to defaults.
 		public void Zero()
@@ -45,7 +45,7 @@ namespace Lorlerix.Work.Septentrio
 
 		// Parse a message.
 		[return: MarshalAs(UnmanagedType.U1)]
-		public virtual bool SetFrom(Lorlerix.API.Message message)
+		public virtual bool SetFrom(Message message)
 		{
 			// Declared outside the try so the finally block can dispose it whatever step throws.
 			OrderedBinaryReader reader = null;
@@ -109,20 +109,20 @@ namespace Lorlerix.Work.Septentrio
 
 				// Lambda, perigee and inclination arrive in semicircles and are wrapped as
 				// SemiCircle before being turned into an Angle.
-				SemiCircle semi = new SemiCircle(lambda0.op_Implicit());
+				SemiCircle semi = new SemiCircle((lambda0));
 				Lambda = new Angle(semi);
-				TLambda = tLambda.op_Implicit();
-				Eccent = ecc.op_Implicit();
+				TLambda = (tLambda);
+				Eccent = (ecc);
 
-				semi = new SemiCircle(omg.op_Implicit());
+				semi = new SemiCircle((omg));
 				Perigee = new Angle(semi);
 
-				semi = new SemiCircle(i.op_Implicit());
+				semi = new SemiCircle((i));
 				DeltaI = new Angle(semi);
 
-				DeltaDrac = dRac.op_Implicit();
-				DeltaDracDot = dRacDot.op_Implicit();
-				TauN = tauN.op_Implicit();
+				DeltaDrac = (dRac);
+				DeltaDracDot = (dRacDot);
+				TauN = (tauN);
 			}
 			catch(Exception  e)
 			{

@@ -19,7 +19,7 @@ namespace Lorlerix.Work.Septentrio
 
 		public static readonly string Type = "GPSAlm";
 		public static readonly int Ident = 5892;
-		public static readonly Lorlerix.API.Message Query = new Lorlerix.API.Message(GPSAlm.Type, true);
+		public static readonly Message Query = new Message(GPSAlm.Type, true);
 
 		// Reset to defaults.
 		public void Zero()
@@ -43,7 +43,7 @@ namespace Lorlerix.Work.Septentrio
 
 		// Parse a message.
 		[return: MarshalAs(UnmanagedType.U1)]
-		public virtual bool SetFrom(Lorlerix.API.Message message)
+		public virtual bool SetFrom(Message message)
 		{
 			OrderedBinaryReader reader = null;
 			// Reset happens before the checks, so a rejected message still clears earlier data.

@@ -9,7 +9,6 @@ using IXMETRA.IO;
 using IXMETRA.GNSS;
 
 using Lorlerix.API;
-using Lorlerix.Sharp;
 
 #endregion
 
@@ -79,14 +78,14 @@ namespace Lorlerix.Work.Septentrio
 					b0 = reader.ReadByte();
 					// Eight single-precision values in wire order, the four alpha terms then the
 					// four beta terms, widened to double on assignment.
-					double32 alpha0 = new double32(reader.ReadSingle());
-					double32 alpha1 = new double32(reader.ReadSingle());
-					double32 alpha2 = new double32(reader.ReadSingle());
-					double32 alpha3 = new double32(reader.ReadSingle());
-					double32 beta0 = new double32(reader.ReadSingle());
-					double32 beta1 = new double32(reader.ReadSingle());
-					double32 beta2 = new double32(reader.ReadSingle());
-					double32 beta3 = new double32(reader.ReadSingle());
+					ValidFloat alpha0 = new ValidFloat(reader.ReadSingle());
+					ValidFloat alpha1 = new ValidFloat(reader.ReadSingle());
+					ValidFloat alpha2 = new ValidFloat(reader.ReadSingle());
+					ValidFloat alpha3 = new ValidFloat(reader.ReadSingle());
+					ValidFloat beta0 = new ValidFloat(reader.ReadSingle());
+					ValidFloat beta1 = new ValidFloat(reader.ReadSingle());
+					ValidFloat beta2 = new ValidFloat(reader.ReadSingle());
+					ValidFloat beta3 = new ValidFloat(reader.ReadSingle());
 					Alpha0 = alpha0;
 					Alpha1 = alpha1;
 					Alpha2 = alpha2;

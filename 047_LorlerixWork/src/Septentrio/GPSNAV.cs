@@ -41,7 +41,7 @@ namespace Lorlerix.Work.Septentrio
 		/// </summary>
 		public static readonly string Type = "GPSNav";
 		public static readonly int Ident = 5891;
-		public static readonly Lorlerix.API.Message Query = new Lorlerix.API.Message(GPSNav.Type, true);
+		public static readonly Message Query = new Message(GPSNav.Type, true);
 
 		// Reset to defaults.
 		public void Zero()
@@ -87,7 +87,7 @@ namespace Lorlerix.Work.Septentrio
 
 		// Parse a message.
 		[return: MarshalAs(UnmanagedType.U1)]
-		public virtual bool SetFrom(Lorlerix.API.Message message)
+		public virtual bool SetFrom(Message message)
 		{
 			OrderedBinaryReader reader = null;
 			// The reset happens before the checks below, so a rejected message also clears the
@@ -189,43 +189,43 @@ namespace Lorlerix.Work.Septentrio
 			// toe holds only seconds of week; GetClosest picks the instance nearest ToA, so a toe
 			// just across a week boundary lands in the right week.
 			ephem.ToE = ephem.ToA.GetClosest((double)toe);
-							ephem.RootA = sqrtA.op_Implicit();
-			ephem.E = e.op_Implicit();
-			SAngle semiangle = (SAngle)(new SemiCircle(m0.op_Implicit()));
+							ephem.RootA = (sqrtA);
+			ephem.E = (e);
+			SAngle semiangle = (SAngle)(new SemiCircle((m0)));
 			ephem.M0 = semiangle;
-			semiangle = (SAngle)(new SemiCircle(omega0.op_Implicit()));
+			semiangle = (SAngle)(new SemiCircle((omega0)));
 			ephem.Omega0 = semiangle;
-			semiangle = (SAngle)(new SemiCircle(i0.op_Implicit()));
+			semiangle = (SAngle)(new SemiCircle((i0)));
 			ephem.I0 = semiangle;
-			semiangle = (SAngle)(new SemiCircle(omega.op_Implicit()));
+			semiangle = (SAngle)(new SemiCircle((omega)));
 			ephem.Omega = semiangle;
 			// DeltaN, OmegaDot and IDot are rates in semicircles and are wrapped the same way as
 			// the angles.
-			semiangle = (SAngle)(new SemiCircle((double)deltaN.op_Implicit()));
+			semiangle = (SAngle)(new SemiCircle((double)(deltaN)));
 			ephem.DeltaN = semiangle;
-			semiangle = (SAngle)(new SemiCircle((double)omegaDot.op_Implicit()));
+			semiangle = (SAngle)(new SemiCircle((double)(omegaDot)));
 			ephem.OmegaDot = semiangle;
-			semiangle = (SAngle)(new SemiCircle((double)iDot.op_Implicit()));
+			semiangle = (SAngle)(new SemiCircle((double)(iDot)));
 			ephem.IDot = semiangle;
-			ephem.Crc = (double)crc.op_Implicit();
-			ephem.Crs = (double)crs.op_Implicit();	
+			ephem.Crc = (double)(crc);
+			ephem.Crs = (double)(crs);	
 			// The harmonic corrections Cuc, Cus, Cic and Cis are taken in radians, not
 			// semicircles, unlike the angles above.
-			semiangle = (SAngle)(new Radian((double)cuc.op_Implicit()));
+			semiangle = (SAngle)(new Radian((double)(cuc)));
 			ephem.Cuc = semiangle;
-			semiangle = (SAngle)(new Radian((double)cus.op_Implicit()));
+			semiangle = (SAngle)(new Radian((double)(cus)));
 			ephem.Cus = semiangle;
-			semiangle = (SAngle)(new Radian((double)cic.op_Implicit()));
+			semiangle = (SAngle)(new Radian((double)(cic)));
 			ephem.Cic = semiangle;
-			semiangle = (SAngle)(new Radian((double)cis.op_Implicit()));
+			semiangle = (SAngle)(new Radian((double)(cis)));
 			ephem.Cis = semiangle;
 			ephem.IODC = (int)iodc;
 							// The clock reference is resolved against ToA the same way as ToE.
 							ephem.ToC = ephem.ToA.GetClosest((double)toc);
-							ephem.Tgd = (double)tgd.op_Implicit();
-			ephem.Af2 = (double)af2.op_Implicit();
-			ephem.Af1 = (double)af1.op_Implicit();
-			ephem.Af0 = (double)af0.op_Implicit();
+							ephem.Tgd = (double)(tgd);
+			ephem.Af2 = (double)(af2);
+			ephem.Af1 = (double)(af1);
+			ephem.Af0 = (double)(af0);
 			ephem.URA = (int)ura;
 			ephem.Health = (int)health;
 			ephem.FitInterval = (int)curveFit;
@@ -254,27 +254,27 @@ namespace Lorlerix.Work.Septentrio
 		byte iode3;
 		byte curveFit;
 		byte notUsed;
-		readonly d tgd;
+		readonly ValidFloat tgd = new ValidFloat();
 		uint toc;
-		readonly d af2;
-		readonly d af1;
-		readonly d af0;
-		readonly d crs;
-		readonly d deltaN;
-		readonly b m0;
-		readonly d cuc;
-		readonly b e;
-		readonly d cus;
-		readonly b sqrtA;
+		readonly ValidFloat af2 = new ValidFloat();
+		readonly ValidFloat af1 = new ValidFloat();
+		readonly ValidFloat af0 = new ValidFloat();
+		readonly ValidFloat crs = new ValidFloat();
+		readonly ValidFloat deltaN = new ValidFloat();
+		readonly ValidDouble m0 = new ValidDouble();
+		readonly ValidFloat cuc = new ValidFloat();
+		readonly ValidDouble e = new ValidDouble();
+		readonly ValidFloat cus = new ValidFloat();
+		readonly ValidDouble sqrtA = new ValidDouble();
 		uint toe;
-		readonly d cic;
-		readonly b omega0;
-		readonly d cis;
-		readonly b i0;
-		readonly d crc;
-		readonly b omega;
-		readonly d omegaDot;
-		readonly d iDot;
+		readonly ValidFloat cic = new ValidFloat();
+		readonly ValidDouble omega0 = new ValidDouble();
+		readonly ValidFloat cis = new ValidFloat();
+		readonly ValidDouble i0 = new ValidDouble();
+		readonly ValidFloat crc = new ValidFloat();
+		readonly ValidDouble omega = new ValidDouble();
+		readonly ValidFloat omegaDot = new ValidFloat();
+		readonly ValidFloat iDot = new ValidFloat();
 		ushort wnt_oc;
 		ushort wnt_oe;
 		#endregion

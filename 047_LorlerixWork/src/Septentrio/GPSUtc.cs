@@ -9,7 +9,6 @@ using IXMETRA.IO;
 using IXMETRA.GNSS;
 
 using Lorlerix.API;
-using Lorlerix.Sharp;
 
 #endregion
 
@@ -74,8 +73,8 @@ namespace Lorlerix.Work.Septentrio
 					b0 = reader.ReadByte();
 					// A1 comes as single precision before A0 as double; the order follows the byte
 					// layout and must not be swapped.
-					double32 A1 = new double32(reader.ReadSingle());
-					double64 A0 = new double64(reader.ReadDouble());
+					ValidFloat A1 = new ValidFloat(reader.ReadSingle());
+					ValidDouble A0 = new ValidDouble(reader.ReadDouble());
 					// The reference time arrives as an unsigned integer and is stored as a double.
 					uint tot = reader.ReadULong();
 					byte wnT = reader.ReadByte();

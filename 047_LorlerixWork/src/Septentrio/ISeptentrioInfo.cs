@@ -1,7 +1,6 @@
 using IXMETRA;
 
 using Lorlerix.API;
-using Lorlerix.API.DPOSSupport;
 
 namespace Lorlerix.Work.Septentrio
 {

@@ -10,7 +10,6 @@ using IXMETRA.IO;
 using IXMETRA.GNSS;
 
 using Lorlerix.API;
-using Lorlerix.Sharp;
 
 #endregion
 
@@ -162,7 +161,7 @@ namespace Lorlerix.Work.Septentrio
 			public byte svid;
 			public byte misc;
 			public uint codeLSB;
-			public readonly int32 doppler = new int32();
+			public readonly IntMixin doppler = new IntMixin();
 			public ushort carrierLSB;
 			public sbyte carrierMSB;
 			public byte cn0;

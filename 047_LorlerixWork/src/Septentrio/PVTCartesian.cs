@@ -45,7 +45,7 @@ z.Reset();
 
 		// Parse a message.
 		[return: MarshalAs(UnmanagedType.U1)]
-		public virtual bool SetFrom(Lorlerix.API.Message message)
+		public virtual bool SetFrom(Message message)
 		{
 			// Reset before any check so a refused message leaves nothing from the last one.
 			Zero();
@@ -164,21 +164,21 @@ cog.op_Assign(reader.ReadSingle());
 		public double X
 		{			get
 			{
-				return x.op_Implicit();
+				return (x);
 			}
 		}
 
 		public double Y
 		{			get
 			{
-				return y.op_Implicit();
+				return (y);
 			}
 		}
 
 		public double Z
 		{			get
 			{
-				return z.op_Implicit();
+				return (z);
 			}
 		}
 		
@@ -186,7 +186,7 @@ cog.op_Assign(reader.ReadSingle());
 		{
 			get
 			{
-				return cog.op_Implicit();
+				return (cog);
 			}
 		}
 
@@ -198,16 +198,16 @@ cog.op_Assign(reader.ReadSingle());
 		ushort wnc;
 		byte mode;
 		byte error;
-readonly b x = new b();
-readonly b y = new b();
-readonly b z = new b();
-readonly d undulation = new d();
-readonly d vX = new d();
-readonly d vY = new d();
-readonly d vZ = new d();
-readonly d cog = new d();
-readonly b rxClockBias = new b();
-readonly d rxClockDrift = new d();
+readonly ValidDouble x = new ValidDouble();
+readonly ValidDouble y = new ValidDouble();
+readonly ValidDouble z = new ValidDouble();
+readonly ValidFloat undulation = new ValidFloat();
+readonly ValidFloat vX = new ValidFloat();
+readonly ValidFloat vY = new ValidFloat();
+readonly ValidFloat vZ = new ValidFloat();
+readonly ValidFloat cog = new ValidFloat();
+readonly ValidDouble rxClockBias = new ValidDouble();
+readonly ValidFloat rxClockDrift = new ValidFloat();
 		byte timeSystem;
 		byte datum;
 		byte nrSV;

@@ -12,7 +12,7 @@ namespace Lorlerix.LD6.StateMachine.AlgoState
     public class EnsureVDPAuxServicesState : ServiceStartingState<EnsureVDPAuxServicesState>
     {
         public EnsureVDPAuxServicesState()
-            : base("Ensure VDP Aux Service", DeviceType.PositionAuxNode, InitialiseAddinState.Instance, WaitForLBandState.Instance)
+            : base("Ensure VDP Aux Service", DeviceType.VDPAux, InitialiseAddinState.Instance, WaitForLBandState.Instance)
         {
         }
     }

@@ -19,8 +19,7 @@ namespace Lorlerix.LD6.StateMachine.AlgoState
 
         InitialiseAddinState()
             : base(
-                name: "Initialising Algorithms Addins",
-                onSuccess: ServiceStartingState<EnsureDataLoggerServiceState>.Instance)
+                name: "Initialising Algorithms Addins")
         {
         }
 

@@ -30,7 +30,7 @@ namespace Lorlerix.LD6.StateMachine.DevmanState
         public static EnsureDeviceServicesState Instance { get { return instance; } }
 
         /// <summary>
-        /// Builds the device-to-service map. Only Network_RA mappings with a non-empty service name
+        /// Builds the device-to-service map. Only SERVICE mappings with a non-empty service name
         /// count, and the last such mapping for a device wins. Entries are never removed, so they
         /// persist across prepares.
         /// </summary>
@@ -40,7 +40,7 @@ namespace Lorlerix.LD6.StateMachine.DevmanState
             while( outerIterator.CurrentModule != null ) {
                             DeviceType deviceType = outerIterator.CurrentModule.DeviceType;
                             foreach( DevicePortMapping mapping in DevicePortMapping.PortMappings[ deviceType ] ) {
-                                            if( mapping.DevicePort == DevicePort.Network_RA && !String.IsNullOrEmpty( mapping.ServiceName ) ) {
+                                            if( mapping.DevicePort == DevicePort.SERVICE && !String.IsNullOrEmpty( mapping.ServiceName ) ) {
                                                 remoteControllers[ deviceType ] = mapping.ServiceName;
                                             }
                                         }

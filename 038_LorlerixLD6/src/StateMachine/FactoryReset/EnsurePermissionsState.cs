@@ -21,7 +21,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
         EnsurePermissionsState()
             : base(
                 name: "Ensure configuration permissions",
-                onSuccess: RebootLD6State.Instance)
+                onFailure: RebootLD6State.Instance)
         {
             // Thresholds are longer here than in the other reset steps because access control
             // changes can take a while on large trees.

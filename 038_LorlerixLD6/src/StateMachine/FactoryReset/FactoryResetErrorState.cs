@@ -6,6 +6,7 @@ using Lorlerix.API;
 using Lorlerix.LD6.StateMachine.FactoryReset;
 using Lorlerix.LD6.StateMachine.Upgrade;
 using Lorlerix.Utils;
+using Lorlerix.Device.Generic.UI;
 
 namespace Lorlerix.LD6.StateMachine.FactoryReset
 {

@@ -2,17 +2,15 @@ using System;
 using System.IO;
 using System.Threading;
 using Microsoft.Win32;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools;
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.API.Tools.StateMachine.TTPStates;
 using Lorlerix.LD6.Alerts;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.LD6.StateMachine.TTPState;
 using Lorlerix.Utils;
-using Lorlerix.PE.Win32;
 
 namespace Lorlerix.LD6.StateMachine.FactoryReset
 {

@@ -28,7 +28,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
         public static StopControllersState Instance { get { return instance; } }
 
         /// <summary>
-        /// Builds the device-to-service map. Only Network_RA mappings with a non-empty service name
+        /// Builds the device-to-service map. Only SERVICE mappings with a non-empty service name
         /// count, and the last such mapping for a device wins.
         /// </summary>
         protected override void OnLD6Prepare() {
@@ -37,7 +37,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
             while( outerIterator.CurrentModule != null ) {
                             DeviceType deviceType = outerIterator.CurrentModule.DeviceType;
                             foreach( DevicePortMapping mapping in DevicePortMapping.PortMappings[ deviceType ] ) {
-                                            if( mapping.DevicePort == DevicePort.Network_RA && !String.IsNullOrEmpty( mapping.ServiceName ) ) {
+                                            if( mapping.DevicePort == DevicePort.SERVICE && !String.IsNullOrEmpty( mapping.ServiceName ) ) {
                                                 remoteControllers[ deviceType ] = mapping.ServiceName;
                                             }
                                         }

@@ -11,7 +11,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
     public class StopDataLoggerState : ServiceStoppingState<StopDataLoggerState>
     {
         public StopDataLoggerState()
-            : base("Stopping Data Logger service", DeviceType.DataLogging, StopVDPAuxState.Instance, FactoryResetErrorState.Instance) 
+            : base("Stopping Data Logger service", DeviceType.DATALOGGER, StopVDPAuxState.Instance, FactoryResetErrorState.Instance) 
         {
             // Set when the instance is created, so the message stays until a later step changes
             // it.

@@ -8,7 +8,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
     public class StopEventLoggerState : ServiceStoppingState<StopEventLoggerState>
     {
         public StopEventLoggerState()
-            : base("Stopping Event Logger service", DeviceType.EventMonitoring, SaveLogsState.Instance, FactoryResetErrorState.Instance)
+            : base("Stopping Event Logger service", DeviceType.EVENTLOGGER, SaveLogsState.Instance, FactoryResetErrorState.Instance)
         {
             // Sets the shared error state's message when this instance is built; any other user of
             // FactoryResetErrorState.Instance that sets Error later overwrites it.

@@ -21,7 +21,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
         StopExternalApps()
             : base(
                 name: "Stopping external apps",
-                onSuccess: FactoryResetErrorState.Instance)
+                onFailure: FactoryResetErrorState.Instance)
         {
             // Set when the singleton is built, so this message stays in place until a later step
             // overwrites it.

@@ -9,7 +9,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
 	public class StopRouterState : ServiceStoppingState<StopRouterState>
 	{
 		public StopRouterState()
-			: base("Stopping LD6 Routing Service", DeviceType.TTPSystem, ServiceStoppingState<StopEventLoggerState>.Instance, FactoryResetErrorState.Instance)
+			: base("Stopping LD6 Routing Service", DeviceType.LD6, ServiceStoppingState<StopEventLoggerState>.Instance, FactoryResetErrorState.Instance)
 		{
 			FactoryResetErrorState.Instance.Error = "Failed to stop LD6 routing service";
 			this.thresholds = new Thresholds(10, 20, 30);

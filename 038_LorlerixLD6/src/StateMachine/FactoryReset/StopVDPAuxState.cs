@@ -3,11 +3,9 @@ using Lorlerix.API;
 using Lorlerix.API.Logging;
 
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.Device.UI;
 
 using Lorlerix.LD6.Infrastructure;
 
-using Lorlerix.LD6.Infrastructure.DataSetLD6;
 using Lorlerix.Utils;
 
 namespace Lorlerix.LD6.StateMachine.FactoryReset

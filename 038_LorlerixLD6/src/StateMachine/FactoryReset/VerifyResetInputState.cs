@@ -19,7 +19,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
         VerifyResetInputState()
             : base(
                 name: "Verify Reset Input Files",
-                onSuccess: FactoryResetErrorState.Instance)
+                onFailure: FactoryResetErrorState.Instance)
         {
             this.Error = "An error occurred";
         }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.Device.Ports;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.LD6.StateMachine.QCMode;
 

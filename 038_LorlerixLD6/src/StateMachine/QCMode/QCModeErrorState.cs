@@ -1,4 +1,5 @@
 using Lorlerix.LD6.StateMachine.FactoryReset;
+using Lorlerix.Device.Generic.UI;
 
 namespace Lorlerix.LD6.StateMachine.QCMode
 {

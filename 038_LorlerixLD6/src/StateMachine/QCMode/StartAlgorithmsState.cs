@@ -21,9 +21,9 @@ namespace Lorlerix.LD6.StateMachine.QCMode
 
         protected override void OnExecute( Machine stateMachine ) {
             string service = null;
-            // The first Network_RA mapping wins. With no such mapping the state fails.
+            // The first SERVICE mapping wins. With no such mapping the state fails.
             foreach( DevicePortMapping mapping in DevicePortMapping.PortMappings[ DeviceType.Algorithms ] ) {
-                if( mapping.DevicePort == DevicePort.Network_RA ) {
+                if( mapping.DevicePort == DevicePort.SERVICE ) {
                     service = mapping.ServiceName;
                     break;
                 }

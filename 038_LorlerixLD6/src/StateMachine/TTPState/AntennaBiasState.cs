@@ -3,7 +3,7 @@ using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.DataSetConfiguration;
+using static Lorlerix.LD6.Infrastructure.DataSetConfiguration;
 
 namespace Lorlerix.LD6.StateMachine.TTPState
 {

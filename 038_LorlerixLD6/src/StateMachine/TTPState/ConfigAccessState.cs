@@ -1,7 +1,6 @@
 using System;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.Logging;
-using Lorlerix.API.Logging.EventDefinitions;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;

@@ -3,7 +3,6 @@ using System.Net.NetworkInformation;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Settings;
 using Lorlerix.Utils;
 
 namespace Lorlerix.LD6.StateMachine.TTPState
@@ -45,7 +44,7 @@ namespace Lorlerix.LD6.StateMachine.TTPState
             {
                 // Changing adapter settings runs under the admin account; the impersonation ends
                 // when the loop finishes.
-                using (new Impersonator(App.AdminUser, Environment.UserDomainName, App.AdminPasswordClear))
+                using (new Impersonator(Settings.App.AdminUser, Environment.UserDomainName, Settings.App.AdminPasswordClear))
                 {
                     // Configure each network adapter.
                     foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
@@ -58,10 +57,10 @@ namespace Lorlerix.LD6.StateMachine.TTPState
                             {
                                 string lanName = adapter.Name;
 
-                                SetNetwork(App.GetLanValue(lanName, "_Mode"), lanName, adapter.GetPhysicalAddress().ToMAC(),
-                                    App.GetLanValue(lanName, "_IPAddress"),
-                                    App.GetLanValue(lanName, "_SubnetMask"),
-                                    App.GetLanValue(lanName, "_GatewayAddress"));
+                                SetNetwork(Settings.App.GetLanValue(lanName, "_Mode"), lanName, adapter.GetPhysicalAddress().ToMAC(),
+                                    Settings.App.GetLanValue(lanName, "_IPAddress"),
+                                    Settings.App.GetLanValue(lanName, "_SubnetMask"),
+                                    Settings.App.GetLanValue(lanName, "_GatewayAddress"));
                             }
                             else
                             {

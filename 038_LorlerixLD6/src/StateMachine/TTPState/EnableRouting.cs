@@ -1,5 +1,5 @@
 using System;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.API.Tools.StateMachine.DataCollectors;
 using Lorlerix.Device.TTP;
 using Lorlerix.Device.TTP.Code;
 using Lorlerix.LD6.Infrastructure;

@@ -19,8 +19,7 @@ namespace Lorlerix.LD6.StateMachine.TTPState
 
         PrepareRouterState()
             : base(
-                name: "Preparing router",
-                onSuccess: DisableRouting.Instance)
+                name: "Preparing router")
         {
         }
 
@@ -41,13 +40,13 @@ namespace Lorlerix.LD6.StateMachine.TTPState
             TTP.Logger = EventLogger.TheEventLog;
 
             int port = 0;
-            // Router_Config wins and ends the search, and the first Router_Prog port is only a
+            // The SERVICE port wins and ends the search, and the first Router_Prog port is only a
             // fallback. If neither exists, the port stays 0.
-            IEnumerable<DevicePortMapping> devices = DevicePortMapping.PortMappings[DeviceType.Router];
+            IEnumerable<DevicePortMapping> devices = DevicePortMapping.PortMappings[DeviceType.LD6];
             foreach (DevicePortMapping mapping in devices)
             {
                 DevicePort devicePort = mapping.DevicePort;
-                if (devicePort == DevicePort.Router_Config)
+                if (devicePort == DevicePort.SERVICE)
                 {
                     port = mapping.TcpPort;
                     break;

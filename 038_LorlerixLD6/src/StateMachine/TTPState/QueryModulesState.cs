@@ -1,6 +1,6 @@
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using IXMETRA;
 
 namespace Lorlerix.LD6.StateMachine.TTPState

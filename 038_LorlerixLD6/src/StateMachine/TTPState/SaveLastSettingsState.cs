@@ -1,7 +1,7 @@
 using Lorlerix.API.Tools.StateMachine;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.DataSetConfiguration;
+using static Lorlerix.LD6.Infrastructure.DataSetConfiguration;
 using Lorlerix.Utils;
 using Timer = IXMETRA.Timer;
 

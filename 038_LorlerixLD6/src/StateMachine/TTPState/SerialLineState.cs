@@ -4,7 +4,7 @@ namespace Lorlerix.LD6.StateMachine.TTPState
     using Lorlerix.API.Tools.StateMachine;
     using Lorlerix.Device.TTP;
     using Lorlerix.LD6.Infrastructure;
-    using Lorlerix.LD6.Infrastructure.DataSetConfiguration;
+    using static Lorlerix.LD6.Infrastructure.DataSetConfiguration;
     using IXMETRA;
     using Lorlerix.API.Logging;
     using Action = IXMETRA.Action;

@@ -6,7 +6,7 @@ using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.DataSetConfiguration;
+using static Lorlerix.LD6.Infrastructure.DataSetConfiguration;
 
 namespace Lorlerix.LD6.StateMachine.TTPState
 {
@@ -33,8 +33,7 @@ namespace Lorlerix.LD6.StateMachine.TTPState
 
         SerialMappingState()
             : base(
-                name: "Serial Mappings",
-                onSuccess: SerialLineState.Instance)
+                name: "Serial Mappings")
         {
             // No thresholds; the only timeout is the 40 s set per port in ProcessMapping.
             thresholds = null;

@@ -1,6 +1,6 @@
 using System;
 using System.Timers;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
@@ -147,6 +147,6 @@ namespace Lorlerix.LD6.StateMachine.TTPState
 
 	public class StartRouterState : ServiceStartingState<StartRouterState>
 	{
-		public StartRouterState() : base("Starting Router", DeviceType.ROUTER, PrepareRouterState.Instance, PrepareForRebootState.Instance) { }
+		public StartRouterState() : base("Starting Router", DeviceType.LD6, PrepareRouterState.Instance, PrepareForRebootState.Instance) { }
 	}
 }

@@ -2,10 +2,7 @@ using System;
 using System.IO;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StateMachine;
-using Lorlerix.LD6.Infrastructure.Settings;
-using Lorlerix.Logger;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Deltas;
 using Ionic.Zip;
 using Lorlerix.Utils;
 
@@ -29,7 +26,7 @@ namespace Lorlerix.LD6.StateMachine.Upgrade
             Manifest m = ld6.ShutdownData as Manifest;
             string outputfolder = upgradeOutput;
 
-            using (new Impersonator(App.AdminUser, Environment.UserDomainName, App.AdminPasswordClear))
+            using (new Impersonator(Settings.App.AdminUser, Environment.UserDomainName, Settings.App.AdminPasswordClear))
             {
                 if (Directory.Exists(outputfolder))
                     ForceDeleteDirectory(outputfolder);

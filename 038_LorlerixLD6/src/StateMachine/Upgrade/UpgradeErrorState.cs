@@ -1,4 +1,5 @@
 using System.Windows;
+using Lorlerix.Device.Generic.UI;
 
 namespace Lorlerix.LD6.StateMachine.Upgrade
 {

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using Lorlerix.API.CorrectionDevice;
+using Lorlerix.Demod;
+using Xunit;
+
+namespace LBR1.Tests
+{
+    public class WindowTests
+    {
+        /// <summary>
+        /// Runs body on an STA thread with the UI timer, as Program.Main does for the window.
+        /// </summary>
+        static void OnUIThread(Action body)
+        {
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    IXMETRA.Timer.InitUITimer(100.0);
+                    IXMETRA.Timer.StartUI();
+                    body();
+                }
+                catch (Exception e) { failure = e; }
+                finally { IXMETRA.Timer.StopUI(); }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            Assert.True(thread.Join(60000), "timed out");
+            if (failure != null) throw new Exception(failure.Message, failure);
+        }
+
+        static bool PumpUntil(Func<bool> done, int ms = 15000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < ms)
+            {
+                Application.DoEvents();
+                if (done()) return true;
+                Thread.Sleep(10);
+            }
+            return false;
+        }
+
+        static int Count(string log, string text)
+        {
+            return Regex.Matches(log, Regex.Escape(text)).Count;
+        }
+
+        [Fact]
+        public void ChannelTableFillsDemodulatorOpensThePagesStationsDialogListsTheStationsAndStartStopRunTheMonitor()
+        {
+            Ports ports = new Ports();
+            using (StandIn lbr1 = new StandIn(ports.Control, "--replies lbr1.replies --play status.sbf --interval 300 --loop"))
+            {
+                OnUIThread(() =>
+                {
+                    DemodForm form = new DemodForm();
+                    form.Show();
+                    Func<List<Button>> channelButtons = () => form.Controls.OfType<Button>().Where(b => b.Tag is int).ToList();
+                    Assert.True(PumpUntil(() => channelButtons().Count == 3 && channelButtons().All(b => b.Visible)), "channel table");
+
+                    Button demod = form.Controls.OfType<Button>().Single(b => b.Text == "Demodulator");
+                    demod.PerformClick();
+                    Lorlerix.Demod.MainWindow pages = null;
+                    Assert.True(PumpUntil(() => (pages = Application.OpenForms.OfType<Lorlerix.Demod.MainWindow>().FirstOrDefault()) != null && pages.Visible), "page window");
+                    Assert.IsType<Lorlerix.Work.Demod.Page>(pages.CurrentPage);
+                    IDemodulatorConfig demodulator = pages.Demodulator;
+                    Assert.True(PumpUntil(() => demodulator.ActiveChannel != null && demodulator.ActiveChannel.AllStations.Count == 3), "stations");
+
+                    channelButtons()[demodulator.ActiveChannelIndex].PerformClick();
+                    StationsDialog dialog = null;
+                    Assert.True(PumpUntil(() => (dialog = Application.OpenForms.OfType<StationsDialog>().FirstOrDefault()) != null), "stations dialog");
+                    Assert.Equal("Stations on 2", dialog.Text);
+                    Assert.Equal(new[] { "Aberdeen", "Stavanger", "Den Helder" }, dialog.Stations.Select(s => s.Name).ToArray());
+                    Assert.Equal(new[] { 101, 102, 205 }, dialog.Stations.Select(s => s.StationID).ToArray());
+
+                    int before = Count(lbr1.Log, "received lbr:exeSBFOnce");
+                    form.Controls.OfType<Button>().Single(b => b.Text == "Start").PerformClick();
+                    Assert.True(PumpUntil(() => Count(lbr1.Log, "received lbr:exeSBFOnce") >= before + 2), "monitor requests status");
+                    form.Controls.OfType<Button>().Single(b => b.Text == "Stop").PerformClick();
+                    PumpUntil(() => false, 500);
+                    int stopped = Count(lbr1.Log, "received lbr:exeSBFOnce");
+                    PumpUntil(() => false, 2500);
+                    Assert.Equal(stopped, Count(lbr1.Log, "received lbr:exeSBFOnce"));
+
+                    dialog.Close();
+                    pages.Close();
+                    form.Close();
+                });
+            }
+        }
+    }
+}
