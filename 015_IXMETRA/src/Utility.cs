@@ -171,7 +171,7 @@ namespace IXMETRA
       {
          try
          {
-            XmlSerializer serializer = new XmlSerializer(typeof(T));
+            XmlSerializer serializer = new XmlSerializer(value == null ? typeof(T) : value.GetType());
             using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
             {
                serializer.Serialize(stream, value);
