@@ -165,9 +165,9 @@ namespace Lorlerix.Demod
 				textTable.AddColumn( channel.ChannelID, pattern, TextTable.Align.Centre );
 
 				Button b = new Button();
-				b.Parent = this;
 				// Hidden until OnPaint positions it and sets its station count.
 				b.Visible = false;
+				b.Parent = this;
 				// Holds the channel index that the click handler casts back to int.
 				b.Tag = i;
 				b.Click += new EventHandler( HandleStationsButtonClick );

@@ -180,6 +180,7 @@ namespace Lorlerix.Device.Topcon112T
             // The driver must be initialised before ConfigureLoggers, which subscribes to its
             // Device, PrimaryDataMonitor.Device and Data2Comms.Device.
             this.topcon.InitDriver(this.connections);
+            ConfigureMonitors();
 
             // The config and raw-data monitors start only after a 30 s delay, while the NMEA
             // monitor is started directly in ConfigureMonitors.

@@ -21,7 +21,7 @@ namespace Lorlerix.Device.Topcon112T
 		{
             // The second argument is the title; the third, split by a newline, is the two-line
             // button label.
-            this.scroller.AddPage("ConfigPages/ReadRxConfigurationPage.xaml" , "RX Config", "RX\nConfig");
+            this.scroller.AddPage("ReadRxConfigurationPage.xaml" , "RX Config", "RX\nConfig");
 		}
 	}
 }

@@ -23,9 +23,9 @@ namespace Lorlerix.Device.Topcon112T
         {
             // The order of these calls sets the scroll order, so the device status page comes
             // first even though its file is Info5.
-            scroller.AddPage("StatusPages/Info5Page.xaml", "Device Status");
-            scroller.AddPage("StatusPages/Info1Page.xaml", "Module Info");
-            scroller.AddPage("StatusPages/Info2Page.xaml", "SV Info");
+            scroller.AddPage("Info5Page.xaml", "Device Status");
+            scroller.AddPage("Info1Page.xaml", "Module Info");
+            scroller.AddPage("Info2Page.xaml", "SV Info");
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Xml.Serialization;
 
 namespace Lorlerix.Logger
 {
@@ -46,7 +45,6 @@ namespace Lorlerix.Logger
         public InputMode Mode { get; set; }
         public IXMETRA.Index Index { get; set; }
 
-        [XmlIgnore]
         internal InputConfig Source { get; private set; }
 
         public override string ToString()

@@ -1115,7 +1115,10 @@ namespace Lorlerix.Work
 
             public void OnSend (object sender, EventArgs args)
             {
-                // Send only forces a fresh layout and redraw. The typed code is not read here.
+                // The typed code goes to the demodulator, which checks it; the page is laid out
+                // and redrawn again.
+                IDemodulatorConfig demodulator=lBandControl as IDemodulatorConfig;
+                if (demodulator!=null) demodulator.SendMessage(new Lorlerix.API.Device.StdMessage("Access code", System.Text.Encoding.ASCII.GetBytes(newAccessCode.Text)));
                 NeedsCalculation=true;
                 SetRedraw();
             }

@@ -361,7 +361,7 @@ namespace Lorlerix.Device.SeptentrioLBR1
         {
             LBR1MessageHandler handler = MessageDecoded;
             if (handler != null)
-                try { handler(message); } catch (Exception e) { Console.Error.WriteLine("DEBUGX " + e); }
+                handler(message);
         }
 
         #endregion

@@ -49,6 +49,17 @@ namespace LBR1.Tests
             return false;
         }
 
+        static T Find<T>(Control parent, string text) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is T && c.Text == text) return (T)c;
+                T inner = Find<T>(c, text);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
         static int Count(string log, string text)
         {
             return Regex.Matches(log, Regex.Escape(text)).Count;
@@ -71,8 +82,22 @@ namespace LBR1.Tests
                     demod.PerformClick();
                     Lorlerix.Demod.MainWindow pages = null;
                     Assert.True(PumpUntil(() => (pages = Application.OpenForms.OfType<Lorlerix.Demod.MainWindow>().FirstOrDefault()) != null && pages.Visible), "page window");
-                    Assert.IsType<Lorlerix.Work.Demod.Page>(pages.CurrentPage);
+                    Lorlerix.Work.Page demodPage = pages.CurrentPage;
+                    Assert.IsType<Lorlerix.Work.Demod.Page>(demodPage);
                     IDemodulatorConfig demodulator = pages.Demodulator;
+
+                    // the access page (its menu button is not shown) sends a new code to the
+                    // demodulator, which checks it
+                    ((Lorlerix.Work.Demod.Page)demodPage).OnAccessSelect(null, EventArgs.Empty);
+                    Assert.IsType<Lorlerix.Work.Demod.AccessPage>(pages.CurrentPage);
+                    pages.CurrentPage.Controls.OfType<TextBox>().Single().Text = "1A2B";
+                    Button send = Find<Button>(pages.CurrentPage, "Send");
+                    Assert.True(PumpUntil(() => send.Enabled && send.CanSelect), "send enabled");
+                    send.PerformClick();
+                    Assert.True(PumpUntil(() => lbr1.Log.Contains("received lbr:setLorlerixAccessCode, 1A2B")), "access code sent");
+                    pages.ChangePageTo(demodPage);
+
+                    Find<Button>(demodPage, "Station").PerformClick();
                     Assert.True(PumpUntil(() => demodulator.ActiveChannel != null && demodulator.ActiveChannel.AllStations.Count == 3), "stations");
 
                     channelButtons()[demodulator.ActiveChannelIndex].PerformClick();

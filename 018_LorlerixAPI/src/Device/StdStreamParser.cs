@@ -23,6 +23,7 @@ namespace Lorlerix.API.Device
         private Bytes sentence = new Bytes();
         private Bytes binary = new Bytes();
         private bool inSentence;
+        private bool sentenceJustEnded;
 
         public void Parse(Bytes bytes)
         {
@@ -35,6 +36,12 @@ namespace Lorlerix.API.Device
                 byte b = bytes[i];
                 if (!inSentence)
                 {
+                    bool lineEnd = sentenceJustEnded && (b == (byte)'\r' || b == (byte)'\n');
+                    sentenceJustEnded = false;
+                    if (lineEnd)
+                    {
+                        continue;
+                    }
                     if (b == (byte)'$')
                     {
                         FlushBinary();
@@ -78,6 +85,7 @@ namespace Lorlerix.API.Device
         private void CompleteSentence()
         {
             inSentence = false;
+            sentenceJustEnded = true;
             Bytes text = sentence;
             sentence = new Bytes();
             if (text.Length < 2 || !StdNMEAMessage.ChecksumValid(text.DirectString()))

@@ -47,7 +47,7 @@ namespace Lorlerix.API.Tools.Commands
 
         public virtual IDeviceCommand Matches(Bytes responseMessage)
         {
-            return command.Matches(responseMessage);
+            return command.Matches(responseMessage) != null ? this : null;
         }
 
         public virtual bool CompletionCriteriaMet
