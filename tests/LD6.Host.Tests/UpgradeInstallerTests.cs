@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.StateMachine;
 using Lorlerix.LD6.StateMachine.Upgrade;
 using Xunit;
 using Timer = IXMETRA.Timer;
@@ -32,7 +31,7 @@ namespace LD6.Host.Tests
                 // Logged in as the admin user, so no credentials are passed.
                 Settings.App.AdminUser = Environment.UserName;
                 ExecuteInstallerState.Instance.InstallerPath = installer;
-                LD6.Instance.ChangeState(ExecuteInstallerState.Instance);
+                Lorlerix.LD6.StateMachine.LD6.Instance.ChangeState(ExecuteInstallerState.Instance);
 
                 DateTime end = DateTime.Now.AddSeconds(10);
                 while (!File.Exists(argsFile) && DateTime.Now < end)

@@ -14,7 +14,7 @@ using Xunit;
 namespace Loggers.Tests
 {
     /// <summary>
-    /// Shared helpers: one long-lived UI thread with the IXMETRA UI timer, a client timer thread,
+    /// Shared pieces: one long-lived UI thread with the IXMETRA UI timer, a client timer thread,
     /// free loopback ports and scratch folders.
     /// </summary>
     static class Support
