@@ -10,28 +10,15 @@ using System.ComponentModel;
 using System.IO;
 //
 using Lorlerix.API;
-using Lorlerix.API.Configuration;
-using Lorlerix.API.Rtcm;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
-using Lorlerix.API.Network;
-using Lorlerix.API.Output;
-using Lorlerix.API.Routing;
-using Lorlerix.API.Support;
-using Lorlerix.API.Support.Ntrip;
-using Lorlerix.API.Support.Serial;
 using Lorlerix.API.CorrectionDevice;
 //
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.HostViews;
-using Lorlerix.Device.UI.DRD;
 //
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Decoder;
-using Lorlerix.LD6.Infrastructure.Decoder.LD6.Messages.Request;
 //
-using IXMETRA.MessageLibs.Messages;
-using Lorlerix.LD6.Infrastructure.Rtcm;
 using IXMETRA.Coord;
 using IXMETRA;
 using Lorlerix.Device.AddInViews;

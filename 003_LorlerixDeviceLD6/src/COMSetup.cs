@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 
+using Lorlerix.API;
 using Lorlerix.LD6.Infrastructure;
 
 namespace Lorlerix.Device.LD6
@@ -263,30 +264,30 @@ namespace Lorlerix.Device.LD6
         {
             try
             {
-                // Exact, case-sensitive match; "std" or null maps to UNKNOWN.
+                // Exact, case-sensitive match; "std" or null maps to Unknown.
                 switch (val)
                 {
                     case "Std":
-                        return PositionService.STD;
+                        return PositionService.Standard;
                     case "Std+":
-                        return PositionService.STDPLUS;
+                        return PositionService.StandardPlus;
                     case "Apex":
-                        return PositionService.APEX;
+                        return PositionService.Apex;
                     case "Ultra":
-                        return PositionService.ULTRA;
+                        return PositionService.Ultra;
                     case "Glo":
-                        return PositionService.GLO;
+                        return PositionService.Glonass;
                     case "Extra":
-                        return PositionService.EXTRA;
+                        return PositionService.Extra;
                     case "GNSS":
                         return PositionService.GNSS;
                     default:
-                        return PositionService.UNKNOWN;
+                        return PositionService.Unknown;
                 }
             }
             catch (Exception)
             {
-                return PositionService.UNKNOWN;
+                return PositionService.Unknown;
             }
         }
 

@@ -9,9 +9,6 @@ using Lorlerix.API.Logging;
 //
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.Device.AddInViews;
-using Lorlerix.Device.HostViews;
-using Lorlerix.LD6.Infrastructure.Rtcm;
-using Lorlerix.LD6.Infrastructure.Decoder;
 //
 
 namespace Lorlerix.Device.LD6

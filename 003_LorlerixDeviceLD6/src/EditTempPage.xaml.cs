@@ -1,4 +1,3 @@
-using IXMETRA.Charts;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -9,7 +8,6 @@ using System.Windows.Controls.Primitives;
 using IXMETRA;
 using Lorlerix.Device;
 using Lorlerix.API;
-using Lorlerix.Device.Cluster;
 using Lorlerix.Device.Generic;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.TTP;

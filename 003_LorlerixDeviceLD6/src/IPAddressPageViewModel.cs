@@ -1,5 +1,5 @@
 using System.Net;
-using Lorlerix.LD6.Infrastructure.Settings;
+using static Lorlerix.LD6.Infrastructure.Settings;
 
 namespace Lorlerix.Device.LD6 
 {

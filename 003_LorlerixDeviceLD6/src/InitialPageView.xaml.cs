@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Presentation.Events;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.HostViews;
 using Lorlerix.Device.TTP;

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Settings;
+using static Lorlerix.LD6.Infrastructure.Settings;
 
 namespace Lorlerix.Device.LD6 
 {

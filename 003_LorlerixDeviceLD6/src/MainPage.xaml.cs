@@ -2,7 +2,7 @@ namespace Lorlerix.Device.LD6
 {
     using System.Windows;
     using System.Windows.Controls;
-    using IXMETRA.Timer;
+    using static IXMETRA.Timer;
     using Lorlerix.API.Logging;
     using Lorlerix.Device.Generic.UI;
     using Lorlerix.Device.TTP;
@@ -13,7 +13,6 @@ namespace Lorlerix.Device.LD6
 	using System.Linq;
 	using System.Windows.Controls.Primitives;
     using IXMETRA.Coord;
-    using Lorlerix.API.Ins;
     using Lorlerix.Device.LD6.ViewModel;
     using Lorlerix.Utils;
 

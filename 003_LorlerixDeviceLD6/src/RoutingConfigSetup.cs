@@ -2,7 +2,6 @@
 using System.Runtime;
 //
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Decoder;
 
 namespace Lorlerix.Device.LD6
 {

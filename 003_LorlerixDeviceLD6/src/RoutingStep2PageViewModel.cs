@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
-using Lorlerix.Device.HostViews.WizardFramework;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;
 using System.Windows.Controls;

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Presentation.Events;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.TTP;
 using Lorlerix.LD6.Infrastructure;

@@ -72,6 +72,11 @@ namespace VDPAux
     }
 
     /// <summary>
+    /// Handler for callbacks when a packet receipt is triggered
+    /// </summary>
+    public delegate void DMPacketHandler(DMPacket packet);
+
+    /// <summary>
     /// Byte-by-byte state machine for frames laid out as 0x5A 0x5A, a 16-byte header counting those
     /// two bytes, a body of bodyLen bytes, then CR LF. A frame may span several Parse calls because
     /// the state and block persist between them.

@@ -139,15 +139,15 @@ namespace VDPAux
 			// Fix modes 0 and 1 mean a standalone fix. Otherwise, reference-station data gives CPP
 			// for Apex or Ultra and RTK for any other type; without stations the mode is DGPS.
 			if (spos.FixMode == 0 || spos.FixMode == 1)
-				fixInfo.Mode = Lorlerix.API.PositionMode.SPP;
+				fixInfo.Mode = Lorlerix.API.PositionMode.StandAlone;
 			else if (spos.NmrRefStation >= 1)
 				if (spos.SolutionType == DMSolutionClass.Apex
 					 || spos.SolutionType == DMSolutionClass.Ultra)
-					fixInfo.Mode = Lorlerix.API.PositionMode.CPP;
+					fixInfo.Mode = Lorlerix.API.PositionMode.Precise;
 				else
 					fixInfo.Mode = Lorlerix.API.PositionMode.RTK;
 			else
-				fixInfo.Mode = Lorlerix.API.PositionMode.DGPS;
+				fixInfo.Mode = Lorlerix.API.PositionMode.Differential;
 
 			fixInfo.Constellation = spos.Constellation;
 
@@ -163,28 +163,28 @@ namespace VDPAux
 					fixInfo.Service = Lorlerix.API.PositionService.VBS;
 					break;
 				case DMSolutionID.StandardPlus:
-					fixInfo.Service = Lorlerix.API.PositionService.iVBS;
+					fixInfo.Service = Lorlerix.API.PositionService.StandardPlus;
 					break;
 				case DMSolutionID.Ultra:
 					if (usingGlonassSatellites)
-						fixInfo.Service = Lorlerix.API.PositionService.Ultra_Glonass;
+						fixInfo.Service = Lorlerix.API.PositionService.Ultra2;
 					else
 						fixInfo.Service = Lorlerix.API.PositionService.Ultra;
 					break;
 				case DMSolutionID.Apex:
 					if (usingGlonassSatellites)
-						fixInfo.Service = Lorlerix.API.PositionService.Apex_Glonass;
+						fixInfo.Service = Lorlerix.API.PositionService.Apex2;
 					else
 						fixInfo.Service = Lorlerix.API.PositionService.Apex;
 					break;
 				case DMSolutionID.DGlonass:
 					if (usingGlonassSatellites)
-						fixInfo.Service = Lorlerix.API.PositionService.VBSGlonass;
+						fixInfo.Service = Lorlerix.API.PositionService.Glonass;
 					else
 						fixInfo.Service = Lorlerix.API.PositionService.VBS;
 					break;
 				case DMSolutionID.FreeToAir:
-					fixInfo.Service = Lorlerix.API.PositionService.L3_Capture;
+					fixInfo.Service = Lorlerix.API.PositionService.FreeToAir;
 					break;
 				default:
 					fixInfo.Service = Lorlerix.API.PositionService.Unknown;
@@ -265,12 +265,9 @@ namespace VDPAux
 				if (sv.PRN <= 32) // it's a GPS or QZSS
 				{
 					PRN prn = new PRN(sv.PRN);
-					// For status codes below 4 this adds the SV twice, once with both SNRs and
-					// once again with L1 only in the else branch below.
 					if (sv.SS < 4)
 						constellation.AddSV(prn, elevation, azimuth, snrL1, snrL2, flags);
-
-					if (sv.SS == 4)
+					else if (sv.SS == 4)
 						constellation.AddSV(prn, elevation, azimuth, flags);
 					else
 						constellation.AddSV(prn, elevation, azimuth, snrL1, flags);
@@ -280,8 +277,7 @@ namespace VDPAux
 					Slot slot = new Slot(sv.PRN - 37);
 					if (sv.SS < 4)
 						constellation.AddSV(slot, elevation, azimuth, snrL1, snrL2, flags);
-
-					if (sv.SS == 4)
+					else if (sv.SS == 4)
 						constellation.AddSV(slot, elevation, azimuth, flags);
 					else
 						constellation.AddSV(slot, elevation, azimuth, snrL1, flags);

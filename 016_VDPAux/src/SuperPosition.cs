@@ -22,11 +22,11 @@ namespace VDPAux
 			{
 				switch ( constellation )
 				{
-					case 0 : return Lorlerix.API.PositionConstellation.GPS;
-					case 1 : return Lorlerix.API.PositionConstellation.Glonass;
-					case 2 : return Lorlerix.API.PositionConstellation.Galileo;
-					case 3 : return Lorlerix.API.PositionConstellation.Any;
-					default : return Lorlerix.API.PositionConstellation.GPS;
+					case 0 : return Lorlerix.API.PositionConstellation.GPSOnly;
+					case 1 : return Lorlerix.API.PositionConstellation.GlonassOnly;
+					case 2 : return Lorlerix.API.PositionConstellation.NotApplicable;
+					case 3 : return Lorlerix.API.PositionConstellation.GPSGlonass;
+					default : return Lorlerix.API.PositionConstellation.GPSOnly;
 				}
 			}
 		}

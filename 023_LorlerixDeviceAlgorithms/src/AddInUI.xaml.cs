@@ -2,7 +2,6 @@ using System;
 using System.AddIn;
 using System.Collections.Generic;
 using System.Windows;
-using IXMETRA.Containers.Complex;
 using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
@@ -150,7 +149,7 @@ namespace Lorlerix.Device.Algorithms
         private void App_ModeChanged(object sender, EventArgs e)
         {
             // disable external inputs for QC
-            if (LD6.Infrastructure.Settings.App.Mode == LD6Mode.QC)
+            if (Lorlerix.LD6.Infrastructure.Settings.App.Mode == LD6Mode.QC)
             {
                 LogEvent("Algorithms AddIn: Disabling external inputs for QC mode", EventType.Info);
                 algorithms.SetExternalInput(1, false, false);

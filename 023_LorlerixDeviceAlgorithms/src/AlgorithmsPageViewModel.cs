@@ -3,13 +3,9 @@ using System.Linq;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.API.Logging;
-using System.ServiceProcess;
 using Lorlerix.Utils;
 using System.Diagnostics;
-using Lorlerix.Device.Algorithms.Properties;
 using System.Collections.ObjectModel;
-using IXMETRA.Sharp.MathUnits;
-using IXMETRA.Sharp.GNSS.UI;
 using Lorlerix.Device.HostViews;
 
 namespace Lorlerix.Device.Algorithms
@@ -48,11 +44,11 @@ namespace Lorlerix.Device.Algorithms
                 string serviceName = "";
                 // If several mappings are Single, the last one wins; with none, serviceName stays
                 // empty and Contains matches every process name.
-                for (int i = 0; i < DevicePortMapping.PortMappings[DeviceType.Algorithm].Length; ++i)
+                foreach (DevicePortMapping mapping in DevicePortMapping.PortMappings[DeviceType.Algorithm])
                 {
-                    if (DevicePortMapping.PortMappings[DeviceType.Algorithm][i].DevicePort == DevicePort.Single)
+                    if (mapping.DevicePort == DevicePort.Single)
                     {
-                        serviceName = DevicePortMapping.PortMappings[DeviceType.Algorithm][i].ServiceName;
+                        serviceName = mapping.ServiceName;
                     }
                 }
                 Process[] procList = Process.GetProcesses();

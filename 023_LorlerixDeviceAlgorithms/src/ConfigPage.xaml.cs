@@ -40,7 +40,7 @@ namespace Lorlerix.Device.Algorithms
       private void UpdatePPPServicePage()
       {
          scroller.RemovePage("ConfigPages/SetPPPUsage.xaml");
-         if (Algorithms.Instance.PPPService != PositionService.None)
+         if (Algorithms.Instance.PPPService != PositionService.Unknown)
             scroller.AddPage("ConfigPages/SetPPPUsage.xaml", "Select PPP Service", "PPP\nService");
       }
 

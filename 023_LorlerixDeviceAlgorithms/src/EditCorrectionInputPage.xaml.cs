@@ -4,13 +4,10 @@ using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.AddInViews;
 using Lorlerix.Device.AddInAPIs;
 using Lorlerix.Device.HostViews;
-using Lorlerix.APISupport;
-using Septentrio.ServiceLib;
 using System.Collections.ObjectModel;
 using Lorlerix.API;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using Lorlerix.Device.Algorithms;
 using Lorlerix.API.Logging;
 

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
-using IXMETRA.Timer;
 
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.API;
@@ -148,7 +147,7 @@ namespace Lorlerix.Device.Algorithms
                     {
                         // None and ErrorEstimator are skipped here but not in Enter_Click, so they
                         // never hold back re-enabling Enter.
-                        if (svc != PositionService.None && svc != PositionService.ErrorEstimator && AlgorithmsINI.FixServices.ContainsKey(svc))
+                        if (svc != PositionService.Unknown && svc != PositionService.ErrorEstimator && AlgorithmsINI.FixServices.ContainsKey(svc))
                         {
                             bool isPPP = IsPPP(svc);
                             // The condition is true when both services are PPP or both are not,

@@ -11,8 +11,6 @@ using System.ComponentModel;
 using Lorlerix.Device.Algorithms;
 using Lorlerix.Utils;
 using Lorlerix.API.Logging;
-using Septentrio.ServiceLib;
-using Lorlerix.APISupport.Algorithms;
 using System.Runtime.CompilerServices;
 
 namespace Lorlerix.Device.Algorithms

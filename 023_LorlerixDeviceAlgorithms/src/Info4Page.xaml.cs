@@ -10,9 +10,6 @@ using Lorlerix.Device.AddInViews;
 using Lorlerix.Device.Algorithms;
 using Lorlerix.Utils;
 using Lorlerix.API.Logging;
-using Septentrio.ServiceLib;
-using Lorlerix.APISupport;
-using Lorlerix.APISupport.Algorithms;
 
 namespace Lorlerix.Device.Algorithms
 {

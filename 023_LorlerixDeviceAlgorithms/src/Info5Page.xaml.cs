@@ -6,15 +6,11 @@ using System.Windows.Controls;
 
 using Lorlerix.Device;
 using Lorlerix.API;
-using Lorlerix.Device.UI;
-using Lorlerix.Device.API;
-using Lorlerix.Device.Addin;
 
 using Lorlerix.Device.Generic.UI;
 
 using Lorlerix.API.Logging;
 
-using IXMETRA.Sharp;
 #endregion Using
 
 namespace Lorlerix.Device.Algorithms

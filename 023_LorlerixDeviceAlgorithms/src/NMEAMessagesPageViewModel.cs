@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
+using Lorlerix.Device.LD6;
 
 namespace Lorlerix.Device.Algorithms
 {

@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using Lorlerix.Device.Algorithms.ViewModel;
 using Lorlerix.Device.Generic.UI;
-using Lorlerix.Device.Algorithms.Properties;
 
 namespace Lorlerix.Device.Algorithms
 {

@@ -7,14 +7,10 @@ using System.Windows.Input;
 
 using System.Collections.ObjectModel;
 
-using IXMETRA.Sharp;
 
 using Lorlerix.Device;
 using Lorlerix.API;
 
-using Lorlerix.Device.UI;
-using Lorlerix.Device.API;
-using Lorlerix.Device.Addin;
 
 using Lorlerix.Utils;
 
@@ -108,7 +104,7 @@ namespace Lorlerix.Device.Algorithms
         {
             get
             {
-                if (currentService == Lorlerix.API.PositionService.INVALID)
+                if (currentService == Lorlerix.API.PositionService.Invalid)
                 {
                     return false;
                 }

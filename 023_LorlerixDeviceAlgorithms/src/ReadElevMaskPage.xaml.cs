@@ -7,7 +7,6 @@ using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Utils;
-using IXMETRA.Timer;
 
 namespace Lorlerix.Device.Algorithms
 {
@@ -146,7 +145,7 @@ namespace Lorlerix.Device.Algorithms
 
       private string GetServiceName(PositionService service)
       {
-         IServiceDesc desc = ServiceDirectory.GetDesc(service, PositionConstellation.GPS);
+         IServiceDesc desc = ServiceDirectory.GetDesc(service, PositionConstellation.GPSOnly);
          return desc.Name;
       }
 

@@ -54,7 +54,7 @@ namespace Lorlerix.Device.Algorithms
                 options.Add(new TextWheelItem("Std", "Std"));
             }
 
-            if (Algorithms.Instance.EnabledServices.Contains(PositionService.DifferentialGLONASS))
+            if (Algorithms.Instance.EnabledServices.Contains(PositionService.Glonass))
             {
                 // Display text and stored value differ here, so the stored name and the wheel
                 // label are not the same string.

@@ -261,7 +261,7 @@ namespace Lorlerix.LD6
         {
             get
             {
-                if (Settings.App.Mode != LD6Mode.ExecutiveRoute)
+                if (Settings.App.Mode != LD6Mode.QC)
                 {
                     return Visibility.Collapsed;
                 }
@@ -276,7 +276,7 @@ namespace Lorlerix.LD6
         {
             get
             {
-                return Settings.App.Mode == LD6Mode.ExecutiveRoute && this.CanEject;
+                return Settings.App.Mode == LD6Mode.QC && this.CanEject;
             }
         }
 

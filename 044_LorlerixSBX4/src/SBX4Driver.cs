@@ -1,7 +1,6 @@
 using System;
 using IXMETRA;
 using IXMETRA.IO;
-using IXMETRA.Math;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API.Device;
 using Lorlerix.Device.HemisphereSBX4;

@@ -304,7 +304,7 @@ namespace Lorlerix.Work
 
 			// The DOP feature is looked up under the PDOP feature id for both modes; the switch
 			// below picks HDOP or PDOP from the same object.
-			DOP pdop = Position.FindValue<Lorlerix.API.DOPFeature, DOP>((int)Features.PDOP, posnData.Position);
+			DOP pdop = Position.FindValue<Lorlerix.API.DOPFeature, DOP>(Lorlerix.API.DOPFeature.DOP_ID, posnData.Position);
 			if ((pdop != null) && pdop.IsValid)
 			{
 				// draw bars

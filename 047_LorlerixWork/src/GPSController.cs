@@ -52,7 +52,7 @@ namespace Lorlerix.Work
       rawState.Add(rxPosnState);
       rawState.Add(gpsMeasState);
       
-      rxPosnState.InitReporting("Rx Position", EventLogger.TheEventLog);
+      rxPosnState.InitReporting("Rx Position", EventLogger.TheEventLog, EventReport.TheApp);
 
       noRxPosn = new EventHandler(NoRxPosn);
       noGPSMeas = new EventHandler(NoGPSMeas);
@@ -187,6 +187,9 @@ namespace Lorlerix.Work
       }
     #endregion
     #region Timer Events
+    public void NoRxPosn()
+      {
+      }
     public void NoRxPosn(object sender, EventArgs args)
       {
       NoRxPosn();

@@ -391,7 +391,7 @@ namespace Lorlerix.Work
                 // The Glonass gauge gets the marker if the fix service is Glonass or the
                 // constellation is GPS+Glonass. In every other case the GPS gauge gets it,
                 // including when there is no fix.
-                if ((position.FixInfo.Service == PositionService.Glonass) || (position.FixInfo.Constellation == PositionConstellation.GPS_GLONASS))
+                if ((position.FixInfo.Service == PositionService.Glonass) || (position.FixInfo.Constellation == PositionConstellation.GPSGlonass))
                 {
                     isGlonass = true;
                 }

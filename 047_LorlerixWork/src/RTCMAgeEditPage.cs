@@ -553,7 +553,7 @@ namespace Lorlerix.Work
 				return;
 
 			// Get the diffinfo
-			diffInfo = Position.FindValue<DiffInfoFeature, DiffInfo>(PositionFeature.DiffInfo, posnData.Position);
+			diffInfo = Position.FindValue<DiffInfoFeature, DiffInfo>(DiffInfoFeature.DIFFINFO_ID, posnData.Position);
 
 			if (diffInfo == null)
 				return;

@@ -319,8 +319,8 @@ namespace Lorlerix.Work
 			if (posnData==null)
 				return;
 
-			UKOOAStatistics stats;
-			stats=Position.FindValue<UKOOAFeature, UKOOAStatistics>((int) UKOOAFeature.EffectiveSemiMajor, posnData.Position);
+			IXMETRA.GNSS.UKOOAStatistics stats;
+			stats=Position.FindValue<UKOOAFeature, IXMETRA.GNSS.UKOOAStatistics>(UKOOAFeature.UKOOA_ID, posnData.Position);
 			if (stats!=null)
 			{
 				double semi;

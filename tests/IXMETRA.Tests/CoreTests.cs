@@ -108,6 +108,29 @@ namespace IXMETRA.Tests
         }
 
         [Fact]
+        public void ClientStartedBeforeItsServerConnectsOnceTheServerListens()
+        {
+            int port = FreePort();
+            ClientSocketDevice client = new ClientSocketDevice("127.0.0.1", port);
+            TcpListener listener = null;
+            try
+            {
+                Stopwatch sw = Stopwatch.StartNew();
+                while (sw.ElapsedMilliseconds < 300) { client.Cycle(); Thread.Sleep(10); }
+                Assert.False(client.IsOpen);
+
+                listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                Assert.True(CycleUntil(() => client.IsOpen, client), "client never connected after a refused attempt");
+            }
+            finally
+            {
+                client.Close();
+                if (listener != null) listener.Stop();
+            }
+        }
+
+        [Fact]
         public void StandardDeviceBuildsTheDeviceTheParamNames()
         {
             int port = FreePort();
@@ -226,6 +249,29 @@ namespace IXMETRA.Tests
             {
                 writer.StopLogging();
                 try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+
+        public class StreamConfig
+        {
+            public string Name;
+            public Index Index;
+        }
+
+        [Fact]
+        public void IndexInAConfigRoundTripsThroughXml()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "index" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                Assert.True(Utility.WriteToXML(path, new StreamConfig { Name = "GPS", Index = new Index(0, 107, 3, 0) }));
+                StreamConfig back = Utility.LoadFromXML<StreamConfig>(path);
+                Assert.NotNull(back);
+                Assert.True(back.Index == new Index(0, 107, 3, 0), "index read back as '" + back.Index.Print() + "'");
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using TimerClass = IXMETRA.Timer.UI;
 
 using System.Windows;
 using System.Windows.Controls;
 
 using Lorlerix.API;
-using Lorlerix.API.Generic.LCD;
 using Lorlerix.API.Logging;
-using Lorlerix.API.MessageBus;
 
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.TTP;
@@ -37,7 +34,7 @@ namespace Lorlerix.Device.LD6.StatusPages
             volume.loadList(populateList(), (int)currentVolume);
             // Polls every half second; StaticLD6LCDWindow_Unloaded removes this handler by
             // delegate so polling stops when the page closes.
-            TimerClass.FireEvery(TimeSpan.FromSeconds(0.5), new EventHandler(OnSoundTick));
+            IXMETRA.Timer.UI.FireEvery(TimeSpan.FromSeconds(0.5), new EventHandler(OnSoundTick));
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -125,7 +122,7 @@ namespace Lorlerix.Device.LD6.StatusPages
 
         private void StaticLD6LCDWindow_Unloaded(object sender, RoutedEventArgs e)
         {
-            TimerClass.Remove(new EventHandler(OnSoundTick));
+            IXMETRA.Timer.UI.Remove(new EventHandler(OnSoundTick));
         }
     }
 }

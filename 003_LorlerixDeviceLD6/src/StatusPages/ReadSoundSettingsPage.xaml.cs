@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Lorlerix.API.Logging;
-using Lorlerix.Device.Cluster;
 using Lorlerix.Device.Generic;
 using Lorlerix.Device.TTP;
 

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Settings;
+using static Lorlerix.LD6.Infrastructure.Settings;
 using Lorlerix.Utils;
 
 namespace Lorlerix.Device.LD6.ViewModel

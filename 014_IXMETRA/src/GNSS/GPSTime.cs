@@ -123,6 +123,15 @@ namespace IXMETRA.GNSS
       }
 
       /// <summary>
+      /// This time on the GPS scale as a DateTime: the epoch plus the elapsed seconds, without
+      /// the leap seconds that UTC takes off.
+      /// </summary>
+      public DateTime DateTime
+      {
+         get { return Epoch.AddTicks((long)Math.Round(TotalSeconds * TimeSpan.TicksPerSecond)); }
+      }
+
+      /// <summary>
       /// The UTC time of this GPS time (DateTimeKind.Utc).
       /// </summary>
       public DateTime UTC

@@ -240,6 +240,13 @@ namespace IXMETRA
       public Index(int a, int b, int c) { levels = new int[] { a, b, c }; }
       public Index(int a, int b, int c, int d) { levels = new int[] { a, b, c, d }; }
 
+      /// <summary>The levels, outermost first (read and written by XmlSerializer).</summary>
+      public int[] Levels
+      {
+         get { return levels; }
+         set { levels = value ?? new int[0]; }
+      }
+
       /// <summary>A byte count of levels, then each level as an Int32.</summary>
       public bool ReadFrom(BinaryReader reader)
       {

@@ -460,6 +460,13 @@ namespace IXMETRA.IO
 
 			try
 			{
+				// A socket whose connect failed cannot connect again on every platform, so each
+				// attempt gets a fresh one.
+				if (socket != null && !socket.Connected)
+				{
+					socket.Close();
+					socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				}
 				isOpening = true;
 				if (Device.AsyncActionThread != null)
 					Device.AsyncActionThread.TheTimer.FireASAP(

@@ -13,7 +13,7 @@ namespace Lorlerix.LD6.StateMachine
         private SetLD6ModeState()
             : base("Setting LD6 Mode")
         {
-            NewMode = LD6Mode.Normal;
+            NewMode = LD6Mode.Standard;
         }
 
         public static SetLD6ModeState Instance

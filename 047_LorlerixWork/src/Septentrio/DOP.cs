@@ -23,6 +23,7 @@ namespace Lorlerix.Work.Septentrio
 	{
 		public static readonly string Type = "DOP";
 		public static readonly int Ident = 4001;
+		public DOP() : base(Type) { }
 		public static readonly Message Query = new Message(Type,true);
 		private uint tow;
 		private ushort wnc;

@@ -23,7 +23,7 @@ namespace Lorlerix.Work.Septentrio
         #region Private Constants
 
         private static int BUFSIZE = 2*1020;
-        private static ByteOrder PC = new ByteOrder(ByteOrder.Type.NativeByteOrder);
+        private static ByteOrder PC = new ByteOrder(ByteOrder.Type.tPC);
         private static string Synch         = "$@";
         private static string FreeFormSynch = "$P";
         private static string ReplySynch    = "$R";
@@ -55,8 +55,8 @@ namespace Lorlerix.Work.Septentrio
         static Decoder()
         {
             Type = new MessageTypeList();
-            f.Invalid = -32768;
-            j.Invalid = int.MinValue;
+            ShortMixin.Invalid = -32768;
+            IntMixin.Invalid = int.MinValue;
             ValidFloat.Invalid = -2e10f;
             ValidDouble.Invalid = -2e10;
 	}

@@ -13,6 +13,7 @@ namespace Lorlerix.Work.Septentrio
     {
         public static readonly string Type = "FREEFORMAT";
         public static readonly int Ident = 9999;
+        public FreeFormat() : base(Type) { }
 
         private bool isInfo;
         private string[] theArray;

@@ -12,7 +12,7 @@ namespace Lorlerix.Work.Septentrio
 		/// Every field starts at its default, so an object that has never parsed a message reports
 		/// a zero time and a null slot.
 		/// </summary>
-		public GloAlm()
+		public GloAlm() : base(Type)
 		{
 			Zero();
 		}
@@ -78,15 +78,15 @@ namespace Lorlerix.Work.Septentrio
 				// the stream on; skipping or reordering one shifts every later field.
 				byte svid = reader.ReadByte();
 				byte channel = reader.ReadByte();
-				d ecc = new d(reader.ReadSingle());
+				ValidFloat ecc = new ValidFloat(reader.ReadSingle());
 				uint toa = reader.ReadULong();
-				d i = new d(reader.ReadSingle());
-				d lambda0 = new d(reader.ReadSingle());
-				d tLambda = new d(reader.ReadSingle());
-				d omg = new d(reader.ReadSingle());
-				d dRac = new d(reader.ReadSingle());
-				d dRacDot = new d(reader.ReadSingle());
-				d tauN = new d(reader.ReadSingle());
+				ValidFloat i = new ValidFloat(reader.ReadSingle());
+				ValidFloat lambda0 = new ValidFloat(reader.ReadSingle());
+				ValidFloat tLambda = new ValidFloat(reader.ReadSingle());
+				ValidFloat omg = new ValidFloat(reader.ReadSingle());
+				ValidFloat dRac = new ValidFloat(reader.ReadSingle());
+				ValidFloat dRacDot = new ValidFloat(reader.ReadSingle());
+				ValidFloat tauN = new ValidFloat(reader.ReadSingle());
 				// Read only to keep the stream aligned; these values are not stored.
 				byte dayNo = reader.ReadByte();
 				byte health = reader.ReadByte();

@@ -24,6 +24,7 @@ namespace Lorlerix.Work.Septentrio
 	{
 		public static readonly string Type = "GPSIon";
 		public static readonly int Ident = 5893;
+		public GPSIono() : base(Type) { }
 		public static readonly Message Query = new Message(Type,true);
 		private GPSTime toi;
 		private double alpha0;

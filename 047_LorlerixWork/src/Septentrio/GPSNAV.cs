@@ -9,30 +9,30 @@ namespace Lorlerix.Work.Septentrio
 	// This class contains a GPS Nav message.
 	public class GPSNav : Lorlerix.API.GPSInfo, ISeptentrioInfo
 	{
-		public GPSNav()
+		public GPSNav() : base(Type)
 		{
 			// The wrapper fields are readonly and are created once here; Zero only resets them, so
 			// it must run after they exist.
 			wn = new ShortMixin();
-			tgd = new d();
-			af2 = new d();
-			af1 = new d();
-			af0 = new d();
-			crs = new d();
-			deltaN = new d();
-			m0 = new b();
-			cuc = new d();
-			e = new b();
-			cus = new d();
-			sqrtA = new b();
-			cic = new d();
-			omega0 = new b();
-			cis = new d();
-			i0 = new b();
-			crc = new d();
-			omega = new b();
-			omegaDot = new d();
-			iDot = new d();
+			tgd = new ValidFloat();
+			af2 = new ValidFloat();
+			af1 = new ValidFloat();
+			af0 = new ValidFloat();
+			crs = new ValidFloat();
+			deltaN = new ValidFloat();
+			m0 = new ValidDouble();
+			cuc = new ValidFloat();
+			e = new ValidDouble();
+			cus = new ValidFloat();
+			sqrtA = new ValidDouble();
+			cic = new ValidFloat();
+			omega0 = new ValidDouble();
+			cis = new ValidFloat();
+			i0 = new ValidDouble();
+			crc = new ValidFloat();
+			omega = new ValidDouble();
+			omegaDot = new ValidFloat();
+			iDot = new ValidFloat();
 			Zero();
 		}
 		/// <summary>
@@ -254,27 +254,27 @@ namespace Lorlerix.Work.Septentrio
 		byte iode3;
 		byte curveFit;
 		byte notUsed;
-		readonly ValidFloat tgd = new ValidFloat();
+		readonly ValidFloat tgd;
 		uint toc;
-		readonly ValidFloat af2 = new ValidFloat();
-		readonly ValidFloat af1 = new ValidFloat();
-		readonly ValidFloat af0 = new ValidFloat();
-		readonly ValidFloat crs = new ValidFloat();
-		readonly ValidFloat deltaN = new ValidFloat();
-		readonly ValidDouble m0 = new ValidDouble();
-		readonly ValidFloat cuc = new ValidFloat();
-		readonly ValidDouble e = new ValidDouble();
-		readonly ValidFloat cus = new ValidFloat();
-		readonly ValidDouble sqrtA = new ValidDouble();
+		readonly ValidFloat af2;
+		readonly ValidFloat af1;
+		readonly ValidFloat af0;
+		readonly ValidFloat crs;
+		readonly ValidFloat deltaN;
+		readonly ValidDouble m0;
+		readonly ValidFloat cuc;
+		readonly ValidDouble e;
+		readonly ValidFloat cus;
+		readonly ValidDouble sqrtA;
 		uint toe;
-		readonly ValidFloat cic = new ValidFloat();
-		readonly ValidDouble omega0 = new ValidDouble();
-		readonly ValidFloat cis = new ValidFloat();
-		readonly ValidDouble i0 = new ValidDouble();
-		readonly ValidFloat crc = new ValidFloat();
-		readonly ValidDouble omega = new ValidDouble();
-		readonly ValidFloat omegaDot = new ValidFloat();
-		readonly ValidFloat iDot = new ValidFloat();
+		readonly ValidFloat cic;
+		readonly ValidDouble omega0;
+		readonly ValidFloat cis;
+		readonly ValidDouble i0;
+		readonly ValidFloat crc;
+		readonly ValidDouble omega;
+		readonly ValidFloat omegaDot;
+		readonly ValidFloat iDot;
 		ushort wnt_oc;
 		ushort wnt_oe;
 		#endregion

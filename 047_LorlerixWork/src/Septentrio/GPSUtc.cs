@@ -24,6 +24,7 @@ namespace Lorlerix.Work.Septentrio
 	{
 		public static readonly string Type = "GPSUtc";
 		public static readonly int Ident = 5894;
+		public GPSUtc() : base(Type) { }
 		public static readonly Message Query = new Message(Type,true);
 		private GPSTime toi;
 		private double a0;

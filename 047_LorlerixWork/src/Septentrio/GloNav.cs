@@ -16,6 +16,7 @@ namespace Lorlerix.Work.Septentrio
 
         public static readonly string Type = "GloNav";
         public static readonly int    Ident = 4004;
+        public GloNav() : base(Type) { }
 
         #endregion
 

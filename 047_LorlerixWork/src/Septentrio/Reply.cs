@@ -12,6 +12,7 @@ namespace Lorlerix.Work.Septentrio
     {
         public static readonly string Type = "REPLY";
         public static readonly int Ident = 9998;
+        public Reply() : base(Type) { }
 
         private string[] theArray;
         private string response;

@@ -16,6 +16,7 @@ namespace Lorlerix.Work.Septentrio
 
         public static readonly string Type = "ReceiverSetup";
         public static readonly int    Ident = 5902;
+        public RxSetup() : base(Type) { }
 
         public static readonly Message Query = new Message(Type,true);
 

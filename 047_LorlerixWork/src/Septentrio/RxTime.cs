@@ -15,6 +15,7 @@ namespace Lorlerix.Work.Septentrio
 
         public static readonly string Type = "ReceiverTime";
         public static readonly int    Ident = 5914;
+        public RxTime() : base(Type) { }
 
         public static readonly Message Query = new Message(Type,true);
 

@@ -14,6 +14,7 @@ namespace Lorlerix.Work.Septentrio
 
         public static readonly string Type = "Unknown";
         public static readonly int    Ident = 0;
+        public Unknown() : base(Type) { }
 
         public static readonly Message Query = new Message(Type,true);
 

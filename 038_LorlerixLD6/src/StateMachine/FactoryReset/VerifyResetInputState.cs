@@ -52,9 +52,8 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
             {
                 if(!Directory.Exists(resetConfig.factoryConfigPath)) {
                     FactoryResetErrorState.Instance.Error = "No factory-default config files exist";
-                    // Reports failure but does not return, so the backup delete and the change to
-                    // StopExternalApps still run.
                     ld6.StateFailed(FactoryResetErrorState.Instance.Error);
+                    return;
                 }
 
                 if (Directory.Exists(resetConfig.backupPath))

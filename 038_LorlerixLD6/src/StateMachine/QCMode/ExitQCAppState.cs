@@ -35,8 +35,8 @@ namespace Lorlerix.LD6.StateMachine.QCMode
 
       protected override void OnExecute(Machine stateMachine)
       {
-         // Set before anything can fail, so SetLD6ModeState sees Normal even on the error path.
-         SetLD6ModeState.Instance.NewMode = LD6Mode.Normal;
+         // Set before anything can fail, so SetLD6ModeState sees Standard even on the error path.
+         SetLD6ModeState.Instance.NewMode = LD6Mode.Standard;
 
          ld6.ReportDetail("Exiting QC Mode");
          UpdatePortConfig();

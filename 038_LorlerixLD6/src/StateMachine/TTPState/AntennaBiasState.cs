@@ -120,9 +120,9 @@ namespace Lorlerix.LD6.StateMachine.TTPState
             if (ttpPrompt == null)
                 return;
 
-            // A prompt with no info passes only when its OriginalType is AntennaBias; the null
-            // check below then decides.
-            if ((ttpPrompt.LastInfo.Count == 0) && (ttpPrompt.OriginalType != "AntennaBias"))
+            // Only a prompt answering AntennaBias with info attached goes on; the null check
+            // below then decides.
+            if ((ttpPrompt.LastInfo.Count == 0) || (ttpPrompt.OriginalType != "AntennaBias"))
                 return;
 
             AntennaBias abias = ttpPrompt.LastInfo[0] as AntennaBias;

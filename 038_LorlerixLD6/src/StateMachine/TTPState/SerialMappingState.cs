@@ -186,8 +186,8 @@ namespace Lorlerix.LD6.StateMachine.TTPState
                             }
                             else
                             {
-                                // VerifyQC data ports are only kept outside Normal mode.
-                                if (Settings.App.Mode == LD6Mode.Normal && dataPortMapping.Data.StartsWith("VerifyQC"))
+                                // VerifyQC data ports are only kept outside Standard mode.
+                                if (Settings.App.Mode == LD6Mode.Standard && dataPortMapping.Data.StartsWith("VerifyQC"))
                                     remove = true;
                                 else if (dataPortMapping.Data.StartsWith("RTCM"))
                                 {

@@ -28,7 +28,7 @@ namespace Lorlerix.LD6.StateMachine.Upgrade
             // Cleared before anything else, so it is false even when the launcher check below
             // fails.
             Settings.App.DravonixRunning = false;
-            if( Settings.App.Mode == LD6Mode.QCMode )
+            if( Settings.App.Mode == LD6Mode.QC )
             {
                 exitQCMode();
             }
@@ -60,7 +60,7 @@ namespace Lorlerix.LD6.StateMachine.Upgrade
 
         private void exitQCMode()
         {
-            Settings.App.Mode = LD6Mode.Dravonix;
+            Settings.App.Mode = LD6Mode.Standard;
             ld6.ReportDetail( "Exiting QC Mode" );
             UpdatePortConfig();
         }

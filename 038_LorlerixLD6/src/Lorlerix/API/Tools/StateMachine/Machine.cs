@@ -9,7 +9,8 @@ namespace Lorlerix.API.Tools.StateMachine
     /// <summary>
     /// Runs one state at a time. A transition cleans up the old state, prepares the new one and
     /// then executes it; ChangeStateAsync defers the transition to the next cycle of the UI timer,
-    /// so it may be called from any thread.
+    /// so it may be called from any thread. A state that overruns its thresholds is logged when
+    /// it is left.
     /// </summary>
     public class Machine
     {
@@ -25,6 +26,7 @@ namespace Lorlerix.API.Tools.StateMachine
 
         private readonly Dictionary<State, object> stateOutput = new Dictionary<State, object>();
         private readonly List<State> stateHistory = new List<State>();
+        private DateTime stateEntered;
 
         /// <summary>
         /// The state now running, or null before Execute.
@@ -75,10 +77,12 @@ namespace Lorlerix.API.Tools.StateMachine
                 }
                 if (oldState != null)
                 {
+                    LogDuration(oldState);
                     oldState.Cleanup(this);
                     stateHistory.Insert(0, oldState);
                 }
                 CurrentState = newState;
+                stateEntered = DateTime.Now;
                 newState.Prepare(this);
             }
             finally
@@ -106,6 +110,33 @@ namespace Lorlerix.API.Tools.StateMachine
             if (failed != null && failed.OnFailure != null)
             {
                 ChangeStateAsync(failed.OnFailure);
+            }
+        }
+
+        /// <summary>
+        /// A state that ran past its thresholds (seconds) is logged as a warning, an error, or past
+        /// the limit as critical.
+        /// </summary>
+        private void LogDuration(State state)
+        {
+            Thresholds limits = state.Thresholds;
+            if (limits == null)
+            {
+                return;
+            }
+            double seconds = (DateTime.Now - stateEntered).TotalSeconds;
+            string message = string.Format("State took {0:0.0} s ({1})", seconds, limits);
+            if (seconds > limits.Limit)
+            {
+                Log(state, message, EventType.Critical);
+            }
+            else if (seconds > limits.Error)
+            {
+                Log(state, message, EventType.Error);
+            }
+            else if (seconds > limits.Warning)
+            {
+                Log(state, message, EventType.Warning);
             }
         }
 

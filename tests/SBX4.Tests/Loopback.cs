@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace SBX4.Tests
+{
+    static class Loopback
+    {
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static string Dir
+        {
+            get { return Path.GetDirectoryName(typeof(Loopback).Assembly.Location); }
+        }
+
+        public static string Data(string name)
+        {
+            return Path.Combine(Dir, "data", name);
+        }
+
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "sbx4-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// Runs body on a thread of its own with an IXMETRA timer registered for it; rethrows what
+        /// it throws. Bounded to 40 s.
+        /// </summary>
+        public static void OnTimerThread(Action<IXMETRA.Timer> body)
+        {
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                IXMETRA.Timer timer = new IXMETRA.Timer();
+                IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+                try { body(timer); }
+                catch (Exception e) { failure = e; }
+                finally { IXMETRA.Timer.Remove(Thread.CurrentThread); }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            Assert.True(thread.Join(40000), "timed out");
+            if (failure != null) throw new Exception(failure.Message, failure);
+        }
+
+        public static bool CycleUntil(IXMETRA.Timer timer, Func<bool> done, int ms = 15000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < ms)
+            {
+                timer.Cycle();
+                if (done()) return true;
+                Thread.Sleep(5);
+            }
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// The device stand-in (stubs/devices) run as a process of its own on a loopback port.
+    /// </summary>
+    class StandIn : IDisposable
+    {
+        readonly Process process;
+        public readonly string LogFile;
+
+        public StandIn(int port, string args)
+        {
+            LogFile = Path.Combine(Loopback.TempDir(), "standin.log");
+            string exe = Path.Combine(Loopback.Dir, "DeviceStandIn.exe");
+            string all = string.Format("--listen {0} --log \"{1}\" {2}", port, LogFile, args);
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            ProcessStartInfo info = new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + all : all);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.WorkingDirectory = Path.Combine(Loopback.Dir, "data");
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            Stopwatch sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < 10000 && !Log.Contains("listening"))
+                Thread.Sleep(20);
+        }
+
+        public string Log
+        {
+            get
+            {
+                try
+                {
+                    using (FileStream f = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    using (StreamReader r = new StreamReader(f))
+                        return r.ReadToEnd();
+                }
+                catch (IOException) { return ""; }
+            }
+        }
+
+        public void Dispose()
+        {
+            try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
+            process.WaitForExit(5000);
+        }
+    }
+}
