@@ -144,7 +144,7 @@ namespace Lorlerix.Device.LD6
 			}
 
 			this.model.LocalVetoNext = localVetoNext;
-			this.portData.LoadDictionary(titles, values);
+			this.portData.LoadDictionary(titles, values, null, null);
 
 			// values.Count > 1 is the "configured" test; the notice and the Remove button are
 			// always shown opposite to each other.
@@ -216,20 +216,20 @@ namespace Lorlerix.Device.LD6
 			switch (device.DeviceType)
 			{
 				case DeviceType.SEATEAM:
-					return (device.DevicePort == DevicePort.PORT0)
+					return (device.DevicePort == DevicePort.PORT_0)
 						? "RTCMa"
 						: "RTCMb";
 
 				case DeviceType.SEATEAM_NMEA:
 				case DeviceType.IMARINEA:
 					// Ports other than PORT0 to PORT3 fall back to "NMEAa".
-					return (device.DevicePort == DevicePort.PORT0)
+					return (device.DevicePort == DevicePort.PORT_0)
 						? "NMEAa"
-						: (device.DevicePort == DevicePort.PORT1)
+						: (device.DevicePort == DevicePort.PORT_1)
 							? "Raw"
-							: (device.DevicePort == DevicePort.PORT2)
+							: (device.DevicePort == DevicePort.PORT_2)
 								? "NMEAb"
-								: (device.DevicePort == DevicePort.PORT3)
+								: (device.DevicePort == DevicePort.PORT_3)
 									? "NMEAc"
 									: "NMEAa";
 
@@ -268,7 +268,7 @@ namespace Lorlerix.Device.LD6
 					var port = (COMPorts)this.model.ComPort.SelectedItem.Value;
 					TTP.TTP.Instance.SetSerialMapping(port);
 					// Resets the port to 9600 8/N/1 RS232 after its routing is cleared.
-					TTP.TTP.Instance.SetSerialExt(port, BaudRate.BAUD9600, DataBits.BITS8, StopBits.STOP1, Parity.NONE);
+					TTP.TTP.Instance.SetSerialExt(port, BaudRate.BAUD9600, DataBits.EightDataBits, StopBits.OneStopBits, Parity.NoParity);
 					TTP.TTP.Instance.SetSerialLine(port, COMPortState.RS232);
 				}
 			}

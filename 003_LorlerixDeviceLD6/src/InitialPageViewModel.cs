@@ -71,20 +71,20 @@ namespace Lorlerix.Device.LD6
             {
                 return new ObservableCollection<TextWheelItem>() 
 			    {
-                    new TextWheelItem("COM1", COMPorts.eCOM1),
-                    new TextWheelItem("COM2", COMPorts.eCOM2),
-				    new TextWheelItem("COM3", COMPorts.eCOM3),
-				    new TextWheelItem("COM4", COMPorts.eCOM4),
-				    new TextWheelItem("COM5", COMPorts.eCOM5),
-				    new TextWheelItem("COM6", COMPorts.eCOM6),
-				    new TextWheelItem("COM7", COMPorts.eCOM7),
-				    new TextWheelItem("COM8", COMPorts.eCOM8),
-				    new TextWheelItem("COM9", COMPorts.eCOM9),
-				    new TextWheelItem("COM10", COMPorts.eCOM10),
-				    new TextWheelItem("COM11", COMPorts.eCOM11),
-                    new TextWheelItem("COM12", COMPorts.eCOM12),
-                    new TextWheelItem("COM13", COMPorts.eCOM13),
-                    new TextWheelItem("COM14", COMPorts.eCOM14),
+                    new TextWheelItem("COM1", COMPorts.COM1),
+                    new TextWheelItem("COM2", COMPorts.COM2),
+				    new TextWheelItem("COM3", COMPorts.COM3),
+				    new TextWheelItem("COM4", COMPorts.COM4),
+				    new TextWheelItem("COM5", COMPorts.COM5),
+				    new TextWheelItem("COM6", COMPorts.COM6),
+				    new TextWheelItem("COM7", COMPorts.COM7),
+				    new TextWheelItem("COM8", COMPorts.COM8),
+				    new TextWheelItem("COM9", COMPorts.COM9),
+				    new TextWheelItem("COM10", COMPorts.COM10),
+				    new TextWheelItem("COM11", COMPorts.COM11),
+                    new TextWheelItem("COM12", COMPorts.COM12),
+                    new TextWheelItem("COM13", COMPorts.COM13),
+                    new TextWheelItem("COM14", COMPorts.COM14),
 			    };
 
             }

@@ -122,7 +122,7 @@ namespace Lorlerix.Device.LD6
 
                 // Ports below Com9 always get the full source list; Com9 and higher get it only in
                 // COMBINED or GNSS_MF mode, and otherwise offer the QC receiver entry alone.
-                if (Settings.App.Mode == LD6Mode.COMBINED || this.COMSetup.COMPort < COMPorts.Com9 || Settings.App.Mode == LD6Mode.GNSS_MF)
+                if (Settings.App.Mode == LD6Mode.COMBINED || this.COMSetup.COMPort < COMPorts.COM9 || Settings.App.Mode == LD6Mode.GNSS_MF)
                 {
                     // The order of this array sets the order of the modules on the wheel, reversed
                     // by the inserts below. Module types not named here are never offered.
@@ -214,7 +214,7 @@ namespace Lorlerix.Device.LD6
         private COMPorts FindConfiguredPort(DeviceModel model, DevicePort port, COMPorts ignorePort)
         {
             // Every port from Com1 to Com14 is scanned, not just the entries in TTP.TheComPorts.
-            for (COMPorts cp = COMPorts.Com1; cp <= COMPorts.Com14; ++cp)
+            for (COMPorts cp = COMPorts.COM1; cp <= COMPorts.COM14; ++cp)
             {
                 if (cp != ignorePort)
                 {                    
@@ -456,7 +456,7 @@ namespace Lorlerix.Device.LD6
 
                 // A device model on the port means a card module owns it. The other case is a
                 // TCP-mapped stream, which is identified by its TCP port below.
-                if (model != DeviceModel.NONE)
+                if (model != DeviceModel.None)
                 {
                     deviceIndex = FindListEntryByDeviceType(deviceType, devices);
                     // oldSetup records the routing before this page changes it. GetCOMSettings
@@ -501,7 +501,7 @@ namespace Lorlerix.Device.LD6
                                     corrUiName = "RTCM In " + oldSetup.IOSectionNo.ToString();   
                                     // This name must match an item in the I/O list of the chosen
                                     // source for the preselection below to find it.
-                                    ioItemName = (xType == XRTCMType.LORLERIX) ? "Lorlerix" : "3rd Party";
+                                    ioItemName = (xType == XRTCMType.Lorlerix) ? "Lorlerix" : "3rd Party";
                                 }
                                 else if (portMap.Data == "Head.")
                                 {
@@ -577,7 +577,7 @@ namespace Lorlerix.Device.LD6
                 int itemIndex = deviceIndex;
                 // Module sources with more than one data option have their data item preselected
                 // from the device port mapped to this COM port's TCP port.
-                if (devices.Count > 1 && deviceType != DeviceType.NONE)
+                if (devices.Count > 1 && deviceType != DeviceType.None)
                 {
                     // Try and find the com port configured for the required model and port.
                     // For GNSS we need a special case to find the right port based

@@ -27,9 +27,9 @@ namespace Lorlerix.Device.Algorithms
 
       private void AddPages()
       {
-         scroller.AddPage("ConfigPages/ReadElevMaskPage.xaml", "Elevation Mask", "Elev\nMask");
-         scroller.AddPage("ConfigPages/ReadDOPMaskPage.xaml", "DOP Masks");
-         scroller.AddPage("ConfigPages/ReadCorrectionInputPage.xaml", "Correction Input", "Corr.\nInput");
+         scroller.AddPage("ReadElevMaskPage.xaml", "Elevation Mask", "Elev\nMask");
+         scroller.AddPage("ReadDOPMaskPage.xaml", "DOP Masks");
+         scroller.AddPage("ReadCorrectionInputPage.xaml", "Correction Input", "Corr.\nInput");
          UpdatePPPServicePage();
       }
 

@@ -26,11 +26,11 @@ namespace Lorlerix.Device.Algorithms
 
             // Page order here sets scroll order; the first two pass a short label where "\n"
             // splits it over two lines.
-            scroller.AddPage("StatusPages/Info1Page.xaml", "General Info", "Gen.\nInfo");
-            scroller.AddPage("StatusPages/Info2Page.xaml", "Position Info", "Posn.\nInfo");
-            scroller.AddPage("StatusPages/Info3Page.xaml", "DOP Values");
-            scroller.AddPage("StatusPages/Info4Page.xaml", "DOP Mask Values");
-            scroller.AddPage("StatusPages/Info5Page.xaml", "Max Values");
+            scroller.AddPage("Info1Page.xaml", "General Info", "Gen.\nInfo");
+            scroller.AddPage("Info2Page.xaml", "Position Info", "Posn.\nInfo");
+            scroller.AddPage("Info3Page.xaml", "DOP Values");
+            scroller.AddPage("Info4Page.xaml", "DOP Mask Values");
+            scroller.AddPage("Info5Page.xaml", "Max Values");
 
         }
     }

@@ -15,7 +15,7 @@ using Lorlerix.Device.AddInViews;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.VeltaVel;
 using Lorlerix.LD6.Infrastructure;
-using Lorlerix.LD6.Infrastructure.Settings;
+using static Lorlerix.LD6.Infrastructure.Settings;
 using Lorlerix.Utils;
 
 namespace Lorlerix.DeviceAddin.RalvoZo
@@ -791,12 +791,12 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 // The field order must match the columns written for empty almanac rows in
                 // OutputAlmanacChange, because the diagnostics are comma-joined with no header.
                 parts.Add(almanacEntry.Eccent.ToString(".0000000000"));
-                parts.Add(almanacEntry.I0.ToString(".0000000000"));
-                parts.Add(almanacEntry.OmegaDot.ToString(".0000000000"));
+                parts.Add(almanacEntry.I0.ToString(".0000000000", null));
+                parts.Add(almanacEntry.OmegaDot.ToString(".0000000000", null));
                 parts.Add(almanacEntry.RootA.ToString(".0000000000"));
-                parts.Add(almanacEntry.Omega0.ToString(".0000000000"));
-                parts.Add(almanacEntry.Omega.ToString(".0000000000"));
-                parts.Add(almanacEntry.M0.ToString(".0000000000"));
+                parts.Add(almanacEntry.Omega0.ToString(".0000000000", null));
+                parts.Add(almanacEntry.Omega.ToString(".0000000000", null));
+                parts.Add(almanacEntry.M0.ToString(".0000000000", null));
                 parts.Add(almanacEntry.Af0.ToString(".0000000000"));
                 parts.Add(almanacEntry.Af1.ToString(".0000000000"));
             }
@@ -810,11 +810,11 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 parts.Add(almanacEntry.ToI.ToString());
                 parts.Add(almanacEntry.Health.ToString());
                 parts.Add(almanacEntry.DNA.ToString());
-                parts.Add(almanacEntry.Lambda.ToString(".0000"));
+                parts.Add(almanacEntry.Lambda.ToString(".0000", null));
                 parts.Add(almanacEntry.TLambda.ToString(".000"));
                 parts.Add(almanacEntry.Eccent.ToString(".000000"));
-                parts.Add(almanacEntry.Perigee.ToString(".000"));
-                parts.Add(almanacEntry.DeltaI.ToString(".0000"));
+                parts.Add(almanacEntry.Perigee.ToString(".000", null));
+                parts.Add(almanacEntry.DeltaI.ToString(".0000", null));
                 parts.Add(almanacEntry.DeltaDrac.ToString(".00000"));
                 parts.Add(almanacEntry.DeltaDracDot.ToString(".000"));
                 parts.Add(almanacEntry.TauN.ToString(".000000"));

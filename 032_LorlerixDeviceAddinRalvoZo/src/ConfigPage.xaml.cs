@@ -1,11 +1,9 @@
 using System.Windows.Controls;
 using Lorlerix.Device.Generic.UI;
 using IXMETRA.IO;
-using IXMETRA.TauA;
 using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.Device.VeltaVel;
-using IXMETRA.TauA.Solutions;
 using Lorlerix.Device.Generic;
 using Lorlerix.API.Logging;
 using System.AddIn;

@@ -5,7 +5,6 @@ using Lorlerix.API.Device;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.VeltaVel;
 using IXMETRA.IO;
-using IXMETRA.TauA;
 using IXMETRA.Coord;
 using Lorlerix.LD6.Infrastructure;
 

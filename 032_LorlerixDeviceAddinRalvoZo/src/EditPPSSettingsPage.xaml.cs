@@ -28,8 +28,8 @@ namespace Lorlerix.DeviceAddin.RalvoZo
             this.oem6 = VeltaVel.Instance;
             this.DataContainer.DataContext = oem6;
             ppsSettings.initialiseExtendedTextWheel(2);
-            // Any interval other than NONE preselects SECOND, the only other entry.
-            ppsSettings.loadList(populateList1(),((this.oem6.Control.PPS.Interval == PPSInterval.NONE)?0:1),0,"Interval");
+            // Any interval other than Off preselects sec1, the only other entry.
+            ppsSettings.loadList(populateList1(),((this.oem6.Control.PPS.Interval == PPSInterval.Off)?0:1),0,"Interval");
             // Any polarity other than LOW2HIGH preselects High2Low.
             ppsSettings.loadList(populateList2(), ((this.oem6.Control.PPS.Polarity == MarkerPolarity.LOW2HIGH) ? 0 : 1),1,"Polarity");
 		}
@@ -37,8 +37,8 @@ namespace Lorlerix.DeviceAddin.RalvoZo
         public ObservableCollection<TextWheelItem> populateList1()
         {
             ObservableCollection<TextWheelItem> temp = new ObservableCollection<TextWheelItem>();
-            temp.Add(new TextWheelItem(PPSInterval.NONE.ToString(), PPSInterval.NONE));
-            temp.Add(new TextWheelItem(PPSInterval.SECOND.ToString(), PPSInterval.SECOND));
+            temp.Add(new TextWheelItem(PPSInterval.Off.ToString(), PPSInterval.Off));
+            temp.Add(new TextWheelItem(PPSInterval.sec1.ToString(), PPSInterval.sec1));
             // The width index must match the wheel index this list is loaded into.
             ppsSettings.resetWidth(150,0);
             return temp;

@@ -3,11 +3,8 @@ using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 using System.Net.Sockets;
-using IXMETRA.Receiver;
-using Infrastructure;
 using IXMETRA.GNSS;
 using IXMETRA.Coord;
-using NovatelOem;
 
 namespace Lorlerix.DeviceAddin.RalvoZo
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using Lorlerix.API.GNSSUI;
 
 
 namespace Lorlerix.DeviceAddin.RalvoZo

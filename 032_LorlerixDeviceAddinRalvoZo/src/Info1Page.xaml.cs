@@ -1,5 +1,4 @@
 using System.Windows;
-using Lorlerix.API.GNSSUI;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.AddInViews;
 

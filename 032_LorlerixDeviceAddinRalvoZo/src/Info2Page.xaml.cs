@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.ComponentModel;
-using Lorlerix.API.GNSSUI;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.AddInViews;
 using Timer = IXMETRA.Timer;

@@ -1,5 +1,4 @@
 using System;
-using Lorlerix.API.Names;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.ComponentModel;
-using Lorlerix.API.GNSSUI;
 using Lorlerix.Device.AddInViews;
 using Lorlerix.Device.Generic.UI;
 using Timer = IXMETRA.Timer;

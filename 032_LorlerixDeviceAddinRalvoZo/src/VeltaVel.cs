@@ -170,7 +170,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
                 if (!ControllerActive)
                 {
-                    return ErrorLevelMode.Fatal;
+                    return ErrorLevelMode.Error;
                 }
                 else if(!SolutionFromGNSS)
                 {
@@ -578,7 +578,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                     return "Standard\xB2";
                 }
 
-                if (oem6 != null && oem6.Position.FixInfo.Mode == PositionMode.SbasPosition)
+                if (oem6 != null && oem6.Position.FixInfo.Mode == PositionMode.SBAS)
                 {
                     return "SBAS";
                 }
@@ -1149,7 +1149,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 GlonassCount = count;
             }
 
-            string solution = ServiceDirectory.GetDesc(position);
+            string solution = ServiceDirectory.GetDesc(position).Name;
 
             // The solution name is read from the receiver proxy, not from the position passed in.
             CurrentSolution = oem6.Position.FixInfo.Service.ToString();

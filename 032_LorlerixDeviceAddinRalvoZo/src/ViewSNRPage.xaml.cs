@@ -8,7 +8,6 @@ using Lorlerix.API;
 using System.Collections.ObjectModel;
 using Lorlerix.API.Tools;
 using Lorlerix.API.Logging;
-using Lorlerix.API.Names;
 using Lorlerix.Device.Generic;
 using Lorlerix.Device.Generic.UI;
 

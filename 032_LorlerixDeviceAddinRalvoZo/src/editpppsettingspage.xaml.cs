@@ -8,7 +8,6 @@ using Lorlerix.API.Device;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.Utils;
-using Lorlerix.API.GNSS;
 using Lorlerix.API.GNSSDevice;
 
 namespace Lorlerix.DeviceAddin.RalvoZo

@@ -9,7 +9,6 @@ using Lorlerix.API.Device;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 using Lorlerix.Utils;
-using Lorlerix.API.GNSS;
 using Lorlerix.API.GNSSDevice;
 
 

@@ -6,7 +6,6 @@ using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
 using Lorlerix.API;
 using Lorlerix.API.NMEAFilter;
-using Lorlerix.API.GNSS;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.Device.Generic.UI;
 

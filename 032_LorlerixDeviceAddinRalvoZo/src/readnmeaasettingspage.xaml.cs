@@ -9,7 +9,6 @@ using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
 using Lorlerix.API;
 using Lorlerix.API.NMEAFilter;
-using Lorlerix.API.GNSS;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.Device.Generic.UI;
 
@@ -41,11 +40,11 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
                 nmeaaSub = oem6.NmeaFilter.Subscribers.Find(delegate(ISubscriber x) { return (x.name == "nmeaA"); });
 
-                // Without a heading card GPHDT is taken out of the shared subscriber's list, so it
+                // Without a heading card HDT is taken out of the shared subscriber's list, so it
                 // is neither listed nor shown here.
                 if (!oem6.IsHeadingCard)
                 {
-                    nmeaaSub.types.Remove(NMEAType.GPHDT);
+                    nmeaaSub.types.Remove(NMEAType.HDT);
                 }
 
                 // The message list is refreshed whenever Precision changes.

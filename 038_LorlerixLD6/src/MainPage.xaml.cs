@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -15,7 +16,7 @@ using Lorlerix.PE;
 namespace Lorlerix.LD6
 {
     /// <summary>
-    /// The host's main page: the add-ins' views (devices, then menu entries), the alert
+    /// The host's main page: the add-ins' views (devices and algorithms, then menu entries), the alert
     /// indicator, and the unit's own actions. F1 upwards open the device views' windows.
     /// </summary>
     public partial class MainPage : UserControl, INotifyPropertyChanged
@@ -55,7 +56,7 @@ namespace Lorlerix.LD6
             keyboardNav.Clear();
 
             Key key = Key.F1;
-            foreach (DeviceHostView view in DeviceManager.Instance.DeviceLst)
+            foreach (DeviceHostView view in DeviceViews())
             {
                 devicePanel.Children.Add(view);
                 if (key <= Key.F11)
@@ -84,7 +85,7 @@ namespace Lorlerix.LD6
         private void ThemeController_ThemeChanged(object sender, EventArgs e)
         {
             string theme = Application.Current.Resources["ThemeName"] as string;
-            foreach (DeviceHostView view in DeviceManager.Instance.DeviceLst)
+            foreach (DeviceHostView view in DeviceViews())
             {
                 view.ThemeChangeReported(theme);
             }
@@ -93,6 +94,14 @@ namespace Lorlerix.LD6
                 view.ThemeChangeReported(theme);
             }
             RaisePropertyChanged("AlertsManager");
+        }
+
+        /// <summary>
+        /// The module add-ins in slot order, then the algorithms add-in.
+        /// </summary>
+        private static IEnumerable<DeviceHostView> DeviceViews()
+        {
+            return DeviceManager.Instance.DeviceLst.Concat(DeviceManager.Instance.AlgorithmLst.OfType<DeviceHostView>());
         }
 
         private void RaisePropertyChanged(string name)

@@ -51,6 +51,14 @@ namespace Lorlerix.SBX4
 
             SuspendLayout();
 
+            modeLabel.Name = "modeLabel";
+            channelLabel.Name = "channelLabel";
+            watchdogLabel.Name = "watchdogLabel";
+            operatingMode.Name = "operatingMode";
+            manualFrequency.Name = "manualFrequency";
+            manualRate.Name = "manualRate";
+            manualTune.Name = "manualTune";
+
             modeLabel.SetBounds(12, 12, 360, 20);
             channelLabel.SetBounds(12, 36, 360, 36);
             watchdogLabel.SetBounds(12, 76, 360, 20);

@@ -114,6 +114,7 @@ namespace LBR1.Tests
         {
             try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
             process.WaitForExit(5000);
+            try { Directory.Delete(Path.GetDirectoryName(LogFile), true); } catch (IOException) { }
         }
     }
 }

@@ -42,7 +42,7 @@ namespace LBR1.Tests
             s.RTCM1Port = Rtcm1;
             s.RTCM2Port = Rtcm2;
             s.LoggingPort = Logging;
-            s.LoggingPath = Loopback.TempDir();
+            s.LoggingPath = Path.GetTempPath();
             s.StationsDBPath = Loopback.Data("stations.dat");
         }
     }
@@ -110,6 +110,7 @@ namespace LBR1.Tests
             string[] files = Directory.GetFiles(alfDir, "*", SearchOption.AllDirectories);
             Assert.NotEmpty(files);
             byte[] alf = File.ReadAllBytes(files[0]);
+            Directory.Delete(alfDir, true);
             Assert.True(Contains(alf, rtcm), "the ALF file holds the RTCM frame");
         }
 

@@ -62,11 +62,13 @@ namespace SBX4.Tests
                     {
                         SBX4Form form = new SBX4Form();
                         form.Show();
-                        ComboBox mode = form.Controls.OfType<ComboBox>().Single(c => c.Items.Contains("AUTOMATIC"));
-                        Label modeLabel = form.Controls.OfType<Label>().Single(l => l.Text.StartsWith("Mode"));
+                        ComboBox mode = (ComboBox)form.Controls["operatingMode"];
+                        Control modeLabel = form.Controls["modeLabel"];
+                        Control channelLabel = form.Controls["channelLabel"];
+                        Control watchdogLabel = form.Controls["watchdogLabel"];
                         Assert.True(PumpUntil(() => modeLabel.Text == "Mode: MANUAL" && (string)mode.SelectedItem == "MANUAL"), "mode shown");
-                        Assert.True(PumpUntil(() => form.Controls.OfType<Label>().Any(l => l.Text.Contains("300.0 kHz, 200 bps"))), "channel shown");
-                        Assert.True(PumpUntil(() => form.Controls.OfType<Label>().Any(l => l.Text == "Watchdog: Data")), "watchdog shown");
+                        Assert.True(PumpUntil(() => channelLabel.Text.Contains("300.0 kHz, 200 bps")), "channel shown");
+                        Assert.True(PumpUntil(() => watchdogLabel.Text == "Watchdog: Data"), "watchdog shown");
 
                         mode.SelectedItem = "AUTOMATIC";
                         Assert.True(PumpUntil(() => beacon.Log.Contains("received $GPMSK,,A,,A")), "sent");

@@ -362,13 +362,13 @@ namespace Lorlerix.Device.LD6.ViewModel
             keys.Add("Line");
             switch (COMSetup.ComState)
             {
-                case COMPortState.eRS232:
+                case COMPortState.RS232:
                     data[keys[3]] = "RS232";
                     break;
-                case COMPortState.eRS422:
+                case COMPortState.RS422:
                     data[keys[3]] = "RS422";
                     break;
-                case COMPortState.eTRISTATE:
+                case COMPortState.TRISTATE:
                     data[keys[3]] = "TRISTATE";
                     break;
                 default:
@@ -527,7 +527,7 @@ namespace Lorlerix.Device.LD6.ViewModel
                                 {
                                     // The suffix is the port's enum offset from eCOM9 plus one, so
                                     // eCOM9 itself gives "VerifyQC1".
-                                    section = "VerifyQC" + ((int)COMSetup.COMPort - (int)COMPorts.eCOM9 + 1).ToString();
+                                    section = "VerifyQC" + ((int)COMSetup.COMPort - (int)COMPorts.COM9 + 1).ToString();
                                 }
                                 else if (COMSetup.IsExtRtcm1)
                                 {

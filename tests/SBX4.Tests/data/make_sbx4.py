@@ -1,4 +1,4 @@
-# Makes the SBX-4 stand-in's data: sbx4.replies (CRMSK/CRMSS answers to the beacon queries and tunes, as
+# Makes the SBX-4 stand-in's data: sbx4.replies and sbx4-auto.replies (CRMSK/CRMSS answers to the beacon queries, as
 # Lorlerix.Device.HemisphereSBX4 reads them), rtcm.bin (one RTCM 2 message 3 frame, 6-of-8 bytes with parity,
 # for the MF data port) and gga.nmea (a GGA near station Charlie of stations.dat). Run: python3 make_sbx4.py
 import struct
@@ -12,9 +12,11 @@ def nmea(body):
 rules = [
     ('$GPCRQ,MSK', nmea('CRMSK,300.0,M,200,M')),
     ('$GPCRQ,MSS', nmea('CRMSS,52,18,300.0,200')),
-    ('$GPMSK,,A,,A', nmea('CRMSK,300.0,A,200,A')),
 ]
 open('sbx4.replies', 'w').write(''.join('%s\t%s\n' % r for r in rules))
+# a receiver in automatic mode whose first reply carries no bit rate
+auto = [('$GPCRQ,MSK', nmea('CRMSK,300.0,A,,A')), ('$GPCRQ,MSS', nmea('CRMSS,52,18,300.0,200'))]
+open('sbx4-auto.replies', 'w').write(''.join('%s\t%s\n' % r for r in auto))
 
 def word(data, prev):
     # data: 24 bits, d1 first; prev: the last two parity bits (D29*, D30*) of the word before
