@@ -31,19 +31,19 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
         private void AddPages()
         {
-            scroller.AddPage("ConfigPages/ReadPPSSettings.xaml", "PPS Settings");
-            scroller.AddPage("ConfigPages/ReadPPPSettings.xaml", "PPP Config", "PPP\nConfig"); 
-            scroller.AddPage("ConfigPages/ReadSBASConfigurationPage.xaml", "SBAS Config");
-            scroller.AddPage("ConfigPages/ReadNMEAConfigSettings.xaml", "NMEA Config");
+            scroller.AddPage("ReadPPSSettings.xaml", "PPS Settings");
+            scroller.AddPage("ReadPPPSettings.xaml", "PPP Config", "PPP\nConfig"); 
+            scroller.AddPage("ReadSBASConfigurationPage.xaml", "SBAS Config");
+            scroller.AddPage("ReadNMEAConfigSettingsPage.xaml", "NMEA Config");
             // The heading page sits between NMEA Config and NMEAa only on heading-capable
             // receivers, so page positions after it differ between cards.
             if(VeltaVel.Instance.IsHeadingCard)
             {
-                scroller.AddPage("ConfigPages/ReadHeadingCOSettings.xaml", "Heading C-O");
+                scroller.AddPage("ReadHeadingCOSettings.xaml", "Heading C-O");
             }
-            scroller.AddPage("ConfigPages/ReadNMEAaSettingsPage.xaml", "NMEAa");
-            scroller.AddPage("ConfigPages/ReadNMEAbSettingsPage.xaml", "NMEAb");
-            scroller.AddPage("ConfigPages/ReadNMEAcSettingsPage.xaml", "NMEAc");
+            scroller.AddPage("ReadNMEAaSettingsPage.xaml", "NMEAa");
+            scroller.AddPage("ReadNMEAbSettingsPage.xaml", "NMEAb");
+            scroller.AddPage("ReadNMEAcSettingsPage.xaml", "NMEAc");
         }
     }
 }

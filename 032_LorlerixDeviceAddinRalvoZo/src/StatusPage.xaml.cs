@@ -16,12 +16,12 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
         private void AddPages()
         {
-            scroller.AddPage("StatusPages/Info1Page.xaml",  "Module Info");
-            scroller.AddPage("StatusPages/Info2Page.xaml",  "SV Info");
+            scroller.AddPage("Info1Page.xaml",  "Module Info");
+            scroller.AddPage("Info2Page.xaml",  "SV Info");
             // The third argument is a shorter title used where space is limited.
-            scroller.AddPage("StatusPages/Info3Page.xaml",  "Position Info", "Pos Info");
-            scroller.AddPage("StatusPages/Info4Page.xaml",  "DOP Values");
-        	scroller.AddPage("StatusPages/Info6Page.xaml", "Masks");
+            scroller.AddPage("Info3Page.xaml",  "Position Info", "Pos Info");
+            scroller.AddPage("Info4Page.xaml",  "DOP Values");
+        	scroller.AddPage("Info6Page.xaml", "Masks");
         }    	    	
     }
 }

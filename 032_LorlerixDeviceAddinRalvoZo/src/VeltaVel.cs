@@ -573,7 +573,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                     return "Ultra\xB2";
                 }
 
-                if (currentSolution == PositionService.Standard2.ToString())
+                if (currentSolution == PositionService.Glonass.ToString())
                 {
                     return "Standard\xB2";
                 }

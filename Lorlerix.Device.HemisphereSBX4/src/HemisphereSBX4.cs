@@ -196,6 +196,9 @@ namespace Lorlerix.Device.HemisphereSBX4
             catch (FormatException)
             {
             }
+            catch (OverflowException)
+            {
+            }
             catch (ArgumentOutOfRangeException)
             {
             }
@@ -233,15 +236,17 @@ namespace Lorlerix.Device.HemisphereSBX4
             StdChannel channel = channels[0];
             bool changed = false;
 
-            if (message.Parameters[0].Length > 0 && channel.SignalStrength != ParseDouble(message.Parameters[0]))
+            double value;
+
+            if (message.Parameters[0].Length > 0 && channel.SignalStrength != (value = ParseDouble(message.Parameters[0])))
             {
-                channel.SignalStrength = ParseDouble(message.Parameters[0]);
+                channel.SignalStrength = value;
                 changed = true;
             }
 
-            if (message.Parameters[1].Length > 0 && channel.SNRatio != ParseDouble(message.Parameters[1]))
+            if (message.Parameters[1].Length > 0 && channel.SNRatio != (value = ParseDouble(message.Parameters[1])))
             {
-                channel.SNRatio = ParseDouble(message.Parameters[1]);
+                channel.SNRatio = value;
                 changed = true;
             }
 

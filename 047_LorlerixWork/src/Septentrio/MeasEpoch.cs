@@ -132,6 +132,97 @@ namespace Lorlerix.Work.Septentrio
 			}
 			return true;
 		}
+		/// <summary>
+		/// Fills the C/A measurement from the type 1 block, then L1 and L2 from the type 2 blocks,
+		/// whose values are offsets from the type 1 values.
+		/// </summary>
+		private bool Set(GPSMeasSet measSet, SV s)
+		{
+			const double scale = 0.001;
+			Type1SubBlock s1 = s.type1;
+			PRN prn = new PRN(s1.svid);
+			uint codeMSB = (uint)(s1.misc & 0x0F);
+			bool hasDoppler = s1.doppler.IsValid;
+			double doppler = 0;
+			bool hasLockTime = s1.locktime != 0xFFFF;
+			int lockTime = s1.locktime;
+			bool hasCarrierPhase = false;
+			double phase = 0;
+			bool hasCodePhase = false;
+			double code = 0;
+			if ((s1.type & 0x1F) == 0)
+			{
+				GPSMeas m1 = measSet.AddMeas(prn, GPSFreqy.CA);
+				hasCodePhase = (codeMSB != 0 && s1.codeLSB != 0);
+				if (hasCodePhase)
+				{
+					code = ((codeMSB * 4294967296L) + s1.codeLSB) * scale;
+					if ((s1.obsInfo & 0x01) == 0x01) m1.SetSmoothRange(code);
+					else m1.SetRange(code);
+				}
+				if (hasDoppler)
+				{
+					doppler = s1.doppler.op_Implicit() * 0.0001;
+					m1.SetDoppler(-doppler);
+				}
+				if (s1.cn0 != 255) m1.SetSNR(10 + (s1.cn0 * 0.25d));
+				if (hasLockTime)
+				{
+					m1.SetLockTime(lockTime);
+					m1.SetCycleSlip(lockTime == 0 ? CycleSlip.Yes : CycleSlip.No);
+				}
+				hasCarrierPhase = s1.carrierLSB != 0 && s1.carrierMSB != -128;
+				if (hasCodePhase && hasCarrierPhase)
+				{
+					phase = (code / GPSFreqy.CA.WaveLength) + ((s1.carrierMSB * 65536) + s1.carrierLSB) * scale;
+					m1.SetPhase(phase);
+				}
+			}
+			foreach (GPSFreqy freqy in new GPSFreqy[] { GPSFreqy.L1, GPSFreqy.L2 })
+			{
+				int sb = s.FindFreq(freqy);
+				if (sb < 0) continue;
+				Type2SubBlock s2 = s.type2[sb];
+				GPSMeas m2 = measSet.AddMeas(prn, freqy);
+				// The offsets byte packs a 3-bit code offset MSB (low bits) and a 5-bit Doppler
+				// offset MSB (high bits), each sign-extended from its top bit.
+				int codeOffsetMSB = s2.offsetsMSB & 0x07;
+				int doppOffsetMSB = (s2.offsetsMSB >> 3) & 0x1F;
+				int cOffset = (codeOffsetMSB & 0x04) != 0 ? codeOffsetMSB - 8 : codeOffsetMSB;
+				int dOffset = (doppOffsetMSB & 0x10) != 0 ? doppOffsetMSB - 32 : doppOffsetMSB;
+				bool hasCodeOffset = hasCodePhase && (cOffset != -4 || s2.codeOffsetLSB != 0);
+				double codeRange = 0;
+				if (hasCodeOffset)
+				{
+					codeRange = code + ((cOffset * 65536) + s2.codeOffsetLSB) * scale;
+					if ((s2.obsInfo & 0x01) == 0x01) m2.SetSmoothRange(codeRange);
+					else m2.SetRange(codeRange);
+				}
+				bool hasDoppOffset = (dOffset != -16 || s2.dopplerOffsetLSB != 0);
+				double ratio = freqy == GPSFreqy.L1 ? GPSFreqy.CA.WaveLength / GPSFreqy.L1.WaveLength : GPSFreqy.L2.Freq / GPSFreqy.L1.Freq;
+				if (hasDoppler && hasDoppOffset)
+					m2.SetDoppler(-((doppler * ratio) + ((dOffset * 65535) + s2.dopplerOffsetLSB) * 0.0001));
+				else if (hasDoppler && freqy == GPSFreqy.L1)
+					m2.SetDoppler(-doppler);
+				if (s2.cn0 != 255) m2.SetSNR(s2.cn0 * 0.25);
+				if (s2.locktime != 255)
+				{
+					m2.SetLockTime(s2.locktime);
+					m2.SetCycleSlip(s2.locktime == 0 ? CycleSlip.Yes : CycleSlip.No);
+				}
+				else if (hasLockTime && freqy == GPSFreqy.L1)
+				{
+					m2.SetLockTime(lockTime);
+					m2.SetCycleSlip(lockTime == 0 ? CycleSlip.Yes : CycleSlip.No);
+				}
+				bool hasCarrierOffset = (s2.carrierMSB != -128 || s2.carrierLSB != 0);
+				if (hasCodeOffset && hasCarrierOffset)
+					m2.SetPhase((codeRange / freqy.WaveLength) + ((s2.carrierMSB * 65536) + s2.carrierLSB) * scale);
+				else if (hasCarrierPhase && freqy == GPSFreqy.L1)
+					m2.SetPhase(phase);
+			}
+			return true;
+		}
 		public IGPSMeasSet GetMeasSet()
 		{
 			GPSMeasSet set = new GPSMeasSet();
