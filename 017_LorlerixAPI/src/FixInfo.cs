@@ -44,7 +44,13 @@ namespace Lorlerix.API
         DGPS,
         GNSS,
         VBS,
-        Invalid
+        Invalid,
+        Apex3,
+        ErrorEstimator,
+        PPPwithRTCM,
+        PPPWithFallback,
+        pppglobal,
+        pppregional
     }
 
     /// <summary>

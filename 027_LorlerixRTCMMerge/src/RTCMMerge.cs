@@ -1,6 +1,5 @@
 using IXMETRA.GNSS;
 using IXMETRA.IO;
-using IXMETRA.GNSS.Data;
 using System.Net.Sockets;
 using IXMETRA;
 

@@ -483,7 +483,7 @@ namespace Lorlerix.RTCMMerge
                         {
                             // If the receiver's fix is not PPP or converging PPP, PPP feeds are
                             // judged by the shorter DGNSS limits (60/80 s instead of 100/300 s).
-                            if (this.solIsPpp != PositionMode.PPP_Converging && this.solIsPpp != PositionMode.PPP)
+                            if (this.solIsPpp != PositionMode.PPP_Converging && this.solIsPpp != PositionMode.Precise)
                             {
                                 warningTimeout = this.stndWarning;
                                 errorTimeout = this.stndError;

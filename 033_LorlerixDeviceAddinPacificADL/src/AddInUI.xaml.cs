@@ -543,12 +543,12 @@ namespace Lorlerix.DeviceAddin.PacificADL
             {
                 // Demo mode takes precedence over both commissioning and monitor state.
                 if (Settings.App.DemoMode)
-                    return ErrorLevelMode.DemoMode;
+                    return ErrorLevelMode.Warning;
 
                 if (AddinIsActive == false)
                 {
                     // While a script is running the device is reported at the highest error level.
-                    return ErrorLevelMode.Drastic;
+                    return ErrorLevelMode.Error;
                 }
                 else
                 {

@@ -23,7 +23,7 @@ namespace Lorlerix.DeviceAddin.PacificADL
             pcadlLabels["FEC ON"] = "FEC\nOn";
             // Keyed by the enum's ToString() so the caption follows the enum member's name rather
             // than a literal string.
-            pcadlLabels[Lorlerix.API.CorrectionDevice.SquelchLevel.Med.ToString()] = "Med.";
+            pcadlLabels[Lorlerix.API.CorrectionDevice.SquelchLevel.Medium.ToString()] = "Med.";
         }
 
         /// <summary>

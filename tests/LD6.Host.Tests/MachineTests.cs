@@ -13,6 +13,7 @@ namespace LD6.Host.Tests
             public readonly List<string> Log;
             public State Next;
             public string FailWith;
+            public System.Threading.Thread RanOn;
 
             public Step(string name, State onFailure, List<string> log) : base(name, onFailure)
             {
@@ -26,6 +27,7 @@ namespace LD6.Host.Tests
             protected override void OnExecute(Machine stateMachine)
             {
                 Log.Add("execute " + Name);
+                RanOn = System.Threading.Thread.CurrentThread;
                 if (FailWith != null)
                     stateMachine.StateFailed(FailWith);
                 else if (Next != null)
@@ -68,6 +70,30 @@ namespace LD6.Host.Tests
             Assert.Equal(new[] { "->first", "first>second", "second>recovered" }, changes);
             Assert.Equal(new State[] { second, first }, machine.StateHistory);
             Assert.False(machine.InTransition);
+        }
+
+        [Fact]
+        public void AChangeAskedForOnAnotherThreadRunsOnTheTimersThread()
+        {
+            if (!Timer.HasUI)
+                Timer.InitUITimer(50);
+
+            var log = new List<string>();
+            var first = new Step("first", null, log);
+            var second = new Step("second", null, log);
+            var machine = new Machine();
+            machine.Execute(first);
+
+            // As the splash screen's thread does when its window opens.
+            var other = new System.Threading.Thread(() => machine.ChangeStateAsync(second));
+            other.Start();
+            Assert.True(other.Join(5000));
+            Assert.Same(first, machine.CurrentState);
+
+            Pump(() => machine.CurrentState == second);
+
+            Assert.Same(second, machine.CurrentState);
+            Assert.Same(System.Threading.Thread.CurrentThread, second.RanOn);
         }
     }
 }

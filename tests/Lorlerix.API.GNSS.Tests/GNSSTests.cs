@@ -107,6 +107,38 @@ namespace Lorlerix.API.GNSS.Tests
                 Assert.NotNull(dop);
                 Assert.Equal(1.2, dop.DOP.HDOP, 6);
 
+                // A measurement epoch of the receiver reaches the proxy and is announced there.
+                List<IGNSSMeasSet> measReceived = new List<IGNSSMeasSet>();
+                proxy.Observation.MeasChanged += m => measReceived.Add(m);
+                GPSMeasSet gps = new GPSMeasSet();
+                gps.SetTime(new GPSTime(2100, 345600.5));
+                gps.AddSV(new PRN(5), SAngle.FromDegrees(30), SAngle.FromDegrees(120));
+                GPSMeas ca = gps.AddMeas(new PRN(5), GPSFreqy.CA);
+                ca.SetRange(new QValue(21456789.25, 0.5));
+                ca.SetSNR(45.5);
+                ca.SetCycleSlip(CycleSlip.PossibleSlip);
+                gps.AddMeas(new PRN(5), GPSFreqy.L2).SetPhase(-1234567.75);
+                GlonassMeasSet glonass = new GlonassMeasSet();
+                GlonassMeas l1 = glonass.AddFreq(new Slot(3), GlonassFrequency.L1, -2);
+                l1.SetDoppler(-850.25);
+                glonass.AddMeas(l1);
+                receiver.Obs.UpdateMeas(gps, glonass);
+                Assert.True(Loopback.CycleUntil(() => measReceived.Exists(m => m.GPS.SV.NmrSV == 1), cycle), "measurements never mirrored");
+                IGNSSMeasSet meas = proxy.Observation.Meas;
+                Assert.Equal(345600.5, meas.Time.Seconds, 6);
+                IGPSMeasSV sv = meas.GPS.SV.GetSV(0);
+                Assert.Equal(5, sv.PRN.Value);
+                Assert.Equal(30.0, sv.Elev.AsDegree.Value, 6);
+                Assert.Equal(21456789.25, sv.CA.Range.Value, 6);
+                Assert.Equal(45.5, sv.SNR, 6);
+                Assert.Same(CycleSlip.PossibleSlip, sv.CA.CycleSlip);
+                Assert.False(sv.HasL1);
+                Assert.Equal(-1234567.75, sv.L2.Phase.Value, 6);
+                Assert.False(sv.L2.HasRange);
+                IGlonassMeasSV glonassSV = meas.Glonass.SV.GetSV(0);
+                Assert.Equal(-2, glonassSV.L1.Channel);
+                Assert.Equal(-850.25, glonassSV.L1.Doppler.Value, 6);
+
                 // A setting set through the proxy is set on the receiver as from outside, and
                 // the receiver's value comes back to the proxy.
                 proxy.Control.PvtElevMask.Value = new Degree(15);

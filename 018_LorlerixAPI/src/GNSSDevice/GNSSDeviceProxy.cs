@@ -172,6 +172,11 @@ namespace Lorlerix.API.GNSSDevice
                     if (observation.GlonassEphemeris.Decode(telegram.Body))
                         observation.OnGlonassEphemerisChanged();
                     break;
+                case RemoteObservationMessageType.Meas:
+                    GNSSMeasSet meas = RemoteMeasSet.Decode(telegram.Body);
+                    if (meas != null)
+                        observation.UpdateMeas(meas.GPSSet, meas.GlonassSet, meas.GalileoSet, meas.BeidouSet, meas.QZSSSet);
+                    break;
             }
         }
 

@@ -10,7 +10,7 @@ namespace Lorlerix.API.GNSSDevice
     /// <summary>
     /// Serves a GNSS device object over a telegram device, for a GNSSDeviceProxy at the other
     /// end: module details, control settings, ports, PPS parameters, parser output, observation
-    /// requests, positions, almanac and ephemerides. Settings changed by the proxy are set on the
+    /// requests, positions, measurements, almanac and ephemerides. Settings changed by the proxy are set on the
     /// device as if by a user.
     /// </summary>
     public class GNSSDeviceStub
@@ -95,6 +95,7 @@ namespace Lorlerix.API.GNSSDevice
             if (observation != null)
             {
                 observation.PositionReceived += SendPosition;
+                observation.MeasChanged += SendMeas;
                 observation.AlmanacChanged += HandleAlmanacChanged;
                 observation.GPSEphemerisChanged += HandleGPSEphemerisChanged;
                 observation.GlonassEphemerisChanged += HandleGlonassEphemerisChanged;
@@ -128,6 +129,7 @@ namespace Lorlerix.API.GNSSDevice
             if (observation != null)
             {
                 observation.PositionReceived -= SendPosition;
+                observation.MeasChanged -= SendMeas;
                 observation.AlmanacChanged -= HandleAlmanacChanged;
                 observation.GPSEphemerisChanged -= HandleGPSEphemerisChanged;
                 observation.GlonassEphemerisChanged -= HandleGlonassEphemerisChanged;
@@ -327,11 +329,20 @@ namespace Lorlerix.API.GNSSDevice
             SendFlat(RemoteObservationMessageType.Almanac, observation.Almanac as IFlattenable);
             SendFlat(RemoteObservationMessageType.GPSEphemeris, observation.GPSEphemeris);
             SendFlat(RemoteObservationMessageType.GlonassEphemeris, observation.GlonassEphemeris);
+            if (observation.Meas != null)
+                SendMeas(observation.Meas);
         }
 
         private void SendPosition(IPosition position)
         {
             SendFlat(RemoteObservationMessageType.Position, position);
+        }
+
+        private void SendMeas(IGNSSMeasSet meas)
+        {
+            Telegram telegram = observationFilter.Create((int)RemoteObservationMessageType.Meas);
+            telegram.SetBody(RemoteMeasSet.Encode(meas));
+            Send(telegram);
         }
 
         private void HandleAlmanacChanged(object sender, EventArgs args)

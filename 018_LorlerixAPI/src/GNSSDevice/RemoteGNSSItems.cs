@@ -33,6 +33,7 @@ namespace Lorlerix.API.GNSSDevice
         Almanac,
         GPSEphemeris,
         GlonassEphemeris,
+        Meas,
     }
 
     /// <summary>

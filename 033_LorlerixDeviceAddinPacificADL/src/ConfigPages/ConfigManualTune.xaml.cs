@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using DA = Lorlerix;
 
 using Lorlerix.API.CorrectionDevice;
-using Lorlerix.API.CorrectionDevice.EventLogging;
-using Lorlerix.LD6.Controls.Behaviours;
 
 namespace Lorlerix.DeviceAddin.PacificADL.ConfigPages
 {
@@ -57,7 +55,7 @@ namespace Lorlerix.DeviceAddin.PacificADL.ConfigPages
 
 		private void InitialiseSelector(int initialIndex)
 		{
-			ObservableCollection<Utils.KVPair<string, object>> channels = new ObservableCollection<Utils.KVPair<string, object>>();
+			ObservableCollection<Lorlerix.Utils.KVPair<string, object>> channels = new ObservableCollection<Lorlerix.Utils.KVPair<string, object>>();
 			for (int index = 0; index < padl.ChannelCount; index++)
 			{
 				IChannel channel = padl.GetChannel(index); 
@@ -65,13 +63,13 @@ namespace Lorlerix.DeviceAddin.PacificADL.ConfigPages
 				// a set frequency are offered.
 				if (channel.Frequency != 0 && Convert.ToInt32(channel.ChannelID) >= 1)
 				{
-					channels.Add(new Utils.KVPair<string, object>(channel.ChannelID, index));
+					channels.Add(new Lorlerix.Utils.KVPair<string, object>(channel.ChannelID, index));
 				}
 			}
 			channelSelector.LoadItems(channels, initialIndex);
 		}
 
-		private void channelSelector_SelectionChanged(object sender, Utils.KVPair<string, object> newSelection)
+		private void channelSelector_SelectionChanged(object sender, Lorlerix.Utils.KVPair<string, object> newSelection)
 		{
 			if (newSelection != null)
 			{

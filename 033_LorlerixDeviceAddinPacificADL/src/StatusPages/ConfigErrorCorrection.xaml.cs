@@ -67,7 +67,7 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
             {
                 // The label is the formatted name and the value the raw string, which is written
                 // back to the device when selected.
-                KVPair<string, object> newPair = new KVPair<string, object>(Utils.MakeLabel(fec), fec);
+                KVPair<string, object> newPair = new KVPair<string, object>(Lorlerix.DeviceAddin.PacificADL.Utils.MakeLabel(fec), fec);
                 fecs.Add(newPair);
                 original.Add(fec, PCADLLookup.Lookup(fec));
 
@@ -88,7 +88,7 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
         private void padl_ErrorCorrectionChanged()
         {
             // Passes the formatted label, matching the keys the selector was built with.
-            fecSelector.UpdateReceived(Utils.MakeLabel(pcadl.ErrorCorrection));
+            fecSelector.UpdateReceived(Lorlerix.DeviceAddin.PacificADL.Utils.MakeLabel(pcadl.ErrorCorrection));
         }
 
         /// <summary>

@@ -40,8 +40,8 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 
 		private void Initialise()
 		{
-			ObservableCollection<Utils.KVPair<string, object>> kvSource = new ObservableCollection<Utils.KVPair<string,object>>();
-			Utils.KVPair<string, object> selectedKvp = null;
+			ObservableCollection<Lorlerix.Utils.KVPair<string, object>> kvSource = new ObservableCollection<Lorlerix.Utils.KVPair<string,object>>();
+			Lorlerix.Utils.KVPair<string, object> selectedKvp = null;
 			Dictionary<object, string> kvDisplay = new Dictionary<object,string>();
 			// Read once before the loop; if it matches no supported protocol, the selector starts
 			// with no selection.
@@ -49,8 +49,8 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 			foreach (string availableProtocol in padlLink.SupportedProtocols)
 			{
 				// Create the 'item' View model
-				Utils.KVPair<string, object> kvp =
-					new Utils.KVPair<string, object>(Utils.MakeLabel(availableProtocol), availableProtocol);
+				Lorlerix.Utils.KVPair<string, object> kvp =
+					new Lorlerix.Utils.KVPair<string, object>(Utils.MakeLabel(availableProtocol), availableProtocol);
 				kvSource.Add(kvp);
 
 				// Create the 'selected item' View model - for use by the carousel
@@ -73,7 +73,7 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 			protocolSelector.UpdateReceived(Utils.MakeLabel(pcadlConfig.Protocol));
 		}
 
-		void protocolSelector_SelectionChanged(object sender, Utils.KVPair<string, object> selection)
+		void protocolSelector_SelectionChanged(object sender, Lorlerix.Utils.KVPair<string, object> selection)
 		{
 			// A null selection leaves the protocol unchanged.
 			if (selection != null)

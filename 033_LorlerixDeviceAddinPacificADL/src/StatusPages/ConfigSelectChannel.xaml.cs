@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using DA = Lorlerix.API;
 
 using Lorlerix.API.CorrectionDevice;
-using Lorlerix.Device.Infrastructure;
 
 namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 {
@@ -39,9 +38,9 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 		private void Initialise()
 		{
 			// Set up key/value pairs with key = string displayed in Carousel, value = channel
-			channels = new ObservableCollection<Utils.KVPair<string, object>>();
+			channels = new ObservableCollection<Lorlerix.Utils.KVPair<string, object>>();
 			Dictionary<object, string> channelSummaryDictionary = new Dictionary<object, string>();
-			Utils.KVPair<string, object> selectedKvp = null;
+			Lorlerix.Utils.KVPair<string, object> selectedKvp = null;
 
 			for (int index = 0; index < padl.ChannelCount; index++)
 			{
@@ -51,8 +50,8 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 				if (channel.Frequency != 0)
 				{
 					// Create the 'item' View model
-					Utils.KVPair<string, object> kvp =
-							new Utils.KVPair<string, object>(channel.ChannelID, channel);
+					Lorlerix.Utils.KVPair<string, object> kvp =
+							new Lorlerix.Utils.KVPair<string, object>(channel.ChannelID, channel);
 					channels.Add(kvp);
 
 					// Create the 'summary' View model
@@ -79,11 +78,11 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 			if (index == padl.ActiveChannelIndex || index == channelSelector.SelectedIndex)
 			{
 				IChannel channel = padl.GetChannel(index);
-				channels[index] = new Utils.KVPair<string, object>(channel.ChannelID, channel);
+				channels[index] = new Lorlerix.Utils.KVPair<string, object>(channel.ChannelID, channel);
 			}
 		}
 
-		void channelSelector_SelectionChanged(object sender, Utils.KVPair<string, object> selection)
+		void channelSelector_SelectionChanged(object sender, Lorlerix.Utils.KVPair<string, object> selection)
 		{
 			if (selection != null)
 			{
@@ -101,7 +100,7 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 			return channel.ChannelID + ": " + freq.ToString("F3") + "MHz";
 		}
 
-		ObservableCollection<Utils.KVPair<string, object>> channels;
+		ObservableCollection<Lorlerix.Utils.KVPair<string, object>> channels;
 
 		// Interfaces to the correction device
 		ICorrectionDeviceConfig padlConfig = AddInUI.Instance.CorrectionDevice;

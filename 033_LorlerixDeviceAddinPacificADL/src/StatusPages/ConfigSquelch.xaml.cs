@@ -55,13 +55,13 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
         {
             ObservableCollection<KVPair<string, object>> items = new ObservableCollection<KVPair<string, object>>();
             // Only these three levels are offered, in this display order.
-            SquelchLevel[] levels = { SquelchLevel.Medium, SquelchLevel.Low, SquelchLevel.Off };
+            SquelchLevel[] levels = { SquelchLevel.Medium, SquelchLevel.Low, SquelchLevel.High };
 
             Dictionary<object, string> original = new Dictionary<object, string>();
             KVPair<string, object> current = null;
             foreach (SquelchLevel level in levels)
             {
-                KVPair<string, object> newPair = new KVPair<string, object>(Utils.MakeLabel(level.ToString()), level);
+                KVPair<string, object> newPair = new KVPair<string, object>(Lorlerix.DeviceAddin.PacificADL.Utils.MakeLabel(level.ToString()), level);
                 items.Add(newPair);
                 // Add "original" text
                 original[level] = level.ToString();
@@ -81,7 +81,7 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
         private void padl_SquelchChanged()
         {
             // Passes the formatted label, matching the item labels built in Initialise.
-            squelchSelector.UpdateReceived(Utils.MakeLabel(pcadl.Squelch.ToString()));
+            squelchSelector.UpdateReceived(Lorlerix.DeviceAddin.PacificADL.Utils.MakeLabel(pcadl.Squelch.ToString()));
         }
 
         /// <summary>

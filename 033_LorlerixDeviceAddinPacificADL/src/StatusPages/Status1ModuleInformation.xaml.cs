@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Lorlerix.API.CorrectionDevice;
-using Lorlerix.LD6.Controls.Bases;
-using Lorlerix.Device.Infrastructure;
 using System.ComponentModel;
 
 namespace Lorlerix.DeviceAddin.PacificADL.StatusPages

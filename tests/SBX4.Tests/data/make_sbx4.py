@@ -1,6 +1,7 @@
-# Makes the SBX-4 stand-in's data: sbx4.replies and sbx4-auto.replies (CRMSK/CRMSS answers to the beacon queries, as
-# Lorlerix.Device.HemisphereSBX4 reads them), rtcm.bin (one RTCM 2 message 3 frame, 6-of-8 bytes with parity,
-# for the MF data port) and gga.nmea (a GGA near station Charlie of stations.dat). Run: python3 make_sbx4.py
+# Makes the SBX-4 stand-in's data: sbx4.replies and sbx4-auto.replies (CRMSK/CRMSS answers to the beacon
+# queries, as Lorlerix.Device.HemisphereSBX4 reads them), rtcm.bin (one RTCM 2 message 3 frame, 6-of-8 bytes
+# with parity, for the MF data port) and gga.nmea (a GGA near station Charlie of stations.dat).
+# Run: python3 make_sbx4.py
 import struct
 
 def nmea(body):
