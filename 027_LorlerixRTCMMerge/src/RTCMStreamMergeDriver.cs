@@ -70,7 +70,7 @@ namespace Lorlerix.RTCMMerge
         private RemoteOem6 oemProxy;
         private RemoteLBR1 lbrProxy;
 
-        private GPSTime then;
+        private GPSTime then = GPSTime.Zero;
 
         private Timer modeSwitchTimeout;
 

@@ -595,13 +595,13 @@ namespace Lorlerix.DeviceAddin.HemisphereSBX4
     {
       get
       {
-        // Demo mode always shows Warning, and an active commissioning run shows Off. Otherwise the
+        // Demo mode always shows Warning, and an active commissioning run shows Disabled. Otherwise the
         // monitor's combined level is shown.
         if (Settings.App.DemoMode)
           return ErrorLevelMode.Warning;
 
         if (AddinIsActive == false)
-          return ErrorLevelMode.Off;
+          return ErrorLevelMode.Disabled;
 
         return monitor.ErrorLevel;
       }

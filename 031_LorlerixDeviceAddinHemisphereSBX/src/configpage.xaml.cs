@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using IXMETRA.Gui.Components;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.AddInAPIs;
 using Lorlerix.Device.AddInViews;
@@ -74,6 +73,7 @@ namespace Lorlerix.DeviceAddin.HemisphereSBX4
             // tuning pages.
             if (opMode == "MANUAL")
             {
+                this.scroller.AddPage("ConfigPages/Config2-StationTune.xaml", "Station Tuning");
                 this.scroller.AddPage("ConfigPages/Config3-ManualTune.xaml", "Manual Tuning");
             }
             else

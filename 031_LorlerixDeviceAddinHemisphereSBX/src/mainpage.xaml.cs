@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.Device.AddInAPIs;
 using Lorlerix.Device.AddInViews;
-using IXMETRA.Gui.Components;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API;
 using Lorlerix.API.Tools;

@@ -412,6 +412,75 @@ namespace IXMETRA.GNSS
    }
 
    /// <summary>
+   /// What part of an almanac changed: everything, one GPS PRN or one GLONASS slot. Almanac's
+   /// Changed event carries it as ValueArgs&lt;AlmanacElement&gt;.
+   /// </summary>
+   public class AlmanacElement
+   {
+      public static readonly AlmanacElement All = new AlmanacElement();
+
+      AlmanacElement()
+      {
+         IsAll = true;
+         PRN = PRN.Null;
+         Slot = Slot.Null;
+      }
+
+      public AlmanacElement(PRN prn)
+      {
+         IsGPS = true;
+         PRN = prn;
+         Slot = Slot.Null;
+      }
+
+      public AlmanacElement(Slot slot)
+      {
+         IsGlonass = true;
+         PRN = PRN.Null;
+         Slot = slot;
+      }
+
+      public bool IsAll { get; private set; }
+      public bool IsGPS { get; private set; }
+      public bool IsGlonass { get; private set; }
+      public PRN PRN { get; private set; }
+      public Slot Slot { get; private set; }
+
+      public override string ToString()
+      {
+         return IsAll ? "All" : IsGPS ? "GPS " + PRN : "Glonass " + Slot;
+      }
+   }
+
+   /// <summary>
+   /// Satellite positions from an almanac.
+   /// </summary>
+   public class AlmanacCalculator
+   {
+      IAlmanac almanac;
+
+      public AlmanacCalculator(Almanac _almanac)
+      {
+         almanac = _almanac;
+      }
+
+      /// <summary>
+      /// False when the almanac has no entry for the satellite.
+      /// </summary>
+      public bool CalculatePosn(PRN prn, GPSTime t, ECEF posn)
+      {
+         IAlmanacGPSSV sv = almanac == null ? null : almanac.FindGPSSV(prn);
+         return sv != null && sv.CalculatePosn(t, posn);
+      }
+
+      public bool CalculatePosn(Slot slot, GPSTime t, ECEF posn)
+      {
+         IAlmanacGlonassSV sv = almanac == null ? null : almanac.FindGloSV(slot);
+         return sv != null && sv.CalculatePosn(t, posn);
+      }
+   }
+
+   /// <summary>
    /// GPS and GLONASS almanac entries (one per PRN or slot, in order), with the GPS ionosphere and
    /// UTC parameters. ReadFrom/WriteTo keep it in a file.
    /// </summary>
@@ -475,7 +544,7 @@ namespace IXMETRA.GNSS
             list[i] = sv;
          else
             list.Insert(i, sv);
-         OnChanged();
+         OnChanged(new AlmanacElement(sv.PRN));
          return true;
       }
 
@@ -490,7 +559,7 @@ namespace IXMETRA.GNSS
             list[i] = sv;
          else
             list.Insert(i, sv);
-         OnChanged();
+         OnChanged(new AlmanacElement(sv.Slot));
          return true;
       }
 
@@ -510,9 +579,14 @@ namespace IXMETRA.GNSS
 
       void OnChanged()
       {
+         OnChanged(AlmanacElement.All);
+      }
+
+      void OnChanged(AlmanacElement element)
+      {
          EventHandler handler = Changed;
          if (handler != null)
-            handler(this, EventArgs.Empty);
+            handler(this, new ValueArgs<AlmanacElement>(element));
       }
 
       internal static void WriteTime(BinaryWriter writer, GPSTime t)

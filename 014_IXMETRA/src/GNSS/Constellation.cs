@@ -265,6 +265,11 @@ namespace IXMETRA.GNSS
 
       public void SetToDefault()
       {
+         Clear();
+      }
+
+      public void Clear()
+      {
          gps.Clear();
          glonass.Clear();
          other.Clear();

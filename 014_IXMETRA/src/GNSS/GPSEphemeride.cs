@@ -52,6 +52,11 @@ namespace IXMETRA.GNSS
       bool IsHealthy { get; }
       int NmrEphem { get; }
       IGPSEphemeride GetEphem(int index);
+      bool HasEphemeris { get; }
+      /// <summary>
+      /// The newest ephemeris, or null.
+      /// </summary>
+      IGPSEphemeride Current { get; }
    }
 
    public interface IGPSEphemeris : IFlattenable
@@ -300,6 +305,8 @@ namespace IXMETRA.GNSS
       public PRN PRN { get { return prn; } }
       public int NmrEphem { get { return ephems.Count; } }
       public IGPSEphemeride GetEphem(int index) { return ephems[index]; }
+      public bool HasEphemeris { get { return ephems.Count > 0; } }
+      public IGPSEphemeride Current { get { return ephems.Count > 0 ? ephems[0] : null; } }
 
       /// <summary>
       /// Healthy when the newest ephemeris says so.

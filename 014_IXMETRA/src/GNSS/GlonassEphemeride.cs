@@ -88,6 +88,8 @@ namespace IXMETRA.GNSS
       public int P3;
       public int P4;
 
+      public bool IsHealthy() { return BN == 0; }
+
       public GlonassStatus Clone() { return (GlonassStatus)MemberwiseClone(); }
    }
 
@@ -109,6 +111,11 @@ namespace IXMETRA.GNSS
       bool IsHealthy { get; }
       int NmrEphem { get; }
       IGlonassEphemeride GetEphem(int index);
+      bool HasEphemeris { get; }
+      /// <summary>
+      /// The newest ephemeris, or null.
+      /// </summary>
+      IGlonassEphemeride Current { get; }
    }
 
    public interface IGlonassEphemeris : IFlattenable
@@ -154,7 +161,7 @@ namespace IXMETRA.GNSS
       public GlonassM M { get { return m; } }
       public GlonassClock Clock { get { return clock; } }
       public GlonassStatus Status { get { return status; } }
-      public bool IsHealthy { get { return status.BN == 0; } }
+      public bool IsHealthy { get { return status.IsHealthy(); } }
 
       public void SetSlot(Slot _slot) { slot = _slot; }
 
@@ -230,6 +237,8 @@ namespace IXMETRA.GNSS
       public bool IsHealthy { get { return ephems.Count > 0 && ephems[0].IsHealthy; } }
       public int NmrEphem { get { return ephems.Count; } }
       public IGlonassEphemeride GetEphem(int index) { return ephems[index]; }
+      public bool HasEphemeris { get { return ephems.Count > 0; } }
+      public IGlonassEphemeride Current { get { return ephems.Count > 0 ? ephems[0] : null; } }
 
       /// <summary>
       /// Puts the ephemeris first, replacing one with the same tb; at most max are kept.

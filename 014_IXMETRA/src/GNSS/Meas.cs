@@ -302,6 +302,13 @@ namespace IXMETRA.GNSS
       /// Every signal measurement of the epoch.
       /// </summary>
       IGPSMeasList All { get; }
+      /// <summary>
+      /// The measurements of the epoch on one signal (C/A, L1 P).
+      /// </summary>
+      bool HasCA { get; }
+      IGPSMeasList CA { get; }
+      bool HasL1 { get; }
+      IGPSMeasList L1 { get; }
    }
 
    public interface IGlonassMeasSet
@@ -396,6 +403,19 @@ namespace IXMETRA.GNSS
 
       public IGPSMeasSVList SV { get { return this; } }
       public IGPSMeasList All { get { return all; } }
+
+      GPSMeasList Of(GPSFreqy freqy)
+      {
+         GPSMeasList list = new GPSMeasList();
+         foreach (IGPSMeas m in all)
+            if (m.Freqy == freqy) list.Add(m);
+         return list;
+      }
+
+      public bool HasCA { get { return all.Exists(m => m.Freqy == GPSFreqy.CA); } }
+      public IGPSMeasList CA { get { return Of(GPSFreqy.CA); } }
+      public bool HasL1 { get { return all.Exists(m => m.Freqy == GPSFreqy.L1); } }
+      public IGPSMeasList L1 { get { return Of(GPSFreqy.L1); } }
 
       public void ResetSVs()
       {

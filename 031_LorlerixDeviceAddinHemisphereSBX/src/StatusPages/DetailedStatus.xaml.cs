@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Lorlerix.API.Correction;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.Device.Generic.UI;
 

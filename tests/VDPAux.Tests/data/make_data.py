@@ -5,7 +5,8 @@ dm-solutions.bin  DM frames as the correction processor sends them on 5000: 0x5A
                   (body length, MID, RID, body CRC), body, CR LF. One epoch: solution 1 of 2 (Standard, active)
                   and 2 of 2 (Apex), each 16 SV slots of 48 bytes and 8 station slots of 16 bytes, then one
                   GPS almanac record (MID 2).
-gga-lorlerix.nmea GGA on 5600: ten seconds of quality 2, then ten of quality 1 (play with --chunk 77).
+gga-lorlerix.nmea GGA on 5600: ten seconds of quality 2, then ten of quality 1 (play with --chunk 77);
+gga-q1.nmea       one GGA of quality 1.
 nmea-lorlerix.nmea / nmea-asterx.nmea  sentences on 19116-19118/5611 and on 9011 (GP vs GN talker).
 """
 import struct
@@ -72,3 +73,5 @@ with open('nmea-lorlerix.nmea', 'w', newline='') as f:
     f.write(gga('GP', '120000', 2) + nmea('GPVTG,45.0,T,,M,2.8,N,5.2,K,D'))
 with open('nmea-asterx.nmea', 'w', newline='') as f:
     f.write(gga('GN', '120000', 2) + nmea('GNVTG,45.0,T,,M,2.8,N,5.2,K,D'))
+with open('gga-q1.nmea', 'w', newline='') as f:
+    f.write(gga('GP', '120000', 1))
