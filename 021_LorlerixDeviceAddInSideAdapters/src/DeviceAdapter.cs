@@ -167,6 +167,16 @@ namespace Lorlerix.Device.AddInSideAdapters
             return view.GetDataLogger();
         }
 
+        public void GenerateCurrentConfigurationScript()
+        {
+            view.GenerateCurrentConfigurationScript();
+        }
+
+        public void RemoveCurrentConfigurationScript()
+        {
+            view.RemoveCurrentConfigurationScript();
+        }
+
         public void ThemeChangeReported(string newTheme)
         {
             view.ThemeChangeReported(newTheme);

@@ -236,6 +236,16 @@ namespace Lorlerix.Device.HostSideAdapters
             return contract.GetDataLogger();
         }
 
+        public override void GenerateCurrentConfigurationScript()
+        {
+            contract.GenerateCurrentConfigurationScript();
+        }
+
+        public override void RemoveCurrentConfigurationScript()
+        {
+            contract.RemoveCurrentConfigurationScript();
+        }
+
         public override void ThemeChangeReported(string newTheme)
         {
             contract.ThemeChangeReported(newTheme);

@@ -137,6 +137,16 @@ namespace Lorlerix.Device.HostViews
         public abstract ILoggerSet GetDataLogger();
 
         /// <summary>
+        /// Has the add-in write a backup script of its current configuration.
+        /// </summary>
+        public abstract void GenerateCurrentConfigurationScript();
+
+        /// <summary>
+        /// Has the add-in remove its backup configuration script.
+        /// </summary>
+        public abstract void RemoveCurrentConfigurationScript();
+
+        /// <summary>
         /// Called when theme change is reported from host.
         /// </summary>
         /// <param name="newTheme">The new theme.</param>

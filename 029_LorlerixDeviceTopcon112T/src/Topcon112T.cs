@@ -515,8 +515,7 @@ namespace Lorlerix.Device.Topcon112T
             // and the secondary monitor.
             ioData2Comp = new IOComponent(threadID);
             ioData2Comp.Param = new StandardParam(StandardParam.IOType.ClientSocket, connections.Host, connections.SecondaryDataPort);
-            BytesIO.DualConnect(ioData2Comp.BytesIO);
-            BytesIO.SetReceiveAction(OnData2Data);
+            ioData2Comp.Receive += OnData2Data;
 
             
             // The queue sends through TopComp, so it must be created after topComp exists.

@@ -764,7 +764,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
             eventMarkerStream = AddInUI.Settings.Read("EventMarkerStream", "Stream4");
 
-            // Set last, so DeviceState stops reporting Fatal only after the monitor, decoder and
+            // Set last, so DeviceState stops reporting Error only after the monitor, decoder and
             // timers are in place.
             ControllerActive = true;    
         

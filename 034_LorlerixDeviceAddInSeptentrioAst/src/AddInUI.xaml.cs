@@ -35,7 +35,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
 		private static AddInUI theAddin;
         private int slot;
         private string devType;
-		private RemoteAsteRx asterxProxy;
+		private RemoteAsteRxApp asterxProxy;
         private Commissioner commissioner;
         private StdConnectivity connections;
         public SeptentrioAsteRx2 asterx = SeptentrioAsteRx2.Instance;
@@ -175,7 +175,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
             connections.SecondaryDataPort = host.GetPort(moduleControl.Type, "DATA2");
             Trace.WriteLine("ASTERX2: " + connections);
 
-            asterxProxy = new RemoteAsteRx(IXMETRA.Timer.UI, connections.Host, host.GetPort(moduleControl.Type, "SERVICE"));
+            asterxProxy = new RemoteAsteRxApp(IXMETRA.Timer.UI, connections.Host, host.GetPort(moduleControl.Type, "SERVICE"));
             asterxProxy.Initialised += asterxProxy_Initialised;
             asterx.PropertyChanged += asterx_PropertyChanged;
             asterxProxy.Module.DisplayNameChanged += new DataUpdateHandler(asterx_ModuleInformationChanged);

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Diagnostics.CodeAnalysis;
 
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;

@@ -30,9 +30,9 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
             this.DataContainer.DataContext = this.asterx;
             this.ppsSettings.initialiseExtendedTextWheel(2);
             // The wheel has two columns: column 0 is the interval, column 1 the polarity. The
-            // start index maps any interval other than None to the second entry, and any polarity
+            // start index maps any interval other than Off to the second entry, and any polarity
             // other than Low2High to the second entry.
-            this.ppsSettings.loadList(populateList1(), this.asterx.Control.PPS.Interval == PPSInterval.None ? 0 : 1, 0, "Interval");
+            this.ppsSettings.loadList(populateList1(), this.asterx.Control.PPS.Interval == PPSInterval.Off ? 0 : 1, 0, "Interval");
             this.ppsSettings.loadList(populateList2(), this.asterx.Control.PPS.Polarity == MarkerPolarity.Low2High ? 0 : 1, 1, "Polarity");
         }
 
@@ -43,13 +43,13 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
         public ObservableCollection<TextWheelItem> possibleChars = new ObservableCollection<TextWheelItem>();
 
         /// <summary>
-        /// Entry order must match the index chosen in the constructor: None at 0, onesec at 1.
+        /// Entry order must match the index chosen in the constructor: Off at 0, sec1 at 1.
         /// </summary>
         public ObservableCollection<TextWheelItem> populateList1()
         {
             ObservableCollection<TextWheelItem> chars = new ObservableCollection<TextWheelItem>();
-            chars.Add(new TextWheelItem(PPSInterval.None.ToString(), PPSInterval.None));
-            chars.Add(new TextWheelItem(PPSInterval.onesec.ToString(), PPSInterval.onesec));
+            chars.Add(new TextWheelItem(PPSInterval.Off.ToString(), PPSInterval.Off));
+            chars.Add(new TextWheelItem(PPSInterval.sec1.ToString(), PPSInterval.sec1));
             ppsSettings.resetWidth(150, 0);
             return chars;
         }

@@ -7,7 +7,6 @@ using Lorlerix.API.Logging;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.API.GNSSDevice;
 using IXMETRA.GNSS;
-using SE = Septentrio.GNSS.IEventHandler;
 
 namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
 {    

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.DeviceAddIn.SeptentrioAsteRx;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using System.Threading;
 
 namespace Lorlerix.DeviceAddin.SeptentrioAsteRx

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.Device.Generic.UI;
 using Lorlerix.API;
 using Lorlerix.API.Logging;
 using IXMETRA.GNSS;
-using SE = Septentrio.GNSS.IEventHandler;
 using Lorlerix.LD6.Infrastructure;
 
 namespace Lorlerix.DeviceAddin.SeptentrioAsteRx

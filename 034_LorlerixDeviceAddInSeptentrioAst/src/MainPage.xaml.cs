@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Logging;
-using Lorlerix.DeviceAddIn.SeptentrioAsteRx.AsteRx;
 using Lorlerix.Device.AddInViews;
 using Lorlerix.Device.Generic.UI;
 

@@ -282,12 +282,12 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
     }
 
 		CultureInfo ci;
-		RemoteAsteRx asterx;
+		RemoteAsteRxApp asterx;
 		WatchDogBase watchDog;
 
 		RemoteGNSSStatusMonitor monitor = null;
 
-    public void InitialiseAsteRx(RemoteAsteRx proxy, IConnectivity connections)
+    public void InitialiseAsteRx(RemoteAsteRxApp proxy, IConnectivity connections)
     {
 			// The UI timer is created only once and shared if it already exists.
 			if (!IXMETRA.Timer.HasUI)

@@ -10,7 +10,6 @@ using Lorlerix.Device.Generic.UI;
 using Lorlerix.API;
 using Lorlerix.API.Tools;
 using IXMETRA.GNSS;
-using SE = Septentrio.GNSS.IEventHandler;
 using Lorlerix.API.Logging;
 using Lorlerix.LD6.Infrastructure;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Controls;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API.GNSSDevice;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.Generic.UI;

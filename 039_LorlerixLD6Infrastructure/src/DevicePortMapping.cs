@@ -249,6 +249,8 @@ namespace Lorlerix.LD6.Infrastructure
 				new DevicePortMapping( DeviceType.LD6, DevicePort.SERVICE, 9403, "LD6 Routing Service"),
 				new DevicePortMapping( DeviceType.EVENTLOGGER, DevicePort.SERVICE, 9101, "Lorlerix Event Logger Service"),
 				new DevicePortMapping( DeviceType.DATALOGGER, DevicePort.SERVICE, 0, "Lorlerix Data Logger Service"),
+				new DevicePortMapping( DeviceType.Algorithms, DevicePort.SERVICE, 0, "rtmfvc"),
+				new DevicePortMapping( DeviceType.VDPAux, DevicePort.SERVICE, 0, "Lorlerix VDPAux Service"),
 		};
 		}
 

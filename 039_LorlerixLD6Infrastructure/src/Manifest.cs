@@ -8,7 +8,7 @@ namespace Lorlerix.LD6.Infrastructure
 {
     public class ManifestEntry
     {
-        public enum EntryType { Configuration, AddIn }
+        public enum EntryType { Configuration, AddIn, FILE }
         public ManifestEntry()
         {
             Name = "";
@@ -23,9 +23,19 @@ namespace Lorlerix.LD6.Infrastructure
             Type = type;
             Encrypted = encrypted;
         }
+        public ManifestEntry(string name, string location, string fileName, EntryType type, bool encrypted)
+            : this(name, location, type, encrypted)
+        {
+            FileName = fileName;
+        }
+        public ManifestEntry(string location, string fileName)
+            : this(fileName, location, fileName, EntryType.FILE, false)
+        {
+        }
 
         public string Name { get; set; }
         public string Location { get; set; }
+        public string FileName { get; set; }
         public EntryType Type { get; set; }
         public bool Encrypted { get; set; }
 
@@ -33,7 +43,7 @@ namespace Lorlerix.LD6.Infrastructure
 
     public class Manifest
     {
-        public enum ManifestContents { Configuration, Upgrade }
+        public enum ManifestContents { Configuration, Upgrade, IOR_FILES_ONLY, LD6 }
 
         public Manifest()
         {
@@ -42,9 +52,10 @@ namespace Lorlerix.LD6.Infrastructure
             Date = DateTime.Now;
             Entries = new List<ManifestEntry>();
             SourcePath = "";
-            ContentType = ManifestContents.Configuration;
+            ContentType = ManifestContents.LD6;
         }
 
+        public string Name { get; set; }
         public string Description { get; set; }
         public string Version { get; set; }
         public DateTime Date { get; set; }

@@ -188,7 +188,7 @@ namespace Lorlerix.Work
 			tableH += timesTable.FullHeight( 1 ) + spacing;
 			tableW	= gpsTable.Width + 2*spacing;
 
-			if ( this.constellationType != PositionConstellation.GPS )
+			if ( this.constellationType != PositionConstellation.GPSOnly )
 				tableW += this.gloTable.Width;
 
 			Size clientRect = this.ViewSize;
@@ -517,7 +517,7 @@ namespace Lorlerix.Work
 				row++;
 
 				bool haveMeasurements = false;
-				IGPSSVInfo meas = null;
+				IGPSMeasSV meas = null;
 				// A satellite counts as measured only when the current set has C/A, L1 or L2 for
 				// it; otherwise signal, ephemeris and use cells stay blank.
 				if ( this.hasMeasSet )
@@ -769,7 +769,7 @@ namespace Lorlerix.Work
 
 				string text = string.Empty;
 				bool haveMeasurements = false;
-				IGlonassSVInfo meas = null;
+				IGlonassMeasSV meas = null;
 				if ( this.hasMeasSet )
 				{
 					if ( this.gnssMeas != null )
@@ -1258,7 +1258,7 @@ namespace Lorlerix.Work
 						{
 							bool haveMeasurements = false;
 
-							IGPSSVInfo set = null;
+							IGPSMeasSV set = null;
 							if ( this.hasMeasSet )
 							{
 								if ( meas != null )
@@ -1388,7 +1388,7 @@ namespace Lorlerix.Work
 						{
 							bool haveMeasurements = false;
 
-							IGlonassSVInfo set = null;
+							IGlonassMeasSV set = null;
 							if ( this.hasMeasSet )
 							{
 								if ( meas != null )

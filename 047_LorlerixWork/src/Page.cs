@@ -286,6 +286,16 @@ namespace Lorlerix.Work {
 			this.ResumeLayout();
 		}
 		/// <summary>
+		/// Colours a status button by its check: Good, Warning or Error; otherwise the plain button colour.
+		/// </summary>
+		public void UpdateButton(Control button, IErrorLevel level) {
+			ErrorLevelMode mode = level.Mode;
+			IColour colour = mode == ErrorLevelMode.Error ? LorlerixColours.TheColours.Error
+				: mode == ErrorLevelMode.Warning ? LorlerixColours.TheColours.Warning
+				: mode == ErrorLevelMode.Good ? LorlerixColours.TheColours.Good : LorlerixColours.TheColours.ButtonBack;
+			button.BackColor = colour.TheColour;
+		}
+		/// <summary>
 		/// UpdateNavBar runs before the nav bar is added, so subclasses can set it up first.
 		/// Calling this again only re-adds the same control.
 		/// </summary>

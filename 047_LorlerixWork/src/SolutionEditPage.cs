@@ -382,7 +382,7 @@ public class SolutionEditPage : Page {
 		// Half-size of the diamond marker drawn on each bar.
 		float hHeight = 0.5f * font.Height;
 
-		GNSS.DOP hdop = Position.FindValue<DOPFeature, GNSS.DOP>(106, posnData.Position);
+		DOP hdop = Position.FindValue<DOPFeature, DOP>(106, posnData.Position);
 		bool hasDOP = hdop != null && hdop.IsValid;
 
 		if(posnData.Position != null) {
@@ -395,10 +395,10 @@ public class SolutionEditPage : Page {
 		IServiceDesc desc = Lorlerix.API.ServiceDirectory.GetDesc(posnData.Position);
 		bool isGlonass = desc != null && desc.IsGlonass;
 
-		DiffInfo dInfo = Position.FindValue<DiffInfoFeature, GNSS.DiffInfo>(108, posnData.Position);
+		DiffInfo dInfo = Position.FindValue<DiffInfoFeature, DiffInfo>(108, posnData.Position);
 		bool hasRTCM = dInfo != null && dInfo.GPSLatency.TotalSeconds > 0;
 
-		UKOOAStatistics ukooa = Position.FindValue<UKOOAFeature, GNSS.UKOOAStatistics>(107, posnData.Position);
+		UKOOAStatistics ukooa = Position.FindValue<UKOOAFeature, UKOOAStatistics>(107, posnData.Position);
 		bool hasUKOOA = ukooa != null;
 
 		IConstellation constellation = posnData == null ? null : posnData.Position == null ? null : posnData.Position.Constellation;

@@ -55,6 +55,10 @@ namespace Lorlerix.Device.Contracts
 
         ILoggerSet GetDataLogger();
 
+        void GenerateCurrentConfigurationScript();
+
+        void RemoveCurrentConfigurationScript();
+
         void ThemeChangeReported(string newTheme);
 
         bool RequestPosition();

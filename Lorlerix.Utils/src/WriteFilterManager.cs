@@ -26,6 +26,35 @@ namespace Lorlerix.Utils
             }
         }
 
+        /// <summary>
+        /// True when ewfmgr reports the filter on c: in state ENABLED.
+        /// </summary>
+        public static bool IsEnabled
+        {
+            get
+            {
+                ProcessStarter starter = new ProcessStarter("ewfmgr.exe");
+                starter.CommandLineArguments = "c:";
+                starter.AllowNonZeroExit = false;
+                string output;
+                try
+                {
+                    output = starter.ExecuteAndReadOutput();
+                }
+                catch (ExternalAppException)
+                {
+                    return false;
+                }
+                foreach (string line in output.Split('\n'))
+                {
+                    string[] words = line.Split(new char[] { ' ', '\t', '\r', '\0' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length == 2 && words[0] == "State")
+                        return words[1] == "ENABLED";
+                }
+                return false;
+            }
+        }
+
         public static bool Enable()
         {
             return RunEwfMgr("c: -enable");

@@ -54,9 +54,7 @@ namespace AddIns2.Tests
             stationsDB.MFCollection.UpdatePosition(newLocation);
 
             var nearby = stationsDB.MFCollection.NearbyStationIDs.ToList();
-            Assert.Equal(3, nearby.Count);
-            Assert.Equal("M310", nearby[0]);
-            Assert.Equal("M300", nearby[2]);
+            Assert.Equal(new[] { "M310", "M300", "M283" }, nearby);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
         {
             ObservableCollection<KVPair<string, object>> items = new ObservableCollection<KVPair<string, object>>();
             // Only these three levels are offered, in this display order.
-            SquelchLevel[] levels = { SquelchLevel.Medium, SquelchLevel.Low, SquelchLevel.High };
+            SquelchLevel[] levels = { SquelchLevel.Medium, SquelchLevel.Low, SquelchLevel.Off };
 
             Dictionary<object, string> original = new Dictionary<object, string>();
             KVPair<string, object> current = null;
