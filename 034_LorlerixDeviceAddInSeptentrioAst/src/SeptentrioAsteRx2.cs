@@ -16,6 +16,7 @@ using System.AddIn.Hosting;
 using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.API.GNSSDevice;
+using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StatusMonitor;
 using Lorlerix.Device.SeptentrioAsteRx;
 using Lorlerix.Device.Generic.UI;
@@ -387,7 +388,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
 			}
       catch (Exception e) 
       { 
-        AddInUI.LogEvent("Caught exception", e.Message);
+        AddInUI.LogEvent("Caught exception", e.Message, EventType.Error);
       }
     }
 
@@ -413,7 +414,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
 			}
       catch (Exception e) 
       { 
-        AddInUI.LogEvent("Caught exception", e.Message);
+        AddInUI.LogEvent("Caught exception", e.Message, EventType.Error);
       }
     }
 
@@ -517,7 +518,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
       catch (Exception e)
       {
         Trace.WriteLine("Asterx: Error decoding '" + cmd + "': " + e.Message + "\r\n" + e.Source);
-        AddInUI.LogEvent("Caught exception", e.Message);
+        AddInUI.LogEvent("Caught exception", e.Message, EventType.Error);
       }
       return;
     }
@@ -564,7 +565,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
 			catch (Exception e)
 			{
 				Trace.WriteLine("Asterx: Error handling elevation mask change");
-        AddInUI.LogEvent("Caught exception", e.Message);
+        AddInUI.LogEvent("Caught exception", e.Message, EventType.Error);
       }
     }
 
@@ -578,7 +579,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
       catch (Exception e)
       {
         Trace.WriteLine("Asterx: Error handling PPS parameters change");
-        AddInUI.LogEvent("Caught exception", e.Message);
+        AddInUI.LogEvent("Caught exception", e.Message, EventType.Error);
       }
     }
 
@@ -592,7 +593,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
       catch (Exception ex)
       {
         Trace.WriteLine("Asterx: Error handling PVT Mode change");
-        AddInUI.LogEvent("Caught exception", ex.Message);
+        AddInUI.LogEvent("Caught exception", ex.Message, EventType.Error);
       }
     }
 
