@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using IXMETRA.Data.Channel;
 using Lorlerix.API.CorrectionDevice;
 
 namespace Lorlerix.DeviceAddin.SeptentrioLBR1

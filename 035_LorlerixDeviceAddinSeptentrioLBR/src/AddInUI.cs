@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Media;
 
 using IXMETRA.IO;
+using IChannel = Lorlerix.API.CorrectionDevice.IChannel;
 
 using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;

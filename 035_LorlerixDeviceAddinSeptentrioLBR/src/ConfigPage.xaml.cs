@@ -1,10 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
-using IXMETRA.Windows.PageManager;
 using System.Windows.Media.Animation;
 
-using IXMETRA.Data.ControlInfo;
-using IXMETRA.Data.Channel;
 using Infrastructure = Lorlerix.LD6.Infrastructure;
 
 namespace Lorlerix.DeviceAddin.SeptentrioLBR1

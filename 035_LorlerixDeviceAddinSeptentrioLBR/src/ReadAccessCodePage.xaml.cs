@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.ComponentModel;
-using IXMETRA.Data.Channel;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API;
 
@@ -69,7 +68,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
                 List<PositionService> enabled = ServiceDirectory.GetServiceList(lbr1.RTCMMessageTypes);
                 foreach (PositionService ser in enabled)
                 {
-                    IServiceDesc desc = ServiceDirectory.GetDesc(ser, PositionConstellation.None);
+                    IServiceDesc desc = ServiceDirectory.GetDesc(ser, PositionConstellation.NotApplicable);
                     if (desc != null)
                     {
                         services.Add(desc.Name);

@@ -4,8 +4,7 @@ using Lorlerix.API;
 using System.Threading;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API.Logging;
-using IXMETRA.Timer;
-using IXMETRA.NumericFormatting;
+using static IXMETRA.Timer;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -71,7 +70,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
             try
             {
                 string brush = "NVPairValueBrush";
-                if (SeptentrioLBR1.Instance.DeviceState != Lorlerix.API.ErrorLevelMode.OK)
+                if (SeptentrioLBR1.Instance.DeviceState != Lorlerix.API.ErrorLevelMode.Good)
                 {
                     brush = "ErrorLevelBrush";
                 }

@@ -114,7 +114,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
 
         public DeviceStates State
         {
-            get { return DeviceStates.NotInitialized; }
+            get { return DeviceStates.RED; }
             set { ;}
 
         }
@@ -135,7 +135,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
                     if (ControllerActive)
                         return monitor.ErrorLevel;
                     else
-                        return ErrorLevelMode.None;
+                        return ErrorLevelMode.Disabled;
                 }
 
             }
@@ -624,9 +624,9 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
         /// <param name="monitor"></param>
         public void DemoModeMonitor(Lorlerix.API.Tools.StatusMonitor.IStatusMonitor monitor)
         {
-            // Every level below Fatal counts as locked, so demo mode shows either a full lock or
+            // Every level below Error counts as locked, so demo mode shows either a full lock or
             // none.
-            bool lockState = (monitor.ErrorLevel != ErrorLevelMode.Fatal);
+            bool lockState = (monitor.ErrorLevel != ErrorLevelMode.Error);
 
             SignalLock = lockState;
             AccessEnabled = lockState;

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.ComponentModel;
-using IXMETRA.Data.ControlInfo;
-using IXMETRA.Data.Channel;
-using IXMETRA.Timer.Runners;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.API.CorrectionDevice;
@@ -13,7 +10,6 @@ using System.Windows.Controls;
 using Lorlerix.API.Logging;
 using System.Runtime.CompilerServices;
 using Lorlerix.API.Tools.StatusMonitor;
-using IXMETRA.Data.FormattedData;
 
 namespace Lorlerix.DeviceAddin.SeptentrioLBR1
 {

@@ -1,16 +1,13 @@
 using System.Windows.Controls;
 using System.Windows;
-using IXMETRA.Windows.PageManager;
 using System.Windows.Media.Animation;
 
-using IXMETRA.Data.ControlInfo;
-using IXMETRA.Data.Channel;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
 using Lorlerix.API.Tools.StatusMonitor;
-using IXMETRA.Timer;
+using static IXMETRA.Timer;
 using Infrastructure = Lorlerix.LD6.Infrastructure;
 
 namespace Lorlerix.DeviceAddin.SeptentrioLBR1

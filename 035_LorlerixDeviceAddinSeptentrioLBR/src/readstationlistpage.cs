@@ -200,7 +200,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
             {
 
                 String backgroundColor = "NVPairValueBrush";
-                if (SeptentrioLBR1.Instance.DeviceState != ErrorLevelMode.OK)
+                if (SeptentrioLBR1.Instance.DeviceState != ErrorLevelMode.Good)
                 {
                     backgroundColor = "ErrorLevelBrush";
                 }

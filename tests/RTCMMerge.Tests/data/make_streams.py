@@ -63,9 +63,9 @@ def make(name, station, seconds, types=(1,)):
     open(os.path.join(OUT, name), 'wb').write(bytes(s.out))
 
 
-# LBAND (types 1, 3 and the rejected 16) goes silent after 30 s; the others last 10 minutes.
+# The Lorlerix streams (LBAND: types 1, 3 and the rejected 16) go silent after 30 s; MF and UHF last 10 minutes.
 make('lband.rtcm', 1, 30, (1, 3, 16))
-make('xrtcm1.rtcm', 11, 600)
-make('xrtcm2.rtcm', 12, 600)
+make('xrtcm1.rtcm', 11, 30)
+make('xrtcm2.rtcm', 12, 30)
 make('mf.rtcm', 2, 600)
 make('uhf.rtcm', 3, 600)
