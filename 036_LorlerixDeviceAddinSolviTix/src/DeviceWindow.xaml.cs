@@ -107,7 +107,7 @@ namespace Lorlerix.DeviceAddin.SolviTix
                 // Routed with the Config command but stored under its own name and position 4.
                 NavBar.Navigation.AddToBreadCrumb("AccessCodes", EventRouting.Config, 4);
             }
-            frame.Source = new Uri("AccessCodes.xaml", UriKind.Relative);
+            frame.Source = new Uri("ConfigPages/AccessCodes.xaml", UriKind.Relative);
         }
         private void Hints_Executed(object sender, ExecutedRoutedEventArgs e)
         {

@@ -469,7 +469,7 @@ namespace Lorlerix.DeviceAddin.SolviTix
 
         public override string OperatingModeScriptPath
         {
-            get { return FindCommissioningScript(); }
+            get { return FindOperatingModeScript(); }
         }
 
         /// <summary>
@@ -534,10 +534,10 @@ namespace Lorlerix.DeviceAddin.SolviTix
         {
             get
             {
-                // In demo mode the link state is reported as NotUsed whatever the monitors say.
+                // In demo mode the link state is reported as Disabled whatever the monitors say.
                 if (LD6.Infrastructure.Settings.App.DemoMode == true)
                 {
-                    return ErrorLevelMode.NotUsed;
+                    return ErrorLevelMode.Disabled;
                 }
                 else
                 {

@@ -58,7 +58,7 @@ namespace Lorlerix.DeviceAddin.SolviTix.ConfigPages
         #region C3 Access Code
         private void c3Button_Click(object sender, RoutedEventArgs e)
         {
-            editC3 = new EditAccessCodePage(EditAccessCodePage.Mode.Write);
+            editC3 = new EditAccessCodePage(EditAccessCodePage.Mode.AlphaNumeric);
             editC3.CodeEntered += editC3_CodeEntered;
             editC3.PageIndex = Lorlerix.DeviceAddin.SolviTix.DeviceWindow.Navigator.CurrentIndex;
             editC3.PageTitle = "Enter C3 Code:";

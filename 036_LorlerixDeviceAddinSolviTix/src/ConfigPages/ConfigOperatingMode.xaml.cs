@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.LD6.Infrastructure;
 using System.ComponentModel;
-using Lorlerix.API.Common;
 using Lorlerix.API;
 
 namespace Lorlerix.DeviceAddin.SolviTix.ConfigPages
