@@ -104,8 +104,8 @@ namespace Lorlerix.Device.VeltaVel
 
 		public void SendBytes(Bytes bytes, string desc, int ident, int ackID)
 		{
-			// Duplicate request, replace queued item.
-			if (ident != 0x1)
+			// Duplicate request, replace queued item. Ident 1 and the controller's direct messages (ident 2) are never replaced.
+			if (ident != 0x1 && ident != 0x2)
 			{
 				foreach (Oem6Command cmd in commands)
 				{

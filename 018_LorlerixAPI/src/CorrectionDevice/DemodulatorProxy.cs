@@ -1090,6 +1090,7 @@ namespace Lorlerix.API.CorrectionDevice
 			OnSignalLockChanged();
 			OnFrameSyncChanged();
 			OnAccessEnabledChanged();
+			OnRTCMMessageTypesChanged();
 
 			OnGeoGatingModeChanged();
 			OnGeoGatingStatusChanged();
