@@ -12,6 +12,11 @@ namespace Lorlerix.API.Tools.StatusMonitor
     {
         private List<string> specificTypes = new List<string>();
 
+        /// <summary>
+        /// Raised for each sentence the monitor counts.
+        /// </summary>
+        public event EventHandler<NMEAMessageEventArgs> MessageReceived;
+
         public NMEAMonitor() :
             base( new StdStreamParser() )
         {
@@ -48,6 +53,7 @@ namespace Lorlerix.API.Tools.StatusMonitor
                  specificTypes.Contains( msg.Header.ToUpper()))
             {
                 NewInputArrived();
+                MessageReceived?.Invoke( this, new NMEAMessageEventArgs( msg ));
             }
         }
     }
