@@ -55,9 +55,9 @@ namespace Lorlerix.Device.Algorithms
             {
                 currentCategory = value;
 
-                // Any category other than DGPS, including PPP, maps to SBAS, so currentService is
+                // Any category other than DGPS, including PPP, maps to Ultra, so currentService is
                 // never INVALID through this setter.
-                currentService = currentCategory == cDGPS ? Lorlerix.API.PositionService.DGPS : Lorlerix.API.PositionService.SBAS;
+                currentService = currentCategory == cDGPS ? Lorlerix.API.PositionService.DGPS : Lorlerix.API.PositionService.Ultra;
 
                 // Raises every dependent property, since each mask reads currentService and all
                 // change together when the category changes.

@@ -47,8 +47,8 @@ namespace Lorlerix.Device.Algorithms
          set
          {
             currentCategory = value;
-            // Any category other than DGPS, including one unknown to this code, maps to Xp.
-            currentService = currentCategory == cDGPS ? PositionService.Location1 : PositionService.Xp;
+            // Any category other than DGPS, including one unknown to this code, maps to Ultra.
+            currentService = currentCategory == cDGPS ? PositionService.Standard : PositionService.Ultra;
             RaisePropertyChanged("CurrentCategory");
             RaisePropertyChanged("CurrentServiceName");
             RaisePropertyChanged("CanSetElevationMask");
@@ -82,9 +82,9 @@ namespace Lorlerix.Device.Algorithms
          {
             switch (currentService)
             {
-               case PositionService.Location1:
-               // Only Location1 and Apex accept an edited mask. Because CurrentCategory maps PPP
-               // to Xp, the PPP category always shows "N/A".
+               case PositionService.Standard:
+               // Only Standard and Apex accept an edited mask. Because CurrentCategory maps PPP
+               // to Ultra, the PPP category always shows "N/A".
                case PositionService.Apex:
                   return true;
                case PositionService.Ultra:
