@@ -58,6 +58,6 @@ namespace Lorlerix.API.CorrectionDevice
     /// <summary>
     /// The declaration order makes High equal to 0.
     /// </summary>
-    public enum SquelchLevel { High, Medium, Low } 
+    public enum SquelchLevel { High, Medium, Low, Off } 
 
 }

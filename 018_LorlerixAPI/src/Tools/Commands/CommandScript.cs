@@ -67,6 +67,30 @@ namespace Lorlerix.API.Tools.Commands
             steps.Add(new Step { Command = command, Fail = fail });
         }
 
+        /// <summary>
+        /// Adds a text command completed by a reply that matches responsePattern; a null command is skipped.
+        /// </summary>
+        public void AddCommand(string command, string responsePattern)
+        {
+            if (command == null)
+            {
+                return;
+            }
+            AddCommand(new StdDeviceCommand(command, responsePattern));
+        }
+
+        /// <summary>
+        /// Adds the steps of another script after this one's.
+        /// </summary>
+        public void AppendScript(CommandScript script)
+        {
+            if (script == null)
+            {
+                return;
+            }
+            steps.AddRange(script.steps);
+        }
+
         public void FlushScript()
         {
             steps.Clear();
