@@ -1,6 +1,7 @@
 using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API.Device;
 using Lorlerix.Device.HemisphereSBX4;
+using LBR1.Tests;
 using Xunit;
 
 namespace SBX4.Tests

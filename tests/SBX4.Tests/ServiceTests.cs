@@ -5,6 +5,7 @@ using Lorlerix.API.CorrectionDevice;
 using Lorlerix.API.Logging;
 using Lorlerix.Device.HemisphereSBX4;
 using Lorlerix.SBX4;
+using LBR1.Tests;
 using Xunit;
 
 namespace SBX4.Tests

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Lorlerix.SBX4;
+using LBR1.Tests;
 using Xunit;
 
 namespace SBX4.Tests
