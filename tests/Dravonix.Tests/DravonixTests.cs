@@ -19,6 +19,7 @@ namespace Dravonix.Tests
     {
         public volatile bool SendGST = true;
         public volatile string Subscription = "LorlerixSubscription,E,T59";
+        public volatile string GSV = Wire.Nmea("GPGSV,1,1,04,04,45,120,40,05,30,200,38,09,60,300,42,12,10,045,35");
         public readonly TempFileSystem Fs = new TempFileSystem();
         public readonly StandIn Nmea;
         public readonly StandIn LBand;
@@ -46,7 +47,7 @@ namespace Dravonix.Tests
             string s = Wire.Nmea("GPGGA,123519.00,4807.0380,N,01131.0000,E,2,08,1.3,545.4,M,46.9,M,5.0,0081")
                 + Wire.Nmea("GPZDA,123519.00,13,12,2026,00,00")
                 + Wire.Nmea("GPGSA,A,3,04,05,09,12,,,,,,,,,2.5,1.3,2.1")
-                + Wire.Nmea("GPGSV,1,1,04,04,45,120,40,05,30,200,38,09,60,300,42,12,10,045,35")
+                + GSV
                 + Wire.Nmea("GPVTG," + cog + ",T,,M,5.0,N,9.3,K,A")
                 + Wire.Nmea("GPHDT,123.4,T");
             if (SendGST)
@@ -150,6 +151,19 @@ namespace Dravonix.Tests
                 rig.SendGST = false;
                 Assert.True(rig.RunUntil(() => worker.Status.GST == ArrivalState.TimedOut));
                 Assert.Equal(ArrivalState.OK, worker.Status.GGA);
+            }
+        }
+
+        [Fact]
+        public void GSV_SetOfTwoSentencesFillsTheConstellation()
+        {
+            using (var rig = new Rig())
+            {
+                rig.GSV = Wire.Nmea("GPGSV,2,1,06,04,45,120,40,05,30,200,38,09,60,300,42,12,10,045,35")
+                    + Wire.Nmea("GPGSV,2,2,06,14,20,080,33,22,15,250,31");
+                Worker worker = rig.Start();
+                Assert.True(rig.RunUntil(() => worker.Status.Constellation.GPS.Count == 6
+                    && worker.Status.Constellation.GPS.All(sv => sv.HasPosition)));
             }
         }
 

@@ -22,7 +22,7 @@ namespace IXMETRA.GNSS.Tests
       {
          var got = Decode(
             "$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n" +
-            "$GPGSV,2,1,08,01,40,083,46,02,17,308,41,12,07,344,39,14,22,228,45*75\r\n" +
+            "$GPGSV,1,1,04,01,40,083,46,02,17,308,41,12,07,344,39,14,22,228,45*7A\r\n" +
             "$GPVTG,054.7,T,034.4,M,005.5,N,010.2,K*48\r\n" +
             "$HEHDT,274.07,T*19\r\n" +
             "$GPGSA,A,3,04,05,,09,12,,,24,,,,,2.5,1.3,2.1*39\r\n" +
@@ -44,7 +44,7 @@ namespace IXMETRA.GNSS.Tests
 
          var gsv = Assert.IsType<GSVMessage>(got[1]);
          Assert.Equal(4, gsv.NmrSV);
-         Assert.Equal(8, gsv.NmrInView);
+         Assert.Equal(4, gsv.NmrInView);
          Assert.Equal(ConstellationMode.GPS, gsv.Mode);
          Assert.Equal(12, gsv[2].PRN);
          Assert.Equal(7, gsv[2].Elevation.AsDegree.Value, 9);
@@ -114,6 +114,22 @@ namespace IXMETRA.GNSS.Tests
          Assert.True(gsv[0].HasPosition);
          Assert.False(gsv[1].HasPosition);
          Assert.False(gsv[1].HasSNR);
+      }
+
+      [Fact]
+      public void GSVSetGoesOutAsOneMessageWhenComplete()
+      {
+         string first = "$GPGSV,3,1,10,01,40,083,46,02,17,308,41,12,07,344,39,14,22,228,45*7D\r\n";
+         string last = "$GPGSV,3,3,10,24,08,020,33,30,35,270,40*70\r\n";
+         var got = Decode(first + "$GPGSV,3,2,10,15,30,050,42,17,55,120,44,19,12,200,36,22,65,310,47*76\r\n" + last);
+         var gsv = (GSVMessage)Assert.Single(got, m => m is GSVMessage);
+         Assert.Equal(10, gsv.NmrSV);
+         Assert.Equal(10, gsv.NmrInView);
+         Assert.Equal(3, gsv.NmrMessage);
+         Assert.Equal(30, gsv[9].PRN);
+
+         // Without its middle sentence the set gives no GSV message.
+         Assert.DoesNotContain(Decode(first + last), m => m is GSVMessage);
       }
    }
 }

@@ -734,8 +734,8 @@ namespace Lorlerix.API.GNSSDevice
             {
                 int nmrSVs = gsvMessage.NmrSV;
 
-                // Loops over NmrSV; the indexer must hold that many entries, whether one GSV
-                // carries all satellites or only part of them.
+                // Loops over NmrSV; the indexer holds that many entries, all satellites of the GSV
+                // set.
                 for (int i = 0; i < nmrSVs; i++)
                 {
                     GSVMessage.SV sv = gsvMessage[i];

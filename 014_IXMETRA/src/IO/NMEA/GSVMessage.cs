@@ -5,15 +5,15 @@ using System.Globalization;
 namespace IXMETRA.IO.NMEA
 {
    /// <summary>
-   /// GSV sentence: one page of the satellites in view, with up to four satellites each giving
-   /// PRN, elevation, azimuth and SNR. Mode follows the PRNs held, as in GSAMessage.AddSV.
+   /// GSV: the satellites in view of a whole set of GSV sentences, each satellite giving PRN,
+   /// elevation, azimuth and SNR. Mode follows the PRNs held, as in GSAMessage.AddSV.
    /// </summary>
    public class GSVMessage : IMessage
    {
       public static string Name = "GSV";
 
       /// <summary>
-      /// One satellite of the page. Elevation and azimuth are present together or not at all.
+      /// One satellite of the set. Elevation and azimuth are present together or not at all.
       /// </summary>
       public class SV
       {
@@ -139,7 +139,7 @@ namespace IXMETRA.IO.NMEA
       public int NmrMessage { get { return nmrMessage; } set { nmrMessage = value; } }
 
       /// <summary>
-      /// This sentence's 1-based number within the set.
+      /// This sentence's 1-based number within the set; a parsed set holds its last one.
       /// </summary>
       public int MessageNumber { get { return messageNumber; } set { messageNumber = value; } }
 
@@ -149,7 +149,7 @@ namespace IXMETRA.IO.NMEA
       public int NmrInView { get { return nmrInView; } set { nmrInView = value; } }
 
       /// <summary>
-      /// Satellites held in this sentence.
+      /// Satellites held in this message.
       /// </summary>
       public int NmrSV { get { return svs.Count; } }
 
@@ -205,6 +205,8 @@ namespace IXMETRA.IO.NMEA
 
       public class Builder : IMessageBuilder
       {
+         GSVMessage set;
+
          public Builder()
          {
          }
@@ -216,7 +218,10 @@ namespace IXMETRA.IO.NMEA
 
          /// <summary>
          /// Needs the three counts, then takes each group of four items (PRN, elevation, azimuth,
-         /// SNR) whose PRN is present. A trailing signal id (NMEA 4.1) is ignored.
+         /// SNR) whose PRN is present. A trailing signal id (NMEA 4.1) is ignored. The sentences of
+         /// a set (same talker, numbered 1 to NmrMessage in order) are joined and go out as one
+         /// message with the last; until then null. A sentence out of order or from another set
+         /// drops the partial set.
          /// </summary>
          public virtual IMessage Construct(Telegram telegram)
          {
@@ -244,7 +249,21 @@ namespace IXMETRA.IO.NMEA
                   sv.SNR = telegram.GetNumber(i + 3);
                gsv.AddSV(sv);
             }
-            return gsv;
+            if (gsv.MessageNumber > 1)
+            {
+               if (set == null || set.Talker != gsv.Talker || set.NmrMessage != gsv.NmrMessage
+                  || set.MessageNumber + 1 != gsv.MessageNumber)
+               {
+                  set = null;
+                  return null;
+               }
+               foreach (SV sv in gsv.svs)
+                  set.AddSV(sv);
+               set.MessageNumber = gsv.MessageNumber;
+               gsv = set;
+            }
+            set = gsv.MessageNumber < gsv.NmrMessage ? gsv : null;
+            return set == null ? gsv : null;
          }
       }
    }
