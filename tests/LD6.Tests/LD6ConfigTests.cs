@@ -155,6 +155,30 @@ namespace LD6.Tests
         }
 
         [Fact]
+        public void ShippedExternalAppsFileListsFileManagerAndVerifyQC()
+        {
+            LD6Paths.MMIConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LD6");
+            try
+            {
+                ExternalApps.Refresh();
+                Assert.Equal(new[] { "Dravonix", "Screen1Config", "Screen2Config", "FileManager", "VerifyQC" }, ExternalApps.Apps.Select(a => a.AppID));
+                foreach (var app in new[] { ExternalApps.App("FileManager"), ExternalApps.App("VerifyQC") })
+                {
+                    Assert.Equal(new[] { false, false, false, false, true, false },
+                        new[] { app.AdminLoginRequired, app.AutoRestart, app.WaitForExit, app.ManagedApp, app.FullScreen, app.DontReposition });
+                    Assert.Equal(new[] { "" }, app.CommandLines);
+                }
+                Assert.Equal(new[] { @"c:\Program Files\Lorlerix\FileManager\Lorlerix.FileManager.exe" }, ExternalApps.App("FileManager").ExecutablePaths);
+                Assert.Equal(new[] { @"c:\Program Files\Lorlerix\VerifyQC\VerifyQC.exe" }, ExternalApps.App("VerifyQC").ExecutablePaths);
+            }
+            finally
+            {
+                LD6Paths.MMIConfigPath = folder.MMI;
+                ExternalApps.Refresh();
+            }
+        }
+
+        [Fact]
         public void VersionMappingManagerReadsVersionsMap()
         {
             File.WriteAllText(Path.Combine(folder.MMI, "VersionsMap.xml"),

@@ -61,7 +61,7 @@ namespace Lorlerix.LD6.StateMachine
 					ld6.ReportDetailTimed("Insert USB drive to archive logs", TimeSpan.Zero);
                     
                     ProcessUSBState.Instance.NextState = RebootLD6State.Instance;
-                    ld6.ChangeStateAsync(ProcessUSBState.Instance.NextState);
+                    ld6.ChangeStateAsync(ProcessUSBState.Instance);
                     return;
 				}
 			}
