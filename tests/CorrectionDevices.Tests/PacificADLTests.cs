@@ -222,7 +222,8 @@ namespace CorrectionDevices.Tests
                 Assert.True(Loopback.Until(() =>
                 {
                     device.Send(mixed);
-                    return reader.Data.Length >= 2 * rtcm.Length && service.ADL.ActiveChannel.AllStations.Any(s => s.StationID == 123);
+                    // The stations are copied first, as the service may be adding one.
+                    return reader.Data.Length >= 2 * rtcm.Length && service.ADL.ActiveChannel.AllStations.ToArray().Any(s => s != null && s.StationID == 123);
                 }, 15000), "data port got " + reader.Data.Length + " bytes");
                 byte[] data = reader.Data;
                 Assert.All(data, b => Assert.InRange(b, 0x40, 0x7F));

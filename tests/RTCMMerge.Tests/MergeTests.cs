@@ -54,11 +54,13 @@ namespace RTCMMerge.Tests
                 Assert.True(Wait.Until(() => rig.Receiver.Skip(receiverFrom).Contains("INTERFACEMODE COM3 RTCM NOVATEL OFF\r\n"), 10000),
                     "no switch command: " + string.Join("|", rig.Receiver));
                 Assert.Contains("SAVECONFIG\r\n", rig.Receiver.Skip(receiverFrom));
+                // The switch saves the source after it sends the commands, then tells the status port.
+                Assert.True(Wait.Until(() => rig.Status.Text.Contains("RTCM Switch settings updated: RTCM\r\n"), 5000), rig.Status.Text);
                 RTCMSwitchState.loadSettings();
                 Assert.Equal(eRTCMType.RTCM, RTCMSwitchState.extRtcmSource);
                 Assert.True(Wait.Until(() => rig.Data.Messages.Skip(from).Any(m => m.Header.StationID == rig.Mf.Station), 10000), "MF never forwarded");
                 Assert.DoesNotContain(rig.Data.Messages.Skip(from), m => m.Header.StationID == rig.Uhf.Station);
-                Assert.True(Wait.Until(() => rig.Status.Text.Contains("RTCM Switch settings updated: RTCM\r\n") && rig.Status.Text.Contains("-> MF"), 5000), rig.Status.Text);
+                Assert.True(Wait.Until(() => rig.Status.Text.Contains("-> MF"), 5000), rig.Status.Text);
 
                 // A fresh LBAND correction wins over the third-party streams again.
                 receiverFrom = rig.Receiver.Count;

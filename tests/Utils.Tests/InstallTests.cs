@@ -81,7 +81,8 @@ namespace Utils.Tests
                 {
                     string errors = install.StandardError.ReadToEnd();
                     Assert.True(install.WaitForExit(60000), "installer did not finish");
-                    Assert.True(errors == "", errors);
+                    // Mono's WinForms writes this line itself when X input methods can't be set up.
+                    Assert.True(errors.Replace("Could not set X locale modifiers", "").Trim() == "", errors);
                 }
                 Assert.True(caller.WaitForExit(5000), "caller was not killed");
             }
