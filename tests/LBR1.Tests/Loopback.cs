@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace LBR1.Tests
@@ -57,16 +58,50 @@ namespace LBR1.Tests
             if (failure != null) throw new Exception(failure.Message, failure);
         }
 
-        public static bool CycleUntil(IXMETRA.Timer timer, Func<bool> done, int ms = 15000)
+        public static bool Until(Func<bool> done, Action step, int ms = 15000)
         {
             Stopwatch sw = Stopwatch.StartNew();
             while (sw.ElapsedMilliseconds < ms)
             {
-                timer.Cycle();
+                step();
                 if (done()) return true;
-                Thread.Sleep(5);
+                Thread.Sleep(10);
             }
             return false;
+        }
+
+        public static bool CycleUntil(IXMETRA.Timer timer, Func<bool> done, int ms = 15000)
+        {
+            return Until(done, timer.Cycle, ms);
+        }
+
+        /// <summary>
+        /// Runs body on an STA thread with the UI timer, as the programs' Main does for a window.
+        /// </summary>
+        public static void OnUIThread(Action body)
+        {
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    IXMETRA.Timer.InitUITimer(100.0);
+                    IXMETRA.Timer.StartUI();
+                    body();
+                }
+                catch (Exception e) { failure = e; }
+                finally { IXMETRA.Timer.StopUI(); }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            Assert.True(thread.Join(60000), "timed out");
+            if (failure != null) throw new Exception(failure.Message, failure);
+        }
+
+        public static bool PumpUntil(Func<bool> done, int ms = 15000)
+        {
+            return Until(done, Application.DoEvents, ms);
         }
     }
 

@@ -9,6 +9,7 @@ using IXMETRA.Coord;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
 using Lorlerix.API.GNSSDevice;
+using RTCMMerge.Tests;
 using Xunit;
 
 namespace Lorlerix.API.GNSS.Tests

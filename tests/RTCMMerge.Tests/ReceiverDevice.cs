@@ -10,7 +10,8 @@ namespace RTCMMerge.Tests
 {
     /// <summary>
     /// Test receiver object for the stub to serve: the API's module, watchdog and observation
-    /// classes, and a control whose direct link hands each message sent to it to ExternalMessage.
+    /// classes, and a control whose settings record what was set on them from outside and whose
+    /// direct link hands each message sent to it to ExternalMessage. Lorlerix.API.GNSS.Tests links it too.
     /// </summary>
     class ReceiverDevice : IGNSSDeviceController
     {

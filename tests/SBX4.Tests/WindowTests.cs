@@ -7,47 +7,12 @@ using System.Windows.Forms;
 using Lorlerix.SBX4;
 using LBR1.Tests;
 using Xunit;
+using static LBR1.Tests.Loopback;
 
 namespace SBX4.Tests
 {
     public class WindowTests
     {
-        /// <summary>
-        /// Runs body on an STA thread with the UI timer, as Program.Main does for the window.
-        /// </summary>
-        static void OnUIThread(Action body)
-        {
-            Exception failure = null;
-            Thread thread = new Thread(() =>
-            {
-                try
-                {
-                    IXMETRA.Timer.InitUITimer(100.0);
-                    IXMETRA.Timer.StartUI();
-                    body();
-                }
-                catch (Exception e) { failure = e; }
-                finally { IXMETRA.Timer.StopUI(); }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            Assert.True(thread.Join(60000), "timed out");
-            if (failure != null) throw new Exception(failure.Message, failure);
-        }
-
-        static bool PumpUntil(Func<bool> done, int ms = 15000)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (sw.ElapsedMilliseconds < ms)
-            {
-                Application.DoEvents();
-                if (done()) return true;
-                Thread.Sleep(10);
-            }
-            return false;
-        }
-
         [Fact]
         public void SwitchingToAutomaticIsSentToTheReceiverAndSaved()
         {

@@ -4,6 +4,7 @@ using System.IO;
 using IXMETRA.GNSS;
 using IXMETRA.IO;
 using Lorlerix.API;
+using LBR1.Tests;
 using Xunit;
 
 namespace VDPAux.Tests

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using IXMETRA.IO;
 using Lorlerix.API;
+using LBR1.Tests;
 using Xunit;
 
 namespace VDPAux.Tests
@@ -22,7 +23,7 @@ namespace VDPAux.Tests
         [Fact]
         public void LorlerixSolutionsAndNmeaAreRelayedUntilGgaQualityDropsThenTheAsteRxSbasSourceIs()
         {
-            Loopback.FreePorts();
+            LoopbackSettings.FreePorts();
             Settings s = Settings.App;
             using (new StandIn(s.InPort, "--play dm-solutions.bin --interval 200 --loop"))
             using (new StandIn(s.RtmfvcGGAInPort, "--play gga-lorlerix.nmea --chunk 77 --interval 400 --loop"))
@@ -67,7 +68,7 @@ namespace VDPAux.Tests
         /// </summary>
         static void Run(string asterxFile, Action<OutputSelector, Client> check)
         {
-            Loopback.FreePorts();
+            LoopbackSettings.FreePorts();
             Settings s = Settings.App;
             using (new StandIn(s.RtmfvcGGAInPort, "--play gga-q1.nmea --interval 200 --loop"))
             using (new StandIn(s.AsteRxNMEAInPort, "--play nmea-asterx.nmea --interval 200 --loop"))

@@ -5,41 +5,14 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using LBR1.Tests;
 using Xunit;
+using static LBR1.Tests.Loopback;
 
 namespace VDPAux.Tests
 {
     public class WindowTests
     {
-        /// <summary>
-        /// Runs body on an STA thread with the UI timer, as Program.Main does for the window.
-        /// </summary>
-        static void OnUIThread(Action body)
-        {
-            Exception failure = null;
-            Thread thread = new Thread(() =>
-            {
-                try
-                {
-                    IXMETRA.Timer.InitUITimer(100.0);
-                    IXMETRA.Timer.StartUI();
-                    body();
-                }
-                catch (Exception e) { failure = e; }
-                finally { IXMETRA.Timer.StopUI(); }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            Assert.True(thread.Join(60000), "timed out");
-            if (failure != null) throw new Exception(failure.Message, failure);
-        }
-
-        static bool PumpUntil(Func<bool> done, int ms = 15000)
-        {
-            return Loopback.Until(done, Application.DoEvents, ms);
-        }
-
         static int Inked(Control panel)
         {
             using (Bitmap bitmap = new Bitmap(panel.Width, panel.Height))
@@ -59,7 +32,7 @@ namespace VDPAux.Tests
         [Fact]
         public void LoadShowsTheDecodedFramesAndOverrideWithSbasSwitchesTheOutputToTheAsteRx()
         {
-            Loopback.FreePorts();
+            LoopbackSettings.FreePorts();
             Settings s = Settings.App;
             string dir = Loopback.TempDir();
             string positionInfo = Path.Combine(dir, "PositionInfo.txt");
