@@ -32,6 +32,12 @@ namespace Coinstaller
             psi.RedirectStandardError = true;
             psi.RedirectStandardOutput = true;
             Process routerProc = Process.Start(psi);
+            routerProc.ErrorDataReceived += (sender, e) =>
+            {
+                if (e.Data != null)
+                    Console.Error.WriteLine(e.Data);
+            };
+            routerProc.BeginErrorReadLine();
             // Output is read to the end before WaitForExit so the child cannot block on a full
             // stdout pipe while we wait for it to exit.
             String line = routerProc.StandardOutput.ReadLine();
