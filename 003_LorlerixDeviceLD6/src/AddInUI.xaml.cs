@@ -342,7 +342,7 @@ namespace Lorlerix.Device.LD6
                                    0.0);
             // Stations are only updated after a move of more than 0.1 km, i.e. 100 m. Smaller
             // position jitter leaves the station lists as they are.
-            if (pos.ApproxKM(this.lastPosition) > 0.1)
+            if (this.db != null && pos.ApproxKM(this.lastPosition) > 0.1)
             {
                 // Update relevant stations and our record if we have moved
                 foreach (string type in this.db.StationTypes)
