@@ -303,6 +303,8 @@ namespace Lorlerix.Device.LD6
             SolutionType = SolutionType.NONE;
             InputType = XRTCMType.None;
             HasHeading = false;
+            IsExtRtcm1 = false;
+            IsExtRtcm2 = false;
             IOSectionNo = 0;
 
             DeviceModel = DeviceModel.None;
