@@ -43,7 +43,7 @@ namespace Lorlerix.Device.LD6
            
 		    // Both breadcrumb entries are added on Loaded, so they appear after the nav bar
 		    // exists, with the root entry first.
-		    this.nav.AddToBreadCrumb(new NavPage("LD6 Settings", EventRouting.Hints, 0));
+		    this.nav.AddToBreadCrumb(new NavPage("LD6 Settings", EventRouting.LD6Settings, 0));
             this.nav.AddToBreadCrumb(new NavPage("Hints", EventRouting.Hints, 3));
 
 		  
