@@ -117,12 +117,14 @@ namespace Lorlerix.Device.LD6
 						{
 							titles.Add("Data");
 							values["Source"] = "Ext RTCM 1";
+							this.solutionsData = "RTCM" + d.Data.Substring(d.Data.Length - 1, 1);
 							values["Data"] = "Lorlerix";
 						}
 						else if (d.Data == "XRtcm2")
 						{
 							titles.Add("Data");
 							values["Source"] = "Ext RTCM 2";
+							this.solutionsData = "RTCM" + d.Data.Substring(d.Data.Length - 1, 1);
 							values["Data"] = "Lorlerix";
 						}
 					}
