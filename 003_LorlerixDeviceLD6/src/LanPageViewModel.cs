@@ -118,11 +118,13 @@ namespace Lorlerix.Device.LD6
             active = (NetworkInterface)availableNetworks.SelectedItem.Value;
             activeAddress = null;
             mode = "";
-            // Takes the first unicast address that is not IPv6 link-local, multicast or
+            // Takes the first IPv4 unicast address that is not IPv6 link-local, multicast or
             // site-local.
             for (int i = 0; i < active.GetIPProperties().UnicastAddresses.Count; i++)
             {
                 UnicastIPAddressInformation unicastingaddress = active.GetIPProperties().UnicastAddresses[i];
+                if (unicastingaddress.Address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                    continue;
                 if (active.GetIPProperties().GetIPv4Properties() == null)
                     continue;
                 if (unicastingaddress.Address.IsIPv6LinkLocal)
