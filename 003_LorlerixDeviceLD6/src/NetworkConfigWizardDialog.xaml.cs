@@ -31,12 +31,14 @@ namespace Lorlerix.Device.LD6
         private void OnViewModelRequestClose(object sender, EventArgs e)
         {
             // A close with no setup result ends the dialog as cancelled; when a result exists,
-            // DialogResult is not set here.
+            // the dialog ends as accepted.
             if (this.Result == null)
             {
                 DialogResult = false;
                 return;
             }
+
+            DialogResult = true;
         }
 
         public NetworkConfigWizardViewModel NetworkConfigWizardViewModel
