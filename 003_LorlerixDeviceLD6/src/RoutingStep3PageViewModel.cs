@@ -574,7 +574,7 @@ namespace Lorlerix.Device.LD6
                 // From here on, devices holds the data options for the selected source, not the
                 // source list.
                 devices = GetIoOptionsForDevice(selDevice);                
-                int itemIndex = deviceIndex;
+                int itemIndex = GetInitialSelectionForDevice(selDevice);
                 // Module sources with more than one data option have their data item preselected
                 // from the device port mapped to this COM port's TCP port.
                 if (devices.Count > 1 && deviceType != DeviceType.None)
