@@ -19,12 +19,13 @@ namespace Lorlerix.Device.LD6 {
     }
     public COMSetup Result { get { return _routingWizardViewModel.COMSetup; } }
     /// <summary>
-    /// Sets DialogResult false only when no COMSetup exists; otherwise this handler leaves the
-    /// dialog open.
+    /// Sets DialogResult false when no COMSetup exists; otherwise sets DialogResult true.
     /// </summary>
     void OnViewModelRequestClose( object sender, EventArgs e ) {
       if ( Result == null ) {
         this.DialogResult = false;
+      } else {
+        this.DialogResult = true;
       }
     }
     public RoutingWizardViewModel RoutingWizardViewModel {
