@@ -44,7 +44,7 @@ namespace Lorlerix.Device.LD6
 		{
 			// Prefixes the page number on every Loaded, so a repeat load repeats the prefix.
 			this.title.Content = this.PageIndex + ": " + this.title.Content;
-			// The change handler stays tied to the first collection even after Update swaps
+			// Update moves the change handler to the new collection when it swaps
 			// this.stations.
 			this.stations.AllStationIDsChanged += new DataUpdateHandler(AllStationIDsChanged);
 			this.viewer.Loaded += new RoutedEventHandler(viewer_Loaded);
@@ -142,7 +142,9 @@ namespace Lorlerix.Device.LD6
 			this.prevLabel.Content = this.stationTypes[prevIndex];
 
 			// The collection is fetched again for the new type before the columns are rebuilt.
+			this.stations.AllStationIDsChanged -= new DataUpdateHandler(AllStationIDsChanged);
 			this.stations = this.db.GetCollection(this.currentType);
+			this.stations.AllStationIDsChanged += new DataUpdateHandler(AllStationIDsChanged);
 			this.RaisePropertyChanged("CurrentType");
 			this.FullRefresh();
 		}
