@@ -13,6 +13,7 @@ namespace Lorlerix.Device.LD6.StatusPages
 
         public ReadSoundSettingsPage()
         {   
+            InitializeComponent();
         }
 
         /// <summary>
