@@ -271,6 +271,7 @@ namespace Lorlerix.Device.LD6.ViewModel
                             {
                                 portInUse = false;
                                 ReturnToFirstPage();
+                                return;
                             }
                         }
 
@@ -345,6 +346,8 @@ namespace Lorlerix.Device.LD6.ViewModel
             {
                 keys.Add("Source");
                 data[keys[1]] = "Verify QC";
+                keys.Add("Data");
+                data[keys[2]] = LookupPortName();
             }
             else
             {
