@@ -225,6 +225,7 @@ namespace Lorlerix.Device.Generic.UI
 
                 if (AutoClose)
                 {
+                    Timer.Current.Remove(ActionTimedOut);
                     Close();
                 }
             }
@@ -295,7 +296,6 @@ namespace Lorlerix.Device.Generic.UI
             this.btnInsert.IsEnabled = true;
             this.btnDelete.IsEnabled = true;
             this.btnCancel.IsEnabled = true;
-            this.DialogResult = false;
            }
 
         #region INotifyPropertyChanged Members
