@@ -308,6 +308,7 @@ namespace Lorlerix.Device.Generic.UI
             if (this.currentStation.IsUpdating && index == channelIndex)
             {
                 this.currentStation.IsUpdating = false;
+                originalChannel = channels.GetChannel(channelIndex);
                 RaisePropertyChanged("ReferenceStation");
                 RefreshWheel(originalChannel.ReferenceStation.UID);
             }
