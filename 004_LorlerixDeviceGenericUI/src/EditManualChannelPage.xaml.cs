@@ -65,7 +65,10 @@ namespace Lorlerix.Device.Generic.UI
 				modeButton.IsEnabled = false;
 				updateButton.IsEnabled = false;
 			}
-			CheckUpdateButtonState();
+			if (original != null)
+			{
+				CheckUpdateButtonState();
+			}
 
 			DataContext = this;
 		}
