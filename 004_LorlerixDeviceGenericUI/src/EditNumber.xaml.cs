@@ -347,19 +347,32 @@ namespace Lorlerix.Device.Generic.UI
             // Only reachable with left non-empty, as BackEnabled requires.
             int lastPos = left.Length - 1;
 
-            // A trailing point is dropped together with the digit before it, and decimalAdded is
-            // cleared so a point can be added again.
+            // A trailing point is stepped over together with the digit before it, and decimalAdded
+            // is cleared so a point can be added again.
             if (left[lastPos] == '.')
             {
                 lastPos--;
                 decimalAdded = false;
             }
 
-            // The digit under the cursor is kept in right only while still inside the original
-            // value. Past it, it was a new digit and is discarded.
+            // A point with no digit before it is simply removed.
+            if (lastPos < 0)
+            {
+                left = "";
+                NotifyChanges();
+                return;
+            }
+
+            // The digit under the cursor, and any point stepped over, is kept in right only while
+            // still inside the original value. Past it, it was a new digit and is discarded.
             if (left.Length < editingExisting)
             {
                 right = current + right;
+                if (lastPos < left.Length - 1)
+                {
+                    right = "." + right;
+                    decimalAdded = true;
+                }
             }
 
             current = left.Substring(lastPos, 1);
