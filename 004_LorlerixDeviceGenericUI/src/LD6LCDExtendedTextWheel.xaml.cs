@@ -425,7 +425,7 @@ namespace Lorlerix.Device.Generic.UI
         }
         /// <summary>
         /// An in-range position reads from the stored list. Any other value falls back to the
-        /// SelectedItem of the active column's window.
+        /// selected item of the active column, or null when its window is empty.
         /// </summary>
         public TextWheelItem GetCurrentValue(int position)
         {
@@ -434,7 +434,7 @@ namespace Lorlerix.Device.Generic.UI
                 return listItemArray[position][selectedListItems[position]];
             }
             else{
-             return (TextWheelItem)(charListArray[selectedListIndex].SelectedItem);
+             return charListArray[selectedListIndex].Items.IsEmpty ? null : listItemArray[selectedListIndex][selectedListItems[selectedListIndex]];
             }
            
         }
