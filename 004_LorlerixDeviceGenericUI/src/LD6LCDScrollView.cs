@@ -96,6 +96,9 @@ namespace Lorlerix.Device.Generic.UI {
         /// <returns>Nothing.</returns>
         protected override void OnStyleChanged(Style oldStyle, Style newStyle) {
             base.OnStyleChanged(oldStyle, newStyle);
+            if ((newStyle == null)) {
+                return;
+            }
             // The constructor sets From and To as local values, and local values outrank style
             // setters. Copying the style's setters into local values lets a style still change
             // them.
