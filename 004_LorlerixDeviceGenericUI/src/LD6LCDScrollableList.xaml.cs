@@ -101,7 +101,7 @@ DependencyProperty.Register("ScrollOffset", typeof(double), typeof(LD6LCDScrolla
             {
                 double distance = Math.Max(Math.Abs(endY - startY), MIN_DISTANCE);
                 // Compute the speed
-                double speed = distance / duration;
+                double speed = (distance == 0.0) ? 0.0 : distance / duration;
                 // Ensure the speed is not too ridiculously fast, and clamp it at the max speed.
                 speed = Math.Min(MAX_VELOCITY, speed);
                 // Find whether the user wants to scroll up or down.
@@ -130,7 +130,7 @@ DependencyProperty.Register("ScrollOffset", typeof(double), typeof(LD6LCDScrolla
                 // length.
                 animation.SpeedRatio = SPEED_RATIO;
                 // How much time do we have to decelerate to 0?
-                animation.Duration = new Duration(new TimeSpan(0, 0, 0, Convert.ToInt32(decelerationTime), 0));
+                animation.Duration = new Duration(TimeSpan.FromSeconds(decelerationTime));
 
                 // Start the slowdown
                 this.BeginAnimation(ScrollOffsetProperty, animation);
@@ -145,6 +145,11 @@ DependencyProperty.Register("ScrollOffset", typeof(double), typeof(LD6LCDScrolla
             mouseDragStartPoint = e.GetPosition(this);
             // Start time for the flick speed that Scroll computes on release.
             mouseDownTime = DateTime.Now;
+
+            // Stop any glide still running so it does not move the viewer during the drag.
+            double currentOffset = myScrollViewer.VerticalOffset;
+            this.BeginAnimation(ScrollOffsetProperty, null);
+            myScrollViewer.ScrollToVerticalOffset(currentOffset);
 
             // record the current scroll position
             scrollStartOffset.X = myScrollViewer.HorizontalOffset;
