@@ -154,7 +154,7 @@ namespace Lorlerix.Device.Generic.UI
         public void ClearLists()
         {
             // Only the item lists are dropped, while labels, ListBoxes and selected indexes keep
-            // their contents. The next loadList appends at position 0 again.
+            // their contents. The next loadList stores its list at its own index again.
             listItemArray.Clear();
         }
 
@@ -231,11 +231,11 @@ namespace Lorlerix.Device.Generic.UI
                     itemList.Add(list[i]);
                 }
 
-                // The copy is appended rather than stored at listIndex, so its position in
-                // listItemArray is the number of lists loaded before it. Rows match their data
-                // only when lists are loaded in order 0, 1, 2 after initialising or after
-                // ClearLists.
-                listItemArray.Add(itemList);
+                // The copy is stored at listIndex. Entries for rows not yet loaded are filled
+                // with null first, so rows may be loaded in any order.
+                while (listItemArray.Count <= listIndex)
+                    listItemArray.Add(null);
+                listItemArray[listIndex] = itemList;
                 selectedListItems[listIndex] = initialItemIndex;
 
                 initialiseItemList(initialItemIndex, listIndex);
@@ -480,7 +480,7 @@ namespace Lorlerix.Device.Generic.UI
             // A valid position reads the stored selection directly. Any other position falls back
             // to the active ListBox's SelectedItem.
             if (position > -1 && position < listNumber)
-                return listItemArray[position][selectedListItems[position]];
+                return listItemArray[position].Count > 0 ? listItemArray[position][selectedListItems[position]] : null;
 
             return (TextWheelItem)charListArray[selectedListIndex].SelectedItem;
         }
