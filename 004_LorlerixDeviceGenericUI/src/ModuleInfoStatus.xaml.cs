@@ -41,6 +41,7 @@ namespace Lorlerix.Device.Generic.UI
 
                 // Set after moduleInfo is assigned, so bindings read the new object.
                 this.DataContext = this;
+                RaisePropertyChanged(String.Empty);
             }
         }
 
