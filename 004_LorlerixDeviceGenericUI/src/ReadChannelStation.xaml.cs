@@ -14,10 +14,25 @@ namespace Lorlerix.Device.Generic.UI
         public ReadChannelStation()
         {
             InitializeComponent();
+            Loaded += UserControl_Loaded;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (channels != null)
+            {
+                channels.ChannelChanged -= new Lorlerix.API.IndexedDataUpdateHandler(channels_ChannelChanged);
+                channels.ChannelChanged += new Lorlerix.API.IndexedDataUpdateHandler(channels_ChannelChanged);
+            }
+
+            if (stations != null)
+            {
+                stations.StationChanged -= new Lorlerix.API.KeyedDataUpdateHandler<string>(stations_StationChanged);
+                stations.StationChanged += new Lorlerix.API.KeyedDataUpdateHandler<string>(stations_StationChanged);
+            }
+
+            TryEnable();
+            channels_ChannelChanged(channelIndex);
             
         }
 
