@@ -153,6 +153,7 @@ namespace Lorlerix.Device.Generic.UI
                 }
             }
             // An unknown uri leaves page null, and Remove then changes nothing.
+            int removedAt = pages.IndexOf(page);
             pages.Remove(page);
             // Removing the last page also drops the scroller's breadcrumb entry.
             if (pages.Count == 0 && NavBar != null)
@@ -161,6 +162,14 @@ namespace Lorlerix.Device.Generic.UI
             {
                 currentIndex = 0;
                 LoadPage(0);
+            }
+            else if (pages.Count > 1 && removedAt >= 0 && removedAt < currentIndex)
+                currentIndex--;
+            else if (pages.Count > 1 && removedAt == currentIndex)
+            {
+                if (currentIndex >= pages.Count)
+                    currentIndex = 0;
+                LoadPage(currentIndex);
             }
             if (pages.Count < 2)
             {
