@@ -38,7 +38,7 @@ namespace Lorlerix.Device.Generic.UI
             {
                 this.Margin = new Thickness(0);
                 this.Padding = new Thickness(0);
-                this.WindowState = System.Windows.WindowState.Maximized;
+                this.SourceInitialized += (s, e) => this.WindowState = System.Windows.WindowState.Maximized;
             }
         }
 
