@@ -134,7 +134,7 @@ namespace Lorlerix.Device.Generic.UI
             {
                 if (StatusPages.Count > 0)
                 {
-                    if (this.CurrentIndex == StatusPages.Count - 1)
+                    if (this.CurrentIndex >= StatusPages.Count - 1)
                     {
                         this.CurrentIndex = 0;
                     }
