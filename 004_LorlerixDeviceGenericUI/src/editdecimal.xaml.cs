@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -98,7 +99,7 @@ namespace Lorlerix.Device.Generic.UI
                 if (Number == ".") {
                     return new decimal(0);
                 } else {
-                    return Decimal.Parse(Number);
+                    return Decimal.Parse(Number, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -216,6 +217,10 @@ namespace Lorlerix.Device.Generic.UI
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (integerPart == null || decimalPart == null)
+            {
+                return;
+            }
             NotifyChanges();
         }
 
@@ -252,7 +257,7 @@ namespace Lorlerix.Device.Generic.UI
             string cleanNumber = this.Number;
             bool valid = true;
             decimal parsedValue;
-            if (!decimal.TryParse(cleanNumber, out parsedValue))
+            if (!decimal.TryParse(cleanNumber, NumberStyles.Number, CultureInfo.InvariantCulture, out parsedValue))
             {
                 ShowError("Number invalid");
                 valid = false;
