@@ -30,6 +30,7 @@ namespace Lorlerix.Device.Generic.UI
         public ReadManualChannelData()
         {
             InitializeComponent();
+            Loaded += UserControl_Loaded;
             ChannelLabel = "Channel:";
             FrequencyScale = 1;
             FrequencyUnits = "kHz";
@@ -43,6 +44,17 @@ namespace Lorlerix.Device.Generic.UI
         private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
             if (channels != null) {
                 channels.ChannelChanged -= channels_ChannelChanged;
+            }
+        }
+
+        /// <summary>
+        /// Hooks the collection's event again when the control is loaded, without doubling it.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e) {
+            if (channels != null) {
+                channels.ChannelChanged -= channels_ChannelChanged;
+                channels.ChannelChanged += channels_ChannelChanged;
+                Refresh();
             }
         }
 
