@@ -108,7 +108,7 @@ namespace Lorlerix.Device.SolviTix
             queue.AddCommand(script);
             // The CRYPT status query stays queued until every command in the script has been
             // removed, so it reads back the codes only after they are applied.
-            queue.AddCommand(new StdDeviceCommand("$PDAS,DGPS,CRYPT", CanRemoveQuery));
+            queue.AddCommand(new StdDeviceCommand("$PDAS,DGPS,CRYPT\r\n", CanRemoveQuery));
         }
 
         bool CanRemoveC2()
