@@ -604,16 +604,16 @@ namespace Lorlerix.Device.SolviTix
                 IDeviceCommand commandOne = null;
                 IDeviceCommand commandTwo = null;
 
-                // This assumes the MF database lists at least two nearby stations; fewer throws
-                // here.
-                if (ids[0] != channels[0].ReferenceStation.UID)
+                // A channel is only checked when the MF database lists a nearby station for its
+                // position in the list.
+                if (ids.Count > 0 && ids[0] != channels[0].ReferenceStation.UID)
                 {
                     // Passing the channel as its own new settings retunes it to the current
                     // nearest station, since operatingMode is Distance.
                     commandOne = PrepareChannelPropertyUpdate(channels[0], channels[0]);
                 }
 
-                if (ids[1] != channels[1].ReferenceStation.UID)
+                if (ids.Count > 1 && ids[1] != channels[1].ReferenceStation.UID)
                 {
                     commandTwo = PrepareChannelPropertyUpdate(channels[1], channels[1]);
                 }
