@@ -278,6 +278,7 @@ namespace Lorlerix.FileManager
                                 // to the outer catch, so declining ends the whole batch.
                                 throw;
                             }
+                            item.Selected = false;
                         }
                         else
                         {
@@ -298,6 +299,7 @@ namespace Lorlerix.FileManager
                             {
                                 throw;
                             }
+                            item.Selected = false;
                         }
                         else
                         {
