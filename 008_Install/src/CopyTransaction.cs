@@ -28,7 +28,7 @@ namespace Install
         {
             var source = Parameters["source"];
             // Patterns are matched against "base" when it is given, otherwise against InputFolder.
-            var sourceBase = GetParameter("base", Context.InputFolder);
+            var sourceBase = Path.Combine(Context.InputFolder, GetParameter("base", Context.InputFolder));
             var destination = Path.Combine(Context.InputFolder, Parameters["destination"]);
             var sources = Utils.Glob(source, sourceBase);
             
