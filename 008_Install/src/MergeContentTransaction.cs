@@ -68,8 +68,8 @@ namespace Install
         {
             // If an Execute failed before the inner steps were created, these fields are still
             // null.
-            if (merger.Context != null) merger.Unwind();
-            if (copier.Context != null) copier.Unwind();
+            if (merger != null && merger.Context != null) merger.Unwind();
+            if (copier != null && copier.Context != null) copier.Unwind();
         }
     }
 }
