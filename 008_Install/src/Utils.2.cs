@@ -173,9 +173,9 @@ namespace Install
                 if (split.Contains("*"))
                 {
                     foreach (var file in Directory.GetFiles(searchDirectory, split))
-                        results.Add(Path.Combine(searchDirectory, file));
+                        results.Add(file);
                     foreach (var dir in Directory.GetDirectories(searchDirectory, split))
-                        results.Add(Path.Combine(searchDirectory, dir));
+                        results.Add(dir);
                 }
                 else
                     results.Add(Path.Combine(searchDirectory, split));
