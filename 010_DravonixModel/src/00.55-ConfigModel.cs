@@ -83,7 +83,7 @@ namespace Dravonix.Model
             Ident.PropertyChanged += Ident_PropertyChanged;
 
             // OIVE-1244: Addition of LD6 Receiver type. Vis/visibility reduced down to maximise space for RTK
-            if (worker.LorlerixConfig.IsLD6)
+            if (worker != null && worker.LorlerixConfig.IsLD6)
             {
                 IMULD6PageVisibility = Visibility.Visible;
                 IMUPageVisibility = Visibility.Hidden;
