@@ -262,11 +262,11 @@ namespace Dravonix.Model
         /// <param name="isEnabled">the enabled state to store</param>
         void SetEnabled(bool isEnabled)
         {
-            // Returns without saving when the edit state already equals the stored flag, so this
+            // Returns without saving when the requested state already equals the stored flag, so this
             // write happens only when they differ.
             UserConfig uc = new UserConfig(worker.UserConfig);
 
-            if (this.IOParamEditEnabled == uc.HeadingInputEnabled)
+            if (isEnabled == uc.HeadingInputEnabled)
             {
                 return;
             }
