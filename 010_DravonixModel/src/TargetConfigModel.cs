@@ -229,7 +229,7 @@ namespace Dravonix.Model
             
             // If the user has changed the name, the target has changed.
             if (object.ReferenceEquals(sender, Name) &&
-                string.Compare(Name.Text, cfg.Name) != 0)
+                (cfg == null || string.Compare(Name.Text, cfg.Name) != 0))
                 hasChanged = true;
 
             // Validate Input
@@ -357,7 +357,7 @@ namespace Dravonix.Model
             if (ParseLatitude(out newLatitude))
             {
                 // Compares with cfg, which is null for a new target until Apply creates one.
-                if (newLatitude != cfg.Latitude)
+                if (cfg == null || newLatitude != cfg.Latitude)
                     hasChanged = true;
             }
 
@@ -365,7 +365,7 @@ namespace Dravonix.Model
 
             if (ParseLongitude(out newLongitude))
             {
-                if (newLongitude != cfg.Longitude)
+                if (cfg == null || newLongitude != cfg.Longitude)
                     hasChanged = true;
             }
 
@@ -747,8 +747,8 @@ namespace Dravonix.Model
             if (!double.TryParse(LatSec.Text, out sec))
                 return false;
 
-            // deg is expected unsigned with the sign coming from LatChar.
-            double val = deg + (min / 60.0) + (sec / 3600.0);
+            // A negative deg carries its sign into minutes and seconds; LatChar then applies the hemisphere.
+            double val = deg < 0 ? deg - (min / 60.0) - (sec / 3600.0) : deg + (min / 60.0) + (sec / 3600.0);
 
             if (LatChar == "N")
             {
