@@ -35,6 +35,7 @@ namespace Dravonix.Model
         private string cogText;
         private string sogText;
         private string headingText;
+        private double headingValue;
         private Visibility trackPlotVisibility;
         private double motionArrowX;
         private double motionArrowY;
@@ -314,8 +315,8 @@ namespace Dravonix.Model
 
         public double HeadingValue
         {
-            get { return cogValue; }
-            set { UpdateStruct(ref cogValue, value, "HeadingValue"); }
+            get { return headingValue; }
+            set { UpdateStruct(ref headingValue, value, "HeadingValue"); }
         }
 
         public string HeadingText
