@@ -268,6 +268,9 @@ namespace Dravonix.Model
                             currentEast = newEast;
                             currentSouth = newSouth;
 
+                            topLeft.Copy(newTopLeft);
+                            currentTopLeft.Copy(newTopLeft);
+
                             InnerWidthPx = innerWidthPx;
                             InnerHeightPx = innerHeightPx;
 
@@ -365,27 +368,27 @@ namespace Dravonix.Model
                                     }
 
                                     // Moves the map centre by y1 of the panel height toward the
-                                    // side the target is on, then adds or removes the inner size
-                                    // in pixels.
+                                    // side the target is on, then removes the inner size in
+                                    // pixels on the below or left side.
                                     if (above == true)
-                                        yOffset = MapHeightPx * (0.5 - y1) + southOverScale;
+                                        yOffset = MapHeightPx * (0.5 - y1);
                                     else
                                         yOffset = MapHeightPx * (0.5 + y1) - southOverScale;
 
                                     if (right == true)
-                                        xOffset = MapWidthPx * (0.5 - x1) + eastOverScale;
+                                        xOffset = MapWidthPx * (0.5 - x1);
                                     else
                                         xOffset = MapWidthPx * (0.5 + x1) - eastOverScale;
                                 }
                                 else
                                 {
                                     if (above == true)
-                                        yOffset = MapHeightPx * (0.5 - y1) + innerHeightPx;
+                                        yOffset = MapHeightPx * (0.5 - y1);
                                     else
                                         yOffset = MapHeightPx * (0.5 + y1) - innerHeightPx;
 
                                     if (right == true)
-                                        xOffset = MapWidthPx * (0.5 - x1) + innerWidthPx;
+                                        xOffset = MapWidthPx * (0.5 - x1);
                                     else
                                         xOffset = MapWidthPx * (0.5 + x1) - innerWidthPx;
                                 }
@@ -704,8 +707,8 @@ namespace Dravonix.Model
                     southOverScale = south / newScale;
                 }
 
-                // Unlike Update, the inner size is not added on the above or right side here, so
-                // the tested position can differ from the drawn one.
+                // As in Update, the inner size is removed only on the below or left side, so the
+                // tested position matches the drawn one.
                 if (isAbove == true)
                     yyy = MapHeightPx * (0.5 - y1);
                 else
@@ -773,6 +776,9 @@ namespace Dravonix.Model
             {
                 double vx = vesselX + xxx;
                 double vy = vesselY + yyy;
+
+                vcpx = vesselX;
+                vcpy = vesselY;
 
                 isOutsideMargin = IsOutsideMargin(vesselWidth, vesselLength, new Point(vx, vy));
             }
@@ -995,10 +1001,8 @@ namespace Dravonix.Model
             if (yOffset != oldYOffset)
                 hasVesselPixelPositionChanged = true;
 
-            // This sets the flag when the grids are the same. topLeft is never changed in this
-            // class, so after the first copy this holds on every call and HasVesselChanged keeps
-            // returning true.
-            if (topLeft != null && topLeft.IsTheSame(oldTopLeft) == true)
+            // This sets the flag when the top-left grid differs from the last copy.
+            if (topLeft != null && topLeft.IsTheSame(oldTopLeft) == false)
                 hasVesselPixelPositionChanged = true;
 
             if (hasVesselPixelPositionChanged == false)
