@@ -66,11 +66,11 @@ namespace Dravonix.Model
       string sogText = "-.-";
       public string SOGText { get { return sogText; } set { UpdateString(ref sogText, value, "SOGText"); } }
 
+      double headingValue = 0;
       /// <summary>
-      /// Shares the cogValue field with COGValue. Setting either one changes both, but only the
-      /// name of the property that was set is raised.
+      /// Kept in its own field, separate from COGValue.
       /// </summary>
-      public double HeadingValue { get { return cogValue; } set { this.UpdateStruct<double>(ref cogValue, value, "HeadingValue"); } }
+      public double HeadingValue { get { return headingValue; } set { this.UpdateStruct<double>(ref headingValue, value, "HeadingValue"); } }
 
       string headingText = "-.-";
       public string HeadingText { get { return headingText; } set { UpdateString(ref headingText, value, "HeadingText"); } }
