@@ -13,6 +13,11 @@ namespace Dravonix.Model
         private bool isFocused;
         private bool isEnabled;
 
+        public TextBoxBaseModel()
+        {
+            Reset();
+        }
+
         /// <summary>
         /// Returns the box to empty, enabled and unfocused, with no selection and no error.
         /// </summary>
