@@ -500,6 +500,10 @@ namespace Dravonix.View
                 foreach (var change in e.Changes)
                     Text = Text.Remove(change.Offset, change.AddedLength);
             }
+            else
+            {
+                base.OnTextChanged(e);
+            }
         }
 
         /// <summary>
