@@ -36,6 +36,7 @@ namespace Dravonix.LBandDecoder {
       oldData = this.messageData.Clone();
       messageData.Empty();
       terminatorCount = 0;
+      messageLength = null;
       mode = Mode.Normal;
       }
 
