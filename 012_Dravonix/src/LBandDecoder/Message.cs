@@ -497,7 +497,7 @@ namespace Dravonix.LBandDecoder {
 
     public double GetDoubleParam(int i) {
       double d = 0;
-      if (Double.TryParse(param[i], out d) == false) {
+      if (Double.TryParse(param[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) == false) {
         return -1;  
         } 
       return d;
