@@ -98,8 +98,8 @@ namespace Dravonix.Work
             // Only epochs strictly before the requested time are considered. First throws if there
             // are none, for example before any update or for a time at or before the oldest epoch.
             var h = constellationHistory.Where(c => c.Time < time);
-            var sorted = h.OrderBy(t => t.Time);
-            // Sorting ascending means First picks the oldest qualifying epoch within the retained
+            var sorted = h.OrderByDescending(t => t.Time);
+            // Sorting descending means First picks the newest qualifying epoch within the retained
             // history.
             var epoch = sorted.First();
 
