@@ -293,9 +293,9 @@ public class Grid : IRegularClass<Grid>, ICloneable, IFlattenable
    //------------------------
    public Grid Remove(Offset offset, Heading heading)
    {
-      // Adding 180 degrees to the heading reverses both right and forward, undoing Apply on the
-      // plan position; the up component is still added.
-      return Add(this, new Delta(offset, heading+Degree.P180));
+      // Negating the delta reverses right, forward and up, undoing Apply on the plan position
+      // and the height.
+      return Add(this, -new Delta(offset, heading));
    }
 
    //------------------------
