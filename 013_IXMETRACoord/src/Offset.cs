@@ -199,10 +199,10 @@ namespace IXMETRA.Coord
 				right = Number.Root( covar.rightVar );
 				forward = Number.Root( covar.forwardVar );
 				up = Number.Root( covar.upVar );
-				// A zero variance on either axis makes this divide by zero.
-				rightForwardCorrel = covar.rightForwardCovar / ( right * forward );
-				rightUpCorrel = covar.rightUpCovar / ( right * up );
-				forwardUpCorrel = covar.forwardUpCovar / ( forward * up );
+				// A zero variance on either axis gives a correlation of zero.
+				rightForwardCorrel = ( right * forward == 0 ) ? 0 : covar.rightForwardCovar / ( right * forward );
+				rightUpCorrel = ( right * up == 0 ) ? 0 : covar.rightUpCovar / ( right * up );
+				forwardUpCorrel = ( forward * up == 0 ) ? 0 : covar.forwardUpCovar / ( forward * up );
 				SetPercent( _percent );
 				return true;
 			}
@@ -259,15 +259,15 @@ namespace IXMETRA.Coord
 		#region Overloaded Operators
 
 		/// <summary>
-		/// Compares components exactly; a null left operand throws.
+		/// Compares components exactly; null equals only null.
 		/// </summary>
-		public static bool operator ==(Offset g1, Offset g2) { return g1.IsTheSame(g2); }
-		public static bool operator !=(Offset g1, Offset g2) { return !g1.IsTheSame(g2); }
+		public static bool operator ==(Offset g1, Offset g2) { return ReferenceEquals(g1, g2) || (!ReferenceEquals(g1, null) && !ReferenceEquals(g2, null) && g1.IsTheSame(g2)); }
+		public static bool operator !=(Offset g1, Offset g2) { return !(g1 == g2); }
 
 		public override bool Equals(object obj)
 		{
-			// A null obj throws here rather than returning false.
-			if ( obj.GetType() != GetType() )
+			// A null obj returns false.
+			if ( ReferenceEquals(obj, null) || obj.GetType() != GetType() )
 			{
 				return false;
 			}
