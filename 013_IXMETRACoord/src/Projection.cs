@@ -19,8 +19,8 @@ namespace IXMETRA.Coord
 
 		public override bool Equals(object obj)
 		{
-			// A null obj throws here, unlike the == operator, which handles nulls.
-			if ( GetType() != obj.GetType() )
+			// A null obj returns false, matching the == operator, which handles nulls.
+			if ( object.ReferenceEquals( obj, null ) || GetType() != obj.GetType() )
 			{
 				return false;
 			}
@@ -166,9 +166,9 @@ namespace IXMETRA.Coord
 			Grid gridSum = new Grid();
 			GeogToGrid(sum, gridSum);
 			Grid.Delta dgs = gridSum - grid;
-			// The grid bearing of true north, negated, gives the angle from grid north to true
+			// The grid bearing of true north gives the angle from grid north to true
 			// north.
-			Angle convergence = -Angle.ArcTan( dgs.dEast, dgs.dNorth );
+			Angle convergence = Angle.ArcTan( dgs.dEast, dgs.dNorth );
 			return convergence;
 		}
 
