@@ -214,6 +214,14 @@ namespace IXMETRA.Coord
                 // can be safely sqr rooted because both inputs are positive
                 sinSigma = Number.Root(x * x + y * y);
 
+                if (sinSigma == 0.0)
+                {
+                    // coincident points
+                    delta.Set(Angle.Zero, 0.0, two.Height - one.Height);
+                    delta.SetReverse(Angle.D180);
+                    return;
+                }
+
                 cosSigma = sinU1 * sinU2 + cosU1 * cosU2 * cosLambda;
 
                 //Eqn (14) - NOTE: this form automatically gives the right quadrant for sigma
@@ -224,9 +232,9 @@ namespace IXMETRA.Coord
 
                 cosAlpha_x_cosAlpha = 1.0 - sinAlpha * sinAlpha;
 
-                // The divide by cosAlpha_x_cosAlpha is zero along the equator, where alpha is
-                // ±90°.
-                cos2Omega = cosSigma - 2.0 * sinU1 * sinU2 / cosAlpha_x_cosAlpha;
+                // cosAlpha_x_cosAlpha is zero along the equator, where alpha is
+                // ±90°, so cos2Omega is taken as zero there.
+                cos2Omega = cosAlpha_x_cosAlpha == 0.0 ? 0.0 : cosSigma - 2.0 * sinU1 * sinU2 / cosAlpha_x_cosAlpha;
                 cos2Omega_x_cos2Omega = cos2Omega * cos2Omega;
 
                 //Eqn (20)
