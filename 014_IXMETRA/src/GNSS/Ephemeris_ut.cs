@@ -47,15 +47,18 @@ namespace IXMETRA.GNSS {
 			GPSEphemeride.Result result = new GPSEphemeride.Result();
 			ephem.CalculatePosn(t, result);
 
-			// The Assert helpers only return a bool and the results are discarded, so this method
-			// never reports a mismatch.
-			AssertInt(result.IODE, ephem.IODE);
-			AssertDouble(result.Posn.X, 1.1939599375738107E+07, 0.001);
-			AssertDouble(result.Posn.Y, -2.2634592521141157E+07, 0.001);
-			AssertDouble(result.Posn.Z, 6.7574054329735525E+06, 0.001);
+			// The Assert helpers only return a bool, so their results are combined and a mismatch
+			// is reported as an exception.
+			bool ok = AssertInt(result.IODE, ephem.IODE);
+			ok &= AssertDouble(result.Posn.X, 1.1939599375738107E+07, 0.001);
+			ok &= AssertDouble(result.Posn.Y, -2.2634592521141157E+07, 0.001);
+			ok &= AssertDouble(result.Posn.Z, 6.7574054329735525E+06, 0.001);
 			// The clock term times the speed of light in m/s gives meters, so it can be compared
 			// with the position tolerance.
-			AssertDouble(result.Clock * 299792458, 19775.67175672464, 0.001);
+			ok &= AssertDouble(result.Clock * 299792458, 19775.67175672464, 0.001);
+			if (!ok) {
+				throw new System.Exception("CalculatePosnTest: result differs from reference values");
+			}
 
 		}
 
