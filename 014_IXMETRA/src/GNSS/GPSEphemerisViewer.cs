@@ -158,8 +158,11 @@ namespace IXMETRA.GNSS {
     /// <param name="sender"></param>
     /// <param name="args"></param>
     public void EphemerisChanged(Object sender, EventArgs args) {
-      // The new set may no longer hold the active PRN. Reasserting disables its button and
-      // unchecks it, which clears active through OnPRN.
+      // The new set may no longer hold the active PRN, so active is looked up again in it.
+      // Reasserting then disables a button whose PRN is gone and unchecks it.
+      if (active != null) {
+        active = ephemeris.Find(active.PRN);
+      }
       AssertEphemeris(sender, args);
       Invalidate();
     }
