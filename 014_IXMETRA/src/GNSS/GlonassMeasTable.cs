@@ -217,9 +217,9 @@ namespace IXMETRA.GNSS {
 		}
 
 		private void UpdateSize() {
-			// Height is three rows per satellite; with no set the height is zero. Assumes meas.SV
-			// is non-null when meas is set, unlike Draw.
-			int nmrSV = meas == null ? 0 : meas.SV.NmrSV;
+			// Height is three rows per satellite; with no set the height is zero. A set without
+			// an SV list also gives zero height, as in Draw.
+			int nmrSV = (meas == null || meas.SV == null) ? 0 : meas.SV.NmrSV;
 			Size newSize = new Size(Number.ClosestInt(textTable.Width),
 				Number.ClosestInt(textTable.Height * nmrSV * 3));
 			// SizeChanged fires only when the size really changes.
