@@ -68,9 +68,9 @@ namespace IXMETRA.IO.NMEA
 
 				// calculate nmr svs
 				int nmrsvs = telegram.NmrItem;
-				// The five items that are not satellites are the two modes and the three DOPs, so
-				// 17 items give 12 satellite slots and 18 give 13.
-				int nmr = nmrsvs - 5;
+				// There are always 12 satellite slots after the two modes, followed by the three DOPs;
+				// any later item, such as a system identifier, is ignored.
+				int nmr = 12;
 
 				// SVs
 				gsa.ClearSVs();
