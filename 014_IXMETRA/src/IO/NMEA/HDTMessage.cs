@@ -127,11 +127,13 @@ namespace IXMETRA.IO.NMEA
          {
             try
             {
-               // The builder's message is not reset here, so if field 0 is not a number, the
-               // heading from the previous Construct call carries over.
+               // The builder's message is not reset here; a sentence whose field 0 is not a
+               // number is rejected.
                message.Talker = telegram.Talker;
                if (telegram.OKForNumber(0))
                   message.Heading = new IXMETRA.Heading(telegram.GetNumber(0));
+               else
+                  return Reset();
                
                // Hand out a copy, because the builder keeps reusing its single message instance.
                return message.Clone();
