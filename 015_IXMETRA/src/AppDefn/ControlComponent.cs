@@ -146,7 +146,10 @@ namespace IXMETRA.AppDefn
 				return;
 
 			if (  (artist != null) && (artist.NeedsCalculation) )
+			{
 				lastRedrawCycleTime = Timer.AgeMS;
+				SetRedraw();
+			}
 		}
 		#endregion
 
