@@ -121,6 +121,9 @@ namespace IXMETRA.AppDefn
       }
       catch (Exception ex)
       {
+        channel = null;
+        enabled = false;
+        return;
       }
       try
       {
