@@ -23,7 +23,7 @@ namespace IXMETRA.AppDefn
 			IDictionary properties = new Hashtable();
 			properties["port"] = port;
 			BinaryServerFormatterSinkProvider formatter = new BinaryServerFormatterSinkProvider();
-			formatter.TypeFilterLevel = TypeFilterLevel.Full;
+			formatter.TypeFilterLevel = TypeFilterLevel.Low;
 			IChannel channel = new TcpChannel(properties, null, formatter);
 
 			try
