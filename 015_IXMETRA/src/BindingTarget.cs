@@ -214,9 +214,8 @@ namespace IXMETRA
 
 				if (t == typeof(EventHandler))
 				{
-					// This local hides the field, so the field stays null for a hooked real event
-					// and RemoveEvent skips the unhooking.
-					EventHandler handler = new EventHandler(OnChange);
+					// The handler is kept in the field so RemoveEvent can unhook it later.
+					handler = new EventHandler(OnChange);
 					
 					realEventInfo.AddEventHandler(host, handler);
 				
@@ -284,7 +283,15 @@ namespace IXMETRA
 		{
 			if (!hasEvent) return;
 
+			hasEvent = false;
+
 			if (handler == null) return;
+
+			if (realEventInfo != null && realEventInfo.EventHandlerType == typeof(EventHandler))
+			{
+				realEventInfo.RemoveEventHandler(host, handler);
+				return;
+			}
 			
 			EventHandler h = (EventHandler)(eventInfo.GetValue(host, null));
 
