@@ -325,7 +325,7 @@ namespace IXMETRA
     public void Cycle(object sender, EventArgs args)
     {
       // How long the system has been active.
-      int ms = (int)watch.ElapsedMilliseconds;
+      long ms = watch.ElapsedMilliseconds;
 
       int nEpoch = epochs.Count;
 
