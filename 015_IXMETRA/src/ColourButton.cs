@@ -123,7 +123,6 @@ namespace IXMETRA
                 return;
             }
             Colour = IXMETRA.Colour.ObtainColour(dlg.Color);
-            OnColourChanged();
         }
 
         /// <summary>
