@@ -146,7 +146,7 @@ namespace IXMETRA
 		{
 			// Runs on both Shown and VisibleChanged; the Contains check in AddActiveDialog keeps
 			// the repeats from stacking the same dialog twice.
-			if(!Enabled)return;
+			if(!Enabled||!Visible)return;
 			AddActiveDialog(this);
 			TrackPosition(AppName,positionName,this);
 		}
