@@ -47,6 +47,10 @@ namespace IXMETRA
 				// Read before Clear, because clearing the items also clears the selection.
 				object prev=box.SelectedItem;
 				object show=null;
+				if(source!=null)
+				{
+					array=(IArray<T>)source.Value;
+				}
 				box.Items.Clear();
 				if(array!=null)
 				{
