@@ -109,6 +109,8 @@ namespace IXMETRA.Forms
 		{
 			Graphics g=CreateGraphics();
 			DoResize(g);
+			base.OnResize(args);
+			Invalidate();
 		}
 		
 		/// <summary>
