@@ -185,21 +185,21 @@ namespace IXMETRA.IO
 				return;
 			}
 
-			// The gap between wall clock and replay clock, kept fixed while the loop catches up.
-			TimeSpan dif = playNow - playTime;
-			DateTime repNow = this.ReplayTime;
+			// The wall time and its scaled replay time, kept fixed while the loop catches up.
+			DateTime now = Timer.Now;
+			DateTime repNow = CurrentToReplayTime(now);
 
 			DateTime next = info.CalcTime(startTime);
 			int count = 0;
 
 			// Steps through every message whose time is at or before the scaled replay time, then
-			// re-anchors playTime and playNow on the last message so the rate stays continuous.
+			// re-anchors playTime and playNow on that replay time and wall time so the rate stays continuous.
 			while( isReplaying && next <= repNow )
 			{
 				Step();
 				next = info.CalcTime(startTime);
-				playTime = next;
-				playNow = playTime + dif;
+				playTime = repNow;
+				playNow = now;
 				count++;
 			}
 		}
