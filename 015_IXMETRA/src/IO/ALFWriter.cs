@@ -537,12 +537,13 @@ namespace IXMETRA.IO
 
                 try {
                     loggingStream = new FileStream(filePath,
-						FileMode.OpenOrCreate, 
+						FileMode.Create, 
 						FileAccess.ReadWrite, 
 						FileShare.Read);
                 }
                 catch (Exception) {
                     loggingStream = null;
+                    throw;
                 }
 
             }
