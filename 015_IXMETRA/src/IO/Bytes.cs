@@ -469,7 +469,7 @@ namespace IXMETRA.IO
 
             try
             {
-                using (FileStream stream = new FileStream(path, FileMode.Open))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     // The whole file is read with a single Read into a buffer sized to the file.
                     // Any exception, such as a locked file, is reported as false.
