@@ -490,7 +490,7 @@ namespace IXMETRA.IO
                 // A missing file is reported as ArgumentException, not FileNotFoundException.
                 throw new ArgumentException("Unable to open file " + path);
             }
-            using (FileStream stream = new FileStream(path, FileMode.Open)) {
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                 // The file is read whole into memory, and its length is cast to int.
                 int size = (int)stream.Length;
                 byte[] buffer = new byte[size];
