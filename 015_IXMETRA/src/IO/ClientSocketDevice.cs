@@ -122,7 +122,13 @@ namespace IXMETRA.IO
 			{
 				if (socket != null)
 				{
-					socket.Shutdown(SocketShutdown.Both);
+					try
+					{
+						socket.Shutdown(SocketShutdown.Both);
+					}
+					catch (SocketException)
+					{
+					}
 					socket.Close();
 				}
 				// Nulling the socket makes later DoSynchronousConnection calls return early
@@ -335,12 +341,15 @@ namespace IXMETRA.IO
 				{
 					System.Diagnostics.Debug.Write("Failing SocketExc 1-Cli: " + e.Message + ", " + host + ":" + port.ToString());
 					len = 0;
+					stillHasData = false;
+					Shutdown();
 				}
 				catch (System.Exception e)
 				{
 					System.Diagnostics.Debug.Write("Failing Exc 1-Cli: ");
 					System.Diagnostics.Debug.Write("Failing Exc 2-Cli: " + e.Message);
 					len = 0;
+					stillHasData = false;
 				}
 			}
 			return received;
