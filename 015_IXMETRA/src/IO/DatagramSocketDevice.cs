@@ -19,6 +19,7 @@ namespace IXMETRA.IO
 
 		Socket socket;
 		bool isOpen;
+		IPAddress address;
 
 		public DatagramSocketDevice(string _host,int _port)
 		{
@@ -28,6 +29,12 @@ namespace IXMETRA.IO
 		}
 
 		public override void Close()
+		{
+			CloseSocket();
+			base.Close();
+		}
+
+		private void CloseSocket()
 		{
 			if(socket!=null)
 			{
@@ -49,7 +56,6 @@ namespace IXMETRA.IO
 				isOpen=false;
 				OnIsOpenChanged();
 			}
-			base.Close();
 		}
 
 		public override bool IsOpen
@@ -83,15 +89,14 @@ namespace IXMETRA.IO
 
 			try
 			{
-				// The host is resolved again on every send.
-				IPAddress address=SocketInfo.GetAddress(host);
+				// The address resolved at open is used for every send.
 				IPEndPoint point = new IPEndPoint(address, port);                   
 				socket.SendTo(bytes.GetData(), point);
 			}
 			catch (SocketException oops)
 			{
 				// Any socket error closes the device; the next Cycle reopens it.
-				Close();
+				CloseSocket();
 			}
 
 		}
@@ -118,7 +123,7 @@ namespace IXMETRA.IO
 			}
 			catch (SocketException oops)
 			{
-				Close();
+				CloseSocket();
 			}
 		}
 
@@ -165,6 +170,10 @@ namespace IXMETRA.IO
 				catch (SocketException fail)
 				{
 					bytesRead=0;
+					if(++emptyCount>maxEmptyCount)
+					{
+						mustRead=false;
+					}
 				}
 			}
 			// True if any data was appended.
@@ -200,7 +209,7 @@ namespace IXMETRA.IO
 			// IP address to host can be dotted decimal or dns name
 			try
 			{
-				IPAddress address=SocketInfo.GetAddress(host);
+				address=SocketInfo.GetAddress(host);
 				// If the host cannot be resolved, the device stays closed and Cycle tries again.
 				if(address==null)
 				{
