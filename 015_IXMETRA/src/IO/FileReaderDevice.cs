@@ -143,9 +143,9 @@ namespace IXMETRA.IO
 			// 3) Check clock.
 			int elapsedMS = when.AgeMS;
 			// This is the byte budget for the elapsed time. For example, 9600 B/s over 250 ms
-			// gives 2400 bytes. The multiply is done in int before the divide, so a large rate
-			// times a long gap can overflow.
-			int nread = BytesPerSec * elapsedMS / 1000;
+			// gives 2400 bytes. The multiply is done in long before the divide, and the result is
+			// capped to int range.
+			int nread = (int)Math.Min((long)BytesPerSec * elapsedMS / 1000, int.MaxValue);
 			// Returning early here does not advance the clock, so the budget keeps growing until
 			// it reaches MinimumRead.
 			if (nread < MinimumRead)
