@@ -62,14 +62,15 @@ namespace IXMETRA.IO
         }
 
         /// <summary>
-        /// Writes through a stream over this block's own bytes and returns that same object.
+        /// Writes through a stream over a new Bytes object and returns that object.
         /// </summary>
         public Bytes Encode()
         {
-            Stream s = new BytesWriter(bytes);
+            Bytes result = new Bytes();
+            Stream s = new BytesWriter(result);
             OrderedBinaryWriter w = new OrderedBinaryWriter(s, ByteOrder.PC);
             WriteTo(w);
-            return bytes;
+            return result;
         }
 
         //---
