@@ -1159,7 +1159,7 @@ namespace IXMETRA.IO
                 /// </summary>
                 public void ShortenTo(int size)
                 {
-                    int shift = text.Length - size;
+                    int shift = GetTextLength() - size;
                     if (shift <= 0)
                     {
                         return;
