@@ -190,6 +190,12 @@ namespace IXMETRA.IO
 				// Init.
 				scrollPanel.ConnectTo(device);
 			}
+			else if (channel != null) {
+				channel.Output -= scrollPanel.AddInput;
+				channel.Input -= scrollPanel.AddOutput;
+				channel.Output += scrollPanel.AddInput;
+				channel.Input += scrollPanel.AddOutput;
+			}
 		}
 
 		//Remove any connection between the IDevice and the bindings for the
@@ -222,6 +228,11 @@ namespace IXMETRA.IO
 				if (isOK && paramOnly != ioPanel.Source) {
 					paramOnly.Copy(ioPanel.Source);
 					OnApply();
+				}
+				
+				if (channel != null) {
+					channel.Output -= scrollPanel.AddInput;
+					channel.Input -= scrollPanel.AddOutput;
 				}
 			}
 		}
