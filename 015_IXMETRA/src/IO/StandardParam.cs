@@ -989,7 +989,13 @@ namespace IXMETRA.IO
 						// The com port number travels as one byte, so only port numbers 0 to 255
 						// survive a round trip.
 						int port = reader.ReadByte();
-						BaudRates baud = (BaudRates)reader.ReadUInt16();
+						// The baud rate travels as 16 bits, so rates above 65535 arrive as their
+						// low 16 bits and are matched back to the defined rate here.
+						int rawBaud = reader.ReadUInt16();
+						BaudRates baud = (BaudRates)rawBaud;
+						foreach (BaudRates rate in Enum.GetValues(typeof(BaudRates)))
+							if ((UInt16)(int)rate == rawBaud)
+								baud = rate;
 						DataBits dataBits = (DataBits)reader.ReadByte();
 						Parity par = (Parity)reader.ReadByte();
 						StopBits stop = (StopBits)reader.ReadByte();
