@@ -206,7 +206,7 @@ namespace IXMETRA.IO
       {
         return;
       }
-      if (isSending)
+      if (isSending || sendBuffer.Length > 0)
       {
         sendBuffer.Add(bytes);
       }
