@@ -113,9 +113,9 @@ namespace IXMETRA.IO
 				return;
 			}
 
-			// The delay stored for the new block is taken from the current start age and duration,
-			// not from _msAge.
-			double addedEnd = msAge + DurationMS;
+			// The delay stored for the new block is taken from _msAge,
+			// relative to the current start age.
+			double addedEnd = _msAge;
 			double addedDelay = addedEnd - msAge;
 			if (addedDelay < 0)
 			{
@@ -147,7 +147,7 @@ namespace IXMETRA.IO
 				return;
 			}
 
-			double addedEnd = msAge + DurationMS;
+			double addedEnd = _msAge;
 			double addedDelay = addedEnd - msAge;
 			if (addedDelay < 0)
 			{
