@@ -555,7 +555,7 @@ namespace IXMETRA
             if (fiveMins.Count > 0)
             {
 					if (!startingNewDay ||		//may not start new day
-						 dayMin == (day.Ident - 1))	//may start new day
+						 dayMin == (day.Ident + 1))	//may start new day
 						today.List.Add(fiveMins.Clone());
             }
             fiveMins.Zero();
@@ -714,7 +714,7 @@ namespace IXMETRA
             if (fiveMins.Count > 0)
             {
 					if (!startingNewDay ||		//may not start new day
-						 dayMin == (day.Ident - 1))	//may start new day
+						 dayMin == (day.Ident + 1))	//may start new day
 						today.Add(fiveMins.Clone());
             }
             fiveMins.Zero();
