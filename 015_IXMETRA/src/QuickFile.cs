@@ -57,7 +57,7 @@ namespace IXMETRA
         public static void Write( string path, IO.Bytes bytes, bool flush )
         {
 			string dir = System.IO.Path.GetDirectoryName( path );
-			if( !System.IO.Directory.Exists( dir ) ) System.IO.Directory.CreateDirectory( dir );
+			if( !string.IsNullOrEmpty( dir ) && !System.IO.Directory.Exists( dir ) ) System.IO.Directory.CreateDirectory( dir );
 
 			if( bytes.Length > 0 )
 			{
@@ -93,7 +93,7 @@ namespace IXMETRA
         public static void Flash(string path, IO.Bytes bytes)
         { 
 			string dir = System.IO.Path.GetDirectoryName( path );
-			if( !System.IO.Directory.Exists( dir ) ) System.IO.Directory.CreateDirectory( dir );
+			if( !string.IsNullOrEmpty( dir ) && !System.IO.Directory.Exists( dir ) ) System.IO.Directory.CreateDirectory( dir );
 			
 			if( bytes.Length > 0 )
 			{
@@ -169,6 +169,7 @@ namespace IXMETRA
         public static void Close( string path )
         {
             // A leading "!" marks a known-path ID; the cache key has it stripped, matching Obtain.
+            string rawPath = path;
             if( IsOnlyKnown( path ) ) path = path.Substring( 1 );
 
             StreamWriter writer = null;
@@ -185,10 +186,10 @@ namespace IXMETRA
             if (BinaryWriters != null)
             {
                 Stream writer2;
-                if (BinaryWriters.TryGetValue(path, out writer2))
+                if (BinaryWriters.TryGetValue(rawPath, out writer2))
                 {
                     writer2.Flush(); writer2.Close();
-                    BinaryWriters.Remove(path);
+                    BinaryWriters.Remove(rawPath);
                 }
             }
         }
@@ -257,7 +258,7 @@ namespace IXMETRA
 
 
 			string dir = System.IO.Path.GetDirectoryName( path );
-			if( !System.IO.Directory.Exists( dir ) ) System.IO.Directory.CreateDirectory( dir );
+			if( !string.IsNullOrEmpty( dir ) && !System.IO.Directory.Exists( dir ) ) System.IO.Directory.CreateDirectory( dir );
 
 			StreamWriter result = null;
 
@@ -279,7 +280,7 @@ namespace IXMETRA
 
 
             string dir = System.IO.Path.GetDirectoryName(path);
-            if (!System.IO.Directory.Exists(dir)) System.IO.Directory.CreateDirectory(dir);
+            if (!string.IsNullOrEmpty(dir) && !System.IO.Directory.Exists(dir)) System.IO.Directory.CreateDirectory(dir);
 
             Stream result = null;
 
