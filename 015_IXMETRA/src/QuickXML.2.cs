@@ -33,7 +33,7 @@ namespace IXMETRA
             try
             {
                 XDocument doc = new XDocument();
-                using (FileStream fs = new FileStream(fileName, FileMode.Open))
+                using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     // XmlResolver is set to null, so external entities and DTDs named in the file
                     // are not fetched while loading.
