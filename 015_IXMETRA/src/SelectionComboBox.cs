@@ -51,12 +51,14 @@ namespace IXMETRA
          {
             if (isDirect)
             {
-               // Items are cleared before the handlers come off; this fires OnSelectedValueChanged
-               // while the old selection is still hooked up.
+               // The old selection is detached before items are cleared, so OnSelectedValueChanged
+               // does not write back into it.
+               Selection old = selection;
+               selection = null;
                SelectedItem = null;
                Items.Clear();
-               selection.ChoiceChanged -= ChoiceChanged;
-               selection.ChoicesChanged -= ChoicesChanged;
+               old.ChoiceChanged -= ChoiceChanged;
+               old.ChoicesChanged -= ChoicesChanged;
             }
             else
             {
@@ -100,7 +102,9 @@ namespace IXMETRA
 
       void ChoicesChanged(object sender, EventArgs args)
       {
+         object choice = selection.Choice;
          ApplyChoices();
+         SelectedItem = choice;
       }
 
       void ApplyChoices()
@@ -120,7 +124,7 @@ namespace IXMETRA
       {
          try
          {
-            if (isDirect)
+            if (isDirect && selection != null)
             {
                base.OnSelectedValueChanged(args);
 
