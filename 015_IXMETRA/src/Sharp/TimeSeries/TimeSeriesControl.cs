@@ -180,6 +180,7 @@ namespace IXMETRA.Sharp.TimeSeries
 
         private bool LegendMouseUp(Point where, MouseButtons button)
         {
+            if (timeSeries == null) return false;
             // The legend has no bottom bound; rows past the last series are caught by the slot
             // count check.
             if ((where.X < legendItem.Left) || (where.X > legendItem.Right) ||
@@ -410,6 +411,7 @@ namespace IXMETRA.Sharp.TimeSeries
             inputTimeSeries = _history;
             levelTimeSeries = _history;
             timeSeries = _history;
+            selectedSlot = -1;
             OnTimeSeriesChanged();
         }
 
