@@ -310,8 +310,11 @@ namespace IXMETRA.Sharp.TimeSeries
             if (dragUpper)
             {
                 // Stretches the range so the value grabbed at the click follows the pointer.
-                // Dragging to half height doubles the range; the pointer at axisMax divides by
-                // zero.
+                // Dragging to half height doubles the range; the pointer at axisMax is ignored.
+                if (at == axisMax)
+                {
+                    return true;
+                }
                 double ratio = (axisMax - axisMin) / (axisMax - at);
                 double newEnd = (ratio * (dragValue - calcStart)) + calcStart;
                 // Keeps the top at least minRange above the fixed bottom, so the range never
@@ -324,6 +327,10 @@ namespace IXMETRA.Sharp.TimeSeries
             }
             else
             {
+                if (at == axisMin)
+                {
+                    return true;
+                }
                 double ratio = (axisMax - axisMin) / (at - axisMin);
                 double newStart = (ratio * (dragValue - calcEnd)) + calcEnd;
                 // Keeps the bottom at least minRange below the fixed top.
