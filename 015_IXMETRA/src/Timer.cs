@@ -273,7 +273,16 @@ namespace IXMETRA
       // With a control, the event reaches the timer only through WindowManager, once the handle
       // exists.
       if (ctrl != null)
-         windows.Add(new WindowManager(this, ctrl, ev));
+      {
+         WindowManager wm = new WindowManager(this, ctrl, ev);
+         Monitor.Enter(this);
+         try {
+            windows.Add(wm);
+         }
+         finally {
+            Monitor.Exit(this);
+         }
+      }
       else
          AddEvent(ev);
    }
@@ -560,6 +569,9 @@ namespace IXMETRA
          }
       }
 
+      Monitor.Enter(this);
+      try
+      {
       int nWindows = windows.Count;
 
       for(int k = nWindows - 1; k >= 0; k -- )
@@ -569,6 +581,11 @@ namespace IXMETRA
          if(windows[k].HasExpired) {
             windows.RemoveAt(k);
          }
+      }
+      }
+      finally
+      {
+         Monitor.Exit(this);
       }
 
    }
@@ -844,11 +861,11 @@ namespace IXMETRA
 
          // If the fire time is more than ten periods from now in either direction, it is rebased
          // to one period from now rather than catching up. For example, with a 100 ms period and a
-         // fire time 2 s late, the next fire is now + 100 ms.
+         // fire time 2 s late, the next fire is now + 100 ms. A first wait longer than that is kept.
          double periodDiff = (now - fireTime).TotalMilliseconds;
          double limit = 10 * msPeriod;
 
-         if(periodDiff > limit || periodDiff < - limit)
+         if(periodDiff > limit || (fired && periodDiff < - limit))
          {
             fireTime = Timer.Now + TimeSpan.FromMilliseconds(msPeriod);
          }
@@ -875,6 +892,7 @@ namespace IXMETRA
          if(nCount > 0)
             nCount -- ;
 
+         fired = true;
          // The fire time advances from the previous fire time, not from now, so a late cycle does
          // not push later fires off the schedule.
          if(msPeriod > 0)
@@ -893,7 +911,8 @@ namespace IXMETRA
                nCount = -100 ;
                if (handler != null)
                   handler(timer, args);
-               nCount = resetCount ;
+               if (nCount == -100)
+                  nCount = resetCount ;
             }
             else if (handler != null)
                handler(timer, args);
@@ -969,6 +988,7 @@ namespace IXMETRA
       private int msPeriod;
       private int nCount;
       private DateTime fireTime;
+      private bool fired;
       private TimerEventArgs args;
    }
 
@@ -1097,7 +1117,7 @@ namespace IXMETRA
       public void AddEvent()
       {
          if (theEvent != null)
-            this.host.events.Add(theEvent);
+            this.host.AddEvent(theEvent);
       }
 
       private Timer host;
