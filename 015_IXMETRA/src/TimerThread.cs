@@ -108,9 +108,15 @@ namespace IXMETRA
         {
             // Run sets thread to null when it ends, so a restart after a stop builds a fresh
             // thread and registers it again.
+            if (!isAttached && Interlocked.Add(ref stopState, 0) == 1)
+                Join();
+
             if (thread == null)
             {
                 thread = new Thread(new ThreadStart(this.Run));
+                thread.Name = name;
+                if (!isAttached)
+                    thread.IsBackground = true;
                 Timer.Register(thread, timer);
             }
 
@@ -238,8 +244,8 @@ namespace IXMETRA
 
         /// <summary>
         /// Runs a cycle once more than msDelta has passed, and otherwise sleeps for the time left.
-        /// Every exception ends the loop without a message, and in that case stopState stays as it
-        /// was.
+        /// Every exception ends the loop without a message, and in that case the timer is still
+        /// marked stopped and its thread released.
         /// </summary>
         protected void Run()
         {   try
@@ -281,6 +287,11 @@ namespace IXMETRA
             }
             catch (Exception)
             {
+                if (Interlocked.Exchange(ref stopState, 2) != 2)
+                {
+                    IXMETRA.Timer.Remove(thread);
+                    Interlocked.Exchange(ref thread, null);
+                }
             }
         }
 
