@@ -99,12 +99,11 @@ namespace VDPAux
         }
 
         /// <summary>
-        /// Clearing the flag first means the comparison below is always against false, so the
-        /// setter runs only when SBAS is found.
+        /// The flag is compared before it changes, so the setter runs whenever the SBAS state
+        /// changes.
         /// </summary>
         private void checkForSBASPosition(Telegram telegram)
         {
-            receivingSBASSolution = false;
             PositionSet ps = new PositionSet();
             if (ps.Decode(telegram.Body))
             {
