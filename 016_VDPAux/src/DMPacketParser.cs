@@ -59,7 +59,7 @@ namespace VDPAux
 					packet.mID = mid;
 
 					// get and validate the block chained data
-					int length = 2+2+mid;
+					int length = parser.ReadUInt16();
 					packet.body.Append(parser.ReadBytes(length));
 
 					CRC32 checker = new CRC32();
@@ -162,7 +162,7 @@ namespace VDPAux
 			// Bytes accumulate across calls so a packet split over several reads is completed
 			// later.
 			cache.Add(data);
-			while ( DecodeHuge(cache) ) ;
+			while ( !DecodeHuge(cache) ) ;
 		}
 
 		bool DecodeHuge ( Bytes bytes )
@@ -172,7 +172,7 @@ namespace VDPAux
 			exit = false;
 			nextOffset = 0;
 			Start(0,bytes);
-			if ( -1 != nextOffset )
+			if ( -1 != nextOffset && !exit )
 			{
 				// Drops everything up to and including nextOffset, so a rejected '@' is skipped
 				// and the scan advances.
@@ -246,11 +246,11 @@ namespace VDPAux
 			bool result = false;
 			try
 			{
-				// The header needs 17 bytes ('b', the MID and 16 body bytes) before a packet is
+				// The header needs 18 bytes ('b', the MID and 16 body bytes) before a packet is
 				// started; fewer means wait for more data.
-				if ( data.Count >= (uint)(4*4+1) )
+				if ( data.Count >= (uint)(location+4*4+2) )
 				{
-					BytesReader source = new BytesReader(data.GetRange((uint)(location-start),(uint)(4*4+1)));
+					BytesReader source = new BytesReader(data.GetRange((uint)location,(uint)(4*4+2)));
 					OrderedBinaryReader parser = new OrderedBinaryReader(source,ByteOrder.PC);
 
 					if ( parser.ReadChar() == 'b' )
@@ -262,6 +262,8 @@ namespace VDPAux
 					else
 						nextOffset = location; // byte check fail, this packet header is bad, abandon
 				}
+				else
+					exit = true;
 			}
 			catch ( Exception e )
 			{
