@@ -220,11 +220,15 @@ namespace VDPAux
 			get { return useLorlerixSolution; }
 			set
 			{
-				// Setting the current value again is ignored. Setting it twice to the opposite
-				// value before a Cycle still yields only one toggle.
+				// Setting the current value again cancels any pending switch. Setting it twice to the
+				// opposite value before a Cycle still yields only one toggle.
 				if (useLorlerixSolution != value)
 				{
 					pendingTransition = true;
+				}
+				else
+				{
+					pendingTransition = false;
 				}
 			}
 		}
