@@ -113,6 +113,7 @@ namespace Lorlerix.API.CorrectionDevice
 
 			deviceDirect = new DeviceDirectProxy();
 			deviceDirect.MessageReceived+=new MessageHandler(OnDeviceDirectMessageReceived);
+			deviceDirect.MessageSent+=new MessageHandler(OnDeviceDirectMessageSent);
 		}
 		
 		public bool IsInitialised
@@ -980,6 +981,18 @@ namespace Lorlerix.API.CorrectionDevice
 			return -1;
 		}
 
+		private void RemoveChannelAt(int index)
+		{
+			this.channels.RemoveAt(index);
+			if(index < this.activeChannelIndex)
+				this.activeChannelIndex--;
+			else if(index == this.activeChannelIndex)
+			{
+				this.activeChannelIndex = -1;
+				OnActiveChannelChanged();
+			}
+		}
+
 		public void UpdateChannel(IChannel channel)
 		{
 			if(!isInit)
@@ -1359,7 +1372,7 @@ namespace Lorlerix.API.CorrectionDevice
 				{
 					if(index >= 0)
 					{
-						this.channels.RemoveAt(index);
+						this.RemoveChannelAt(index);
 						OnChannelDeleted(beamInfo.Index);
 					}
 					return beamInfo;
@@ -1447,7 +1460,7 @@ namespace Lorlerix.API.CorrectionDevice
 				if(!beamTab.BeamExists(channels[i].ChannelID))
 				{
 					string channelID = channels[i].ChannelID;
-					this.channels.RemoveAt(i);
+					this.RemoveChannelAt(i);
 					OnChannelDeleted(channelID);
 				}
 			}
@@ -1467,7 +1480,7 @@ namespace Lorlerix.API.CorrectionDevice
 						if(index < 0)
 							continue;
 
-						this.channels.RemoveAt(index);
+						this.RemoveChannelAt(index);
 						OnChannelDeleted(tableEntry.ChannelId);						
 						continue;
 					}
