@@ -399,6 +399,9 @@ namespace Lorlerix.API.CorrectionDevice
             if(teleDevice == null)
                 return;
 
+            if(demodulator == null)
+                return;
+
             Telegram msg = filter.Create((int)RemoteDemodulatorMessageType.StatusInfo);
             OrderedBinaryWriter writer = msg.Writer;
             writer.Write(demodulator.AccessEnabled);
