@@ -142,15 +142,17 @@ namespace Lorlerix.API.CorrectionDevice
         }
 
         /// <summary>
-        /// Does nothing until the first message arrives; after that, each call sets warning or good
-        /// from the age. ErrorAge is not checked here.
+        /// Does nothing until the first message arrives; after that, each call sets error, warning
+        /// or good from the age.
         /// </summary>
         public void Cycle()
         {
             if (message != null)
             {
                 double age = LBandAge.TotalSeconds;
-                if (age > WarningAge)
+                if (age > ErrorAge)
+                    lBandArriveState.SetError(string.Format(" >{0:0.00}s", ErrorAge));
+                else if (age > WarningAge)
                     lBandArriveState.SetWarning(string.Format(" >{0:0.00}s", WarningAge));
                 else
                     lBandArriveState.SetGood(" OK");
