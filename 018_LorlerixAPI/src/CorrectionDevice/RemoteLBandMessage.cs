@@ -69,7 +69,7 @@ namespace Lorlerix.API.CorrectionDevice
 		public bool ReadFrom(BinaryReader reader)
 		{
 			// The subclass fields are read only after a good header. A failing subclass read is
-			// swallowed and leaves ok as true, so partially read fields may be kept.
+			// swallowed and sets ok to false.
 			bool ok = message.ReadFrom(reader);
 			if(ok)
 			{
@@ -79,6 +79,7 @@ namespace Lorlerix.API.CorrectionDevice
 				}
 				catch(Exception)
 				{
+					ok = false;
 				}
 			}
 			return ok;
