@@ -105,14 +105,15 @@ namespace Lorlerix.API.Device
                     this.device.ChannelChanged -= this.device_ChannelChanged;
                 }
 
-                // Setting a new device does not recompute the state by itself; DeviceState stays
-                // stale until the next channel event.
+                // Setting a new device recomputes the state straight away, so DeviceState reflects
+                // the new device.
                 this.device = value;
 
                 if (this.device != null)
                 {
                     this.device.ActiveChannelChanged += this.device_ActiveChannelChanged;
                     this.device.ChannelChanged += this.device_ChannelChanged;
+                    this.RefreshDeviceState();
                 }
             }
         }
