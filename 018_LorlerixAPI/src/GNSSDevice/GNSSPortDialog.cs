@@ -36,8 +36,7 @@ namespace Lorlerix.API.GNSSDevice
             string title = string.Format("Edit {0} Outputs", this.port.Ident);
             bool doApply = true;
 
-            // Only this constructor hooks Apply, so in the single-port form the checkbox edits are
-            // never written back.
+            // Apply writes the checkbox edits back to the port config.
             this.Apply += ApplyPorts;
             this.InitDialog(title, doApply, true);
 
@@ -56,6 +55,7 @@ namespace Lorlerix.API.GNSSDevice
             string title = string.Format("Edit {0} Outputs", this.port.Ident);
             bool doApply = true;
 
+            this.Apply += ApplyPorts;
             this.InitDialog(title, doApply, true);
 
             InitMessages();
@@ -70,6 +70,7 @@ namespace Lorlerix.API.GNSSDevice
         private void InitMessages()
         {
             this.messages = new List<MessageStatus>();
+            this.messageLines = new List<int>();
 
             MessageStatus m;
 
@@ -80,6 +81,7 @@ namespace Lorlerix.API.GNSSDevice
                 this.messages.Add(m);
 
                 int idx = this.Layout.AddBoolCheckRight(m.Name, m, "IsEnabled");
+                this.messageLines.Add(idx);
 
                 this.Layout.EnableLine(idx, m.IsSupported);
             }
@@ -105,6 +107,7 @@ namespace Lorlerix.API.GNSSDevice
             for (int i = 0; i < count; i++)
             {
                 this.messages[i].Update(this.port[i]);
+                this.Layout.EnableLine(this.messageLines[i], this.messages[i].IsSupported);
             }
         }
 
@@ -208,6 +211,7 @@ namespace Lorlerix.API.GNSSDevice
         private IXMETRA.Selection portList;
 
         private List<MessageStatus> messages;
+        private List<int> messageLines;
 
         private IPortConfig port;
     }
