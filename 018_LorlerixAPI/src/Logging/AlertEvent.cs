@@ -460,13 +460,14 @@ namespace Lorlerix.API.Logging
 		/// </summary>
 		public void Reset()
 		{
-			// After Reset the manager no longer receives events, and Start does not reattach it.
+			// The log handler is detached while the lists are emptied and attached again afterwards.
 			log.NewEvent -= new EventReportHandler(logger_NewEvent);
 			foreach (AlertEventList list in alerts)
 			{
 				UnhookList(list);
 			}
 			alerts.Clear();
+			log.NewEvent += new EventReportHandler(logger_NewEvent);
 		}
 
 		/// <summary>
