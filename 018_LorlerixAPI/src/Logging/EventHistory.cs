@@ -106,9 +106,12 @@ namespace Lorlerix.API.Logging
 					EventReport report = new EventReport();
 					if (report.ReadFrom(reader))
 					{
-						// Add also enforces HistoryLimit, so a saved list longer than the limit
-						// loses its later entries.
-						Add(new EventRecord(report));
+						// Records past HistoryLimit are not read in, so a saved list longer than
+						// the limit loses its later (oldest) entries.
+						if (reports.Count < HistoryLimit)
+						{
+							Add(new EventRecord(report));
+						}
 					}
 				}
 			}
