@@ -198,6 +198,9 @@ namespace Lorlerix.API.Logging {
         /// FullLoggerProxy.ReadDefinitions expects this same order.
         /// </summary>
         void SendDefinitions() {
+            if (logger == null)
+                return;
+
             Telegram tele = filter.Create((int)LoggerMessage.Definitions);
             Bytes bytes = new Bytes();
             bytes.Capacity = 102;
