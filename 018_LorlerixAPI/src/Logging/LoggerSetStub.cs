@@ -41,6 +41,10 @@ namespace Lorlerix.API.Logging
             // A new telegram device replaces the old one; SetTeleDevice moves the receive handler
             // across.
             this.SetTeleDevice(dev);
+            foreach (FullLoggerStub stub in loggerStubs)
+            {
+                stub.TelegramDevice = this.teleDevice;
+            }
         }
         public void SetFilter(int oneID)
         {
