@@ -245,9 +245,18 @@ namespace Lorlerix.API.NMEAFilter
                 RegisterSubscriber(nmeaOutSubB);
                 RegisterSubscriber(nmeaOutSubC);
 
-                subscribers[0].types = data[0];
-                subscribers[1].types = data[1];
-                subscribers[2].types = data[2];
+                if (data != null && data.Count >= 3)
+                {
+                    subscribers[0].types = data[0];
+                    subscribers[1].types = data[1];
+                    subscribers[2].types = data[2];
+                }
+                else
+                {
+                    nmeaOutSubA.types.Add(NMEAType.GGA);
+                    nmeaOutSubB.types.Add(NMEAType.ZDA);
+                    nmeaOutSubC.types.Add(NMEAType.ZDA);
+                }
             }
         }
         public void SaveSettings()
