@@ -90,12 +90,12 @@ namespace Lorlerix.API
             get
             {
                 // When NMEA is selected but its socket is closed, this falls through to stdDev,
-                // which only exists if InitPosition has run; in NMEA mode it has not, so this
-                // branch relies on stdDev having been created.
+                // which only exists if InitPosition has run; when it has not, the result is
+                // closed.
                 if (isNMEA && ioNMEAComp.Device.IsOpen)
                     return true;
 
-                return stdDev.IsOpen;
+                return stdDev != null && stdDev.IsOpen;
             }
         }
         
