@@ -53,7 +53,7 @@ namespace Lorlerix.API.Tools
       KillThreshold = TimeSpan.FromSeconds(300);
       Logger = null;
       // The queue sends commands through the device's SendMessage; StopScript sets this to null,
-      // so the instance cannot start a second script afterwards.
+      // and StartScript creates a new one for the next script.
       CommandQueue = new CommandQueue(new DeviceCommandSender(device.SendMessage));
       CommandQueue.Description = description;
     }
@@ -125,6 +125,12 @@ namespace Lorlerix.API.Tools
       
       // Device replies are routed to the queue so that it can match them to the pending command.
       device.MessageReceived += new MessageHandler(device_MessageReceived);
+
+      if (CommandQueue == null)
+      {
+        CommandQueue = new CommandQueue(new DeviceCommandSender(device.SendMessage));
+        CommandQueue.Description = description;
+      }
 
       // Completion, expiry and cancellation all end the script the same way, through StopScript.
       CommandQueue.OnCommandCompleted += new CommandQueue.CommandQueueHandler(ScriptComplete);
