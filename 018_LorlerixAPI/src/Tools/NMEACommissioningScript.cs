@@ -18,8 +18,11 @@ namespace Lorlerix.API.Tools
 
     public CommandScript LoadFromXML(string inputPath)
     {
-      // The file stream opened here is never closed by this method.
-      return LoadFromXML(File.OpenRead(inputPath));
+      // The file stream opened here is closed when this method returns.
+      using (Stream input = File.OpenRead(inputPath))
+      {
+        return LoadFromXML(input);
+      }
     }
 
     public CommandScript LoadFromXML(Stream input)
