@@ -905,6 +905,20 @@ namespace Lorlerix.API.Tools.StatusMonitor
         }
 
         /// <summary>
+        /// Method to start the monitor and restore linkage to the parser.
+        /// </summary>
+        /// <param name="device">IXMETRA IO Device to use for the port.</param>
+        public override void Start( IXMETRA.IO.Device device )
+        {
+            if ( parser != null )
+            {
+                parser.OnMessage -= new MessageHandler(OnMessage);
+                parser.OnMessage += new MessageHandler(OnMessage);
+            }
+            base.Start(device);
+        }
+
+        /// <summary>
         /// Method to stop event monitor and remove linkage to the parser.
         /// </summary>
         public override void Stop()
