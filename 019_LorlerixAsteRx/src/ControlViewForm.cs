@@ -97,6 +97,10 @@ namespace Lorlerix.AsteRx
             }
             else
             {
+                numericUpDownDOP.Enabled = true;
+                numericUpDownElev.Enabled = true;
+                numericUpDownSNR.Enabled = true;
+                textBoxAccessCode.Enabled = true;
                 SetValues();
                 control.DOPMask.ValueChanged += HandleDOPMaskValueChanged;
                 control.PvtElevMask.ValueChanged += HandleElevMaskValueChanged;
