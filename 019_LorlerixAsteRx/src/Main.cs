@@ -124,13 +124,15 @@ namespace Lorlerix.AsteRx
 
             try
             {
-                writer.Write(MemHelper.outLine);
+                if (MemHelper.canWriteToFile)
+                {
+                    writer.Write(MemHelper.outLine);
+                    writer.Flush();
+                }
             }
             catch (Exception)
             {
             }
-
-            writer.Flush();
         }
 
         /// <summary>
