@@ -122,8 +122,8 @@ namespace Lorlerix.AsteRx
 			{
 				// May have been dropped by the I/O handler Watchdog timer
 				case Parser.Mode.BlockDropped:
-					// A dropped block counts as Normal I/O, not as a fault.
-					SetIOError(ErrorLevelMode.Normal);
+					// A dropped block raises a Warning, cleared by the next accepted block.
+					SetIOError(ErrorLevelMode.Warning);
 					break;
 					// May have been rejected by the messaage filter
 				case Parser.Mode.BlockRejected:
