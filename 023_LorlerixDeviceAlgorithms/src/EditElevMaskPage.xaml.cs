@@ -242,7 +242,7 @@ namespace Lorlerix.Device.Algorithms
         {
             SelectedMask = elevmask.SelectedItem.Name;
             // Enter is only offered when the wheel differs from the mask already applied.
-            btnEnter.IsEnabled = SelectedMask != CurrentMask;
+            btnEnter.IsEnabled = IsDGPS(CurrentService) && SelectedMask != CurrentMask;
         }
 
         #region INotifyPropertyChanged Members
