@@ -63,7 +63,7 @@ namespace Lorlerix.Device.Algorithms
                List<string> outputs = AddInUI.Instance.GetOutput(NMEASetup.AlgorithmNumber);
                // This early value is overwritten by the one computed from selectedNMEAStrings
                // after the loop.
-               DisplayWarning = outputs.Contains(GLL) && (outputs.Contains(GGA) || outputs.Contains(GGX));
+               DisplayWarning = outputs != null && outputs.Contains(GLL) && (outputs.Contains(GGA) || outputs.Contains(GGX));
                for (int i = 0; i < AddInUI.Instance.TheOutputList.Count; i++)
                {
                   string output = AddInUI.Instance.TheOutputList[i];
@@ -201,6 +201,10 @@ namespace Lorlerix.Device.Algorithms
       private void EnableClick()
       {
          TextWheelItem item = Output.SelectedItem;
+         if (item == null)
+         {
+            return;
+         }
          string nmeaMessage = item.Name;
          bool itemFound = false;
          // The duplicate check ignores case, but the GGA, GGX and GLL checks below are exact
@@ -283,6 +287,10 @@ namespace Lorlerix.Device.Algorithms
       private void DisableClick()
       {
          TextWheelItem item = Output.SelectedItem;
+         if (item == null)
+         {
+            return;
+         }
          string nmeaMessage = item.Name;
          for (int i = 0; i < selectedNMEAStrings.Count; i++)
          {
