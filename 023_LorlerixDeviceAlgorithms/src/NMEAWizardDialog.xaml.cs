@@ -28,13 +28,15 @@ namespace Lorlerix.Device.Algorithms
         }
 
         /// <summary>
-        /// Closing sets DialogResult to false only when there is no setup; otherwise DialogResult
-        /// is left unset.
+        /// Closing sets DialogResult to false when there is no setup; otherwise DialogResult
+        /// is set to true.
         /// </summary>
         private void OnViewModelRequestClose(object sender, EventArgs e)
         {
             if (Result == null)
                 DialogResult = false;
+            else
+                DialogResult = true;
         }
         public NMEAWizardViewModel NMEAWizardViewModel
         {
