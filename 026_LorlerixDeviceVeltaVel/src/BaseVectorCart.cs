@@ -52,7 +52,7 @@ namespace Lorlerix.Device.VeltaVel
 		{
 			this.Zero();
 			if (message.IsQuery) return false;
-			if (message.GetType() != this.InfoType) return true;
+			if (message.GetType() != this.InfoType) return false;
 
 			bool valid = true;
 			try
