@@ -30,7 +30,7 @@ namespace Lorlerix.Device.VeltaVel
 		private TypeHolder<float> yStdDev;                  
 		private TypeHolder<float> zStdDev;                     
 		private int wnc;
-		private TypeHolder<float> tow;
+		private TypeHolder<double> tow;
 		private SolStatus		vSolStat;   
 		private PosType		velType;     
 		private TypeHolder<double> vX;              
@@ -145,9 +145,9 @@ namespace Lorlerix.Device.VeltaVel
                 wnc = message.wnc;
                 // The time is taken from the frame header, not the payload. tow is in
                 // milliseconds, as the decoder stores it, and GetPosition scales it by
-                // TowScaleFactor. Keeping it in a float means values near the end of a week (up to
-                // 604,800,000 ms) lose precision at the millisecond level.
-                tow = (float)message.tow;
+                // TowScaleFactor. It is kept in a double so values near the end of a week (up to
+                // 604,800,000 ms) keep millisecond precision.
+                tow = (double)message.tow;
 				xStdDev = reader2.ReadSingle();
 				yStdDev = reader2.ReadSingle();
 				zStdDev = reader2.ReadSingle();
