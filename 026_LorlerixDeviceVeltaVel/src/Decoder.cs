@@ -226,8 +226,12 @@ namespace Lorlerix.Device.VeltaVel
 				   if ((byte)ch != Synch[synchCount])
 				   {
 				      // OK, is it start of COM1]?
+					  if (ch != responseSynch[cmdCount])
+						 cmdCount = 0;
 					  if (ch == responseSynch[cmdCount])
 				      {
+					     if (cmdCount == 0)
+						    buffer.Empty();
 					     // yes, add char to buffer
 					     buffer.Add(ch);      
 					     // Reply text is complete once the buffer ends with a prompt such as
