@@ -109,7 +109,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                rv = true;
+                rv = false;
             }
 
             if (!rv) Zero();
