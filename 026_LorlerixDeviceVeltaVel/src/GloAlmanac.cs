@@ -188,7 +188,7 @@ namespace Lorlerix.Device.VeltaVel
 		}
 
 		/// <summary>
-		/// Cursor for Extract. Each call advances it by one, and only Zero resets it.
+		/// Cursor for Extract. Each call advances it by one, and Zero and GetGlonassAlmanac reset it.
 		/// </summary>
 		int idx;
 
@@ -212,18 +212,18 @@ namespace Lorlerix.Device.VeltaVel
 			gloSV.DeltaDracDot = sv[ idx ].local.deltaTD;
 			gloSV.TauN = sv[ idx ].local.tau;
 			gloSV.DNA = 1299;
-			gloSV.Health = 1;
 			idx++;
 			return true;
 		}
 
 		/// <summary>
-		/// Builds a new set on each call. A second call without a new SetFrom starts at the
-		/// advanced cursor and throws. The cast requires SVs to be a List&lt;IAlmanacGlonassSV&gt;.
+		/// Builds a new set on each call, starting at the first record. The cast requires SVs to
+		/// be a List&lt;IAlmanacGlonassSV&gt;.
 		/// </summary>
 		public IAlmanacGlonassSVSet GetGlonassAlmanac()
 		{
 			svs = new AlmanacGlonassSVSet();
+			idx = 0;
 			
 			AlmanacGlonassSV gloSV;
 			foreach ( SV s in sv )
