@@ -61,7 +61,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                rv = true;
+                rv = false;
             }
             if (!rv) Zero();
             return rv;
