@@ -98,7 +98,7 @@ namespace Lorlerix.Device.VeltaVel
                 UInt32 refWeeks = reader.ReadULong();
                 if (refWeeks == UInt32.MaxValue) rv = false;
                 UInt32 refTow = reader.ReadULong();
-                if (refTow == UInt16.MaxValue) rv = false;
+                if (refTow == UInt32.MaxValue) rv = false;
                     
                 // toi takes its week from the payload but its time of week from message.tow,
                 // converted from milliseconds to seconds. refTow is stored into tot below.
@@ -135,7 +135,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                rv = true;
+                rv = false;
             }
 
             if (!rv) Zero();
