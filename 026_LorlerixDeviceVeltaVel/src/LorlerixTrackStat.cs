@@ -107,7 +107,7 @@ namespace Lorlerix.Device.VeltaVel
 			{
 				get
 				{
-					return System.Convert.ToInt16(satId & UInt32.Parse("0000FF00", System.Globalization.NumberStyles.HexNumber));
+					return System.Convert.ToInt16((satId & UInt32.Parse("0000FF00", System.Globalization.NumberStyles.HexNumber)) >> 8);
 				}
 			}
 			
@@ -251,6 +251,7 @@ namespace Lorlerix.Device.VeltaVel
 			GlonassMeas meas = null;
 			foreach (var sr in s.satRecords)
 			{
+				meas = null;
 				if (sr.sigType == SignalType.GLOL1CA)
 				{
 					frq = GlonassFrequency.CA;
