@@ -235,7 +235,7 @@ namespace Lorlerix.Device.VeltaVel
             // UNLOGALL for a single port, then UNLOGALL TRUE, which resets all three ports.
             if (cmd.Contains("LOG COM") || cmd.Contains("UNLOG COM") || cmd.Contains("UNLOGALL"))
             {
-                if (!cmd.Contains("UNLOGALL TRUE") && !cmd.Contains("UNLOGALL COM"))
+                if (!cmd.Contains("UNLOGALL"))
                 {
                     // The port is the four characters starting at the first "COM", and the message
                     // id is the five characters after "COMn ", e.g. "LOG COM2 GPGGA ONTIME 1"
@@ -251,8 +251,8 @@ namespace Lorlerix.Device.VeltaVel
                     {
                         case "COM3": ll.port = LogList.ePort.COM3; break;
                         case "COM2": ll.port = LogList.ePort.COM2; break;
-                        // An unrecognised port falls back to COM3, so COM1 logs are recorded
-                        // against COM3.
+                        case "COM1": ll.port = LogList.ePort.COM1; break;
+                        // An unrecognised port falls back to COM3.
                         default: ll.port = LogList.ePort.COM3; break;
                     }
                     // A message id outside this list leaves ll.id at its default value, and
@@ -271,7 +271,7 @@ namespace Lorlerix.Device.VeltaVel
                     }
                     controller.UpdatePorts(ll, logNew);
                 }
-                else if (!cmd.Contains("UNLOGALL TRUE"))
+                else if (cmd.Contains("UNLOGALL COM"))
                 {
                     // "UNLOGALL COMn" resets only that port; the four characters starting at "COM"
                     // give its name.
@@ -383,8 +383,8 @@ namespace Lorlerix.Device.VeltaVel
             }
             else if (cmd.Contains("SETRTCMRXVERSION"))
             {
-                // Skips the first 18 characters, which assumes the command text starts at index 0.
-                string gloToD = cmd.Substring(18);
+                // Skips the first 17 characters, which assumes the command text starts at index 0.
+                string gloToD = cmd.Substring(17);
                 controller.UpdateRTCMv2Compatibility(gloToD, true);
             }
 
@@ -1030,8 +1030,8 @@ namespace Lorlerix.Device.VeltaVel
             // Set up an exact copy of the currectNMEAMsgs as a temporary list to check to see 
             // if log cmds that were once there are not in the list now.
             List<sNMEA> temp = new List<sNMEA>(currentNMEAMsgs);
-            // lg1 is a scratch entry reused to report removals; an empty Logs list throws here.
-            LogList.LL lg1 = ll.Logs[0];
+            // lg1 is a scratch entry reused to report removals.
+            LogList.LL lg1 = new LogList.LL();
             foreach (LogList.LL log in ll.Logs)
             {
                 sNMEA logx;
@@ -1057,10 +1057,14 @@ namespace Lorlerix.Device.VeltaVel
             // now finish the report, the temp list now contains deleted logs only
             foreach (sNMEA log in temp)
             {
-                // Any port other than COM1 is reported as COM2 when a removal is sent.
+                // Any port other than COM1 or COM3 is reported as COM2 when a removal is sent.
                 if (log.port == "COM1")
                 {
                     lg1.port = LogList.ePort.COM1;
+                }
+                else if (log.port == "COM3")
+                {
+                    lg1.port = LogList.ePort.COM3;
                 }
                 else
                 {
