@@ -178,9 +178,9 @@ namespace Lorlerix.Device.VeltaVel
 
 			port6.StreamID = response[1].Trim();
 
-			// The last character of the port name selects the index into ports; "COM2" gives 2.
-			// Only 1 to 3 are accepted, so COM1 to COM3 are updated and DSK1 and the USB ports are
-			// not.
+			// The last character of the port name gives a number; "COM2" gives 2.
+			// Only 1 to 3 are accepted, so a port whose name ends in another character is not
+			// updated.
 			string portIdx = confinePort.Substring(confinePort.Length - 1);
 			int portNum = 0;
 			StringTo.Int(portIdx, ref portNum);
@@ -199,13 +199,13 @@ namespace Lorlerix.Device.VeltaVel
 
 			foreach (string setting in settings)
 			{
-				IMessageSupportConfig message = ports[portNum].Find(setting);
+				IMessageSupportConfig message = port6.Find(setting);
 				if (message != null) message.IsEnabled = true;
 			}
 
 			// Second pass: any supported message that is enabled but absent from the reply is
 			// disabled, so the port ends up mirroring the reply exactly.
-			foreach (IMessageSupportConfig message in ports[portNum].Configs)
+			foreach (IMessageSupportConfig message in port6.Configs)
 			{
 				if (message.IsSupported && message.IsEnabled)
 				{
@@ -242,7 +242,7 @@ namespace Lorlerix.Device.VeltaVel
 			int portNum = 0;
 			StringTo.Int(portIdx, ref portNum);
 			if (portNum < 1 || portNum > 3) return;
-			IMessageSupportConfig message = ports[portNum].Find(msgId);
+			IMessageSupportConfig message = port6.Find(msgId);
 			if (message != null) if (enabled) message.IsEnabled = true; else message.IsEnabled = false;
 			cardIsUpdatingPort=false;
 		}
