@@ -69,7 +69,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                rVal = true;
+                rVal = false;
             }
 
             if (!rVal)
