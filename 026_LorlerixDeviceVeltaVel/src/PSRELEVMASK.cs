@@ -60,7 +60,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                rVal = true;
+                rVal = false;
             }
 
             if (!rVal)
