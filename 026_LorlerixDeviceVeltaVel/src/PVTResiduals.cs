@@ -26,7 +26,7 @@ namespace Lorlerix.Device.VeltaVel
         byte sb1Length;
         byte sb2Length;
         /// <summary>
-        /// Zero does not clear this list, so blocks added by earlier SetFrom calls remain in it.
+        /// Zero clears this list, so it holds only the blocks of the last SetFrom call.
         /// </summary>
         List<Type1SubBlock> subBlocks;
         #endregion
@@ -419,12 +419,12 @@ namespace Lorlerix.Device.VeltaVel
             {
                 get 
                 {
-                    // The scale depends on the block kind. For example, mdb 250 gives 25 for a
+                    // The scale depends on the block kind. For example, mdb 250 gives 2.5 for a
                     // pseudo-range block and 2.5 for carrier phase or Doppler.
                     switch (type)
                     {
                         case Type.PseudoRange:
-                            return mdb * 0.1;
+                            return mdb * 0.01;
                         case Type.CarrierPhase:
                             return mdb * 0.01;
                         case Type.Doppler:
@@ -459,9 +459,9 @@ namespace Lorlerix.Device.VeltaVel
         public PVTResiduals()
             : base(Type)
         {
-            // Zero runs before the list exists, and Zero never touches the list.
-            Zero();
+            // The list is created first, since Zero clears it.
             subBlocks = new List<Type1SubBlock>();
+            Zero();
         }
         #endregion
 
@@ -476,6 +476,7 @@ namespace Lorlerix.Device.VeltaVel
             n = 0;
             sb1Length = 0;
             sb2Length = 0;
+            subBlocks.Clear();
         }
 
         /// <summary>
@@ -521,10 +522,13 @@ namespace Lorlerix.Device.VeltaVel
                 for (int i = 0; i < n; ++i)
                 {
                     Type1SubBlock block = new Type1SubBlock();
-                    // A block failure returns straight away, so Zero is not called and blocks
-                    // added so far stay in the list.
-                    if (!block.SetFrom(reader, sb1Length, sb2Length))
-                        return false;
+                    // A block that fails to read stops the loop and the message is zeroed; a block
+                    // whose only fault is an unavailable correction age is kept.
+                    if (!block.SetFrom(reader, sb1Length, sb2Length) && block.CorrAge != ushort.MaxValue)
+                    {
+                        rVal = false;
+                        break;
+                    }
 
                     subBlocks.Add(block);
                 }
