@@ -141,7 +141,7 @@ namespace Lorlerix.Device.VeltaVel
         /// <summary>
         /// The Solution Type
         /// </summary>
-        public PVTSolutionType SolutionType { get { return (PVTSolutionType)(mode & 80); } }
+        public PVTSolutionType SolutionType { get { return (PVTSolutionType)((mode & 0x80) >> 7); } }
 
         /// <summary>
         /// The Error indicator
