@@ -176,8 +176,8 @@ namespace Lorlerix.Device.VeltaVel
 
         public PVTSolutionType SolutionType
         {
-            // Keeps only bits 4 and 6 of the mode byte. For example, mode 0x5A gives 0x50.
-            get { return (PVTSolutionType)(mode & 0x50); }
+            // Bit 7 of the mode byte is set in 2D mode. For example, mode 0x81 gives TwoD.
+            get { return (PVTSolutionType)((mode & 0x80) >> 7); }
         }
 
         public PVTError Error
