@@ -251,9 +251,9 @@ namespace Lorlerix.Device.VeltaVel
                     if ((float)s.local.lockTime != 255f)
                     {
                         meas.SetLockTime((float)s.local.lockTime);
-                        // A lock time of zero maps to NoSlip and any other value maps to
-                        // CarrierSlip.
-                        meas.SetCycleSlip((float)s.local.lockTime == 0f ? CycleSlip.NoSlip : CycleSlip.CarrierSlip);
+                        // A lock time of zero maps to CarrierSlip and any other value maps to
+                        // NoSlip.
+                        meas.SetCycleSlip((float)s.local.lockTime == 0f ? CycleSlip.CarrierSlip : CycleSlip.NoSlip);
                     }
                 }
             }
@@ -261,7 +261,7 @@ namespace Lorlerix.Device.VeltaVel
             {
                 SignalType signal = s.FindFreq(GPSFreqy.L2);
 
-                if (signal != SignalType.UNKNOWN && !isL1Primary)
+                if ((signal == SignalType.GPSL2P || signal == SignalType.GPSL2C) && !isL1Primary)
                 {
                     GPSMeas meas = measSet.AddMeas(prn, GPSFreqy.L2);
 
@@ -271,7 +271,7 @@ namespace Lorlerix.Device.VeltaVel
                     if ((float)s.local.lockTime != 255f)
                     {
                         meas.SetLockTime((float)s.local.lockTime);
-                        meas.SetCycleSlip((float)s.local.lockTime == 0f ? CycleSlip.NoSlip : CycleSlip.CarrierSlip);
+                        meas.SetCycleSlip((float)s.local.lockTime == 0f ? CycleSlip.CarrierSlip : CycleSlip.NoSlip);
                     }
                 }
             }
@@ -302,14 +302,14 @@ namespace Lorlerix.Device.VeltaVel
 
             switch (signalType)
             {
-                // Only L1 C/A passes the channel value; the P-code signals pass zero.
+                // Only L1 C/A passes the channel value; the other signals pass zero.
                 case 0:  //GLONASS_L1_CA
                     freq = GlonassFrequency.CA;
                     gmeas = measSet.AddFreq(slot, freq, ch);
                     break;
 
-                case 1:  //GLONASS_L1P
-                    freq = GlonassFrequency.L1;
+                case 1:  //GLONASS_L2_CA
+                    freq = GlonassFrequency.L2;
                     gmeas = measSet.AddFreq(slot, freq, 0);
                     break;
 
@@ -403,6 +403,8 @@ namespace Lorlerix.Device.VeltaVel
                 // Only the low 28 bits of bytes 4 to 7 hold Doppler, in units of 1/256 Hz; 0x100
                 // gives 1.0.
                 temp = temp & 0xFFFFFFF;
+                if ((temp & 0x8000000) != 0)
+                    temp -= 0x10000000;
 
                 dopp.Value = Convert.ToSingle(temp) / 256.0f;
 
@@ -444,7 +446,8 @@ namespace Lorlerix.Device.VeltaVel
             {
                 try
                 {
-                    local.SetFrom(reader);
+                    if (!local.SetFrom(reader))
+                        return false;
                 }
                 catch (Exception)
                 {
