@@ -33,6 +33,7 @@ namespace Lorlerix.Device.VeltaVel
 
         private int wnc = 0;
         private TypeHolder<float> tow = (float)0f;
+        private double towMs = 0;
         private uint obs = 0u;
 
         private bool isL1Primary = false;
@@ -96,6 +97,7 @@ namespace Lorlerix.Device.VeltaVel
 
                 wnc = message.wnc;
                 tow = (float)message.tow;
+                towMs = (double)message.tow;
 
                 // read the data
                 obs = reader.ReadULong();
@@ -157,6 +159,8 @@ namespace Lorlerix.Device.VeltaVel
                         sigRNG.sdCarrierPhase = (sbyte)bitReader.getBits(4);          //4
                         sigRNG.diffPseudoRange = (short)bitReader.getBits(14);             //14
                         sigRNG.diffPhaseRange = (bitReader.getBits(20));                  //20
+                        sigRNG.diffPhaseRange = (sigRNG.diffPhaseRange << 12);//12
+                        sigRNG.diffPhaseRange = (sigRNG.diffPhaseRange >> 12);
 
                         sigRNG.diffScaledDoppler = (bitReader.getBits(17));               //17
                         sigRNG.diffScaledDoppler = (sigRNG.diffScaledDoppler << 15);//15
@@ -170,9 +174,9 @@ namespace Lorlerix.Device.VeltaVel
                         // base pseudorange.
                         sigRNG.carrierPhase = ((int)RangeRF.basePseudoRange + ((int)sigRNG.diffPhaseRange * 0.00048828125d));    //cycles
 
-                        // The signal difference is in units of 1/256 and is divided by the
-                        // signal's frequency ratio before the result is negated.
-                        sigRNG.doppler = (-((int)RangeRF.baseDoppler + ((int)sigRNG.diffScaledDoppler * 0.00390625d) / getL1ScaleFactor(RangeRF.constellationID, sigRNG.signalType)));    //Hz
+                        // The signal difference is in units of 1/256; the base plus difference is
+                        // divided by the signal's frequency ratio before the result is negated.
+                        sigRNG.doppler = (-(((int)RangeRF.baseDoppler + ((int)sigRNG.diffScaledDoppler * 0.00390625d)) / getL1ScaleFactor(RangeRF.constellationID, sigRNG.signalType)));    //Hz
 
                         RangeRF.signals.Add(sigRNG);
                     }
@@ -282,7 +286,7 @@ namespace Lorlerix.Device.VeltaVel
         {
             get
             {
-                return new GPSTime(wnc, 0.001 * (float)tow);
+                return new GPSTime(wnc, 0.001 * towMs);
             }
         }
 
@@ -327,7 +331,7 @@ namespace Lorlerix.Device.VeltaVel
                     }
                     else
                     {
-                        retVal = (retVal & getU1Mask((ushort)(8 - bitsIn)));
+                        retVal = (retVal & getU1Mask(bits));
                         i = bits;
                         bitsIn += bits;
                     }
@@ -535,7 +539,7 @@ namespace Lorlerix.Device.VeltaVel
                     if (sig.lockTime != 255)
                     {
                         meas.SetLockTime(sig.lockTime);
-                        meas.SetCycleSlip(sig.lockTime == 0 ? CycleSlip.NoSlip : CycleSlip.CarrierSlip);
+                        meas.SetCycleSlip(sig.lockTime == 0 ? CycleSlip.CarrierSlip : CycleSlip.NoSlip);
                     }
                 }
                 else
@@ -549,7 +553,7 @@ namespace Lorlerix.Device.VeltaVel
                     if (sig.lockTime != 255)
                     {
                         meas.SetLockTime(sig.lockTime);
-                        meas.SetCycleSlip(sig.lockTime == 0 ? CycleSlip.NoSlip : CycleSlip.CarrierSlip);
+                        meas.SetCycleSlip(sig.lockTime == 0 ? CycleSlip.CarrierSlip : CycleSlip.NoSlip);
                     }
                 }
             }
@@ -572,9 +576,9 @@ namespace Lorlerix.Device.VeltaVel
                 if (sig.signalType == 1)
                     isL1Primary = sig.primarySignal;
 
-                // svChannelNumber is used as the GLONASS channel for L1 C/A; the P-code signals
+                // frequencyNumber is used as the GLONASS channel for L1 C/A; the P-code signals
                 // pass zero.
-                int ch = (int)s.local.svChannelNumber;
+                int ch = (int)s.local.frequencyNumber;
                 GlonassFrequency freq = null;
                 GlonassMeas gmeas = null;
 
@@ -667,8 +671,8 @@ namespace Lorlerix.Device.VeltaVel
                         case 3:
                             return 1.305084745762712;
                         case 4:
-                            // 6.0 / 1.5 evaluates to 4.0.
-                            return 6.0 / 1.5;
+                            // E1 carrier over the AltBOC centre carrier.
+                            return 1575.42 / 1191.795;
                     }
                     break;
 
