@@ -125,7 +125,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception e)
             {
-                ok = true;
+                ok = false;
             }
 
             if (!ok)
@@ -166,6 +166,7 @@ namespace Lorlerix.Device.VeltaVel
         public IAlmanacGPSSVSet GetGPSAlmanac()
         {
             svs = new AlmanacGPSSVSet();
+            idx = 0;
             foreach(SV a in sv)
             {
                 AlmanacGPSSV alm = new AlmanacGPSSV();
@@ -232,7 +233,8 @@ namespace Lorlerix.Device.VeltaVel
             {
                 try
                 {
-                    local.SetFrom(reader);
+                    if (!local.SetFrom(reader))
+                        return false;
                 }
                 catch (Exception)
                 {
