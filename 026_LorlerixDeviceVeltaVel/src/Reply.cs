@@ -35,9 +35,10 @@ namespace Lorlerix.Device.VeltaVel {
         /// </summary>
         public void Zero()
         {
-            // Zero clears neither theArray nor xmlContent.
+            // Zero does not clear theArray.
             response = string.Empty;
             isXML = false;
+            xmlContent = null;
         }
 
         /// <summary>
