@@ -64,7 +64,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                rv = true;
+                rv = false;
             }
 
             if (!rv) Zero();
