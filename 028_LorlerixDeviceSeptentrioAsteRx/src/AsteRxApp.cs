@@ -179,7 +179,8 @@ namespace Lorlerix.Device.SeptentrioAsteRx
             watchDogFlags |= AlmanacFlag;
 
             // With watchDogFlags at most 15, the code stays within 2 to 17, inside StatusStrings.
-            SetStatusCode((StatusCode)(ObsStart + watchDogFlags));
+            if (statusCode >= StatusCode.NoObs)
+                SetStatusCode((StatusCode)(ObsStart + watchDogFlags));
 
             SaveAlmanac();
         }
