@@ -80,8 +80,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         }
 
         /// <summary>
-        /// Builds seven ports; index 0 is DSK1 and indexes 1 to 4 are COM1 to COM4, which
-        /// UpdatePorts relies on by taking the device name's last digit as the index.
+        /// Builds seven ports; index 0 is DSK1 and indexes 1 to 4 are COM1 to COM4.
         /// </summary>
         private void CreatePorts()
         {
@@ -154,12 +153,11 @@ namespace Lorlerix.Device.SeptentrioAsteRx
             nodePort.StreamID = info[1].Trim();
 
             // Only the last character is used: "COM3" gives 3, "USB1" gives 1. USB and DSK names
-            // therefore pass the 1 to 4 check and map to a COM index, not to their own entry.
+            // therefore pass the 1 to 4 check; the formats are applied to the matched port itself.
             string instanceText = deviceName.Substring(deviceName.Length-1);
             int instance = 0;
             StringTo.Int(instanceText, ref instance);
-            // If the digit does not parse, instance stays 0 and the reply is rejected, so DSK1 at
-            // index 0 is never changed here.
+            // If the digit does not parse, instance stays 0 and the reply is rejected.
             if (instance < 1 || instance > 4)
             {
                 return;
@@ -174,7 +172,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
             cardIsUpdatingPort = true;
             foreach (string name in updatedMessages)
             {
-                IMessageSupportConfig message = ports[instance].Find(name);
+                IMessageSupportConfig message = nodePort.Find(name);
                 if (null != message)
                 {
                     message.IsEnabled = true;
@@ -182,7 +180,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
             }
 
             // Switch off the rest (that add this port)
-            foreach (IMessageSupportConfig message in ports[instance].Configs)
+            foreach (IMessageSupportConfig message in nodePort.Configs)
             {
                 if (message.IsSupported && message.IsEnabled && !updatedMessages.Contains(message.Name))
                 {
