@@ -100,7 +100,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
             if (theArray.Length < 1)
                 return false;
 
-            return theArray[0] == versionFileKeyword;
+            return theArray[0].TrimEnd('\r') == versionFileKeyword;
         }
     }
 }
