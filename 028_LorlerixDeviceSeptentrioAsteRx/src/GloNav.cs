@@ -150,9 +150,9 @@ namespace Lorlerix.Device.SeptentrioAsteRx
             }
             catch (Exception)
             {
-                // A read failure leaves valid true, so a truncated block is reported as decoded
-                // and keeps whatever fields were read before the failure.
-                valid = true;
+                // A read failure marks the block as not decoded, and the fields read before the
+                // failure are cleared.
+                valid = false;
             }
 
             if (!valid)
