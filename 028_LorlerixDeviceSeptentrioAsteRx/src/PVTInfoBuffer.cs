@@ -113,9 +113,8 @@ namespace Lorlerix.Device.SeptentrioAsteRx
             {
                 Covar covar = CartesianToGeodeticCovarTransform(posCov);
                 stats.SD.SetFrom(covar);
-                // This takes the square root of the sum of the squared X and Y variances, not of
-                // the variances themselves.
-                stats.RMS = Math.Sqrt(posCov.XX * posCov.XX + posCov.YY * posCov.YY);             
+                // This takes the square root of the sum of the X and Y variances themselves.
+                stats.RMS = Math.Sqrt(posCov.XX + posCov.YY);             
                 // CartesianToGeodeticCovarTransform returns null when the PVT block has no
                 // position; SetFrom and GetENEllipse are then called on null.
                 covar.GetENEllipse(stats.ErrorEllipse);
@@ -174,8 +173,8 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		//as a positive number (e.g correctly -5 is coded as 5).
         public static double RootNonCentralityParam(int _pfa, int _pmd)
         {
-			double pfa = Math.Pow(10.0, (double)_pfa);
-			double pmd = Math.Pow(10.0, (double)_pmd);
+			double pfa = Math.Pow(10.0, -(double)_pfa);
+			double pmd = Math.Pow(10.0, -(double)_pmd);
 			double sqrt2 = Math.Sqrt(2.0);
             // Sum of the two standard normal quantiles, each written as sqrt(2) times ErfInv; 1 -
             // 2*pmd is the ErfInv argument for the one-sided missed-detection quantile.
