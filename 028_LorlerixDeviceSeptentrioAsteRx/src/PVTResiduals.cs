@@ -233,6 +233,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         public virtual bool SetFrom(Message message)
         {
             Zero();
+            subBlocks.Clear();
             if (message.IsQuery)
                 return false;
 
@@ -273,7 +274,6 @@ namespace Lorlerix.Device.SeptentrioAsteRx
                         return false;
                     subBlocks.Add(sb);
                 }
-                reader.BaseStream.Position = start + this.sb1Length;
             }
             catch (Exception)
             {
