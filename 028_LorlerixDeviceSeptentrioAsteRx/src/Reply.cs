@@ -31,6 +31,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         public void Zero()
         {
             response = string.Empty;
+            xmlContent = null;
             IsXML = false;
         }
 
