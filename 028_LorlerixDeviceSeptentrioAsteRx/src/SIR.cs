@@ -58,10 +58,10 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         /// </summary>
         GPS_L1CA = 0, GPS_L1PY = 1, GPS_L2PY = 2, GPS_L2C = 4, GPS_L5 = 8,
         /// <summary>
-        /// GLO_L2CA is 1280, which equals GLO_L1P plus GLO_L2P, so testing for it as a flag also
-        /// matches those two.
+        /// GLO_L2CA is 2048, a bit of its own, so testing for it as a flag matches no other
+        /// signal.
         /// </summary>
-        GLO_L1CA = 256, GLO_L1P = 512, GLO_L2P = 1024, GLO_L2CA = 1280,
+        GLO_L1CA = 256, GLO_L1P = 512, GLO_L2P = 1024, GLO_L2CA = 2048,
         GAL_L1A = 65536, GAL_L1BC = 131072, GAL_E6A = 262144, GAL_E6BC = 524288, GAL_E5a = 1048576, GAL_E5b = 2097152, GAL_E5 = 4194304,
         GEO_L1CA = 16777216
     }
