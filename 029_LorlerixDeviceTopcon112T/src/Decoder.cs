@@ -295,6 +295,10 @@ namespace Lorlerix.Device.Topcon112T
                     str.Append(x);
                 }
             }
+            if (str.Length == 0)
+            {
+                return 0;
+            }
             return Convert.ToInt32(str.ToString(), 16);
         }
 
