@@ -111,7 +111,7 @@ namespace Lorlerix.Device.Topcon112T
 						subBlockStrings[i] += tokens[3 + j + i * fieldsInBlock] + ",";
 					}
 					// get rid of the last "," and create a list of
-					subBlockStrings[i] = subBlockStrings[i].Substring(0, subBlockStrings[i].Length - 2);
+					subBlockStrings[i] = subBlockStrings[i].Substring(0, subBlockStrings[i].Length - 1);
 					//  SV objects from the string
 
 				}
@@ -293,7 +293,7 @@ namespace Lorlerix.Device.Topcon112T
 				}
 				if (String.Compare(outP[outP.Length - 1].ToString(), "}") == 0)
 				{
-					outP = outP.Substring(0, outP.Length - 2);
+					outP = outP.Substring(0, outP.Length - 1);
 				}
 				index = outP.IndexOf("{");
 				outP = outP.Substring(0, index) + outP.Substring(index + 1, outP.Length - 1 - index);
