@@ -259,7 +259,7 @@ namespace Lorlerix.Device.Topcon112T
 
         public void Reset()
         {
-            this.type.Reset();
+            this.type = new Type();
             this.data.Reset();
         }
         #endregion
