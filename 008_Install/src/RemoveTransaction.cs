@@ -21,7 +21,7 @@ namespace Install
         protected override void DoExecute()
         {
             var source = Parameters["source"];
-            var sourceBase = GetParameter("base", Context.InputFolder);
+            var sourceBase = Path.Combine(Context.InputFolder, GetParameter("base", Context.InputFolder));
             var sources = Utils.Glob(source, sourceBase);
             foreach (var src in sources)
             {
