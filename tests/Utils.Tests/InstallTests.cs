@@ -68,6 +68,11 @@ namespace Utils.Tests
         /// </summary>
         private void RunInstall(string script, params string[] options)
         {
+            RunInstallFrom(root, script, options);
+        }
+
+        private void RunInstallFrom(string workingDirectory, string script, params string[] options)
+        {
             File.WriteAllText(Path.Combine(root, "Upgrade.inst"), "<Install>" + script + "</Install>");
             using (Process caller = Start("sleep"))
             {
@@ -75,7 +80,7 @@ namespace Utils.Tests
                 ProcessStartInfo info = new ProcessStartInfo("mono",
                     "\"" + exe + "\" --live " + caller.Id + " " + string.Join(" ", options) + " \"" + Path.Combine(root, "Upgrade.inst") + "\"");
                 info.UseShellExecute = false;
-                info.WorkingDirectory = root;
+                info.WorkingDirectory = workingDirectory;
                 info.RedirectStandardError = true;
                 using (Process install = Process.Start(info))
                 {
@@ -115,6 +120,20 @@ namespace Utils.Tests
             string log = Directory.GetFiles(root, "Upgrade." + Environment.MachineName + ".*.log")[0];
             Assert.Contains("Install succeeded", File.ReadAllText(log));
             Assert.True(File.Exists(Path.Combine(root, "archive", Path.GetFileName(log))));
+        }
+
+        [Fact]
+        public void PatternsAreMatchedUnderABaseTakenFromTheScriptFolder()
+        {
+            Write("app/a.tmp", "junk");
+            RunInstallFrom(Path.GetTempPath(), "<Copy base='payload' source='*.dll|readme.txt' destination='app/config' />" +
+                "<Remove base='app' source='*.tmp' />");
+
+            Assert.Equal("new lib", Read("app/config/lib.dll"));
+            Assert.Equal("new readme", Read("app/config/readme.txt"));
+            Assert.False(File.Exists(Path.Combine(root, "app/old.tmp")));
+            Assert.False(File.Exists(Path.Combine(root, "app/a.tmp")));
+            Assert.Contains("Install succeeded", File.ReadAllText(Directory.GetFiles(root, "Upgrade.*.log")[0]));
         }
 
         [Fact]
