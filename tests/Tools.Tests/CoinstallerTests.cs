@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -37,6 +38,31 @@ namespace Tools.Tests
                     Assert.NotEqual(0, rc);
                     Assert.Contains("ServiceController", stderr);
                 }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // A router that writes more to its error output than a pipe holds must still run to its end.
+        [Fact]
+        public void RouterWritingMuchToItsErrorOutputRunsToTheEnd()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ld6router-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string router = Path.Combine(folder, "LD6_router.exe");
+                File.WriteAllText(router, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' e >&2\necho router done\n");
+                using (Process chmod = Process.Start("chmod", "+x \"" + router + "\""))
+                    chmod.WaitForExit();
+                string stdout, stderr;
+                int rc = ExeRunner.Run("Coinstaller.exe", "\"" + folder + "\" x y", out stdout, out stderr);
+
+                Assert.Equal(0, rc);
+                Assert.Contains("router done", stdout);
+                Assert.Contains(new string('e', 1000), stderr);
             }
             finally
             {
