@@ -115,5 +115,42 @@ namespace CorrectionDevices.Tests
                 if (server != null) server.Close();
             }
         }
+
+        [Fact]
+        public void PositionWithOneMFStationInTheDatabaseRetunesTheFirstChannel()
+        {
+            string stations = Path.Combine(Path.GetTempPath(), "stations-" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllLines(stations, File.ReadAllLines(Loopback.Data("stations.csv")).Where(l => !l.StartsWith("mf1") && !l.StartsWith("mf2")));
+            int boxPort = Loopback.FreePort(), dataPort = Loopback.FreePort();
+            Box box = new Box();
+            TimerThread service = Loopback.StartThread("HFMF service", 313);
+            SolviTix hfmf = null;
+            try
+            {
+                using (FakeDevice device = new FakeDevice(boxPort, box.Respond))
+                {
+                    Loopback.On(service, () =>
+                    {
+                        hfmf = new SolviTix(1000);
+                        hfmf.StationsDB = new StdStationDatabase(stations);
+                        hfmf.StartController(new StdConnectivity("127.0.0.1", boxPort, dataPort, 0));
+                        service.TheTimer.AddCycle((s, e) => hfmf.Cycle());
+                    });
+                    Assert.True(Loopback.Until(() => hfmf.OperatingMode == "MF AUTODIST" && hfmf.ChannelCount == 2
+                        && hfmf.GetChannel(1).Frequency == 298.5, 20000), "channels not read; box got " + string.Join(" | ", box.Lines));
+
+                    // Only Nordkapp Vest is listed: channel 1 is retuned to it, channel 2 is left as it is.
+                    Loopback.On(service, () => hfmf.UpdatePosition(new Geog(new Latitude(58, 6.0, 'N'), new Longitude(5, 12.0, 'E'), 0.0)));
+                    Assert.True(Loopback.Until(() => box.Got("$GPMSK,287.5,M,100,M,,1"), 10000), "no retune; box got " + string.Join(" | ", box.Lines));
+                    Assert.DoesNotContain(box.Lines.ToList(), l => l.StartsWith("$GPMSK") && l.EndsWith(",,2"));
+                }
+            }
+            finally
+            {
+                Loopback.Stop(service);
+                if (hfmf != null) hfmf.IOComponent.Device.Close();
+                File.Delete(stations);
+            }
+        }
     }
 }
