@@ -36,5 +36,16 @@ namespace AddIns.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void ResetSetupNoLongerNamesTheExternalRtcmInput()
+        {
+            // As the routing wizard's return to its first page resets it after an Ext RTCM 2 choice.
+            COMSetup setup = new COMSetup();
+            setup.IsExtRtcm2 = true;
+            setup.SetToDefault();
+            Assert.Equal(Lorlerix.LD6.Infrastructure.DeviceModel.None.ToString(), setup.GetDevice());
+            Assert.Equal(Lorlerix.LD6.Infrastructure.DevicePort.None.ToString(), setup.GetIOPort());
+        }
     }
 }
