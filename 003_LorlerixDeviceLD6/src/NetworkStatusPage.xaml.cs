@@ -146,9 +146,8 @@ namespace Lorlerix.Device.LD6
 				UnicastIPAddressInformation info = this.active.GetIPProperties().UnicastAddresses[i];
 				IPv4InterfaceProperties ipProps = this.active.GetIPProperties().GetIPv4Properties();
 
-                // The first address that is not IPv6 link-local, multicast or site-local is taken,
-                // so a global IPv6 address can be chosen as well as IPv4.
-                if (ipProps != null && !info.Address.IsIPv6LinkLocal && !info.Address.IsIPv6Multicast && !info.Address.IsIPv6SiteLocal)
+                // The first IPv4 address is taken.
+                if (ipProps != null && info.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !info.Address.IsIPv6LinkLocal && !info.Address.IsIPv6Multicast && !info.Address.IsIPv6SiteLocal)
 				{
 					this.activeAddress = info.Address;
 
