@@ -18,12 +18,15 @@ namespace Lorlerix.Device.PacificADL
         }
 
         /// <summary>
-        /// Opens the file and hands the stream to the stream overload; the stream is not closed
-        /// here.
+        /// Opens the file and hands the stream to the stream overload; the stream is closed when
+        /// this method returns.
         /// </summary>
         public List<IDeviceCommand> LoadFromXML(string inputPath)
         {
-            return this.LoadFromXML(File.OpenRead(inputPath));
+            using (Stream input = File.OpenRead(inputPath))
+            {
+                return this.LoadFromXML(input);
+            }
         }
 
         public List<IDeviceCommand> LoadFromXML(Stream input)
