@@ -139,8 +139,10 @@ namespace Lorlerix.LD6.Alerts
             // A missing file is skipped silently and the matcher keeps whatever it had.
             if (File.Exists(fileName))
             {
-                // The stream opened here is not closed by this method.
-                LoadHints(File.OpenRead(fileName));
+                using (Stream input = File.OpenRead(fileName))
+                {
+                    LoadHints(input);
+                }
             }
         }
         
