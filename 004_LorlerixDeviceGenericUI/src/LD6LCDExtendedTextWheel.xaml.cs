@@ -39,8 +39,8 @@ namespace Lorlerix.Device.Generic.UI
         /// </summary>
         private ListBox[] charListArray;
         /// <summary>
-        /// loadList appends here, so columns must be loaded once each, in order 0, 1, 2, for an
-        /// entry's position to match its column. replaceList overwrites in place.
+        /// loadList stores each column's list at its own index, so columns may be loaded in any
+        /// order. replaceList overwrites in place.
         /// </summary>
         private List<ObservableCollection<TextWheelItem>> listItemArray;
         /// <summary>
@@ -150,7 +150,7 @@ namespace Lorlerix.Device.Generic.UI
         #endregion
         /// <summary>
         /// Drops only the stored lists. Labels, windows and selected indices are left as they are,
-        /// so loadList has to be called again for every column in order.
+        /// so loadList has to be called again for every column.
         /// </summary>
         public void ClearLists()
         {
@@ -218,7 +218,9 @@ namespace Lorlerix.Device.Generic.UI
                 {
                     itemList.Add(list[i]);
                 }
-                listItemArray.Add(itemList);
+                while (listItemArray.Count <= listIndex)
+                    listItemArray.Add(null);
+                listItemArray[listIndex] = itemList;
 
                 selectedListItems[listIndex] = initialItemIndex;
 
@@ -431,7 +433,7 @@ namespace Lorlerix.Device.Generic.UI
         {
             if (position > -1 && position < listNumber)
             {
-                return listItemArray[position][selectedListItems[position]];
+                return listItemArray[position].Count > 0 ? listItemArray[position][selectedListItems[position]] : null;
             }
             else{
              return charListArray[selectedListIndex].Items.IsEmpty ? null : listItemArray[selectedListIndex][selectedListItems[selectedListIndex]];
