@@ -478,11 +478,11 @@ namespace Lorlerix.Device.Generic.UI
         public TextWheelItem GetCurrentValue(int position)
         {
             // A valid position reads the stored selection directly. Any other position falls back
-            // to the active ListBox's SelectedItem.
+            // to the active list's selection, or null when its ListBox is empty.
             if (position > -1 && position < listNumber)
                 return listItemArray[position].Count > 0 ? listItemArray[position][selectedListItems[position]] : null;
 
-            return (TextWheelItem)charListArray[selectedListIndex].SelectedItem;
+            return charListArray[selectedListIndex].Items.IsEmpty ? null : listItemArray[selectedListIndex][selectedListItems[selectedListIndex]];
         }
 
 
