@@ -105,7 +105,7 @@ namespace Lorlerix.Device.Generic.UI
                 // With no pages the buttons do nothing.
                 if (StatusPages.Count > 0)
                 {
-                    if (this.CurrentIndex == 0)
+                    if (this.CurrentIndex == 0 || this.CurrentIndex > StatusPages.Count - 1)
                     {
                         this.CurrentIndex = StatusPages.Count - 1;
                     }
