@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -115,12 +116,12 @@ namespace Lorlerix.Device.Generic.UI
                 String number = MakeNumber();
                 // Throws if MakeNumber yields text that does not parse; FullNumber is the
                 // non-throwing read.
-                return Decimal.Parse(number);
+                return Decimal.Parse(number, CultureInfo.InvariantCulture);
             }
             set
             {
                 // When we set, make the combinations:
-                String number = value.ToString("f20").Trim(new char[] { '0' });
+                String number = value.ToString("f20", CultureInfo.InvariantCulture).Trim(new char[] { '0' });
                 int decimalPos = number.IndexOf('.');
                 // A leading point gets a "0" in front, so 0.5 gives "0.5" and 0 gives "0.", which
                 // the next step turns into "0".
@@ -154,7 +155,7 @@ namespace Lorlerix.Device.Generic.UI
             get
             {
                 Decimal result = 0;
-                Decimal.TryParse(left + current + right, out result);
+                Decimal.TryParse(left + current + right, NumberStyles.Number, CultureInfo.InvariantCulture, out result);
                 return result;
             }
         }
@@ -239,7 +240,7 @@ namespace Lorlerix.Device.Generic.UI
             bool isValid = true;
 
             Decimal value;
-            if ( !Decimal.TryParse(number, out value) )
+            if ( !Decimal.TryParse(number, NumberStyles.Number, CultureInfo.InvariantCulture, out value) )
             {
                 ShowError("Number invalid");
                 isValid = false;
