@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using Lorlerix.API;
 using Lorlerix.API.CorrectionDevice;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace Lorlerix.Device.Generic.UI
 {
@@ -52,7 +53,7 @@ namespace Lorlerix.Device.Generic.UI
 				originalFrequency = (decimal)original.Frequency;
 				originalBitrate = original.TransmissionRate;
 
-				frequencyEdit.Number = originalFrequency.ToString("F" + decimalPlaces); ;
+				frequencyEdit.Number = originalFrequency.ToString("F" + decimalPlaces, CultureInfo.InvariantCulture); ;
 				frequencyEdit.NumberValid += new Lorlerix.Device.Generic.UI.EditDecimal.NumberValidHandler(frequencyEdit_NumberValid);
 
 				// Called once by hand so the Update button starts in the right state for the
@@ -80,11 +81,11 @@ namespace Lorlerix.Device.Generic.UI
 			// the page loads to affect the editor text.
 			if (this.Frequency > this.frequencyEdit.MinValue)
 			{
-				this.frequencyEdit.Number = this.Frequency.ToString("F" + this.decimalPlaces);
+				this.frequencyEdit.Number = this.Frequency.ToString("F" + this.decimalPlaces, CultureInfo.InvariantCulture);
 			}
 			else
 			{
-				this.frequencyEdit.Number = this.frequencyEdit.MinValue.ToString("F" + this.decimalPlaces);
+				this.frequencyEdit.Number = this.frequencyEdit.MinValue.ToString("F" + this.decimalPlaces, CultureInfo.InvariantCulture);
 			}
 			
 			this.device.ChannelChanged += new IndexedDataUpdateHandler(device_ChannelChanged);
