@@ -22,6 +22,7 @@ namespace Lorlerix.Device.Generic.UI
         public ModuleInfoStatus()
         {
             InitializeComponent();
+            Loaded += UserControl_Loaded;
         }
 
         public IModuleInformation ModuleInfo
@@ -43,6 +44,13 @@ namespace Lorlerix.Device.Generic.UI
                 this.DataContext = this;
                 RaisePropertyChanged(String.Empty);
             }
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Hooks the module's events again after an unload, and shows what changed meanwhile.
+            HookEvents(moduleInfo, moduleInfo);
+            RaisePropertyChanged(String.Empty);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
