@@ -43,7 +43,16 @@ namespace Lorlerix.Device.Generic.UI
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-
+            // Hooks the event again after an unload, without doubling it.
+            if (stations != null)
+            {
+                stations.StationChanged -= new KeyedDataUpdateHandler<String>(stations_StationChanged);
+                stations.StationChanged += new KeyedDataUpdateHandler<String>(stations_StationChanged);
+                if (stationSelector.SelectedItem != null)
+                {
+                    RefreshStationListing((String)stationSelector.SelectedItem.Value);
+                }
+            }
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
