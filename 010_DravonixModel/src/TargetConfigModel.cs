@@ -785,7 +785,8 @@ namespace Dravonix.Model
             if (!double.TryParse(LonSec.Text, out sec))
                 return false;
 
-            double val = deg + (min / 60.0) + (sec / 3600.0);
+            // A negative deg carries its sign into minutes and seconds; LonChar then applies the hemisphere.
+            double val = deg < 0 ? deg - (min / 60.0) - (sec / 3600.0) : deg + (min / 60.0) + (sec / 3600.0);
 
             if (LonChar == "E")
             {
