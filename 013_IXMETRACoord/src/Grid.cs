@@ -1063,11 +1063,10 @@ public class Grid : IRegularClass<Grid>, ICloneable, IFlattenable
          north = Number.Root(covar.northVar);
          height = Number.Root(covar.heightVar);
 
-         // Division by a zero SD gives infinite or NaN correlation; only negative variances are
-         // rejected above.
-         eastNorthCorrel = covar.eastNorthCovar/(east*north);
-         eastHeightCorrel = covar.eastHeightCovar/(east*height);
-         northHeightCorrel = covar.northHeightCovar/(north*height);
+         // A zero SD on either axis gives a correlation of zero.
+         eastNorthCorrel = (east*north == 0) ? 0 : covar.eastNorthCovar/(east*north);
+         eastHeightCorrel = (east*height == 0) ? 0 : covar.eastHeightCovar/(east*height);
+         northHeightCorrel = (north*height == 0) ? 0 : covar.northHeightCovar/(north*height);
 
          SetPercent(_percent);
          return true;
