@@ -55,8 +55,8 @@ namespace IXMETRA.GNSS
       
       public override bool Equals(object obj) 
       {
-         // Unboxing cast: obj must be a boxed PRN.
-         return Compare((PRN)obj) == 0;
+         // A null obj or one that is not a boxed PRN returns false.
+         return obj is PRN && Compare((PRN)obj) == 0;
       }
       
       public override int GetHashCode()
