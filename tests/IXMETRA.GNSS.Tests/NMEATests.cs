@@ -72,6 +72,27 @@ namespace IXMETRA.GNSS.Tests
       }
 
       [Fact]
+      public void GSAWithSystemIdKeepsItsSatellitesAndDOPs()
+      {
+         // NMEA 4.10 adds a system id after the three DOPs.
+         var gsaTel = Assert.IsType<Message>(Assert.Single(Decode("$GNGSA,A,3,04,05,09,12,,,,,,,,,2.5,1.3,2.1,1*3C\r\n"))).CreateTelegram();
+         var gsa = Assert.IsType<GSAMessage>(new GSAMessage.Builder().Construct(gsaTel));
+         Assert.Equal(new[] { 4, 5, 9, 12 }, gsa.SVs);
+         Assert.Equal(2.5, gsa.PDOP, 9);
+         Assert.Equal(1.3, gsa.HDOP, 9);
+         Assert.Equal(2.1, gsa.VDOP, 9);
+      }
+
+      [Fact]
+      public void HDTWithoutHeadingGivesNoHeading()
+      {
+         var got = Decode("$HEHDT,274.07,T*19\r\n$HEHDT,,T*01\r\n");
+         Assert.Equal(2, got.Count);
+         Assert.Equal(274.07, Assert.IsType<HDTMessage>(got[0]).Heading.Value, 9);
+         Assert.IsNotType<HDTMessage>(got[1]);
+      }
+
+      [Fact]
       public void SentenceWithBadChecksumIsDropped()
       {
          var got = Decode(
