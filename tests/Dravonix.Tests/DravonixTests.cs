@@ -258,6 +258,23 @@ namespace Dravonix.Tests
         }
 
         [Fact]
+        public void LBandDecoder_BlocksAfterOneCutAtCRLFAreReadWhole()
+        {
+            // A 60-byte block whose binary data holds CR LF ends early at that CRLF; the blocks
+            // after it are read at their own lengths.
+            byte[] cut = Wire.Concat(Wire.Ascii("$@"), new byte[2], BitConverter.GetBytes((ushort)4200),
+                BitConverter.GetBytes((ushort)60), new byte[8], Wire.Ascii("\r\n"), new byte[44]);
+            byte[] tracker = Wire.Sbf(4201, new byte[26]);
+            byte[] decoder = Wire.Sbf(4202, new byte[10]);
+            var d = new Decoder();
+            var blocks = new System.Collections.Generic.List<int>();
+            foreach (byte b in Wire.Concat(cut, tracker, decoder))
+                if (d.AddByte(b) == Decoder.Status.NewMessage)
+                    blocks.AddRange(d.GetMessage().SBF.Select(x => x.BlockNumber));
+            Assert.Equal(new[] { 4201, 4202 }, blocks);
+        }
+
+        [Fact]
         public void Subscription_Type59StateFollowsLBandSubscriptionMessage()
         {
             // MessageModel shows the unregistered warning while this state is TimedOut; the model
