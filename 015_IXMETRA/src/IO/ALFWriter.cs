@@ -513,7 +513,7 @@ namespace IXMETRA.IO
 
                 try {
                     loggingStream = new FileStream(filePath,
-						FileMode.OpenOrCreate, 
+						FileMode.Create, 
 						FileAccess.ReadWrite, 
 						FileShare.Read);
                 }
