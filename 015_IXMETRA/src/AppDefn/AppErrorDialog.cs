@@ -171,7 +171,7 @@ namespace IXMETRA.AppDefn
 		{
 			// ensure path exists
 			string dir = Path.GetDirectoryName( path );
-			if ( !Directory.Exists( dir ) )
+			if ( !string.IsNullOrEmpty( dir ) && !Directory.Exists( dir ) )
 				Directory.CreateDirectory( dir );
 
 			StreamWriter os = null;
