@@ -37,6 +37,18 @@ namespace IXMETRA.Tests
                 thread.Stop();
             }
         }
+
+        [Fact]
+        public void OneShotWithALongWaitDoesNotFireEarly()
+        {
+            IXMETRA.Timer timer = new IXMETRA.Timer();
+            int fired = 0;
+            timer.AddRepeat(5000, 100, 1, (s, e) => fired++);
+            timer.Cycle();
+            Thread.Sleep(300);
+            timer.Cycle();
+            Assert.Equal(0, fired);
+        }
     }
 
     public class TimerRegistryTests
