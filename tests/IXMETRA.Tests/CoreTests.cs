@@ -216,6 +216,21 @@ namespace IXMETRA.Tests
         }
     }
 
+    public class EncodingTests
+    {
+        [Fact]
+        public void SerialParamKeepsBaudRatesAbove16Bits()
+        {
+            foreach (StandardParam.BaudRates baud in new[] { StandardParam.BaudRates.b115200, StandardParam.BaudRates.b230400 })
+            {
+                StandardParam sent = new StandardParam(3, baud, StandardParam.DataBits.d8, System.IO.Ports.Parity.None, System.IO.Ports.StopBits.One);
+                StandardParam back = new StandardParam();
+                Assert.True(back.Decode(sent.Encode()));
+                Assert.Equal(baud, back.Baud);
+            }
+        }
+    }
+
     public class ALFTests
     {
         [Fact]
