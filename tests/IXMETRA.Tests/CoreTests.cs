@@ -229,6 +229,19 @@ namespace IXMETRA.Tests
                 Assert.Equal(baud, back.Baud);
             }
         }
+
+        [Fact]
+        public void EncodedParserBlockDecodesAndKeepsItsPayload()
+        {
+            ParserBlock sent = new ParserBlock(Parser.Mode.Message, "$GPGGA,1*00");
+            Bytes wire = sent.Encode();
+            Assert.Equal(System.Text.Encoding.ASCII.GetBytes("$GPGGA,1*00"), sent.TheBytes.ToArray());
+
+            ParserBlock back = new ParserBlock(string.Empty);
+            Assert.True(back.Decode(wire));
+            Assert.Equal(Parser.Mode.Message, back.TheMode);
+            Assert.Equal(System.Text.Encoding.ASCII.GetBytes("$GPGGA,1*00"), back.TheBytes.ToArray());
+        }
     }
 
     public class ALFTests
