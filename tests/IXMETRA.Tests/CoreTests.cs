@@ -247,6 +247,24 @@ namespace IXMETRA.Tests
     public class ALFTests
     {
         [Fact]
+        public void NewLogOverAnOldFileHoldsOnlyTheNewBytes()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "alf" + Guid.NewGuid().ToString("N") + ".alf");
+            File.WriteAllBytes(path, Enumerable.Repeat((byte)0xAA, 4096).ToArray());
+            try
+            {
+                ALFWriter.LoggingStream stream = new ALFWriter.LoggingStream(path, TimeSpan.FromSeconds(10));
+                stream.Write(new Bytes(new byte[] { 1, 2, 3 }));
+                stream.Close();
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void WrittenLogIsReadBack()
         {
             string dir = Path.Combine(Path.GetTempPath(), "alf" + Guid.NewGuid().ToString("N"));
