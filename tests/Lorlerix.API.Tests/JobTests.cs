@@ -108,6 +108,23 @@ namespace Lorlerix.API.Tests
         }
 
         [Fact]
+        public void AHubHistoryLongerThanTheLimitKeepsItsNewestEvents()
+        {
+            EventHistory sent = new EventHistory();
+            sent.HistoryLimit = 150;
+            for (int i = 0; i < 150; i++)
+                sent.Add(new EventReport("event " + i, EventType.Information));
+
+            EventHistory received = new EventHistory();
+            Assert.True(received.Decode(sent.Encode()));
+
+            // The proxy replays from index 0, so the newest event comes last.
+            Assert.Equal(100, received.Count);
+            Assert.Equal("event 50", received[0].Desc);
+            Assert.Equal("event 149", received[99].Desc);
+        }
+
+        [Fact]
         public void EventsReportedWhileTheHubIsDownAreSentAfterItsHistoryArrives()
         {
             int port = Loopback.FreePort();
