@@ -127,6 +127,39 @@ namespace Lorlerix.API.Commands.Tests
         }
 
         [Fact]
+        public void CommissionerRunsASecondScriptAfterTheFirstHasCompleted()
+        {
+            int port = Loopback.FreePort();
+            LineDevice device = new LineDevice(port, line => line.StartsWith("$P") ? line.Substring(2) + "-OK" : null);
+            SocketDirect link = new SocketDirect(port);
+            IXMETRA.Timer timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            Action cycle = () => { device.Server.Cycle(); link.Client.Cycle(); timer.Cycle(); };
+            try
+            {
+                Assert.True(Loopback.CycleUntil(() => link.Client.IsOpen && device.Server.IsOpen, 8000, cycle), "no connection");
+                Commissioner commissioner = new Commissioner(link, "test");
+                commissioner.CommandQueue.CheckingInterval = TimeSpan.FromMilliseconds(20);
+                int complete = 0;
+                commissioner.CommissioningComplete += (s, e) => complete++;
+
+                commissioner.StartScript(new NMEACommissioningScript().LoadFromXML(new MemoryStream(Encoding.UTF8.GetBytes(Script))));
+                Assert.True(Loopback.CycleUntil(() => complete == 1, 8000, cycle), "first script never completed");
+
+                commissioner.StartScript(new NMEACommissioningScript().LoadFromXML(new MemoryStream(Encoding.UTF8.GetBytes(Script))));
+                Assert.True(Loopback.CycleUntil(() => complete == 2, 15000, cycle), "second script never completed");
+                Assert.Equal(new[] { "$PA", "$PB", "$PC", "$PA", "$PB", "$PC" }, device.Received);
+                Assert.Equal(3, commissioner.ExecutedCommandCount);
+            }
+            finally
+            {
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+                link.Client.Close();
+                device.Server.Close();
+            }
+        }
+
+        [Fact]
         public void AFailedOptionalCommandIsSkippedButAFailedFatalOneEndsTheScript()
         {
             List<string> sent = new List<string>();
