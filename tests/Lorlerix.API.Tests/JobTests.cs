@@ -316,6 +316,19 @@ namespace Lorlerix.API.Tests
         }
     }
 
+    public class LoggerStubTests
+    {
+        [Fact]
+        public void AStubWithNoLoggerYetAnswersNothingToADefinitionsRequest()
+        {
+            FullLoggerStub stub = new FullLoggerStub(new IXMETRA.Timer());
+            TelegramFilter filter = new TelegramFilter(FullLoggerStub.OneID, stub.Channel);
+
+            Exception thrown = Record.Exception(() => stub.HandleTelegram(filter.Create((int)LoggerMessage.RequestDefinitions)));
+            Assert.Null(thrown);
+        }
+    }
+
     public class AlertTests
     {
         [Fact]
