@@ -208,6 +208,27 @@ namespace AsteRx.Tests
         }
 
         [Fact]
+        public void NmeaOutputReplySetsThePortItNames()
+        {
+            Loopback.OnTimerThread(timer =>
+            {
+                AsteRxController controller = new AsteRxController(timer, new Settings());
+                AsterRxReceiverControl control = (AsterRxReceiverControl)controller.Control;
+
+                // the reply to setNMEAOutput,<stream>,<port>,<messages>,<interval>
+                control.UpdatePorts("NMEAOutput, Stream4, USB1, GGA+RMC, sec1", false);
+
+                AsteRxPort usb1 = (AsteRxPort)control.Port.Find("USB1");
+                AsteRxPort com1 = (AsteRxPort)control.Port.Find("COM1");
+                Assert.Equal("Stream4", usb1.StreamID);
+                Assert.True(usb1.GGA.IsEnabled);
+                Assert.True(usb1.RMC.IsEnabled);
+                Assert.False(com1.GGA.IsEnabled);
+                Assert.Equal("Stream1", com1.StreamID);
+            });
+        }
+
+        [Fact]
         public void ServiceDriverServesWhatTheReceiverSends()
         {
             using (Receiver receiver = new Receiver(File.ReadAllBytes(Loopback.DataPath("sbf-epoch.bin"))))
