@@ -50,6 +50,16 @@ namespace AddIns.Tests
         }
 
         [Fact]
+        public void DecoderRejectsALengthWithoutDigits()
+        {
+            Decoder decoder = new Decoder();
+            // '{' and '}' pass as length characters but carry no digit.
+            Assert.Equal(Decoder.Return.Fail, Feed(decoder, "DP{{}"));
+            string body = "%%/par/pos/elm=10";
+            Assert.Equal(Decoder.Return.NewReply, Feed(decoder, "RE" + body.Length.ToString("X3") + body));
+        }
+
+        [Fact]
         public void DriverSendsEventMarkerCommandOverTcp()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
