@@ -229,6 +229,45 @@ namespace AsteRx.Tests
         }
 
         [Fact]
+        public void StoredAlmanacLeavesTheWatchDogNotConnected()
+        {
+            string almanac = Path.Combine(Path.GetTempPath(), "asterx-test-stored-almanac-" + Guid.NewGuid().ToString("N") + ".data");
+            using (Stream sink = File.Create(almanac))
+                ((IXMETRA.IFlattenable)new Observation().Almanac).WriteTo(new OrderedBinaryWriter(sink));
+            try
+            {
+                Loopback.OnTimerThread(timer =>
+                {
+                    Settings settings = new Settings();
+                    settings.Mode = RunMode.Direct;
+                    settings.HostName = "127.0.0.1";
+                    // nothing listens there: the receiver is never connected
+                    settings.HostPort = Loopback.FreePort();
+                    settings.RemotePort = Loopback.FreePort();
+                    settings.PositionOutPort = Loopback.FreePort();
+                    settings.LoggingPort = Loopback.FreePort();
+                    settings.Data2PortName = "";
+                    settings.Data2Listener = false;
+                    settings.AlmanacPath = almanac;
+                    AsteRxApp app = new AsteRxApp(timer, settings);
+
+                    // the status goes out every 500 ms
+                    Stopwatch sw = Stopwatch.StartNew();
+                    while (sw.ElapsedMilliseconds < 1500)
+                    {
+                        timer.Cycle();
+                        Thread.Sleep(5);
+                    }
+                    Assert.Equal("Not Connected", app.WatchDog.StatusCodes[app.WatchDog.Status]);
+                });
+            }
+            finally
+            {
+                File.Delete(almanac);
+            }
+        }
+
+        [Fact]
         public void ServiceDriverServesWhatTheReceiverSends()
         {
             using (Receiver receiver = new Receiver(File.ReadAllBytes(Loopback.DataPath("sbf-epoch.bin"))))
