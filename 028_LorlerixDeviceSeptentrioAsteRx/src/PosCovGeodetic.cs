@@ -159,10 +159,9 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		/// </summary>
 		public PVTMode Mode { get { return (PVTMode)(mode & 0x07); } }
 		/// <summary>
-		/// Solution type bits are kept in place, not shifted, so the enum values must match the
-		/// masked bits.
+		/// Bit 7 of mode is the 2D flag.
 		/// </summary>
-		public PVTSolutionType SolutionType { get { return (PVTSolutionType)(mode & 0x50); } }
+		public PVTSolutionType SolutionType { get { return (PVTSolutionType)((mode & 0x80) >> 7); } }
 		public PVTError Error { get { return (PVTError)error; } }
 		public TypeHolder<Single> Phi { get { return cov_phi; } }
 		public TypeHolder<Single> Lambda { get { return cov_lambda; } }
