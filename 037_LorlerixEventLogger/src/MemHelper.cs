@@ -99,15 +99,13 @@ namespace Lorlerix.EventLogger
 
 			try
 			{
-				// Write failures are swallowed, but the Flush below is outside the try and can
-				// still throw.
+				// Write failures are swallowed.
 				writer.Write( outLine );
+				writer.Flush();
 			}
 			catch ( Exception )
 			{
 			}
-
-			writer.Flush();
 		}
 
 		/// <summary>
