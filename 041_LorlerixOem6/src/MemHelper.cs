@@ -102,18 +102,16 @@ namespace Lorlerix.Oem6
             WriteNumber(48, NumberWidth, messageCount);
             WriteNumber(64, NumberWidth, bytesMessageCount);
 
-            // A failed write is ignored so reporting never stops the caller; the Flush after it
-            // runs outside the try and can still throw.
+            // A failed write is ignored so reporting never stops the caller.
             try
             {
                 writer.Write(outLine);
+                writer.Flush();
             }
             catch (Exception)
             {
                 ;
             }
-
-            writer.Flush();
         }
 
         /// <summary>
