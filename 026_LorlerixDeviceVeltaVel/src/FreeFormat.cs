@@ -61,15 +61,15 @@ namespace Lorlerix.Device.VeltaVel
 
 		public bool IsVersionFile()
 		{
-			// An exact match is required, including the trailing space. Split on '\n' keeps any
-			// '\r', so a line ending in CRLF does not match.
+			// An exact match is required, including the trailing space; a '\r' left by the split
+			// on '\n' is dropped first.
 			string vFile = "$PolaR&: GetVersionFile ";
 			if ( theArray.Length < 1 )
 			{
 				return false;
 			}
 			else
-				return ( theArray[ 0 ] == vFile );
+				return ( theArray[ 0 ].TrimEnd( '\r' ) == vFile );
 		}
 
 	} // class FreeFormat
