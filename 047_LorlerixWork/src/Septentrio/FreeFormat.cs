@@ -71,9 +71,9 @@ namespace Lorlerix.Work.Septentrio
             string vers = @"$PolaR&: GetVersionFile ";
             if (theArray.Length < 1)
                 return false;
-            // The first line must match exactly, including its trailing space and without a
-            // carriage return.
-            return theArray[0] == vers;
+            // The first line must match exactly, including its trailing space; a carriage return
+            // left by the split is dropped first.
+            return theArray[0].TrimEnd('\r') == vers;
         }
     }
 }
