@@ -85,7 +85,8 @@ namespace Lorlerix.Device.VeltaVel
             {
                 try
                 {
-                    local.SetFrom(reader);
+                    if (!local.SetFrom(reader))
+                        return false;
                 }
                 catch (Exception)
                 {
@@ -136,7 +137,7 @@ namespace Lorlerix.Device.VeltaVel
         public static int Ident = 43;			// Binary message number, based on Novatel convention.
 
         private Int32 wnc;
-        private TypeHolder<float> tow;
+        private TypeHolder<double> tow;
         private UInt32 obs;
         private bool isL1Primary;
 
@@ -178,7 +179,7 @@ namespace Lorlerix.Device.VeltaVel
 
                 When = message.When;
                 wnc = message.wnc;
-                tow = (float)message.tow;
+                tow = (double)message.tow;
 
                 // obs is the record count; each count is followed by one 44-byte record.
                 obs = reader.ReadULong();
@@ -271,7 +272,7 @@ namespace Lorlerix.Device.VeltaVel
 
         public GPSTime GPS
         {
-            get { return new GPSTime(wnc, (float)tow * 0.001); }
+            get { return new GPSTime(wnc, (double)tow * 0.001); }
         }
 
         private bool Set(GPSMeasSet measSet, SV s)
@@ -316,7 +317,7 @@ namespace Lorlerix.Device.VeltaVel
             else
             {
                 SignalType ref_type = s.FindFreq(GPSFreqy.L2);
-                if (ref_type != SignalType.UNKNOWN)
+                if (ref_type == SignalType.GPSL2P || ref_type == SignalType.GPSL2C)
                 {
                     if ((s.local.chTrkStat & 0x08000000) == 0)
                     {
@@ -366,11 +367,11 @@ namespace Lorlerix.Device.VeltaVel
             {
                 case 0:
                     frequency = GlonassFrequency.CA;
-                    // Only C/A passes the reported frequency index; L1 and L2 pass 0.
+                    // Only C/A passes the reported frequency index; the L2 signals pass 0.
                     m = measSet.AddFreq(slot, frequency, reportedFrequencyIndex);
                     break;
                 case 1:
-                    frequency 	= GlonassFrequency.L1;
+                    frequency 	= GlonassFrequency.L2;
                     m 			= measSet.AddFreq(slot, frequency, 0);
                     break;
                 case 5:
