@@ -38,7 +38,7 @@ namespace Lorlerix.Device.VeltaVel
         #region Private Data
 
         private int wnc = 0;
-        private TypeHolder<float> tow = (float)0f;
+        private TypeHolder<double> tow = 0d;
         private uint obs = 0u;
 
         private bool isL1Primary = false;
@@ -101,7 +101,7 @@ namespace Lorlerix.Device.VeltaVel
                 // Week and time of week come from the message header, not from the body; the body
                 // starts with the observation count.
                 wnc = message.wnc;
-                tow = (float)message.tow;
+                tow = (double)message.tow;
 
                 // read the data
                 obs = reader.ReadULong();
@@ -215,9 +215,8 @@ namespace Lorlerix.Device.VeltaVel
         {
             get
             {
-                // tow is held in milliseconds; for example 345600000 gives 345600.0 seconds. It is
-                // stored as a float, so large values lose their last digits.
-                return new GPSTime(wnc, 0.001 * (float)tow);
+                // tow is held in milliseconds; for example 345600000 gives 345600.0 seconds.
+                return new GPSTime(wnc, 0.001 * (double)tow);
             }
         }
 
