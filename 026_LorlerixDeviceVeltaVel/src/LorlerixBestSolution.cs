@@ -82,12 +82,11 @@ namespace Lorlerix.Device.VeltaVel
 
 				base.When = message.When;
 				wnc = message.wnc;
-				tow = (float)message.tow;
+				tow = (double)message.tow;
 
 				// Time of week arrives in milliseconds and is scaled to seconds, e.g. 345600000
-				// becomes 345600.0 s. Passing through float keeps only about seven significant
-				// digits, so milliseconds late in the week are rounded.
-				GPSTime val = new GPSTime(wnc, TowScaleFactor * (float)tow);
+				// becomes 345600.0 s.
+				GPSTime val = new GPSTime(wnc, TowScaleFactor * (double)tow);
 				utc = val.UTC;
 				solType = (LorlerixSolType)reader.ReadULong();
 				solStat = (LorlerixSolStatus)reader.ReadULong();
@@ -252,7 +251,7 @@ namespace Lorlerix.Device.VeltaVel
 				GeoidSeparation goi = new GeoidSeparation();
 
 				
-				GPSTime val = new GPSTime(wnc, TowScaleFactor * (float)tow);
+				GPSTime val = new GPSTime(wnc, TowScaleFactor * (double)tow);
 				DateTime intime = val.UTC;
 
 				pos.UTCTime = intime;
@@ -396,8 +395,8 @@ namespace Lorlerix.Device.VeltaVel
 		public DateTime utc { get { return _utc; } set { _utc = value; } }
 		private int _wnc;
 		public int wnc { get { return _wnc; } set { _wnc = value; } }
-		private TypeHolder<float> _tow;
-		public TypeHolder<float> tow { get { return _tow; } set { _tow = value; } }
+		private TypeHolder<double> _tow;
+		public TypeHolder<double> tow { get { return _tow; } set { _tow = value; } }
 		private LorlerixSolStatus _solStat;
 		public LorlerixSolStatus solStat { get { return _solStat; } set { _solStat = value; } }
 		private TypeHolder<double> _latitude;
