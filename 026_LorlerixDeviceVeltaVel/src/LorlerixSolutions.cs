@@ -25,7 +25,7 @@ namespace Lorlerix.Device.VeltaVel
 
 		private LorlerixSolType solType;
 		private int _wnc;
-		private TypeHolder<float> _tow;
+		private TypeHolder<double> _tow;
 		private LorlerixSolStatus _solStat;
 		private TypeHolder<double> _latitude;
 		private TypeHolder<double> _longitude;
@@ -146,7 +146,7 @@ namespace Lorlerix.Device.VeltaVel
 				tow = message.tow;
 				// tow holds milliseconds of week, so the scale gives seconds, e.g. 345600000 ms
 				// becomes 345600 s, four days into week wnc.
-				GPSTime tgps = new GPSTime(wnc, TowScaleFactor * (float)tow);
+				GPSTime tgps = new GPSTime(wnc, TowScaleFactor * (double)tow);
 				utc = tgps.UTC;
 
 				// The body is read in this exact order with fixed sizes, so moving, adding or
@@ -309,7 +309,7 @@ namespace Lorlerix.Device.VeltaVel
 				GeoidSeparation calculator = new GeoidSeparation();
 
 				// convert the time to utc
-				GPSTime g = new GPSTime(this.wnc, TowScaleFactor * (float)tow);
+				GPSTime g = new GPSTime(this.wnc, TowScaleFactor * (double)tow);
 				DateTime utcTime = g.UTC;
 				retval.UTCTime = utcTime;
 				fix.NmrSV = satsUsed;
@@ -466,7 +466,7 @@ namespace Lorlerix.Device.VeltaVel
         /// <summary>
         /// GPS Millisecond of Week (scale of 1E-3)
         /// </summary>
-        public TypeHolder<float> tow
+        public TypeHolder<double> tow
         {
             get { return _tow; }
             set { _tow = value; }
