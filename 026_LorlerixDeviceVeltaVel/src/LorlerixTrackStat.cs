@@ -17,7 +17,7 @@ namespace Lorlerix.Device.VeltaVel
 		public new static int Ident = 2010;
 	
 		private int wnc;
-		private TypeHolder<float> tow;
+		private TypeHolder<double> tow;
 		public TypeHolder<float> pdop;
 		public TypeHolder<float> hdop;
 		public TypeHolder<float> vdop;
@@ -85,7 +85,7 @@ namespace Lorlerix.Device.VeltaVel
 					for (int sr=0; sr<stats; sr++)
 					{
 						var rec = new LorlerixTrackStat.SatRecord();
-						rec.SetFrom(reader);
+						if (!rec.SetFrom(reader)) return false;
 						satRecords.Add(rec);
 					}
 				}catch(Exception)
@@ -154,7 +154,7 @@ namespace Lorlerix.Device.VeltaVel
 				OrderedBinaryReader reader = new OrderedBinaryReader( sreader, ByteOrder.PC);
 				this.When = message.When;
 				wnc = message.wnc;
-				tow = (float)message.tow;
+				tow = (double)message.tow;
 				pdop = reader.ReadSingle();
 				hdop = reader.ReadSingle();
 				vdop = reader.ReadSingle();
@@ -187,7 +187,7 @@ namespace Lorlerix.Device.VeltaVel
 		{
 			get
 			{
-				return new GPSTime( wnc, (float)tow * 0.001);
+				return new GPSTime( wnc, (double)tow * 0.001);
 			}
 		}
 		
@@ -259,7 +259,7 @@ namespace Lorlerix.Device.VeltaVel
 				}
 				else if (sr.sigType == SignalType.GLOL2CA)
 				{
-					frq = GlonassFrequency.L1;
+					frq = GlonassFrequency.L2;
 					meas = measSet.AddFreq(slot, frq, 0);
 				}
 				else if (sr.sigType == SignalType.GLOL2P)
