@@ -44,7 +44,7 @@ namespace Lorlerix.Device.VeltaVel
             }
             catch (Exception)
             {
-                flag = true;
+                flag = false;
             }
             if (!flag)
                 this.Zero();
