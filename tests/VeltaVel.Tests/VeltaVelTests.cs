@@ -162,6 +162,36 @@ namespace VeltaVel.Tests
             Assert.Equal(1, glonass.All.Count(m => m.Frequency == GlonassFrequency.L2));
         }
 
+        static GPSInfo Decode(string type, uint tow, Action<BinaryWriter> body)
+        {
+            MemoryStream data = new MemoryStream();
+            body(new BinaryWriter(data));
+            Message message = new Message(type, false);
+            message.setWnc(2100);
+            message.setTow(tow);
+            message.Data = new Bytes(data.ToArray());
+            return new Lorlerix.Device.VeltaVel.Decoder().DecodeMessage(message);
+        }
+
+        [Fact]
+        public void PositionLateInTheWeekKeepsItsMilliseconds()
+        {
+            BestXYZ best = (BestXYZ)Decode(BestXYZ.Type, 604799123, w =>
+            {
+                w.Write(0); w.Write(16);
+                w.Write(3978711.0); w.Write(-20103.0); w.Write(4968317.0);
+                w.Write(1.5f); w.Write(1.2f); w.Write(2.0f);
+                w.Write(0); w.Write(0);
+                w.Write(0.01); w.Write(0.02); w.Write(0.0);
+                w.Write(0.1f); w.Write(0.1f); w.Write(0.1f);
+                w.Write(new byte[] { (byte)'0', 0, 0, 0 });
+                w.Write(0f); w.Write(0f); w.Write(0f);
+                w.Write(new byte[] { 9, 8, 8, 0, 0, 0, 0, 1 });
+            });
+            DateTime expected = new GPSTime(2100, 604799.123).UTC;
+            Assert.True(Math.Abs((best.GetPosition().UTCTime - expected).TotalMilliseconds) < 1);
+        }
+
         [Fact]
         public void CommandIsResentUntilTheReceiverAcknowledgesIt()
         {
