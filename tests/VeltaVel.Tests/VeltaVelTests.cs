@@ -193,6 +193,24 @@ namespace VeltaVel.Tests
         }
 
         [Fact]
+        public void GlonassAlmanacKeepsEachSatellitesHealth()
+        {
+            GloAlmanac almanac = (GloAlmanac)Decode(GloAlmanac.Type, 345600000, w =>
+            {
+                w.Write(2);
+                for (byte slot = 1; slot <= 2; slot++)
+                {
+                    w.Write(2100); w.Write(345600000);
+                    w.Write(slot); w.Write((sbyte)slot); w.Write((byte)1); w.Write((byte)(slot - 1));
+                    for (int i = 0; i < 8; i++) w.Write(0.0);
+                }
+            });
+            // the almanac is taken again each time it is saved
+            for (int pass = 0; pass < 2; pass++)
+                Assert.Equal(new[] { 0, 1 }, almanac.GetGlonassAlmanac().Select(sv => sv.Health).ToArray());
+        }
+
+        [Fact]
         public void CommandIsResentUntilTheReceiverAcknowledgesIt()
         {
             Loopback.OnTimerThread(timer =>
