@@ -211,6 +211,27 @@ namespace VeltaVel.Tests
         }
 
         [Fact]
+        public void CompressedRangeFlagsASlipOnlyOnAFreshLock()
+        {
+            RangeCmp range = (RangeCmp)Decode("RangeCmp", 345600000, w =>
+            {
+                w.Write(2);
+                foreach (byte[] lockTime in new[] { new byte[] { 0, 0, 0 }, new byte[] { 64, 0, 0 } })
+                {
+                    byte[] record = new byte[24];
+                    BitConverter.GetBytes(0x08000000).CopyTo(record, 0);   // primary GPS L1 C/A
+                    record[17] = (byte)(lockTime[0] == 0 ? 5 : 12);
+                    lockTime.CopyTo(record, 18);
+                    w.Write(record);
+                }
+            });
+            GPSMeasSet gps = new GPSMeasSet();
+            range.GetMeasSet(gps);
+            Assert.Equal(CycleSlip.CarrierSlip, gps.All.Single(m => m.PRN.Value == 5).CycleSlip);
+            Assert.Equal(CycleSlip.NoSlip, gps.All.Single(m => m.PRN.Value == 12).CycleSlip);
+        }
+
+        [Fact]
         public void CommandIsResentUntilTheReceiverAcknowledgesIt()
         {
             Loopback.OnTimerThread(timer =>
