@@ -232,6 +232,17 @@ namespace VeltaVel.Tests
         }
 
         [Fact]
+        public void RangeLogCutShortIsRejected()
+        {
+            // three records announced, one and a half sent
+            Assert.Null(Decode("Range", 345600000, w =>
+            {
+                w.Write(3);
+                w.Write(new byte[66]);
+            }));
+        }
+
+        [Fact]
         public void CommandIsResentUntilTheReceiverAcknowledgesIt()
         {
             Loopback.OnTimerThread(timer =>
