@@ -89,8 +89,11 @@ namespace Lorlerix.API.Commands.Tests
             "<command><message>$PC</message><response>C-OK</response></command>" +
             "</script>";
 
-        [Fact]
-        public void CommissionerRunsALoadedScriptInOrderAndReportsProgressToCompletion()
+        /// <summary>
+        /// Runs the test against a commissioner over a loopback link to a device that answers
+        /// "$PX" with "X-OK", with the timer cycled on this thread.
+        /// </summary>
+        private static void WithCommissioner(Action<Commissioner, LineDevice, Action> test)
         {
             int port = Loopback.FreePort();
             LineDevice device = new LineDevice(port, line => line.StartsWith("$P") ? line.Substring(2) + "-OK" : null);
@@ -101,9 +104,24 @@ namespace Lorlerix.API.Commands.Tests
             try
             {
                 Assert.True(Loopback.CycleUntil(() => link.Client.IsOpen && device.Server.IsOpen, 8000, cycle), "no connection");
-                CommandScript script = new NMEACommissioningScript().LoadFromXML(new MemoryStream(Encoding.UTF8.GetBytes(Script)));
                 Commissioner commissioner = new Commissioner(link, "test");
                 commissioner.CommandQueue.CheckingInterval = TimeSpan.FromMilliseconds(20);
+                test(commissioner, device, cycle);
+            }
+            finally
+            {
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+                link.Client.Close();
+                device.Server.Close();
+            }
+        }
+
+        [Fact]
+        public void CommissionerRunsALoadedScriptInOrderAndReportsProgressToCompletion()
+        {
+            WithCommissioner((commissioner, device, cycle) =>
+            {
+                CommandScript script = new NMEACommissioningScript().LoadFromXML(new MemoryStream(Encoding.UTF8.GetBytes(Script)));
                 List<string> progress = new List<string>();
                 bool started = false, complete = false;
                 commissioner.CommissioningStarting += (s, e) => started = true;
@@ -117,29 +135,14 @@ namespace Lorlerix.API.Commands.Tests
                 Assert.Equal(new[] { "$PA", "$PB", "$PC" }, device.Received);
                 Assert.Equal(3, commissioner.OriginalCommandCount);
                 Assert.Equal(3, commissioner.ExecutedCommandCount);
-            }
-            finally
-            {
-                IXMETRA.Timer.Remove(Thread.CurrentThread);
-                link.Client.Close();
-                device.Server.Close();
-            }
+            });
         }
 
         [Fact]
         public void CommissionerRunsASecondScriptAfterTheFirstHasCompleted()
         {
-            int port = Loopback.FreePort();
-            LineDevice device = new LineDevice(port, line => line.StartsWith("$P") ? line.Substring(2) + "-OK" : null);
-            SocketDirect link = new SocketDirect(port);
-            IXMETRA.Timer timer = new IXMETRA.Timer();
-            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
-            Action cycle = () => { device.Server.Cycle(); link.Client.Cycle(); timer.Cycle(); };
-            try
+            WithCommissioner((commissioner, device, cycle) =>
             {
-                Assert.True(Loopback.CycleUntil(() => link.Client.IsOpen && device.Server.IsOpen, 8000, cycle), "no connection");
-                Commissioner commissioner = new Commissioner(link, "test");
-                commissioner.CommandQueue.CheckingInterval = TimeSpan.FromMilliseconds(20);
                 int complete = 0;
                 commissioner.CommissioningComplete += (s, e) => complete++;
 
@@ -150,13 +153,7 @@ namespace Lorlerix.API.Commands.Tests
                 Assert.True(Loopback.CycleUntil(() => complete == 2, 15000, cycle), "second script never completed");
                 Assert.Equal(new[] { "$PA", "$PB", "$PC", "$PA", "$PB", "$PC" }, device.Received);
                 Assert.Equal(3, commissioner.ExecutedCommandCount);
-            }
-            finally
-            {
-                IXMETRA.Timer.Remove(Thread.CurrentThread);
-                link.Client.Close();
-                device.Server.Close();
-            }
+            });
         }
 
         [Fact]
