@@ -32,8 +32,7 @@ namespace Lorlerix.Device.VeltaVel
         #region Private Data
 
         private int wnc = 0;
-        private TypeHolder<float> tow = (float)0f;
-        private double towMs = 0;
+        private TypeHolder<double> tow = 0.0;
         private uint obs = 0u;
 
         private bool isL1Primary = false;
@@ -96,8 +95,7 @@ namespace Lorlerix.Device.VeltaVel
                 base.When = message.When;
 
                 wnc = message.wnc;
-                tow = (float)message.tow;
-                towMs = (double)message.tow;
+                tow = (double)message.tow;
 
                 // read the data
                 obs = reader.ReadULong();
@@ -286,7 +284,7 @@ namespace Lorlerix.Device.VeltaVel
         {
             get
             {
-                return new GPSTime(wnc, 0.001 * towMs);
+                return new GPSTime(wnc, 0.001 * (double)tow);
             }
         }
 
