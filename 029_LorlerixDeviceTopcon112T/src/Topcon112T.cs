@@ -685,11 +685,17 @@ namespace Lorlerix.Device.Topcon112T
 
         public void OnDOPValuesChanged()
         {
-            // Keeps only the text before the '.', so 1.75 becomes "1". The text must contain a
-            // '.'.
-            this.HDOP = topComp.HDOP.ToString().Substring(0, topComp.HDOP.ToString().IndexOf('.'));
-            this.PDOP = topComp.PDOP.ToString().Substring(0, topComp.PDOP.ToString().IndexOf('.'));
-            this.VDOP = topComp.VDOP.ToString().Substring(0, topComp.VDOP.ToString().IndexOf('.'));
+            // Keeps only the text before the '.', so 1.75 becomes "1". Text without a '.' is kept
+            // whole.
+            this.HDOP = IntegerPart(Convert.ToString(topComp.HDOP, ci));
+            this.PDOP = IntegerPart(Convert.ToString(topComp.PDOP, ci));
+            this.VDOP = IntegerPart(Convert.ToString(topComp.VDOP, ci));
+        }
+
+        private static string IntegerPart(string text)
+        {
+            int pos = text.IndexOf('.');
+            return pos < 0 ? text : text.Substring(0, pos);
         }
 
         public void OnElevationMask()
