@@ -338,8 +338,8 @@ namespace Lorlerix.Device.Topcon112T
             {
                 dop = new DOP(message);
                 this.hDOP = dop.hdop;
-                // PDOP is filled from the decoded tdop field.
-                this.pDOP = dop.tdop;
+                // PDOP is derived from the decoded horizontal and vertical dilution values.
+                this.pDOP = System.Math.Sqrt(dop.hdop * dop.hdop + dop.vdop * dop.vdop);
                 this.vDOP = dop.vdop;
                 Topcon112T.Instance.OnDOPValuesChanged();
                 return true;
