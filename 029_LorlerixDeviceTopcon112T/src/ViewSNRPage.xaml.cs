@@ -167,7 +167,7 @@ namespace Lorlerix.Device.Topcon112T
             {
                 if (!topcon.SatelliteList[i].IsGPS)
                 {
-                    if (topcon.SatelliteList[i].sub.slotno == GetEmbeddedInt(curr))
+                    if (curr.Contains(" R ") && topcon.SatelliteList[i].sub.slotno == GetEmbeddedInt(curr))
                     {
                         topcon.CurrentSV = topcon.SatelliteList[i];
                     }
@@ -175,7 +175,7 @@ namespace Lorlerix.Device.Topcon112T
                 }
                 else
                 {
-                    if (topcon.SatelliteList[i].sub.prn.NoPRN == GetEmbeddedInt(curr))
+                    if (curr.Contains(" G ") && topcon.SatelliteList[i].sub.prn.NoPRN == GetEmbeddedInt(curr))
                     {
                         topcon.CurrentSV = topcon.SatelliteList[i];
                     }
