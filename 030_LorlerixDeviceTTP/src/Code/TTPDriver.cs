@@ -20,8 +20,8 @@ namespace Lorlerix.Device.TTP.Code
         /// </summary>
         TTPComponent ttp;
         /// <summary>
-        /// Controls the Windows service named "LD6 Routing Service" on the host address resolved in
-        /// the constructor; its status gates every poll in OnTick.
+        /// Controls the Windows service named "LD6 Routing Service" on the local machine; its status
+        /// gates every poll in OnTick.
         /// </summary>
         private ServiceController routingController;
      
@@ -36,15 +36,11 @@ namespace Lorlerix.Device.TTP.Code
             string hostname = "localhost";
 
             // The hostname lookup overwrites the "localhost" default, so the controller targets
-            // the first address the DNS lookup returns rather than the literal name.
+            // the local machine name rather than the literal "localhost".
             hostname = Dns.GetHostName();  // get hostname               
-            IPHostEntry localMachine = Dns.GetHostEntry(hostname); // get IP4 abd IP6 Addresses
-            // AddressList order comes from the resolver, so index 0 may be IPv4 or IPv6; an empty
-            // list throws here and the constructor fails.
-            IPAddress hostAddr = localMachine.AddressList[0]; // get IP4 = 0, or IP6 = 1
 
             // setup the service for the routing service
-            routingController = new ServiceController("LD6 Routing Service", hostAddr.ToString());
+            routingController = new ServiceController("LD6 Routing Service", hostname);
         }
 
         /// <summary>
@@ -222,15 +218,15 @@ namespace Lorlerix.Device.TTP.Code
                 string[] comparams = new string[0];
 
                 // Stop the service
-                while (routingController.Status != ServiceControllerStatus.Stopped
-                    && routingController.Status != ServiceControllerStatus.StopPending)
+                while (routingController.Status != ServiceControllerStatus.Stopped)
                 {
                     // Stop seems to error with default timeout
                     // so lets use our loop-in-waiting method.
-                    routingController.Stop();
+                    if (routingController.Status != ServiceControllerStatus.StopPending)
+                        routingController.Stop();
 
-                    // Stop is sent again on every pass until the status reads Stopped or
-                    // StopPending; Refresh is needed because Status is cached between reads.
+                    // Stop is sent on each pass where the status is not StopPending, until the
+                    // status reads Stopped; Refresh is needed because Status is cached between reads.
                     System.Threading.Thread.Sleep(1000);
                     // refresh the status
                     routingController.Refresh();
@@ -241,7 +237,8 @@ namespace Lorlerix.Device.TTP.Code
                 {
                     // This loop has no time limit; if the service never reaches Running, this call
                     // blocks for good.
-                    routingController.Start(comparams);
+                    if (routingController.Status == ServiceControllerStatus.Stopped)
+                        routingController.Start(comparams);
                     System.Threading.Thread.Sleep(1000);
                     routingController.Refresh();
                 }
