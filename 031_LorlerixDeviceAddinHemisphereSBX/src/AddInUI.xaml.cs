@@ -386,7 +386,7 @@ namespace Lorlerix.DeviceAddin.HemisphereSBX4
         catch (Exception e)
         {
           LogEvent("Commissioning failure", "Exception starting script: " + e.Message, EventType.Error);
-          commissioner.StopScript();
+          if (commissioner != null) commissioner.StopScript();
         }
       }
       else
@@ -427,7 +427,7 @@ namespace Lorlerix.DeviceAddin.HemisphereSBX4
             else
             {
               substitutes["MODE"] = "M";
-              substitutes["FREQ"] = hemiSBX.ActiveChannel.Frequency.ToString("f1");
+              substitutes["FREQ"] = hemiSBX.ActiveChannel.Frequency.ToString("f1", System.Globalization.CultureInfo.InvariantCulture);
               substitutes["RATE"] = hemiSBX.ActiveChannel.TransmissionRate.ToString();
             }
 
