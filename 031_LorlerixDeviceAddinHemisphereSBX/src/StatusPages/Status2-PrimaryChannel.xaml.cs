@@ -91,6 +91,7 @@ namespace Lorlerix.DeviceAddin.HemisphereSBX4.StatusPages
             if (index == 0)
             {
                 primaryChannel = hemiSBX.GetChannel(index);
+                channelView.Channel = primaryChannel;
                 // Both bound properties read primaryChannel, so both are raised after it is
                 // replaced.
                 RaisePropertyChanged("StationName");
