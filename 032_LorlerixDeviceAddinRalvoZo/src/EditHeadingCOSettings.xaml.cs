@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Windows;
 using Lorlerix.API.Device;
 using Lorlerix.Device.Generic.UI;
@@ -182,15 +183,14 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
             string str = offsetEdit_ToString();
 
-            double result = Convert.ToDouble(str);
+            double result = Convert.ToDouble(str, CultureInfo.InvariantCulture);
             if (currentSign == "-")
             { 
                 result = result * (-1);
             }
 
-            // result.ToString() is already a string, so the format specifier has no effect on it
-            // and the value goes out in its default text form.
-            string CommandString = "HEADINGOFFSET " + string.Format("{0:.00}", result.ToString()) + "";
+            // The value goes out with two decimals and a point separator, whatever the locale.
+            string CommandString = "HEADINGOFFSET " + string.Format(CultureInfo.InvariantCulture, "{0:0.00}", result) + "";
             IXMETRA.IO.Bytes CommandBytes = new IXMETRA.IO.Bytes(CommandString);
             StdMessage message = new StdMessage("Set Heading Offset", CommandBytes);
             oem6.Control.Device.SendMessage(message);
@@ -207,7 +207,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
             // Refreshes currentSign on every wheel change, so HeadingCOSettingsUpdated keeps
             // whatever sign the wheel shows when a positive value comes back.
             currentSign = offsetEdit.GetCurrentValue(0).Value.ToString();
-            double result = Convert.ToDouble(offsetEdit_ToString());
+            double result = Convert.ToDouble(offsetEdit_ToString(), CultureInfo.InvariantCulture);
             // Hundreds can reach 1 and tens 9, so values up to 199.99 can be dialled; anything
             // above 180 keeps Enter off and shows the "Max 180.00" label.
             bool validValue = (result <= 180.0);
