@@ -624,7 +624,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
             {
                 if (IsHeadingCard == true)
                 {
-                    if (currentHeading.Length != 0)
+                    if (!string.IsNullOrEmpty(currentHeading))
                     {
                         return currentHeading + "°";
                     }
