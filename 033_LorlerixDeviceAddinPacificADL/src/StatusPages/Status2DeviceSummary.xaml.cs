@@ -53,6 +53,8 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 		{
 			// The page binds to the active channel, so a switch of channel changes its identifier.
 			RaisePropertyChanged("ChannelID");
+			RaisePropertyChanged("Frequency");
+			RaisePropertyChanged("LinkSpeed");
 		}
 
 		/// <summary>
