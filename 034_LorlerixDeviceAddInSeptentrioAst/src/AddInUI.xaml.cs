@@ -273,7 +273,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
             double heading = 0;
             // The first parameter is read as the heading. For example 123.456 is shown as
             // "123.5°", and unparseable text is shown as "-.-°".
-            if (double.TryParse(args.Message.Parameters[0], out heading))
+            if (double.TryParse(args.Message.Parameters[0], NumberStyles.Float, CultureInfo.InvariantCulture, out heading))
             {
                 asterx.Heading = heading.ToString("F1") + "°";
             }
