@@ -167,10 +167,10 @@ namespace Lorlerix.DeviceAddIn.SeptentrioAsteRx.ConfigPages
                     TextWheelItem itemListValue = new TextWheelItem(text);
                     itemListValue.ShowCheckboxIcon = true;
 
-                    // GGX and GGA share GGA's enabled flag, so precision decides which one shows
-                    // as ticked. For example, at precision 2 with GGA enabled, GGX is ticked and
-                    // GGA is not.
-                    if ((text == GGX && !requiresPrecision) || (text == GGA && requiresPrecision))
+                    // GGX and GGA share GGA's enabled flag, so when both are on the wheel precision
+                    // decides which one shows as ticked. For example, at precision 2 with GGA
+                    // enabled, GGX is ticked and GGA is not.
+                    if ((text == GGX && !requiresPrecision) || (text == GGA && requiresPrecision && allowedMessages.Contains(GGX)))
                     {
                         // These messages are mutually exclusive
                         itemListValue.IsSelectedItem = false;
