@@ -77,9 +77,10 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
             bool enabled = asterx.SBASEnabled;
             if (enabled)
             {
-                // Removes only the "+SBAS" form; a mode that carries SBAS as a prefix is written
-                // back unchanged.
+                // Removes the "+SBAS" form and the "SBAS" prefix form.
                 newMode = newMode.Replace("+SBAS", "");
+                if (newMode.StartsWith("SBAS", StringComparison.Ordinal))
+                    newMode = newMode.Substring("SBAS".Length);
             }
             else
             {
