@@ -498,9 +498,9 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
 					string targetLower = eventMarker.ToLower();
 
 					// Enabled needs all three: the stored polarity text appears
-					// (case-insensitive), "extevent" appears (case-sensitive), and the reply does
+					// (case-insensitive), "extevent" appears (case-insensitive), and the reply does
 					// not end in "off".
-					EventMarkerEnabled = cmdLower.Contains(targetLower) && cmd.Contains("extevent") && !cmd.EndsWith("off");
+					EventMarkerEnabled = cmdLower.Contains(targetLower) && cmdLower.Contains("extevent") && !cmd.EndsWith("off");
 				}
 				// eventParameters response message
 				if (cmd.Contains("EventParameters"))
