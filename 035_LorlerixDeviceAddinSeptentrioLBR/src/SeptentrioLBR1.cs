@@ -564,7 +564,8 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
 
         private void ActiveChannelChanged()
         {
-            CurrentBeam = lbr1Control.ActiveChannel;
+            if (lbr1Control.ActiveChannel != null)
+                CurrentBeam = lbr1Control.ActiveChannel;
             // Passes the active index so that the SNR shows the new beam straight away.
             ChannelChanged(lbr1Control.ActiveChannelIndex);
         }
