@@ -195,9 +195,11 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
 
             if (item != null)
             {
-                // Returns null if the selected UID is no longer in the active beam, and then the
-                // StdStation copy is made from null.
+                // Returns null if the selected UID is no longer in the active beam, and then
+                // nothing is toggled.
                 IStation sourceStation = this.GetStation((String)item.Value);
+                if (sourceStation == null)
+                    return;
                 StdStation station = new StdStation(sourceStation);
 
                 // The copy is toggled and sent to the controller; the UI changes only when
@@ -265,6 +267,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
         /*-----------------------------------------------------------------------------*/
         private void lbr1_ActiveChannelChanged()
         {
+            stationsWheel.loadList(populateList());
             RecountStations();
         }
 
