@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows.Controls;
 using Lorlerix.API.CorrectionDevice;
 using System.Windows;
@@ -12,6 +13,8 @@ namespace Lorlerix.DeviceAddin.SolviTix.Code
     {
         int channelIndex = 0;
         bool channel2 = false;
+
+        static readonly Dictionary<int, int> activeChannels = new Dictionary<int, int>();
 
         /// <summary>
         /// Read when the page is constructed, so the page must be created after the add-in has
@@ -45,17 +48,38 @@ namespace Lorlerix.DeviceAddin.SolviTix.Code
         void ChannelPage_Loaded(object sender, RoutedEventArgs e)
         {
             norvevo.StartChannelMonitor(channelIndex);
+            Track(channelIndex, 1);
             if (channel2)
             {
                 norvevo.StartChannelMonitor(1);
+                Track(1, 1);
             }
+        }
+
+        private static void Track(int channel, int delta)
+        {
+            int count;
+            activeChannels.TryGetValue(channel, out count);
+            activeChannels[channel] = count + delta;
         }
 
         void ChannelPage_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Stops every channel monitor, including any started by another page that is still
-            // shown.
+            Track(channelIndex, -1);
+            if (channel2)
+            {
+                Track(1, -1);
+            }
+            // Stops every channel monitor, then restarts those still needed by other loaded
+            // pages.
             norvevo.StopChannelMonitors();
+            foreach (var pair in activeChannels)
+            {
+                if (pair.Value > 0)
+                {
+                    norvevo.StartChannelMonitor(pair.Key);
+                }
+            }
         }
     }
 }
