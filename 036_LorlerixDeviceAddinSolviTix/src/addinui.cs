@@ -173,6 +173,13 @@ namespace Lorlerix.DeviceAddin.SolviTix
             // Pairs with the unsubscribe in Unloaded, so a view that loads more than once does not
             // add duplicate handlers.
             monitor.StatusChange += monitor_StatusChange;
+            if (norvevo != null)
+            {
+                norvevo.OperatingModeChanged -= norvevo_OperatingModeChanged;
+                norvevo.OperatingModeChanged += norvevo_OperatingModeChanged;
+                norvevo.Initialised -= ProxyInitialised;
+                norvevo.Initialised += ProxyInitialised;
+            }
         }
 
         private void DeviceAddInView_Unloaded(object sender, System.Windows.RoutedEventArgs e)
