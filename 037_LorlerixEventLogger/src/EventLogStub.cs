@@ -48,14 +48,13 @@ namespace Lorlerix.EventLogger
 
 		public void Shutdown()
 		{
-			device.TelegramReceived -= new TelegramHandler(ReceiveTelegram);
-			device = null;
-			app.EventLogger.NewEvent -= new EventReportHandler(OnNewEvent);
-			app = null;
-
-			// The timer callback is removed last. device is already null here, so a keep-alive
-			// firing between these steps would fail.
+			// The timer callback and handlers are removed before device is cleared; a callback
+			// already running on another thread checks its own copy of device.
 			timer.Remove(SendKeepAlive);
+			device.TelegramReceived -= new TelegramHandler(ReceiveTelegram);
+			app.EventLogger.NewEvent -= new EventReportHandler(OnNewEvent);
+			device = null;
+			app = null;
 		}
 
 		#endregion
@@ -120,13 +119,17 @@ namespace Lorlerix.EventLogger
 		{
 			Telegram push = filter.Create( (int)(EventLoggerMessageType.NewEvent) );
 			push.SetBody(report);
-			device.SendTelegram( push );
+			TelegramDevice d = device;
+			if ( d != null )
+				d.SendTelegram( push );
 		}
 
 		private void SendKeepAlive( object sender, EventArgs args )
 		{
 			Telegram ka = filter.Create( (int)(EventLoggerMessageType.KeepAlive) );
-			device.SendTelegram( ka );
+			TelegramDevice d = device;
+			if ( d != null )
+				d.SendTelegram( ka );
 		}
 
 		#endregion
