@@ -105,6 +105,7 @@ namespace Lorlerix.LD6.StateMachine.DevmanState
                         RebootLD6State.Instance.NextState = UpgradeErrorState.Instance;
                         // This branch skips changeState; the reboot takes over.
                         ld6.ChangeStateAsync(RebootLD6State.Instance);
+                        return;
                     }
                 }
                 else
