@@ -41,7 +41,7 @@ namespace Lorlerix.LD6.StateMachine
                 return;
             }
 
-            ld6.ChangeStateAsync(DriveDetectionState.Instance);
+            ld6.ChangeStateAsync(EnsureWriteFiltersState.Instance);
         }
     }
 }
