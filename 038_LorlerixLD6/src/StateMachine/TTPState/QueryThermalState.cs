@@ -69,9 +69,9 @@ namespace Lorlerix.LD6.StateMachine.TTPState
 
         void GetCurrentThermalSettings(Prompt prompt)
         {
-            // A partial reply with fewer than 10 values triggers the query again on the next UI
+            // A reply without a Thermal item triggers the query again on the next UI
             // cycle, rather than reading stale set points.
-            if (prompt.LastInfo.Count < 10)
+            if (!(prompt.LastInfo[0] is Thermal))
             {
                 IXMETRA.Timer.UI.FireNextCycle(IXMETRA.Action.CreateHandler(ld6.TTP.GetThermal));
                 return;
