@@ -28,6 +28,10 @@ namespace Lorlerix.LD6.StateMachine
 		private static string[] deviceOrderingInLogger = new string[]{ 
 			"GNSS" + DeviceModel.INTERNAL,
 			"GNSS" + DeviceModel.EXTERNAL, 
+			DeviceType.LBAND.ToString(),
+			DeviceType.HF.ToString(),
+			DeviceType.MF.ToString(),
+			DeviceType.UHF.ToString(),
 			DeviceType.NAV.ToString(),
 			DeviceType.PRCU.ToString(), 
 			DeviceType.BGAN.ToString(), 
