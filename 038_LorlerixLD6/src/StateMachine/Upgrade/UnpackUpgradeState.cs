@@ -71,6 +71,11 @@ namespace Lorlerix.LD6.StateMachine.Upgrade
         {
             var directory = new DirectoryInfo(path) { Attributes = FileAttributes.Normal };
 
+            foreach (var file in directory.GetFileSystemInfos("*"))
+            {
+                file.Attributes = FileAttributes.Normal;
+            }
+
             foreach (var info in directory.GetDirectories("*", SearchOption.AllDirectories))
             {
                 foreach (var file in info.GetFileSystemInfos("*"))
