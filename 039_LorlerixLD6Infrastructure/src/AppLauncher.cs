@@ -238,6 +238,8 @@ namespace Lorlerix.LD6.Infrastructure
                 Trace.WriteLine(string.Format("'{0}' failed to close - killing process", appID, process.Id));
                 process.Kill();
             }
+            if (postProcessing.ContainsKey(appID))
+                postProcessing [appID] ();
             processes.Remove(appID);
 
             ApplicationHandler killEvent = ApplicationKilled;
