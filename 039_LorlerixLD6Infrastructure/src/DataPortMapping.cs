@@ -277,9 +277,9 @@ namespace Lorlerix.LD6.Infrastructure
                     FileStream fs = null;
                     try
                     {
-                        // OpenOrCreate does not truncate, so if the new XML is shorter than the
-                        // old file, the old trailing bytes remain after it.
-                        fs = new FileStream(FilePath, FileMode.OpenOrCreate);
+                        // Create truncates any existing file, so no old trailing bytes remain
+                        // after the new XML.
+                        fs = new FileStream(FilePath, FileMode.Create);
                         dataSepcificationSerializer.Serialize(fs, portMappingList);
                     }
                     catch (UnauthorizedAccessException unauthorized)
