@@ -76,7 +76,14 @@ namespace Lorlerix.LD6.Infrastructure
 			catch (AddInSegmentDirectoryNotFoundException ex)
 			{
                 Trace.WriteLine("asdfe: " + ex.ToString());
-                AddInStore.Update(AppPath);
+                try
+                {
+                    AddInStore.Update(AppPath);
+                }
+                catch (Exception ex2)
+                {
+                    Trace.WriteLine("ex: " + ex2.ToString());
+                }
             }
             catch (Exception ex)
             {
@@ -197,7 +204,14 @@ namespace Lorlerix.LD6.Infrastructure
             catch (AddInSegmentDirectoryNotFoundException ex)
             {
                 Trace.WriteLine("asdfe: " + ex.ToString());
-                AddInStore.Update(AppPath);
+                try
+                {
+                    AddInStore.Update(AppPath);
+                }
+                catch (Exception ex2)
+                {
+                    Trace.WriteLine("ex: " + ex2.ToString());
+                }
             }
             catch (Exception ex)
             {
