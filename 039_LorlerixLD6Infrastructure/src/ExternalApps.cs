@@ -92,7 +92,7 @@ namespace Lorlerix.LD6.Infrastructure
                 FileStream myFileStream = null;
                 try
                 {
-                    myFileStream = new FileStream(fileName, System.IO.FileMode.OpenOrCreate);
+                    myFileStream = new FileStream(fileName, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     // On a read failure the built-in list assembled above stays in place.
                     apps = (List<ExternalApp>)mySerializer.Deserialize(myFileStream);
                 }
