@@ -215,17 +215,22 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
             {
                 UpgradeFileTransmitter installer = installerParameter;
                 // Int32.Parse throws on a non-numeric portNumber, and that exception is logged
-                // below.
-                installer.TransmitFile(
+                // below. A transfer that cannot start returns false and never reports
+                // completion. Both move on to the next card.
+                if (!installer.TransmitFile(
                     firmwareUpdateDetails.cardType,
                     Int32.Parse(firmwareUpdateDetails.portNumber),
                     sourceFolder,
                     sourceFilename,
-                    postInstallCommands);
+                    postInstallCommands))
+                {
+                    nextCard();
+                }
             }
             catch (Exception exx)
             {
                 LogMessage("An error occurred:\n\n" + exx.Message + Environment.NewLine);
+                nextCard();
             }
         }
 
