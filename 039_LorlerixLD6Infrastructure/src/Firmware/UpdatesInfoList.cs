@@ -40,7 +40,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
                     {
                         //GNSS component name may contain version number on the end so don't check for exact match.
                         //Allow first 6 chars to match at least.
-                        if (updatesInfo.cardType == cardType && updatesInfo.cardName.Contains(cardName.Substring(0, 6)))
+                        if (updatesInfo.cardType == cardType && updatesInfo.cardName.Contains(cardName.Substring(0, Math.Min(6, cardName.Length))))
                         {
                             return updatesInfo;
                         }
