@@ -49,6 +49,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
         }
         private State currentState = State.BEFORE_UPGRADE;
         private TextReader tr;
+        private readonly object trLock = new object();
         private int lineNumber;
         private List<string> postInstallCommands;
         private int commandNumber;
@@ -340,6 +341,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
 
         private void EndFileTransfer()
         {
+            lock (trLock)
             if (tr != null)
             {
                 SendLogMessage("Firmware file transfer complete");
@@ -370,6 +372,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
         /// </summary>
         private void SendNextLine()
         {
+            lock (trLock)
             if (tr != null)
             {
                 string line = tr.ReadLine();
