@@ -71,7 +71,7 @@ namespace Lorlerix.LD6.Infrastructure
             string manifestFile = Path.Combine(path, "manifest.xml");
             if (File.Exists(manifestFile))
             {
-                using (FileStream zin = new FileStream(manifestFile,FileMode.OpenOrCreate))
+                using (FileStream zin = new FileStream(manifestFile, FileMode.Open, FileAccess.Read))
                 {
                     manifest = ReadManifest(zin, path);
                 }
@@ -125,7 +125,7 @@ namespace Lorlerix.LD6.Infrastructure
                 string dstpath = Path.Combine(outfolder, filename);
                 if (entry.Type == ManifestEntry.EntryType.AddIn)
                 {//Add-in folder
-                    Directory.CreateDirectory(entry.Location);
+                    Directory.CreateDirectory(dstpath);
                     foreach (string file in Directory.GetFiles(srcpath))
                     {
                         string addInFileName = Path.GetFileName(file);
