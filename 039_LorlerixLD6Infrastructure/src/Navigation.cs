@@ -201,7 +201,7 @@ namespace Lorlerix.LD6.Infrastructure
             // it is essential that we backtrack the path until we hit the first command that brought us here.
             //
             NavPage currentPage = GetCurrent();
-            while (currentPage.Command == null)
+            while (currentPage.Command == null && breadcrumb.Count > 1)
             {
                 RemoveFromBreadCrumb(currentPage);
                 currentPage = GetCurrent();
