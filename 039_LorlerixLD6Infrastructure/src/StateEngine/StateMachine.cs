@@ -155,7 +155,7 @@ namespace Lorlerix.LD6.Infrastructure.StateEngine {
                     System.DateTime start = System.DateTime.Now;
 
                     while (!((System.DateTime.Now.Subtract(start) >= new System.TimeSpan(0, 0, 10)) ||
-                        currentState.Equals(_stopState))) {
+                        currentState == null || currentState.Equals(_stopState))) {
                         _stateChangeEvent.WaitOne(200, true);
                         currentState = CloneCurrentState();
                     }
