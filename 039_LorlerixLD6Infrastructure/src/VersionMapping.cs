@@ -114,7 +114,7 @@ namespace Lorlerix.LD6.Infrastructure {
                 FileStream stream = null;
                 
                 try {
-                    stream = new FileStream(configFileName, FileMode.OpenOrCreate);
+                    stream = new FileStream(configFileName, FileMode.Open, FileAccess.Read);
                     XmlSerializer serializer = new XmlSerializer(typeof(VersionMappingManager));
                     instance = (VersionMappingManager)serializer.Deserialize(stream);
                 }
