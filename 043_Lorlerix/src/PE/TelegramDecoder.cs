@@ -75,7 +75,12 @@ namespace Lorlerix.PE {
             {
               ThriftUtil.FromBytes(header.Data, ref telegramHeader);
 
-              if(telegramHeader.BodyLength == 0)
+              if(telegramHeader.BodyLength < 0)
+              {
+                Reset();
+                status = Status.Searching;
+              }
+              else if(telegramHeader.BodyLength == 0)
               {
                 telegram.SetHeader(telegramHeader);
                 OnTelegramReceived();
