@@ -20,8 +20,9 @@ namespace Lorlerix.SolviTix
 		private WatchDogMonitor watchdogMonitor;
 		
 		/// <summary>
-		/// Set while the code itself changes the mode combo box, so OperatingModeSelected does not
-		/// send that selection back to the device.
+		/// Set while the code itself changes the mode combo box or the channel editors, so
+		/// OperatingModeSelected does not send that selection back to the device and the editor
+		/// handlers leave the update flags alone.
 		/// </summary>
 		private bool fromProgram = false;
 		
@@ -63,12 +64,6 @@ namespace Lorlerix.SolviTix
 			
 			Text = baseTitle;
 			
-			// Create a driver for processing device messages
-			driver = new HFMFDriver(Timer.UI, null);
-			// Hooked before Start so that an Initialised raised during Start is not missed.
-			driver.Initialised += new EventHandler(Initialised);
-			driver.Start (Settings.App.Mode);
-			
 			// These strings must match the device's OperatingMode values exactly. DeviceUpdate
 			// selects by value and compares against "MF AUTODIST" and "HF".
 			operatingMode.Items.Add ("MF MANUAL");
@@ -86,6 +81,12 @@ namespace Lorlerix.SolviTix
 			channel2Rate.Items.Add (50);
 			channel2Rate.Items.Add (100);
 			channel2Rate.Items.Add (200);
+			
+			// Create a driver for processing device messages
+			driver = new HFMFDriver(Timer.UI, null);
+			// Hooked before Start so that an Initialised raised during Start is not missed.
+			driver.Initialised += new EventHandler(Initialised);
+			driver.Start (Settings.App.Mode);
 			
 			// Set up a logger object using the properties in the configuration
 			// file. We use a proxy event logger object so the logging service monitoring tool can be used to see events here
@@ -167,6 +168,7 @@ namespace Lorlerix.SolviTix
 			
 			// Unlike ChannelUpdate, this overwrites both channel editors whatever update1 and
 			// update2 hold.
+			fromProgram = true;
 			IChannel channel = driver.CorrectionDevice.GetChannel (0);
 			// "###.#" drops a zero fraction: 300.0 shows "300", 283.5 shows "283.5".
 			channel1Frequency.Text = channel.Frequency.ToString("###.#");
@@ -175,6 +177,7 @@ namespace Lorlerix.SolviTix
 			channel = driver.CorrectionDevice.GetChannel (1);
 			channel2Frequency.Text = channel.Frequency.ToString("###.#");
 			channel2Rate.SelectedItem = channel.TransmissionRate;
+			fromProgram = false;
 		}
 		
 		private void ChannelUpdate()
@@ -204,6 +207,7 @@ namespace Lorlerix.SolviTix
 			channelSummary.Text = sb.ToString();
 			
 			// Editors the operator has changed are left alone until Update or a mode change.
+			fromProgram = true;
 			if (update1)
 			{
 				IChannel channel = driver.CorrectionDevice.GetChannel (0);
@@ -217,6 +221,7 @@ namespace Lorlerix.SolviTix
 				channel2Frequency.Text = channel.Frequency.ToString("###.#");
 				channel2Rate.SelectedItem = channel.TransmissionRate;
 			}
+			fromProgram = false;
 		}
 		
 		private void ChannelChanged (int channelIndex)
@@ -293,6 +298,9 @@ namespace Lorlerix.SolviTix
 		
 		private void FrequencyChanged(object sender, EventArgs e)
 		{
+			if (fromProgram)
+				return;
+			
 			// Any sender other than channel1Frequency counts as channel 2.
 			if (sender == channel1Frequency)
 				update1 = false;
@@ -302,6 +310,9 @@ namespace Lorlerix.SolviTix
 		
 		private void RateChanged(object sender, EventArgs e)
 		{
+			if (fromProgram)
+				return;
+			
 			if (sender == channel1Rate)
 				update1 = false;
 			else
