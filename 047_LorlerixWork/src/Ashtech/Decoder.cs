@@ -280,8 +280,8 @@ namespace Lorlerix.Work.Ashtech
             Int32 length = this.buffer.Length;
             if (length < 10)
                 return false;  // Not a complete NMEA sentence
-            // Expects the frame to end in "*HH\r\n", with '*' exactly six bytes from the end.
-            Int32 start = length-6;
+            // Expects the frame to end in "*HH\r\n", with '*' exactly five bytes from the end.
+            Int32 start = length-5;
             if (this.buffer[start] != '*')
                 return true;   // Not a complete NMEA sentence, but we can't tell yet
 
