@@ -1734,6 +1734,7 @@ namespace Lorlerix.Work
                 foreach (Button savedButton in beamButtons)
                 {
                     Controls.Remove(savedButton);
+                    savedButton.Dispose();
                 }
 
                 beamButtons.Clear();
