@@ -482,10 +482,12 @@ namespace Lorlerix.Work
 
 			gpsTable.DrawTitle( g );
 			gpsTable.DrawBackground( g, nmrGPS, false );
-			// These early returns leave the translation in place; callers must keep this in mind
-			// when drawing after this call.
+			// These early returns undo the translation before leaving.
 			if ( this.constellation.GPS == null )
+			{
+				g.TranslateTransform( -offsetX, -offsetY );
 				return;
+			}
 			// The position constellation should always match the measurements constellation or we wouldn't have a position.
 			// The almanac probably matches both constellations, but maybe not - use this constellation for the colour.
 			IGPSSVInfoSet posnGPSConstel = null;
@@ -494,7 +496,10 @@ namespace Lorlerix.Work
 					posnGPSConstel = this.observation.Position.Constellation.GPS;
 
 			if ( posnGPSConstel == null )
+			{
+				g.TranslateTransform( -offsetX, -offsetY );
 				return;
+			}
 
 			Lorlerix.API.Thresholds snrThreshold = null;
 			if ( this.posnData != null )
@@ -1033,6 +1038,11 @@ namespace Lorlerix.Work
 
 			Utility.DrawString( g, error,  font, Lorlerix.API.LorlerixColours.TheColours.Foreground.Night.Brush, y - sz.Width * 0.5,  ypos );
 			Utility.DrawString( g, error2, font, Lorlerix.API.LorlerixColours.TheColours.Foreground.Night.Brush, y - sz2.Width * 0.5, ypos + font.Height );
+
+			pen.Dispose();
+			brush.Dispose();
+			path.Dispose();
+			font.Dispose();
 		}
 
 		#endregion
