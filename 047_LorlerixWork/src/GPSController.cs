@@ -301,12 +301,15 @@ namespace Lorlerix.Work
         BinaryReader binReader = new BinaryReader(reader);
 
         // An almanac that fails to parse from a named path falls back to the built-in one via
-        // LoadAlmanac(), which overwrites AlmanacPath with null; later SaveAlmanac() calls then
-        // pass a null path. The IsNullOrEmpty check stops the built-in load from recursing into
-        // itself.
+        // LoadAlmanac() only when useInternalAlmanac allows it; AlmanacPath is kept so later
+        // SaveAlmanac() calls still use the named path. The IsNullOrEmpty check stops the
+        // built-in load from recursing into itself.
         if (!Almanac.ReadFrom(binReader) && !String.IsNullOrEmpty(AlmanacPath))
           {
-          return LoadAlmanac();
+          string namedPath = AlmanacPath;
+          bool loaded = useInternalAlmanac && LoadAlmanac();
+          AlmanacPath = namedPath;
+          return loaded;
           }
 
         // The built-in almanac is written out to AlmanacPath so the next start finds a file on
