@@ -23,6 +23,7 @@ namespace Lorlerix.Work
         private int menuBase;
         private int buttonHeight;
         private double buttonReqHeight;
+        private int nextIdent;
 
         public NavBar(int threadID)
             : base(threadID)
@@ -115,9 +116,9 @@ namespace Lorlerix.Work
             item.MyButton.Font = Scaler.Standard.ButtonFont;
             item.MyLabel.Font = Scaler.Standard.ButtonFont;
 
-            // Ident is the list count after the add, so it starts at 1; after removals two items
-            // can hold the same ident, and FindItem returns the first match.
-            item.Ident = items.Count;
+            // Ident comes from a counter that only rises, so it starts at 1 and no two items
+            // hold the same ident.
+            item.Ident = ++nextIdent;
             item.MyButton.Click += OnClick;
             SetRedraw();
         }
