@@ -799,7 +799,7 @@ namespace Lorlerix.Work
                 // Settings are only written out when the page was built with showConfig.
                 if (this.showConfig)
                 {
-                    this.gpsControl.SaveSettings();
+                    this.posnControl.SaveSettings();
                 }
                 this.UpdateControls();
             }
