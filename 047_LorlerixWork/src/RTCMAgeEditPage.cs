@@ -195,6 +195,12 @@ namespace Lorlerix.Work
 				Controls.Add(apply);
 				Controls.Add(revert);
 				Controls.Add(dfault);
+				if (showConfig)
+				{
+					Controls.Add(stdMaxTrack);
+					Controls.Add(stdMaxLabel);
+					Controls.Add(stdMaxValue);
+				}
 
 				ResumeLayout();
 
@@ -922,7 +928,8 @@ namespace Lorlerix.Work
 			posnControl.PositionSettings.RTCMPPPAgeErrorLimit = pppthrshld.Error;
 			posnControl.PositionSettings.RTCMPPPAgeMaxLimit = pppthrshld.Max;
 
-			gpsControl.SetRTCMAgeLimit(IXMETRA.Number.ClosestInt(PPPMax));
+			gpsControl.SetRTCMAgeLimit(IXMETRA.Number.ClosestInt(StdError));
+			gpsControl.SetRTCMPPPAgeLimit(IXMETRA.Number.ClosestInt(PPPError));
 			gpsControl.SaveSettings();
 
 			string eventDescription = "Latency Thresholds Restored to Defaults";
