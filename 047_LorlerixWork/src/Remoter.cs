@@ -43,6 +43,7 @@ public class TimerRemoter
   public TimerRemoter(IXMETRA.Timer _timer)
   {
     remoter=new Remoter();
+    remoter.Set(new EventHandler(OnFire));
     timer=_timer;
   }
 
