@@ -144,8 +144,13 @@ namespace Lorlerix.Work
         {
         // The bitmap is scaled to the current size, so every size change must call Update again.
         // The Size setter and OnResize do this.
-        image = IXMETRA.ResxReader.ReadBitmap( "Regular", name )
-          .GetThumbnailImage( Size.Width, Size.Height, dummyCallBack, IntPtr.Zero );
+        using( Image bitmap = IXMETRA.ResxReader.ReadBitmap( "Regular", name ) )
+          {
+          Image old = image;
+          image = bitmap.GetThumbnailImage( Size.Width, Size.Height, dummyCallBack, IntPtr.Zero );
+          if( old != null )
+            old.Dispose();
+          }
         Invalidate();
         }
       catch( Exception exception )
