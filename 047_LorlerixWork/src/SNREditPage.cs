@@ -324,7 +324,7 @@
 
 	  cnr = d;
       // The average is clamped only for positioning its label; the text shows the unclamped value.
-      r = cnr; if (r>Max) r = Max;
+      r = 10.0*cnr; if (r>Max) r = Max;
       y0  = top + height*(Max-r)/Max - 1.0;
 	 
       s = string.Format("{0:0.0}", cnr);
