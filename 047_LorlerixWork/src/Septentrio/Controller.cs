@@ -212,9 +212,6 @@ namespace Lorlerix.Work.Septentrio
                 this.SendAscii(@"setSBFOutput,Stream9," + Port + @",ReceiverTime+PosCovCartesian+DOP+PVTResiduals+RAIMStatistics,sec1", "Initialise Time", 100);
                 this.SendAscii(@"setSBFOutput,Stream8," + Port + @",measepoch+measextra,sec1", "Initialise Measurements", 0);
                 this.SendAscii(@"setSBFOutput,Stream10," + Port + @",GLOAlm+GPSAlm+GLONav+GPSNav,OnChange", "Initialise Almanac & Ephemeris", 0);
-                // This reuses Stream9, so it replaces the stream set three lines above, and only
-                // measepoch is sent on that stream.
-                this.SendAscii(@"setSBFOutput,Stream9," + Port + @",measepoch,sec1", "Initialise Measurements", 0);
 
                 int elevMask = initElevMask < 0 ? 0 : initElevMask;
                 SetElevMask(elevMask, 90);
