@@ -133,8 +133,8 @@ namespace Lorlerix.Work.Septentrio
         {
             get
             {
-                // The arguments are passed as day, month, year, hour, min, sec.
-                return new DateTime(day, month, year, hour, min, sec);
+                // The year field holds the year modulo 100, e.g. 20 for 2020.
+                return new DateTime(2000 + year, month, day, hour, min, sec);
             }
         }
 
