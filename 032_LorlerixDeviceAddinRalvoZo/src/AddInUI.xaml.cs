@@ -360,9 +360,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 catch (Exception ex)
                 {
                     LogEvent("Commissioning failure", "Exception starting script: " + ex.Message, EventType.Error);
-                    // If PrepareCommissioner returned null or the commissioner constructor threw,
-                    // commissioner is null here and this call throws from inside the catch.
-                    commissioner.StopScript();
+                    if (commissioner != null) commissioner.StopScript();
                     // The controller was paused before the script started, so it must be
                     // re-enabled when the start fails, or the receiver stays uncontrolled.
                     this.oem6.ControllerActive = true;
@@ -404,7 +402,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 catch (Exception ex)
                 {
                     LogEvent("Commissioning failure", "Exception starting script: " + ex.Message, EventType.Error);
-                    commissioner.StopScript();
+                    if (commissioner != null) commissioner.StopScript();
                     this.oem6.ControllerActive = true;
                 }
             }
@@ -500,7 +498,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 catch (Exception ex)
                 {
                     LogEvent("Commissioning failure", "Exception starting script: " + ex.Message, EventType.Error);
-                    commissioner.StopScript();
+                    if (commissioner != null) commissioner.StopScript();
                     this.oem6.ControllerActive = true;
                 }
             }
