@@ -352,9 +352,7 @@ namespace Lorlerix.Device.Topcon112T
                 catch (Exception exc)
                 {
                     LogEvent("Commissioning failure", "Exception starting script: " + exc.Message, EventType.Error);
-                    // If PrepareCommissioner threw, commissioner can still be null here and
-                    // StopScript would throw from inside the handler.
-                    this.commissioner.StopScript();
+                    if (this.commissioner != null) this.commissioner.StopScript();
                 }
             }
             else
@@ -387,7 +385,7 @@ namespace Lorlerix.Device.Topcon112T
                 catch (Exception exc)
                 {
                     LogEvent("Commissioning failure", "Exception starting script: " + exc.Message, EventType.Error);
-                    this.commissioner.StopScript();
+                    if (this.commissioner != null) this.commissioner.StopScript();
                 }
             }
             else
