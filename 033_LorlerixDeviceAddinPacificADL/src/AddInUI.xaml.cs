@@ -417,14 +417,12 @@ namespace Lorlerix.DeviceAddin.PacificADL
 
                 try
                 {
-                    // A null commissioner throws here and is caught below, where StopScript throws
-                    // again uncaught.
                     this.commissioner.RunScript(script);
                 }
                 catch (Exception e2)
                 {
                     LogEvent("Commissioning failure", "Exception starting script: " + e2.Message, EventType.Error);
-                    this.commissioner.StopScript();
+                    if (this.commissioner != null) this.commissioner.StopScript();
                 }
             }
             else
