@@ -331,7 +331,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
                 catch (Exception e)
                 {
                     LogEvent("Commissioning failure", "Exception starting script: " + e.Message, EventType.Error);
-                    commissioner.StopScript();
+                    if (commissioner != null) commissioner.StopScript();
                     lbr1.ControllerActive = true;
                 }
             }
