@@ -64,10 +64,11 @@ namespace Lorlerix.DeviceAddin.PacificADL.StatusPages
 		// Changes to underlying data
 		private void padl_ChannelChanged(int index)
 		{
-			// Events carry an index, so the channel object is compared to filter out changes to
-			// other channels.
-			if (padl.GetChannel(index) == channel)
+			// Changes to other channels are ignored. The proxy replaces the channel object on each
+			// update, so the shown channel is read again.
+			if (index == channelIndex)
 			{
+				UpdateInterfaces();
 				RaisePropertyChanged("StationID");
 				RaisePropertyChanged("StationName");
 				channelView.Refresh();
