@@ -77,9 +77,11 @@ namespace Lorlerix.DeviceAddin.SolviTix.StatusPages
 
         private void norvevo_ChannelChanged(int index)
         {
-            // Reference comparison, so events for other channels cause no refresh.
-            if (norvevo.GetChannel(index) == channel)
+            // Changes to other channels are ignored. The proxy replaces the channel object on
+            // each update, so the shown channel is read again.
+            if (index == channelIndex)
             {
+                UpdateInterfaces();
                 RaisePropertyChanged("StationID");
                 RaisePropertyChanged("StationName");
                 
