@@ -1097,7 +1097,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                     // O, F, S and T from both ends, not the keyword as a whole, so what is left
                     // must parse as a double or the catch below logs the message.
                     offset = offset.Trim("HEADINGOFFSET".ToCharArray());
-                    oem6.Control.HeadOffset.Value = Convert.ToDouble(offset);
+                    oem6.Control.HeadOffset.Value = Convert.ToDouble(offset, CultureInfo.InvariantCulture);
                     RaisePropertyChanged("HeadingOffset");
                 }
             }
