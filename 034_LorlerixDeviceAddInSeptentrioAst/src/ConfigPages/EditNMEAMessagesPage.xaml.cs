@@ -271,8 +271,9 @@ namespace Lorlerix.DeviceAddIn.SeptentrioAsteRx.ConfigPages
             for (int i=0; i < nmeaMessages.ItemList.Count; i++ )
             {
                 // A message is enabled unless it is the GGA/GGX variant that the current precision
-                // excludes. The receiver's precision is not changed here.
-                if((nmeaMessages.ItemList[i].Name == GGA  && requiresPrecision == false)
+                // excludes; without GGX on the wheel GGA is always enabled. The receiver's precision
+                // is not changed here.
+                if((nmeaMessages.ItemList[i].Name == GGA  && (requiresPrecision == false || !allowedMessages.Contains(GGX)))
                     || (nmeaMessages.ItemList[i].Name == GGX && requiresPrecision == true)
                     || (nmeaMessages.ItemList[i].Name != GGA  && nmeaMessages.ItemList[i].Name != GGX))
                 {                    
