@@ -66,6 +66,23 @@ namespace Tools.Tests
             Assert.Equal(1440, back.MaxAge);
         }
 
+        [Fact]
+        public void TelegramAfterOneOver32767BytesDecodes()
+        {
+            // The length field is a short, so a 40000-byte body goes out with a negative length.
+            Telegram big = new Telegram(TelegramCategory.DataLoggerTelegram, DataLogger_Telegrams.LogRollover, 0,
+                                        new Bytes(new byte[40000]));
+            List<byte> stream = new List<byte>(big.Encode().Data);
+            stream.AddRange(EncodeRollover(30, 1440));
+
+            List<Telegram> got = Decode(stream.ToArray());
+
+            Assert.Single(got);
+            LogRollover back = new LogRollover();
+            ThriftUtil.FromBytes(got[0].Body.Data, ref back);
+            Assert.Equal(1440, back.MaxAge);
+        }
+
         // 026 checks a frame by running the raw CRC (poly 0xedb88320, init 0) over the data followed by
         // its own little-endian CRC, which must leave 0; telegrams use standard CRC-32.
         [Fact]
