@@ -82,6 +82,10 @@ namespace CorrectionDevices.Tests
                     Assert.True(Loopback.Until(() => onUI(() => Control<TextBox>(form, "channelSummary").Text).Contains("Current Frequency = 298.5 kHz (MF)"), 10000));
                     Assert.Contains("Current Station  = Cap Sud", onUI(() => Control<TextBox>(form, "channelSummary").Text));
 
+                    // The device retunes channel 2 by itself; the window only filled the editor, so it follows.
+                    device.Send(ascii.GetBytes("$CRMSK,301.5,M,150,M,,2*6B\r\n"));
+                    Assert.True(Loopback.Until(() => onUI(() => Control<TextBox>(form, "channel2Frequency").Text) == "301.5", 10000), "editor not refreshed");
+
                     // Manual mode enables the channel editors.
                     form.Invoke((MethodInvoker)(() => Control<ComboBox>(form, "operatingMode").SelectedItem = "MF MANUAL"));
                     Assert.True(Loopback.Until(() => (bool)form.Invoke((Func<bool>)(() => Control<GroupBox>(form, "channel1Group").Enabled)), 15000), "editors stay disabled");
