@@ -288,7 +288,7 @@ namespace Lorlerix.LD6.Infrastructure
 			FileStream fs = null;
 			try
 			{
-				fs = new FileStream(FilePath, System.IO.FileMode.OpenOrCreate);//Creates new file if file not present
+				fs = new FileStream(FilePath, System.IO.FileMode.Create);//Creates the file, or truncates it if present
 				ser.Serialize(fs, portMappingList);
 			}
 			catch (System.UnauthorizedAccessException unAccessExc)
