@@ -155,6 +155,31 @@ namespace LD6.Tests
         }
 
         [Fact]
+        public void ExternalAppsFileHeldOpenByAWriterIsStillRead()
+        {
+            string file = Path.Combine(folder.MMI, "ExternalApps.xml");
+            var list = new List<ExternalApp> {
+                new ExternalApp("VerifyQC", new[] { "VerifyQC.exe" }, false, false, false, false, true, false, new[] { "" }) };
+            using (var stream = File.Create(file))
+            {
+                new XmlSerializer(typeof(List<ExternalApp>)).Serialize(stream, list);
+            }
+            try
+            {
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
+                {
+                    ExternalApps.Refresh();
+                }
+                Assert.Equal(new[] { "VerifyQC" }, ExternalApps.Apps.Select(a => a.AppID));
+            }
+            finally
+            {
+                File.Delete(file);
+                ExternalApps.Refresh();
+            }
+        }
+
+        [Fact]
         public void ShippedExternalAppsFileListsFileManagerAndVerifyQC()
         {
             LD6Paths.MMIConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LD6");
