@@ -239,6 +239,39 @@ namespace LD6.Tests
             Assert.True(FirmwareMgr.Instance.UpgradeRequired);
         }
 
+        [Fact]
+        public void FirmwareUpdateFinishesWhenNoCardCanBeSent()
+        {
+            string current = Path.Combine(folder.Root, "FirmwareDetails.XML");
+            string expected = Path.Combine(folder.Root, "Manifest.XML");
+            FirmwareMgr.CurrentFirmwareVersionsFile = current;
+            FirmwareMgr.ExpectedFirmwareVersionsFile = expected;
+            var cards = new VersionInfoList();
+            cards.Add(new VersionInfo { cardType = "GNSS1", cardName = "OEM615-2", currentFirmwareVersion = "6.2.0", currentDecoderVersion = "1" });
+            cards.Add(new VersionInfo { cardType = "LBAND", cardName = "LBR1", currentFirmwareVersion = "2.1", currentDecoderVersion = "" });
+            Assert.True(cards.WriteToXmlFile(current));
+            // The GNSS card's port is not a number; the LBAND card's image is not in the firmware folder.
+            File.WriteAllText(expected,
+                "<OEM-CARDS>" +
+                "<OEM-CARD CardType=\"GNSS1\" CardName=\"OEM615-2 rev B\" FirmwareVersion=\"6.3.0\" PortNumber=\"COM1\"><SourceFile>oem.hex</SourceFile></OEM-CARD>" +
+                "<OEM-CARD CardType=\"LBAND\" CardName=\"LBR1\" FirmwareVersion=\"2.2\" PortNumber=\"9003\"><SourceFile>lbr.srec</SourceFile></OEM-CARD>" +
+                "</OEM-CARDS>");
+            Assert.True(FirmwareMgr.Instance.UpgradeRequired);
+
+            var finished = new System.Threading.ManualResetEvent(false);
+            FirmwareMgr.FinishUpdate onFinished = () => finished.Set();
+            FirmwareMgr.Instance.Finished += onFinished;
+            try
+            {
+                FirmwareMgr.Instance.PerformUpdate();
+                Assert.True(finished.WaitOne(10000));
+            }
+            finally
+            {
+                FirmwareMgr.Instance.Finished -= onFinished;
+            }
+        }
+
         private static void WriteUpdates(string path, string gnssVersion, string lbandVersion)
         {
             File.WriteAllText(path,
@@ -327,6 +360,28 @@ namespace LD6.Tests
                 Assert.Equal("[INPUT_7]\r\nenabled=1\r\n", File.ReadAllText(live));
                 Assert.Equal("fallback geoid", File.ReadAllText(Path.Combine(root, "d", "RTMFVC", "CalcFiles", "geoid.dat")));
                 Assert.Equal("edited beams", File.ReadAllText(Path.Combine(root, "d", "RTMFVC", "CalcFiles", "beams.dat")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void ManifestExtractsAnAddInFolderIntoTheOutputFolder()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "ld6manifest-" + Guid.NewGuid().ToString("N"));
+            string package = Path.Combine(root, "package");
+            Directory.CreateDirectory(Path.Combine(package, "SBX4"));
+            try
+            {
+                File.WriteAllText(Path.Combine(package, "SBX4", "AddIn.dll"), "add-in");
+                var manifest = new Manifest { SourcePath = package };
+                manifest.Entries.Add(new ManifestEntry("SBX4", Path.Combine(root, "AddIns", "SBX4"), ManifestEntry.EntryType.AddIn, false));
+
+                string output = Path.Combine(root, "restored");
+                Manifest.ExtractFromManifest(manifest, output);
+                Assert.Equal("add-in", File.ReadAllText(Path.Combine(output, "SBX4", "AddIn.dll")));
             }
             finally
             {
