@@ -177,7 +177,7 @@ namespace Lorlerix.LD6.Infrastructure
 			FileStream fs = null;
 			try
 			{
-				fs = new FileStream(FilePath, System.IO.FileMode.OpenOrCreate);  //Creates new file if file not present
+				fs = new FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 				// If reading fails, the list stays empty from RunOnceInitiliasation, and
 				// ensureDefaultMappings then fills it with every default.
 				portMappingList = (List<DevicePortMapping>)ser.Deserialize(fs);
