@@ -409,7 +409,7 @@
 	  posnControl.PositionSettings.SNRMaxLimit     = t.Max;
 	  // Settings are written to storage only when the page was opened with configuration enabled;
 	  // otherwise they last for the session.
-	  if (showConfig) gpsControl.SaveSettings();
+	  if (showConfig) posnControl.SaveSettings();
 	  UpdateControls();
 	} // Apply.
 
@@ -432,7 +432,7 @@
 	  posnControl.PositionSettings.SNRWarningLimit = t.Warning;
 	  posnControl.PositionSettings.SNRErrorLimit   = t.Error;
       posnControl.PositionSettings.SNRMaxLimit     = t.Max;
-	  if (showConfig) gpsControl.SaveSettings();
+	  if (showConfig) posnControl.SaveSettings();
 	  UpdateControls();
 	} // Default.
 
