@@ -871,7 +871,7 @@ namespace Lorlerix.Work
 			{
 				// Settings are saved once, after both groups are applied, and only when at least
 				// one group changed.
-				gpsControl.SaveSettings();
+				posnControl.SaveSettings();
 				this.UpdateControls();
 			}
 		}
@@ -930,7 +930,7 @@ namespace Lorlerix.Work
 
 			gpsControl.SetRTCMAgeLimit(IXMETRA.Number.ClosestInt(StdError));
 			gpsControl.SetRTCMPPPAgeLimit(IXMETRA.Number.ClosestInt(PPPError));
-			gpsControl.SaveSettings();
+			posnControl.SaveSettings();
 
 			string eventDescription = "Latency Thresholds Restored to Defaults";
 			EventLogger.TheEventLog.ReportEvent(eventDescription, EventType.AppSettings);
