@@ -62,6 +62,13 @@ namespace LBR1.Tests
                     Assert.True(PumpUntil(() => lbr1.Log.Contains("received lbr:setLorlerixAccessCode, 1A2B")), "access code sent");
                     pages.ChangePageTo(demodPage);
 
+                    // after the access page and back, the Demodulator breadcrumb leads from the
+                    // information page to the Demodulator page, not to the access page
+                    ((Lorlerix.Work.Demod.Page)demodPage).OnInfoSelect(null, EventArgs.Empty);
+                    Button crumb = Find<Button>(demodPage.TheNavBar, "    Demodulator");
+                    demodPage.TheNavBar.OnClick(crumb, EventArgs.Empty);
+                    Assert.Same(demodPage, pages.CurrentPage);
+
                     Find<Button>(demodPage, "Station").PerformClick();
                     Assert.True(PumpUntil(() => demodulator.ActiveChannel != null && demodulator.ActiveChannel.AllStations.Count == 3), "stations");
 
