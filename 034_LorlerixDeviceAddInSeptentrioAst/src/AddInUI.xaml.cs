@@ -391,7 +391,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioAsteRx
                     LogEvent(
                         "Commissioning failure",
                         "Exception starting script: " + ex.Message, EventType.Error);
-                    commissioner.StopScript();
+                    if (commissioner != null) commissioner.StopScript();
                     asterx.ControllerActive = true;
                 }
             }
