@@ -1005,9 +1005,9 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 {
                     string tests = messageText.ToLower();
                     string currentEventMarker = eventMarker.ToLower();
-                    // The marker name is matched case-insensitively, but the "extevent" and "off"
-                    // checks run on the original text and are case-sensitive.
-                    if (tests.Contains(currentEventMarker) && messageText.Contains("extevent") && !messageText.EndsWith("off"))
+                    // The marker name and "extevent" are matched case-insensitively; the "off"
+                    // check runs on the original text.
+                    if (tests.Contains(currentEventMarker) && tests.Contains("extevent") && !messageText.EndsWith("off"))
                     {
                         EventMarkerEnabled = true;
 
