@@ -223,14 +223,7 @@ namespace LD6.Tests
         [Fact]
         public void FirmwareManagerComparesCardVersionsWithTheUpdateManifest()
         {
-            string current = Path.Combine(folder.Root, "FirmwareDetails.XML");
-            string expected = Path.Combine(folder.Root, "Manifest.XML");
-            FirmwareMgr.CurrentFirmwareVersionsFile = current;
-            FirmwareMgr.ExpectedFirmwareVersionsFile = expected;
-            var cards = new VersionInfoList();
-            cards.Add(new VersionInfo { cardType = "GNSS1", cardName = "OEM615-2", currentFirmwareVersion = "6.2.0", currentDecoderVersion = "1" });
-            cards.Add(new VersionInfo { cardType = "LBAND", cardName = "LBR1", currentFirmwareVersion = "2.1", currentDecoderVersion = "" });
-            Assert.True(cards.WriteToXmlFile(current));
+            string expected = WriteCurrentCards();
 
             WriteUpdates(expected, "6.2.0", "2.1");
             Assert.False(FirmwareMgr.Instance.UpgradeRequired);
@@ -242,14 +235,7 @@ namespace LD6.Tests
         [Fact]
         public void FirmwareUpdateFinishesWhenNoCardCanBeSent()
         {
-            string current = Path.Combine(folder.Root, "FirmwareDetails.XML");
-            string expected = Path.Combine(folder.Root, "Manifest.XML");
-            FirmwareMgr.CurrentFirmwareVersionsFile = current;
-            FirmwareMgr.ExpectedFirmwareVersionsFile = expected;
-            var cards = new VersionInfoList();
-            cards.Add(new VersionInfo { cardType = "GNSS1", cardName = "OEM615-2", currentFirmwareVersion = "6.2.0", currentDecoderVersion = "1" });
-            cards.Add(new VersionInfo { cardType = "LBAND", cardName = "LBR1", currentFirmwareVersion = "2.1", currentDecoderVersion = "" });
-            Assert.True(cards.WriteToXmlFile(current));
+            string expected = WriteCurrentCards();
             // The GNSS card's port is not a number; the LBAND card's image is not in the firmware folder.
             File.WriteAllText(expected,
                 "<OEM-CARDS>" +
@@ -270,6 +256,20 @@ namespace LD6.Tests
             {
                 FirmwareMgr.Instance.Finished -= onFinished;
             }
+        }
+
+        // The card list: GNSS1 at 6.2.0 and LBAND at 2.1. Returns the path the update manifest goes to.
+        private string WriteCurrentCards()
+        {
+            string current = Path.Combine(folder.Root, "FirmwareDetails.XML");
+            string expected = Path.Combine(folder.Root, "Manifest.XML");
+            FirmwareMgr.CurrentFirmwareVersionsFile = current;
+            FirmwareMgr.ExpectedFirmwareVersionsFile = expected;
+            var cards = new VersionInfoList();
+            cards.Add(new VersionInfo { cardType = "GNSS1", cardName = "OEM615-2", currentFirmwareVersion = "6.2.0", currentDecoderVersion = "1" });
+            cards.Add(new VersionInfo { cardType = "LBAND", cardName = "LBR1", currentFirmwareVersion = "2.1", currentDecoderVersion = "" });
+            Assert.True(cards.WriteToXmlFile(current));
+            return expected;
         }
 
         private static void WriteUpdates(string path, string gnssVersion, string lbandVersion)
