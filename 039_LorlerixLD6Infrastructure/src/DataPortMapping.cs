@@ -214,10 +214,9 @@ namespace Lorlerix.LD6.Infrastructure
                     FileStream fs = null;
                     try
                     {
-                        // OpenOrCreate is used only after File.Exists, so a file deleted in
-                        // between is created empty, deserialisation fails and the defaults alone
-                        // are kept.
-                        fs = new FileStream(FilePath, FileMode.OpenOrCreate);
+                        // Opened for reading only, after File.Exists; a file deleted in between
+                        // throws, and the defaults alone are kept.
+                        fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
                         // If deserialisation throws, portMappingList stays the empty list made
                         // above, so only the seeded defaults are used and then written back over
                         // the file.
