@@ -29,6 +29,17 @@ namespace Tools.Tests
             return got;
         }
 
+        // The stream decodes to one telegram only: a log rollover with this maximum age.
+        static void AssertOnlyRollover(List<byte> stream, int maxAge)
+        {
+            List<Telegram> got = Decode(stream.ToArray());
+
+            Assert.Single(got);
+            LogRollover back = new LogRollover();
+            ThriftUtil.FromBytes(got[0].Body.Data, ref back);
+            Assert.Equal(maxAge, back.MaxAge);
+        }
+
         [Fact]
         public void EncodedTelegramDecodesBack()
         {
@@ -58,12 +69,7 @@ namespace Tools.Tests
             List<byte> stream = new List<byte>(bad);
             stream.AddRange(EncodeRollover(30, 1440));
 
-            List<Telegram> got = Decode(stream.ToArray());
-
-            Assert.Single(got);
-            LogRollover back = new LogRollover();
-            ThriftUtil.FromBytes(got[0].Body.Data, ref back);
-            Assert.Equal(1440, back.MaxAge);
+            AssertOnlyRollover(stream, 1440);
         }
 
         [Fact]
@@ -75,12 +81,7 @@ namespace Tools.Tests
             List<byte> stream = new List<byte>(big.Encode().Data);
             stream.AddRange(EncodeRollover(30, 1440));
 
-            List<Telegram> got = Decode(stream.ToArray());
-
-            Assert.Single(got);
-            LogRollover back = new LogRollover();
-            ThriftUtil.FromBytes(got[0].Body.Data, ref back);
-            Assert.Equal(1440, back.MaxAge);
+            AssertOnlyRollover(stream, 1440);
         }
 
         // 026 checks a frame by running the raw CRC (poly 0xedb88320, init 0) over the data followed by
