@@ -248,8 +248,8 @@ namespace IXMETRA.IO
 		public void WriteDateTime(DateTime when)
 		{
 			// This must stay in step with ReadDateTime: the day number first, then the seconds.
-			Date uscrewer = new Date(when);
-			WriteIntAsLong(uscrewer.GetJulianDayNumber());
+			Date date = new Date(when);
+			WriteIntAsLong(date.GetJulianDayNumber());
 			// TimeOfDay.TotalSeconds is below 86400, and it goes through the ordered
 			// Write(double).
 			Write(when.TimeOfDay.TotalSeconds);
