@@ -70,12 +70,12 @@ namespace IXMETRA.IO.RTCM
                 // while enough bits remain, so a short message just yields fewer entries.
                 for (i = 1; i <= 35; i++)
                 {
-                    int remogitBits = bitIndex + mbits;
+                    int endBitIndex = bitIndex + mbits;
                     bool iseq = byteIndex == length;
                     // Reads a clock while the cursor is before the last byte, or on the last byte
                     // when bitIndex + 9 is at most 25, meaning the 9 bits still fit inside the
                     // bytes being read.
-                    if (byteIndex < length || (iseq && remogitBits <= 25))
+                    if (byteIndex < length || (iseq && endBitIndex <= 25))
                     {
                         int clk = (int)message.GetSIntAndIncrement(ref byteIndex, ref bitIndex, mbits);
                         clocks.Add(new PartialClock(i,clk));
