@@ -509,7 +509,7 @@ namespace IXMETRA.Coord
 
             // Minutes plus fractional seconds must not pass 60. For example, 59' 90" gives 60.5
             // and is rejected.
-            double mtmp = sMinute + (double)seconds * 1 / 60;
+            double mtmp = sMinute + seconds * 1 / 60;
             if (mtmp < 0 || mtmp > 60)
                 return false;
 

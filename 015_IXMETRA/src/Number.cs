@@ -112,7 +112,7 @@ namespace IXMETRA
 
       public static int ClosestInt(this float value)
       {
-         return (int)Math.Round((double)value, MidpointRounding.AwayFromZero);
+         return (int)Math.Round(value, MidpointRounding.AwayFromZero);
       }
 
       /// <summary>

@@ -272,7 +272,7 @@ namespace IXMETRA
 			// The 0.8 factor here and the 1.25 factor in SetCharacterHeight are inverses, so
 			// setting then getting returns the same height.
 			double percentage = 0.8 * ascent / lineSpacing;
-			double height     = (double)fontSize * percentage;
+			double height     = fontSize * percentage;
 			return height;
 		}
 
