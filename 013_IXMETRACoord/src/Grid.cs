@@ -648,8 +648,7 @@ public class Grid : IRegularClass<Grid>, ICloneable, IFlattenable
          {
             // Arguments are east then north, so the result is a bearing from north rather than a
             // maths angle from east.
-            Angle a = Angle.ArcTan(dEast, dNorth);
-            return a;
+            return Angle.ArcTan(dEast, dNorth);
          }
       }
 

@@ -456,8 +456,7 @@ namespace IXMETRA.Coord
 
 		public Angle CalcAzimuth()
 		{
-			Angle azimuth = Angle.ArcTan(right, forward);
-			return azimuth;
+			return Angle.ArcTan(right, forward);
 		}
 
 		public Angle CalcElevation()

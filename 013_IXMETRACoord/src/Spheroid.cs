@@ -442,8 +442,7 @@ namespace IXMETRA.Coord
         private double GetN(double sinPhiSquared)
         {
             // eqn 13
-            double n = a / Number.Root(1 - eSquared * sinPhiSquared);
-            return n;
+            return a / Number.Root(1 - eSquared * sinPhiSquared);
         }
 
         /// <summary>
