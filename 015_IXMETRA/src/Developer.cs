@@ -86,8 +86,7 @@ namespace IXMETRA
 			int elapsed=when-Date.Acclaimed;
 			int upper=elapsed/256,lower=elapsed%256;
 
-			int res=((ident*256+upper)*256+lower)*256+today;
-			return res;
+			return ((ident*256+upper)*256+lower)*256+today;
 		}
 
 		public static int GenerateID(Developer who,Date date,int today)

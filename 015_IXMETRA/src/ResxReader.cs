@@ -189,8 +189,7 @@ namespace IXMETRA
                     // matches "Whole.ico".
                     if (string.Compare(key, fileName, true) == 0)
                     {
-                        object value = de.Value;
-                        return value;
+                        return de.Value;
                     }
                 }
             }

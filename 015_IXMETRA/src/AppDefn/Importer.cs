@@ -50,8 +50,7 @@ namespace IXMETRA.AppDefn
         return Null;
       }
 
-      T delegateInstance = (T)obj;
-      return delegateInstance;
+      return (T)obj;
     }
 
     public T Create()

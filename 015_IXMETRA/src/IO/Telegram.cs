@@ -99,15 +99,13 @@ namespace IXMETRA.IO
 			if(body==null) body = new Bytes();
 			body.Capacity = capacity;
 			BytesWriter bw = new BytesWriter(body);
-			OrderedBinaryWriter obw = new OrderedBinaryWriter(bw, Order);
-			return obw;
+			return new OrderedBinaryWriter(bw, Order);
 		}
 
 		public BinaryReader GetReader()
 		{
 			BytesReader br  = new BytesReader(body);
-			OrderedBinaryReader obr = new OrderedBinaryReader(br, Order);
-			return obr;
+			return new OrderedBinaryReader(br, Order);
 		}
 
 			// =====================================================================

@@ -39,8 +39,7 @@ namespace IXMETRA.IO
 
 		public TimedInput Clone()
 		{
-			TimedInput copy = new TimedInput(this);
-			return copy;
+			return new TimedInput(this);
 		}
 
 		public bool IsEmpty { get { return bytes.IsEmpty; } }

@@ -455,8 +455,7 @@ namespace IXMETRA.LinearAlgebra
     {
       // Entries start at zero. A negative size is clamped to zero by the storage, giving an empty
       // vector that exists, which differs from Null.
-      Vector retVector = new Vector(size);
-      return retVector;
+      return new Vector(size);
     }
 
     /// <summary>
