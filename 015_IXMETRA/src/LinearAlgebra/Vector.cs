@@ -527,7 +527,7 @@ namespace IXMETRA.LinearAlgebra
         }
       }
 
-      string dormat = Utility.CreateFormatString(0, front, dp, false) + " ";
+      string format = Utility.CreateFormatString(0, front, dp, false) + " ";
       // The width estimate is front digits, plus the point and dp decimals when dp > 0. With front
       // 3 and dp 2 it is 6, so four entries reserve 4 * 12 + name length + 10 characters. It only
       // presizes the builder.
@@ -551,7 +551,7 @@ namespace IXMETRA.LinearAlgebra
       for (int i = 0; i < size; i++)
       {
         result.Append("| ");
-        result.AppendFormat(dormat, GetValue(i));
+        result.AppendFormat(format, GetValue(i));
         result.Append("|");
         result.AppendLine();
       }
@@ -588,7 +588,7 @@ namespace IXMETRA.LinearAlgebra
         }
       }
 
-      string dormat = Utility.CreateFormatString(0, front, dp, false) + " ";
+      string format = Utility.CreateFormatString(0, front, dp, false) + " ";
       int space = front;
       if (dp > 0)
       {
@@ -609,7 +609,7 @@ namespace IXMETRA.LinearAlgebra
 
       for (int i = 0; i < size; i++)
       {
-        result.AppendFormat(dormat, GetValue(i));
+        result.AppendFormat(format, GetValue(i));
       }
       result.Append("|");
 
