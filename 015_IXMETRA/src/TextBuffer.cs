@@ -57,18 +57,18 @@ namespace IXMETRA
          for(int i = frames-1 ; i>=1  ; i--)
          { 
             System.Diagnostics.StackFrame frame = trace.GetFrame(i);
-            System.Reflection.MethodBase methodd = frame.GetMethod();
+            System.Reflection.MethodBase method = frame.GetMethod();
             string name = string.Empty;
             string desc = string.Empty;
             bool isSys = true;
-            if (methodd != null)
+            if (method != null)
             {
-               Type declType = methodd.DeclaringType;
+               Type declType = method.DeclaringType;
                if (declType != null)
                {
                   name = declType.FullName;
                }
-               desc = methodd.ToString();
+               desc = method.ToString();
                if (!string.IsNullOrEmpty(name))
                {
                   int idot = name.IndexOf('.');
