@@ -55,7 +55,7 @@ namespace IXMETRA.GNSS {
 			ok &= AssertDouble(result.Posn.Z, 6.7574054329735525E+06, 0.001);
 			// The clock term times the speed of light in m/s gives meters, so it can be compared
 			// with the position tolerance.
-			ok &= AssertDouble(result.Clock * 299792458, 19775.67175672464, 0.001);
+			ok &= AssertDouble(result.Clock * GPSFreqy.SpeedOfLight, 19775.67175672464, 0.001);
 			if (!ok) {
 				throw new System.Exception("CalculatePosnTest: result differs from reference values");
 			}

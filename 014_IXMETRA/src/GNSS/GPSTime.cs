@@ -183,7 +183,7 @@ namespace IXMETRA.GNSS
       /// </summary>
       public TimeOfDay TimeOfDay
       {
-         get { return new TimeOfDay(seconds % 86400.0); }
+         get { return new TimeOfDay(seconds % TimeOfDay.SecondsInDay); }
       }
 
       public static TimeSpan operator -(GPSTime one, GPSTime two)
