@@ -394,17 +394,17 @@ namespace Dravonix.LBandDecoder {
       public TrackData(Message.SBFReader reader, int length) {
         Frequency = (int)reader.ReadULong();
         length -= 4;
-        BaudRate = (int)reader.ReadUShort();
+        BaudRate = reader.ReadUShort();
         length -= 2;
-        ServiceID = (int)reader.ReadUShort();
+        ServiceID = reader.ReadUShort();
         length -= 2;
         // The float offset is truncated toward zero.
         FreqOffset = (int)reader.ReadFloat();
         length -= 4;
         // The raw values are in hundredths. For example 4512 gives a CN0 of 45.12.
-        CN0 = 0.01 * (int)reader.ReadUShort();
+        CN0 = 0.01 * reader.ReadUShort();
         length -= 2;
-        AvgPower = 0.01 * (int)reader.ReadShort();
+        AvgPower = 0.01 * reader.ReadShort();
         length -= 2;
         AGCGain = reader.ReadByte();
         length -= 1;
