@@ -321,8 +321,7 @@ namespace Dravonix.Model
             double ro = o - c;
             double arv = rangeValue - c;
             if (ro == 0) { return 0; }
-            double dif = arv / ro;
-            return dif;
+            return arv / ro;
         }
 
         /// <summary>
