@@ -83,8 +83,7 @@ namespace Dravonix.View
     LineGraphLineBase GetLineGraphBase(StandardGraphLine line)
     {
       // The geometry is scaled to the control's current rendered size.
-      LineGraphLineBase lgb = new LineGraphLineBase(line.Ident) { StreamGeometry = line.CreateStreamGeometry(ActualWidth, ActualHeight) };
-      return lgb;
+      return new LineGraphLineBase(line.Ident) { StreamGeometry = line.CreateStreamGeometry(ActualWidth, ActualHeight) };
     }
   }
 }
