@@ -687,17 +687,17 @@ namespace Dravonix.Model
             if (svw > svb) { svb = svw; }
 
             double vesselSizePx = svb * 0.5;
-            double mmPerPx = worker.LorlerixConfig.TargetMapOuterMarginPx;
+            double outerMarginPx = worker.LorlerixConfig.TargetMapOuterMarginPx;
 
             double westPoint = vesselPoint.X - vesselSizePx;
             double eastPoint = vesselPoint.X + vesselSizePx;
             double northPoint = vesselPoint.Y - vesselSizePx;
             double southPoint = vesselPoint.Y + vesselSizePx;
 
-            if (westPoint < mmPerPx) { return true; }
-            if (eastPoint > (MapWidthPx - (2.5 * mmPerPx))) { return true; }
-            if (northPoint < mmPerPx) { return true; }
-            if (southPoint > (MapHeightPx - (2.5 * mmPerPx))) { return true; }
+            if (westPoint < outerMarginPx) { return true; }
+            if (eastPoint > (MapWidthPx - (2.5 * outerMarginPx))) { return true; }
+            if (northPoint < outerMarginPx) { return true; }
+            if (southPoint > (MapHeightPx - (2.5 * outerMarginPx))) { return true; }
 
             double minDistWest = 100;
             double minDistNorth = 80;
