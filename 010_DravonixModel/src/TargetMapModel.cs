@@ -790,21 +790,21 @@ namespace Dravonix.Model
                 double cog = TidyHeadingValue(worker.Status.COG);
                 double fmp = 0.8;
 
-                double vaxSpd = worker.UserConfig.VesselMaxSpeed;
+                double maxSpeed = worker.UserConfig.VesselMaxSpeed;
 
                 double speed = sog;
                 // Speed is capped at the configured maximum, and NaN or below-minimum speeds count
                 // as 0. The ratio a is then only used to choose visibility. The arrow is hidden at
                 // zero speed while the text still shows.
-                if (speed > vaxSpd) { speed = vaxSpd; }
+                if (speed > maxSpeed) { speed = maxSpeed; }
                 else if (double.IsNaN(speed) || speed < worker.UserConfig.VesselMinSpeed)
                 {
                     speed = 0;
                 }
 
-                if (vaxSpd > 0)
+                if (maxSpeed > 0)
                 {
-                    double a = fmp * (speed / vaxSpd);
+                    double a = fmp * (speed / maxSpeed);
 
                     if (double.IsNaN(a) || a < 0)
                     {
