@@ -419,9 +419,9 @@ namespace Dravonix.Work {
                         // message is used once the joiner has one; until then the single sentence
                         // is used.
                         gsaJoiner.AddMessage(gsa);
-                        GSAMessageJoiner jointer = gsaJoiner.GetMessageJoiner(gsa.Mode);
-                        if ( jointer.IsExtended ) {
-                            GSAMessageExtended extendedGSA = jointer.ExtendedMessage;
+                        GSAMessageJoiner joiner = gsaJoiner.GetMessageJoiner(gsa.Mode);
+                        if ( joiner.IsExtended ) {
+                            GSAMessageExtended extendedGSA = joiner.ExtendedMessage;
                             bool check = working.SetFromGSA(extendedGSA);
                             gsaInput.Updated(parser.StartMS, check);
                         }
