@@ -288,9 +288,9 @@ namespace Dravonix.View
                     if (gpscontrol != null)
                         gpscontrol.Visibility = Visibility.Visible;
 
-                    var gloregControl = gloControls.FirstOrDefault(g => ReferenceEquals(g.DataContext, fullSV));
-                    if (gloregControl != null)
-                        gloregControl.Visibility = Visibility.Visible;
+                    var glocontrol = gloControls.FirstOrDefault(g => ReferenceEquals(g.DataContext, fullSV));
+                    if (glocontrol != null)
+                        glocontrol.Visibility = Visibility.Visible;
                 }
             }
         }
