@@ -419,7 +419,7 @@ namespace Dravonix.Model
                 // all the blocks below during one pass only.
                 bool hasScaleChanged = HasScaleChanged(); 
                 bool hasTrackPlotConfigChanged = HasTrackPlotConfigChanged();
-                bool hasSOGCOGChaged = HasSOGCOGChaged();
+                bool hasSOGCOGChanged = HasSOGCOGChanged();
 
                 // While the heading has not arrived, the vessel is refreshed every pass and kept
                 // hidden, and any scale warning is cleared.
@@ -506,7 +506,7 @@ namespace Dravonix.Model
 
                 // SOG and COG are also refreshed every pass while VTG has not arrived, so the
                 // dashes stay in place.
-                if (sinceLastSOGCOGCalc > 2000 || worker.Status.VTG != ArrivalState.OK || hasSOGCOGChaged == true)
+                if (sinceLastSOGCOGCalc > 2000 || worker.Status.VTG != ArrivalState.OK || hasSOGCOGChanged == true)
                 {
                     UpdateSOGCOG();
                 }
@@ -877,16 +877,16 @@ namespace Dravonix.Model
             return minScale;
         }
 
-        private bool HasSOGCOGChaged()
+        private bool HasSOGCOGChanged()
         {
-            bool hasSOGCOGChaged = false;
+            bool hasSOGCOGChanged = false;
             ArrivalState vtgArrival = worker.Status.VTG;
 
             // A change in VTG arrival state always counts. SOG and COG values are only compared
             // while VTG has arrived.
             if (oldVTGState != vtgArrival)
             {
-                hasSOGCOGChaged = true;
+                hasSOGCOGChanged = true;
                 oldVTGState = vtgArrival;
             }
             else if (vtgArrival == ArrivalState.OK)
@@ -896,18 +896,18 @@ namespace Dravonix.Model
 
                 if (SOG != oldSOG)
                 {
-                    hasSOGCOGChaged = true;
+                    hasSOGCOGChanged = true;
                     oldSOG = SOG;
                 }
 
                 if (COG != oldCOG)
                 {
-                    hasSOGCOGChaged = true;
+                    hasSOGCOGChanged = true;
                     oldCOG = COG;
                 }
             }
 
-            return hasSOGCOGChaged;
+            return hasSOGCOGChanged;
         }
 
         private bool HasTrackPlotConfigChanged()

@@ -228,7 +228,7 @@ namespace Dravonix.Model
                 bool hasScaleChanged = HasScaleChanged();
                 bool hasTrackPlotConfigChanged = HasTrackPlotConfigChanged();
 
-                bool hasSOGCOGChanged = HasSOGCOGChaged();
+                bool hasSOGCOGChanged = HasSOGCOGChanged();
 
                 // Without a valid heading the vessel is always laid out hidden and the scale
                 // warning is cleared, whatever changed.
@@ -346,7 +346,7 @@ namespace Dravonix.Model
         /// A change in VTG state counts as a change on its own. The SOG and COG values are only
         /// compared while VTG is valid.
         /// </summary>
-        private bool HasSOGCOGChaged()
+        private bool HasSOGCOGChanged()
         {
             bool hasSOGCOGChanged = false;
 
