@@ -411,9 +411,9 @@ namespace Lorlerix.API.CorrectionDevice
             // A snapshot of lock state plus signal-to-noise of the active channel; -1.0 is sent
             // when no channel is active.
             if(demodulator.ActiveChannel != null)
-                writer.Write((double)demodulator.ActiveChannel.SNRatio);
+                writer.Write(demodulator.ActiveChannel.SNRatio);
             else
-                writer.Write((double)-1.0);
+                writer.Write(-1.0);
 
             teleDevice.SendTelegram(msg);
 
