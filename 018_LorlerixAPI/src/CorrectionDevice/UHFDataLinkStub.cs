@@ -282,7 +282,7 @@ namespace Lorlerix.API.CorrectionDevice
 		
 		private void ChannelSpacingWriter( OrderedBinaryWriter writer ) 
 		{
-			writer.Write( (double)uhfLink.ChannelSpacing );			
+			writer.Write( uhfLink.ChannelSpacing );			
 		}
 
 		private void LinkNameWriter( OrderedBinaryWriter writer ) 
