@@ -386,7 +386,7 @@ namespace Lorlerix.API.GNSSDevice
 			OrderedBinaryWriter writer = telegram.Writer;
 	
 			// write properties as a binary sequence, must be done in order
-			writer.Write((double) tempParams.DelayNS); 				
+			writer.Write(tempParams.DelayNS); 				
 			// Sends the pending values, not the fields the getters return, in the same order the
 			// stub's HandleUpdateMethodCall reads them.
 			writer.Write((short)  tempParams.Interval);   				

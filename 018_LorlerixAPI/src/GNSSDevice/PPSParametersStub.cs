@@ -116,7 +116,7 @@ namespace Lorlerix.API.GNSSDevice
 			OrderedBinaryWriter writer = telegram.Writer;
 
 			// write data to body of telegram, must be in order, byteorder.PC
-			writer.Write((double) pps.DelayNS); 				
+			writer.Write(pps.DelayNS); 				
 			// Field order and widths (one double, then three 16-bit values) must match the proxy's
 			// ReadData exactly, since the body carries no field tags.
 			writer.Write((short)  pps.Interval);   				
@@ -269,7 +269,7 @@ namespace Lorlerix.API.GNSSDevice
 			OrderedBinaryWriter writer = new OrderedBinaryWriter(bytesWriter, Telegram.Order);
 	
 			// write data to body of telegram, must be in order, byteorder.PC
-			writer.Write((double) pps.DelayNS); 				
+			writer.Write(pps.DelayNS); 				
 			// Same field order as SendDataUpdate and the proxy's ReadData; reordering here alone
 			// would corrupt the proxy's values.
 			writer.Write((short)  pps.Interval);   				
