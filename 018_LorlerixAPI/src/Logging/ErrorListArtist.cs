@@ -256,7 +256,7 @@ namespace Lorlerix.API.Logging
 				{
 					size=1;
 				}
-				TheFont = new Font(BaseFont.Name,(float)size,BaseFont.Style,GraphicsUnit.Pixel);
+				TheFont = new Font(BaseFont.Name,size,BaseFont.Style,GraphicsUnit.Pixel);
 				NeedsCalculation = false;
             }
 			// The table is built on the first layout pass, once width and height are known,
