@@ -115,8 +115,8 @@ namespace Lorlerix.API
 		public Scaler(int _value, int _navDistance,int _ctrlDistance)
 		{
 			theValue=0;
-			navDistance = (double)_navDistance;
-			ctrlDistance = (double)_ctrlDistance;
+			navDistance = _navDistance;
+			ctrlDistance = _ctrlDistance;
 			TheValue=_value;
 		}
 		#endregion
