@@ -155,8 +155,7 @@ namespace Lorlerix.API.Tools.StatusMonitor
             {
                 if ( started )
                 {
-                    string sInput = monitoredValue.ToString();
-                    return sInput;
+                    return monitoredValue.ToString();
                 }
                 return "Not started";
             }
@@ -268,8 +267,7 @@ namespace Lorlerix.API.Tools.StatusMonitor
             {
                 if ( started )
                 {
-                    string sInput = monitoredValue.ToString();
-                    return sInput;
+                    return monitoredValue.ToString();
                 }
                 return "Not started";
             }
