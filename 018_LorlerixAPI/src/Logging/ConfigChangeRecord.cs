@@ -99,24 +99,24 @@ namespace Lorlerix.API.Logging
 		{
 			try
 			{
-				IXMETRA.IO.Bytes bytes = new Bytes();
-				if (!bytes.ReadFrom(reader))
+				IXMETRA.IO.Bytes user = new Bytes();
+				if (!user.ReadFrom(reader))
 				{
 					return false;
 				}
-				IXMETRA.IO.Bytes bytes2 = new Bytes();
-				if (!bytes2.ReadFrom(reader))
+				IXMETRA.IO.Bytes oldValue = new Bytes();
+				if (!oldValue.ReadFrom(reader))
 				{
 					return false;
 				}
-				IXMETRA.IO.Bytes bytes3 = new Bytes();
-				if (!bytes3.ReadFrom(reader))
+				IXMETRA.IO.Bytes newValue = new Bytes();
+				if (!newValue.ReadFrom(reader))
 				{
 					return false;
 				}
-				User = bytes.DirectString();
-				OldValue = bytes2.DirectString();
-				NewValue = bytes3.DirectString();
+				User = user.DirectString();
+				OldValue = oldValue.DirectString();
+				NewValue = newValue.DirectString();
 			}
 			catch (System.Exception)
 			{
@@ -129,11 +129,11 @@ namespace Lorlerix.API.Logging
 		{
 			// The field order user, old, new must match the order in ReadFrom.
 			IXMETRA.IO.Bytes user = new Bytes(User);
-			IXMETRA.IO.Bytes old = new Bytes(OldValue);
-			IXMETRA.IO.Bytes new1 = new Bytes(NewValue);
+			IXMETRA.IO.Bytes oldValue = new Bytes(OldValue);
+			IXMETRA.IO.Bytes newValue = new Bytes(NewValue);
 			user.WriteTo(writer);
-			old.WriteTo(writer);
-			new1.WriteTo(writer);
+			oldValue.WriteTo(writer);
+			newValue.WriteTo(writer);
 		}
 		#endregion
 	}
