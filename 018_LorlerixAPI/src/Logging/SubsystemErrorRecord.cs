@@ -113,21 +113,21 @@ namespace Lorlerix.API.Logging
 		{
 			try
 			{
-				IXMETRA.IO.Bytes bytes = new Bytes();
-				if (!bytes.ReadFrom(reader))
+				IXMETRA.IO.Bytes type = new Bytes();
+				if (!type.ReadFrom(reader))
 				{
 					return false;
 				}
-				IXMETRA.IO.Bytes bytes2 = new Bytes();
-				if (!bytes2.ReadFrom(reader))
+				IXMETRA.IO.Bytes message = new Bytes();
+				if (!message.ReadFrom(reader))
 				{
 					return false;
 				}
 				// Layout: type string, message string, Int32 code, Int64 UTC file time. Both
 				// strings come before the numbers, unlike the property order.
-				Type = bytes.DirectString();
+				Type = type.DirectString();
 				ErrorCode = reader.ReadInt32();
-				Message = bytes2.DirectString();
+				Message = message.DirectString();
 				// FromFileTimeUtc gives a Utc-kind DateTime; a negative value throws, which is
 				// caught and returned as false.
 				TimeStamp = DateTime.FromFileTimeUtc(reader.ReadInt64());
@@ -142,9 +142,9 @@ namespace Lorlerix.API.Logging
 		public void WriteTo(BinaryWriter writer)
 		{
 			IXMETRA.IO.Bytes type = new Bytes(Type);
-			IXMETRA.IO.Bytes mess = new Bytes(Message);
+			IXMETRA.IO.Bytes message = new Bytes(Message);
 			type.WriteTo(writer);
-			mess.WriteTo(writer);
+			message.WriteTo(writer);
 			writer.Write(ErrorCode);
 			// ToFileTimeUtc throws for times before 1601, which here would escape WriteTo.
 			writer.Write(TimeStamp.ToFileTimeUtc());
