@@ -167,34 +167,34 @@ namespace Lorlerix.API.CorrectionDevice
 
 		private void ProtocolReader( OrderedBinaryReader reader )
 		{
-			string element0 = reader.ReadString();
+			string protocol = reader.ReadString();
             // Setting the config may raise ProtocolChanged, which echoes the value back to the
             // remote side.
-            uhfLink.Protocol = element0;
+            uhfLink.Protocol = protocol;
 		}
 
 		private void SquelchReader( OrderedBinaryReader reader )
 		{
-			SquelchLevel element0 = (SquelchLevel)reader.ReadShort();
-			uhfLink.Squelch = element0;
+			SquelchLevel squelch = (SquelchLevel)reader.ReadShort();
+			uhfLink.Squelch = squelch;
 		}
 
 		private void ModulationReader( OrderedBinaryReader reader )
 		{
-			string element0 = reader.ReadString();
-			uhfLink.Modulation = element0;
+			string modulation = reader.ReadString();
+			uhfLink.Modulation = modulation;
 		}
 
 		private void ErrorCorrectionReader( OrderedBinaryReader reader )
 		{
-			string element0 = reader.ReadString();
-			uhfLink.ErrorCorrection = element0;
+			string errorCorrection = reader.ReadString();
+			uhfLink.ErrorCorrection = errorCorrection;
 		}
 
 		private void LinkNameReader( OrderedBinaryReader reader )
 		{
-			string element0 = reader.ReadString();
-			uhfLink.LinkName = element0;			
+			string linkName = reader.ReadString();
+			uhfLink.LinkName = linkName;			
 		}
 
 		#endregion
