@@ -56,10 +56,10 @@ namespace Lorlerix.PE
     protected override void handleTelegram(Telegram telegram)
     {
       Bytes bytes = telegram.Body;
-      int two = telegram.Three;
+      int three = telegram.Three;
 
       // Only telegrams whose third header value is 0 are read as rollover data.
-      if(two != 0)
+      if(three != 0)
         return;
 
       ThriftUtil.FromBytes(bytes.Data, ref rollover);
