@@ -116,12 +116,12 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 return retVal;
             }
             
-            IGPSSVInfoSet gpsStome = lastPosition.Constellation.GPS;
-            if (gpsStome != null)
+            IGPSSVInfoSet gpsSet = lastPosition.Constellation.GPS;
+            if (gpsSet != null)
             {
-                for (int i = 0; i < gpsStome.NmrSV; ++i)
+                for (int i = 0; i < gpsSet.NmrSV; ++i)
                 {
-                    IGPSSVInfo sv = gpsStome.GetSV(i);
+                    IGPSSVInfo sv = gpsSet.GetSV(i);
                     if (sv.IsTracked)
                     {
                         TextWheelItem thing = new TextWheelItem(sv.PRN.ToString(), sv);
@@ -130,12 +130,12 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 }
             }
         
-            IGlonassSVInfoSet glonassStome = lastPosition.Constellation.Glonass;
-            if (glonassStome != null)
+            IGlonassSVInfoSet glonassSet = lastPosition.Constellation.Glonass;
+            if (glonassSet != null)
             {
-                for (int i = 0; i < glonassStome.NmrSV; ++i)
+                for (int i = 0; i < glonassSet.NmrSV; ++i)
                 {
-                    IGlonassSVInfo sv = glonassStome.GetSV(i);
+                    IGlonassSVInfo sv = glonassSet.GetSV(i);
                     if (sv.IsTracked)
                     {
                         // The " R" suffix keeps a GLONASS slot from looking the same as a GPS PRN
@@ -146,12 +146,12 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 }
             }
 
-            SVInfoSet<int> beidouStome = lastPosition.Constellation.Other;
-            if (beidouStome != null)
+            SVInfoSet<int> beidouSet = lastPosition.Constellation.Other;
+            if (beidouSet != null)
             {
-                for (int i = 0; i < beidouStome.NmrSV; ++i)
+                for (int i = 0; i < beidouSet.NmrSV; ++i)
                 {
-                    ISVInfo<int> sv = beidouStome.GetSV(i);
+                    ISVInfo<int> sv = beidouSet.GetSV(i);
                     if (sv.IsTracked)
                     {
                         TextWheelItem thing = new TextWheelItem(sv.Ident.ToString(), sv);
