@@ -82,12 +82,12 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
         private void Reboot_Click(object sender, RoutedEventArgs e)
         {
-            DialogPage dkpg = new DialogPage();
-            dkpg.ShowDialog();
+            DialogPage dlg = new DialogPage();
+            dlg.ShowDialog();
 
             // DialogResult is bool?; a closed or cancelled dialog gives null or false and nothing
             // is sent.
-            if (dkpg.DialogResult == true)
+            if (dlg.DialogResult == true)
             {
                 AddInUI.Instance.ModuleControl.PerformReset();
             }
@@ -95,10 +95,10 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
         private void Reset_Click(object sender, RoutedEventArgs e)
         {
-            DialogPage dkpg = new DialogPage();
-            dkpg.ShowDialog();
+            DialogPage dlg = new DialogPage();
+            dlg.ShowDialog();
 
-            if (dkpg.DialogResult == true)
+            if (dlg.DialogResult == true)
             {
                 // The factory reset runs only after confirmation, with the commissioner prepared
                 // at the moment the reset is requested.
@@ -125,10 +125,10 @@ namespace Lorlerix.DeviceAddin.RalvoZo
         private bool ShowMessageDialog(string title, string message)
         {
             bool retval = false;
-            DialogPage dkpg = new DialogPage(title, message);
+            DialogPage dlg = new DialogPage(title, message);
 
             // A null result counts as no.
-            bool? dlgresult = dkpg.ShowDialog();
+            bool? dlgresult = dlg.ShowDialog();
 
             if ((dlgresult.HasValue) && (dlgresult.Value == true))
                 retval = true;
@@ -138,8 +138,8 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
         private void ShowOkDialog(string title, string message)
         {
-            DialogPage dkpg = new DialogPage(title, message);
-            dkpg.Show();
+            DialogPage dlg = new DialogPage(title, message);
+            dlg.Show();
         }
 
         void Page_Unloaded(object sender, RoutedEventArgs e)
