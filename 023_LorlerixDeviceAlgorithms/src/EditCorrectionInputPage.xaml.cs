@@ -114,27 +114,27 @@ namespace Lorlerix.Device.Algorithms
 
         /// <summary>
         /// The Enable All button is available unless every item is on, and Disable All only while
-        /// at least one is on. With an empty wheel, result2 stays true and result false, so both
-        /// are disabled.
+        /// at least one is on. With an empty wheel, allSelected stays true and anySelected false, so
+        /// both are disabled.
         /// </summary>
         private void SetButtonStates()
         {
-            bool result = false;
-            bool result2 = true;
+            bool anySelected = false;
+            bool allSelected = true;
             bool b;
             foreach (TextWheelItem item in input.ItemList)
             {
                 b = item.IsSelectedItem;
-                result |= b;
-                result2 &= b;
+                anySelected |= b;
+                allSelected &= b;
                 // The toggle button label follows the highlighted item: "Disable" when it is on.
                 if (item == input.SelectedItem)
                 {
                     btnEnable.Content = b ? cDisable : cEnable;
                 }
             }
-            btnEnableAll.IsEnabled = !result2;
-            btnDisableAll.IsEnabled = result;
+            btnEnableAll.IsEnabled = !allSelected;
+            btnDisableAll.IsEnabled = anySelected;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
