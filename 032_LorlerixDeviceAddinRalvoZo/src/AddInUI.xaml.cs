@@ -58,8 +58,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
             Button.DataContext = Title;
 
             MillimeterToPixelConverter mtp = new MillimeterToPixelConverter();
-            double mtp2 = (double)mtp.Convert(3.5, typeof(double), new object(), CultureInfo.CurrentUICulture);
-            Button.FontSize = mtp2;
+            Button.FontSize = (double)mtp.Convert(3.5, typeof(double), new object(), CultureInfo.CurrentUICulture);
             this.OldBias = null;
         }
 
@@ -474,8 +473,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                             file = @"c:\Lorlerix\mmi\Operation_Mode_LD6.oem6";
                             if (File.Exists(file))
                             {
-                                var scrp2 = commands.LoadFromXML(file);
-                                scriptCombine.AppendScript(scrp2);
+                                scriptCombine.AppendScript(commands.LoadFromXML(file));
                             }
                         }
                         else if (mode == LD6Mode.Maintenance.ToString())
@@ -483,8 +481,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                             file = @"c:\Lorlerix\mmi\Operation_Mode_Maint.oem6";
                             if (File.Exists(file))
                             {
-                                var scrp2 = commands.LoadFromXML(file);
-                                scriptCombine.AppendScript(scrp2);
+                                scriptCombine.AppendScript(commands.LoadFromXML(file));
                             }
                         }
 
@@ -665,8 +662,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
 
                 // need to recalculate for the output to be correct
                 MillimeterToPixelConverter mtp = new MillimeterToPixelConverter();
-                double mtp2 = (double)mtp.Convert(3.5, typeof(double), new object(), CultureInfo.CurrentUICulture);
-                Button.FontSize = mtp2;
+                Button.FontSize = (double)mtp.Convert(3.5, typeof(double), new object(), CultureInfo.CurrentUICulture);
             }
         }
 
