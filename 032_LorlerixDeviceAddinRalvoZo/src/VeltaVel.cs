@@ -430,9 +430,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 {
                     if (tok.Name.Contains("Oem6"))
                     {
-                        AppDomain d = AppDomain.CurrentDomain;
-                        string s = tok.Version;
-                        return s;
+                        return tok.Version;
                     }
                 }
                 return controllerVersion;
