@@ -48,9 +48,9 @@ namespace Lorlerix.Device.Topcon112T
 
 
 			// Read order must stay hdop, vdop, tdop; each is scaled by 100, so 1.25 becomes 125.
-			hdop = ((float)sr.ReadSingle()) * (float)(100.0);
-			vdop = ((float)sr.ReadSingle()) * (float)(100.0);
-			tdop = ((float)sr.ReadSingle()) * (float)(100.0);
+			hdop = sr.ReadSingle() * (float)(100.0);
+			vdop = sr.ReadSingle() * (float)(100.0);
+			tdop = sr.ReadSingle() * (float)(100.0);
 			valid = true;
 			return true;
 		}
