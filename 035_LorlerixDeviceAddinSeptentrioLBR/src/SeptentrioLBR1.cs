@@ -386,7 +386,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
         public string BeamFrequency
         {
             // Converts hertz to MHz to four decimals, e.g. 1545525000 gives "1545.5250".
-            get { return ((double)CurrentBeam.Frequency / 1000000.0).ToString("0.0000"); }
+            get { return (CurrentBeam.Frequency / 1000000.0).ToString("0.0000"); }
         }
 
         public bool StationListPopulated
