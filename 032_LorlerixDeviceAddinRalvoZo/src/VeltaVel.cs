@@ -447,7 +447,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
             }
             set
             {
-                gpsMonitor.MonitoredValue = (double)value;
+                gpsMonitor.MonitoredValue = value;
                 RaisePropertyChanged("GPSCount");
             }
         }
@@ -460,7 +460,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
             }
             set
             {
-                glonassMonitor.MonitoredValue = (double)value;
+                glonassMonitor.MonitoredValue = value;
                 RaisePropertyChanged("GlonassCount");
             }
         }
