@@ -600,7 +600,7 @@ namespace Lorlerix.Device.VeltaVel
             if (info is HeadingOffset)
             {
                 HeadingOffset hdgOffset = info as HeadingOffset;
-                controller.UpdateHeadingOffset(System.Convert.ToDouble((float)(float)hdgOffset.HdgOffset), false);
+                controller.UpdateHeadingOffset(System.Convert.ToDouble((float)hdgOffset.HdgOffset), false);
             }
             #endregion Heading Computing
 
@@ -851,7 +851,7 @@ namespace Lorlerix.Device.VeltaVel
                 if (vbs.solStat == LorlerixSolStatus.BAD) _hdgValid = false;
                 else _hdgValid = true;
                 _hdgOffset.Value = (double)(float)vbs.headingOffset;
-                controller.UpdateHeadingOffset(System.Convert.ToDouble((float)(float)vbs.headingOffset), false);
+                controller.UpdateHeadingOffset(System.Convert.ToDouble((float)vbs.headingOffset), false);
 
                 pos.FixInfo.SetHeading(_hdg, _hdgValid);
 
