@@ -354,12 +354,12 @@ namespace Lorlerix.Device.VeltaVel
             {
                 chTrkStat = 0;
                 dopp = (float)0;
-                psr = (double)0d;
-                adr = (double)0d;
-                psrStd = (double)0d;
-                adrStd = (float)0f;
+                psr = 0d;
+                adr = 0d;
+                psrStd = 0d;
+                adrStd = 0f;
                 prnSlot = 0;
-                lockTime = (float)0f;
+                lockTime = 0f;
                 cNo = 0;
             }
 

@@ -30,10 +30,10 @@ namespace Lorlerix.Device.VeltaVel
         #region Private Data
 
         private int wnc = 0;
-        private TypeHolder<float> tow = (float)0f;
+        private TypeHolder<float> tow = 0f;
         private SolStatus solStat = SolStatus.unauthorized;
         private PosType posType = PosType.none;
-        private TypeHolder<float> cutOff = (float)0f;
+        private TypeHolder<float> cutOff = 0f;
         private uint chans = 0u;
         private bool isValid = false;
         
@@ -58,7 +58,7 @@ namespace Lorlerix.Device.VeltaVel
         {
             solStat = SolStatus.unauthorized;
             posType = PosType.none;
-            cutOff =  (float)0f;
+            cutOff =  0f;
             chans = 0u;
             isValid = false;
         }
@@ -97,7 +97,7 @@ namespace Lorlerix.Device.VeltaVel
                 // read the data
                 solStat = (SolStatus)reader.ReadULong();
                 posType = (PosType)reader.ReadULong();
-                cutOff = (float)reader.ReadSingle();
+                cutOff = reader.ReadSingle();
                 // The channel count is stored, but no per-channel records are read.
                 chans = reader.ReadULong();
             }
