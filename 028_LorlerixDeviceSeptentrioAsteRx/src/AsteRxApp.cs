@@ -79,7 +79,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         {
             almanacPath = "";
 
-            controlSocket = new CheckedClientSocketDevice(settings.HostName, (int)settings.HostPort);
+            controlSocket = new CheckedClientSocketDevice(settings.HostName, settings.HostPort);
             controlSocket.OnBytes += new BytesHandler(OnBytes);
             controlSocket.IsOpenChanged += new EventHandler(OnConnectionChanged);
 
@@ -95,7 +95,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 
             if (listener || configure)
             {
-                dataSocket = new CheckedClientSocketDevice(settings.HostName, (int)settings.Data2Port);
+                dataSocket = new CheckedClientSocketDevice(settings.HostName, settings.Data2Port);
                 dataSocket.OnBytes += new BytesHandler(OnBytes);
                 dataSocket.IsOpenChanged += new EventHandler(OnConnectionChanged);
 
@@ -113,7 +113,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
                 controlSocket.OnBytes += new BytesHandler(logger.LiveBytesInput);
 
             loggerStub = new LoggerSetStub(timer);
-            loggerStub.SetToDefault((int)settings.LoggingPort);
+            loggerStub.SetToDefault(settings.LoggingPort);
             loggerStub.LoggerSet = logger;
 
             timer.AddCycle(new EventHandler(Cycle));

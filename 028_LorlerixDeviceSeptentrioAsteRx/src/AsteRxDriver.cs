@@ -32,22 +32,22 @@ namespace Lorlerix.Device.SeptentrioAsteRx
                 // positionTele and watchDogStub stay null in Remote mode.
                 case RunMode.Direct:
                     app = new AsteRxApp(timer, settings);
-                    InitGNSSOut((int)settings.RemotePort);
-                    InitPositionOut((int)settings.PositionOutPort);
+                    InitGNSSOut(settings.RemotePort);
+                    InitPositionOut(settings.PositionOutPort);
                     // Must follow InitGNSSOut, because the watchdog stub reuses gnssTele as its
                     // telegram channel.
                     InitWatchDogStub();
                     break;
                 case RunMode.Threaded:
                     app = new ThreadedAsteRxApp(timer, settings);
-                    InitGNSSOut((int)settings.RemotePort);
-                    InitPositionOut((int)settings.PositionOutPort);
+                    InitGNSSOut(settings.RemotePort);
+                    InitPositionOut(settings.PositionOutPort);
                     InitWatchDogStub();
                     break;
                 // A remote app is itself a client of another driver, so no server sockets are
                 // opened here.
                 case RunMode.Remote:
-                    app = new RemoteAsteRxApp(timer, settings.RemoteName, (int)settings.RemotePort);
+                    app = new RemoteAsteRxApp(timer, settings.RemoteName, settings.RemotePort);
                     break;
             }
 

@@ -30,7 +30,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         {
             this.app = new AsteRxApp(base.DeviceThread, settings);
             this.app.BlockOut += new ParserBlockHandler(HandleBlock);
-            base.Init(app, localThread, settings.HostName, (int)settings.HostPort);
+            base.Init(app, localThread, settings.HostName, settings.HostPort);
             app.AsteRxDevice.TrackSVStreamControl = settings.SVTrackingStream;
             app.AsteRxDevice.ExtEventStreamControl = settings.ExtEventStream;
 
