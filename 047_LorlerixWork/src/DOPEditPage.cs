@@ -253,7 +253,7 @@ namespace Lorlerix.Work
 			warningTrack.Size = new Size(detailWidth, d);
 
 			// Buttons
-			leftEdge = (int)(leftEdge - 2 * buttonGap);			// Set to centre
+			leftEdge = leftEdge - 2 * buttonGap;			// Set to centre
 			leftEdge += apply.Size.Width;						// Set to right hand edge
 			Point edgePoint;
 			edgePoint = new Point(leftEdge, topEdge);
@@ -287,7 +287,7 @@ namespace Lorlerix.Work
 			int barLeft = maxTrack.Location.X +warningTrack.Size.Width +(int)(0.75 * (double)gap);
 			int barTop = maxTrack.Location.Y;
 			int barWidth = (int)(3.0*(double)gap);
-			int barHeight = (int)(warningTrack.Location.Y +warningTrack.Size.Height -barTop);
+			int barHeight = warningTrack.Location.Y +warningTrack.Size.Height -barTop;
 			// Bands are drawn from the top: the bar's top edge stands for Max, and each band's
 			// height is its share of the range above the threshold. With a bar 100 px high, Max 50
 			// and Warning 20, amber covers the top 60 px. If Max is 0 this divides by zero.

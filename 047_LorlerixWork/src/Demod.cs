@@ -1279,7 +1279,7 @@ namespace Lorlerix.Work
                 x=size.Width;
 
                 size=b0.Size;
-                y=(int)(size.Height);
+                y=size.Height;
 
                 System.Drawing.Point pt=new System.Drawing.Point(locn.X+(0)*x, locn.Y+(0)*y);
                 bD.Location=pt;
@@ -1565,7 +1565,7 @@ namespace Lorlerix.Work
                 font=Standard.ButtonFont;
                 int fontGap=(int)(0.5*font.Height);
                 x=StandardX;
-                y=(int)(TopLine+fontGap);
+                y=TopLine+fontGap;
 
                 // Write out the current beam
                 System.Drawing.SizeF size=g.MeasureString(title, font);
@@ -1642,7 +1642,7 @@ namespace Lorlerix.Work
 
                 smaller=new System.Drawing.Font(font.Name, 0.5f*(float)font.Height, font.Style, System.Drawing.GraphicsUnit.Pixel);
 
-                instructions=Utility.TextSplit(g, txt, (int)(available.Width-(font.Height*2)), smaller);
+                instructions=Utility.TextSplit(g, txt, available.Width-(font.Height*2), smaller);
 
                 y+=smaller.Height*instructions.Count;
 
@@ -1944,7 +1944,7 @@ namespace Lorlerix.Work
 
                 string txt="Press a button below to select or deselect a station. Stations in green are currently switched on.";
                 smaller=new System.Drawing.Font(font.Name, 0.5f*(float)font.Height, font.Style, System.Drawing.GraphicsUnit.Pixel);
-                instructions=Utility.TextSplit(g, txt, (int)(available.Width-(font.Height*2)), smaller);
+                instructions=Utility.TextSplit(g, txt, available.Width-(font.Height*2), smaller);
 
                 y+=fontGap;
                 y+=smaller.Height*instructions.Count;

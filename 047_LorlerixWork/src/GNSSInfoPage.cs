@@ -151,7 +151,7 @@ namespace Lorlerix.Work
 			// below the top line.
 			size = (int) ( 1.25 * Scaler.Standard.ButtonFont.Height );
 			if ( size < 45 )
-				size = (int) 45;
+				size = 45;
 			int offsetY;
 			offsetY = (int) ( this.TopLine + 0.5 * size );
 
@@ -317,7 +317,7 @@ namespace Lorlerix.Work
 		{
 			int	size		= (int) ( 1.25 * Scaler.Standard.ButtonFont.Height );
 			if ( size < 45 )
-				size = (int) 45;
+				size = 45;
 			
 			int	xOffset;
 			

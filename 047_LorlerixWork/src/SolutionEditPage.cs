@@ -513,7 +513,7 @@ public class SolutionEditPage : Page {
 			y = (int) (y - 1.25 * size);
 		}
 
-		int wThick = (int) (2 * len);
+		int wThick = 2 * len;
 		
 		if(smallScreen) {
 			wThick = (int) (wThick - 0.5 * len);
