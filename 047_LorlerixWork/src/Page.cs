@@ -34,8 +34,7 @@ namespace Lorlerix.Work {
 
 		public int SplitterActual {
 			get {
-				int return_ = splitterActual;
-				return return_;
+				return splitterActual;
 			}
 			set {
 				splitterActual = value;
@@ -43,8 +42,7 @@ namespace Lorlerix.Work {
 		}
 		public virtual int SplitterLimit {
 			get {
-				int return_ = splitterLimit;
-				return return_;
+				return splitterLimit;
 			}
 			// The event is raised only when the value really changes, so setting the same limit
 			// again stays silent.
@@ -62,8 +60,7 @@ namespace Lorlerix.Work {
 		}
 		public EventHandler SplitterLimitChanged {
 			get {
-				EventHandler return_ = splitterLimitChanged;
-				return return_;
+				return splitterLimitChanged;
 			}
 			set {
 				splitterLimitChanged = value;
@@ -71,8 +68,7 @@ namespace Lorlerix.Work {
 		}
 		public int ButtonWidth {
 			get {
-				int return_ = buttonWidth;
-				return return_;
+				return buttonWidth;
 			}
 			set {
 				buttonWidth = value;
@@ -80,8 +76,7 @@ namespace Lorlerix.Work {
 		}
 		public int ButtonHeight {
 			get {
-				int return_ = buttonHeight;
-				return return_;
+				return buttonHeight;
 			}
 			set {
 				buttonHeight = value;
@@ -89,8 +84,7 @@ namespace Lorlerix.Work {
 		}
 		public IPageChanger PageChanger {
 			get {
-				IPageChanger return_ = pageChanger;
-				return return_;
+				return pageChanger;
 			}
 			set {
 				pageChanger = value;
@@ -98,14 +92,12 @@ namespace Lorlerix.Work {
 		}
 		public int TopLine {
 			get {
-				int return_ = TheNavBar.BaseLine;
-				return return_;
+				return TheNavBar.BaseLine;
 			}
 		}
 		public int StandardX {
 			get {
-				int return_ = TheNavBar.StandardX;
-				return return_;
+				return TheNavBar.StandardX;
 			}
 		}
 
@@ -190,8 +182,7 @@ namespace Lorlerix.Work {
 			this.ResumeLayout();
 		}
 		public override Size Calculate(Graphics g, Size available) {
-			Size return_ = available;
-			return return_;
+			return available;
 		}
 		/// <summary>
 		/// The gradient runs from one pixel above and left of the rectangle to its far corner, so
@@ -348,8 +339,7 @@ namespace Lorlerix.Work {
 		/// were rebuilt.
 		/// </summary>
 		public virtual bool UpdateImages() {
-			bool return_ = false;
-			return return_;
+			return false;
 		}
 
 		/// <summary>
@@ -361,8 +351,7 @@ namespace Lorlerix.Work {
 			return image;
 		}
 		public Image GetImage(string resource) {
-			Image return_ = this.GetImage(resource, this.ButtonWidth, this.ButtonHeight);
-			return return_;
+			return this.GetImage(resource, this.ButtonWidth, this.ButtonHeight);
 		}
 		public void Register() {
 			Page.Registry.Register(this);
@@ -376,13 +365,11 @@ namespace Lorlerix.Work {
 		/// creation always run to completion.
 		/// </summary>
 		public bool ThumbnailCallback() {
-			bool return_ = false;
-			return return_;
+			return false;
 		}
 		public Image.GetThumbnailImageAbort DummyCallBack {
 			get {
-				Image.GetThumbnailImageAbort return_ = dummyCallBack;
-				return return_;
+				return dummyCallBack;
 			}
 		}
 	}

@@ -14,14 +14,12 @@ namespace Lorlerix.Work {
 
 		public int Count {
 			get {
-				int return_ = pages.Count;
-				return return_;
+				return pages.Count;
 			}
 		}
 		public Page this[int index] {
 			get {
-				Page return_ = pages[index];
-				return return_;
+				return pages[index];
 			}
 		}
 		public PageRegistry() {
