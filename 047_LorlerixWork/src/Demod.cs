@@ -191,8 +191,7 @@ namespace Lorlerix.Work
             {
                 get
                 {
-                    Lorlerix.Work.Page page=pages[0];
-                    return page;
+                    return pages[0];
                 }
             }
 
@@ -200,8 +199,7 @@ namespace Lorlerix.Work
             {
                 get
                 {
-                    int nmr=pages.Count;
-                    return nmr;
+                    return pages.Count;
                 }
             }
 
@@ -1337,8 +1335,7 @@ namespace Lorlerix.Work
 
                 ResumeLayout();
 
-                int result=locn.Y+(6)*y;
-                return result;
+                return locn.Y+(6)*y;
             }
 
             private void ValidateAccessCode()
@@ -1477,8 +1474,7 @@ namespace Lorlerix.Work
                 tick=ResxReader.ReadBitmap("Regular", string.Format("Tick_Green{0:}", suffix));
                 cross=ResxReader.ReadBitmap("Regular", string.Format("Cross_Red{0:}", suffix));
 
-                bool brHold=true;
-                return brHold;
+                return true;
             }
 
             public void OnColourModeChange(object sender, EventArgs args)

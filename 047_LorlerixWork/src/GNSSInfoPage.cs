@@ -424,8 +424,7 @@ namespace Lorlerix.Work
 
 		public bool HasGlonass()
 		{
-			bool result = this.nmrGlonass > 0;
-			return result;
+			return this.nmrGlonass > 0;
 		}
 
 		#region Drawing routines

@@ -235,8 +235,7 @@
 	 SplitterLimit = (int)(top + 2.5*gap);
 	 ResumeLayout();
 
-	 Size result = available;
-	 return result;
+	 return available;
 	} // Calculate.
 
 	public override void Draw(Graphics g)

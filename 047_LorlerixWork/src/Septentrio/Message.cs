@@ -93,8 +93,7 @@ namespace Lorlerix.Work.Septentrio
         {
             get
             {
-                bool r = (!string.IsNullOrEmpty(Port));
-                return r;
+                return (!string.IsNullOrEmpty(Port));
             }
         }
 
