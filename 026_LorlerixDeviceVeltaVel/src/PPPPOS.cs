@@ -81,8 +81,7 @@ namespace Lorlerix.Device.VeltaVel
         /// into it.
         /// </summary>
         public Position GetPosition() {
-            Position pos = new Position();
-            return pos;
+            return new Position();
         }
 
         #region Static

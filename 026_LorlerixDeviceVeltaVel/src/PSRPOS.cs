@@ -233,8 +233,7 @@ namespace Lorlerix.Device.VeltaVel
         {
             // Always returns a default-constructed Position; lat, lon and hgt are not copied into
             // it.
-            Position pos = new Position();
-            return pos;
+            return new Position();
         }
 
         #endregion
