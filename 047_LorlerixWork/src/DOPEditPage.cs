@@ -20,7 +20,7 @@ namespace Lorlerix.Work
 		public enum DOPType : int { PDOP = 1, HDOP = 0 }
 		public enum Parameter : int { None = 0, Warning = 1, Error = 2, Max = 3 }
 
-		int ew, ex, ey;			// Parameter values
+		int warning, error, max;			// Parameter values
 		bool smallScreen;
 		private bool showConfig;
 
@@ -372,33 +372,33 @@ namespace Lorlerix.Work
 		{
 			get
 			{
-				return ew;
+				return warning;
 			}
 			set
 			{
-				ew = value;
+				warning = value;
 			}
 		}
 		public int Error
 		{
 			get
 			{
-				return ex;
+				return error;
 			}
 			set
 			{
-				ex = value;
+				error = value;
 			}
 		}
 		public int Max
 		{
 			get
 			{
-				return ey;
+				return max;
 			}
 			set
 			{
-				ey = value;
+				max = value;
 			}
 		}
 
