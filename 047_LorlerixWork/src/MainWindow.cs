@@ -86,7 +86,7 @@ public class MainWindow : ViewComponent, IPageChanger
     }
   }
 
-  private void eo()
+  private void ReportStopped()
   {
     EventLogger.TheEventLog.ReportEvent(Text+" Stopped",EventType.DeviceDriver);
   }
@@ -242,7 +242,7 @@ public class MainWindow : ViewComponent, IPageChanger
       // nothing.
       try
       {
-        eo();
+        ReportStopped();
       }
       finally
       {
