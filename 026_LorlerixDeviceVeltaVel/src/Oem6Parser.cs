@@ -73,8 +73,8 @@ namespace Lorlerix.Device.VeltaVel
 			DecodeReplies = true;
 		}
 
-        bool di;
-        public bool DecodeNBF { get { return di; } set { di = value; } }
+        bool decodeNBF;
+        public bool DecodeNBF { get { return decodeNBF; } set { decodeNBF = value; } }
 
         bool dj;
         public bool DecodeReplies { get { return dj; } set { dj = value; } }
