@@ -155,7 +155,7 @@ namespace Lorlerix.Device.PacificADL
 
             for (int m_iCommand = 0; m_iCommand < commands.Count; ++m_iCommand)
             {
-                IDeviceCommand deviceCommand = (IDeviceCommand)commands[m_iCommand];
+                IDeviceCommand deviceCommand = commands[m_iCommand];
 
                 // Byte 1 of the command content is taken as the command code, so every loaded
                 // command must carry at least two bytes or this indexing throws. RESETs are
@@ -763,7 +763,7 @@ namespace Lorlerix.Device.PacificADL
             {
                 // A reply outside 1 to 16 gives an index out of range, and DecodeMessage swallows
                 // that exception.
-                activeChannel = (StdChannel)channels[newChannelIndex];
+                activeChannel = channels[newChannelIndex];
                 activeChannel.ClearStations();
                 FireActiveChannel();
             }
@@ -778,7 +778,7 @@ namespace Lorlerix.Device.PacificADL
                 return;
             }
 
-            UpdateLinkSpeed((byte)command.ByteAt(0));
+            UpdateLinkSpeed(command.ByteAt(0));
         }
 
         private void DecodeGETLINK(PCADLMessage message, PCADLCommand command)
@@ -820,9 +820,9 @@ namespace Lorlerix.Device.PacificADL
             // Any code not in the switch sets every rate to 0.
             for (int i = 0; i < channels.Count; ++i)
             {
-                if (((StdChannel)channels[i]).TransmissionRate != rate)
+                if (channels[i].TransmissionRate != rate)
                 {
-                    ((StdChannel)channels[i]).TransmissionRate = rate;
+                    channels[i].TransmissionRate = rate;
                     FireChannel(i);
                 }
             }
@@ -890,7 +890,7 @@ namespace Lorlerix.Device.PacificADL
                 return;
             }
 
-            SetFEC((byte)command.ByteAt(0));
+            SetFEC(command.ByteAt(0));
         }
 
         private void DecodeGETFEC(PCADLMessage message, PCADLCommand command)
@@ -931,13 +931,13 @@ namespace Lorlerix.Device.PacificADL
                 return;
             }
 
-            squelch = (SquelchLevel)(byte)command.ByteAt(0);
+            squelch = (SquelchLevel)command.ByteAt(0);
             FireSquelch();
         }
 
         private void DecodeGETSQLCH(PCADLMessage message, PCADLCommand command)
         {
-            squelch = (SquelchLevel)(byte)message.ByteAt(0);
+            squelch = (SquelchLevel)message.ByteAt(0);
             FireSquelch();
         }
 
@@ -948,7 +948,7 @@ namespace Lorlerix.Device.PacificADL
                 return;
             }
 
-            SetModulation((byte)command.ByteAt(0));
+            SetModulation(command.ByteAt(0));
         }
 
         private void DecodeGETMOD(PCADLMessage message, PCADLCommand command)
@@ -1009,7 +1009,7 @@ namespace Lorlerix.Device.PacificADL
             }
 
             int chanNum = command.ByteAt(0) - 1;
-            int newVal = (int)command.DecodeInt(1);
+            int newVal = command.DecodeInt(1);
 
             // A change of 5 or less is treated as equal, so rounding noise does not fire channel
             // events. For example, 450125003 against 450125000 is ignored.
@@ -1029,7 +1029,7 @@ namespace Lorlerix.Device.PacificADL
             }
 
             int chanNum = command.ByteAt(0) - 1;
-            int newVal = (int)message.DecodeInt(1);
+            int newVal = message.DecodeInt(1);
 
             if (Math.Abs(newVal - channels[chanNum].Frequency) > 5)
             {
@@ -1113,15 +1113,15 @@ namespace Lorlerix.Device.PacificADL
 
             for (int i = 0; i < channels.Count; ++i)
             {
-                StdChannel channel = (StdChannel)channels[i];
+                StdChannel channel = channels[i];
                 // Comparing against the truncated stored value means a fractional value is never
                 // kept stable.
                 if (rssiShort != (short)channel.SignalStrength)
                 {
-                    channel.SignalStrength = (double)rssiShort;
+                    channel.SignalStrength = rssiShort;
                     // SNR is derived from RSSI with an offset of 150. For example, -95 dBm gives
                     // 55.
-                    channel.SNRatio = (double)(rssiShort + 150);
+                    channel.SNRatio = rssiShort + 150;
                     FireChannel(i);
                 }
             }
@@ -1135,7 +1135,7 @@ namespace Lorlerix.Device.PacificADL
                     int status = message.ByteAt(0);
                     if (status == 0)
                     {
-                        moduleInfo.SerialNumber = message.GetPayload((byte)command.SubCommand).SubBytes(1).DirectString();
+                        moduleInfo.SerialNumber = message.GetPayload(command.SubCommand).SubBytes(1).DirectString();
                     }
                     else
                     {
@@ -1254,7 +1254,7 @@ namespace Lorlerix.Device.PacificADL
                 return;
             }
 
-            StdChannel channel = (StdChannel)activeChannel;
+            StdChannel channel = activeChannel;
             // A station already on the active channel is skipped, so each one is added only once.
             foreach (IStation station in channel.AllStations)
             {
@@ -1308,7 +1308,7 @@ namespace Lorlerix.Device.PacificADL
                 channels.Add(channel);
             }
 
-            activeChannel = (StdChannel)channels[0];
+            activeChannel = channels[0];
         }
 
         public override void SendMessage(IMessage message)
