@@ -107,7 +107,7 @@ namespace Lorlerix.Device.PacificADL
         {
             // Byte 1 marks a frame start; pending data is flushed first so it keeps its order
             // relative to the frame.
-            if (b == 1)
+            if (b == PCADLMessage.SOH)
             {
                 this.OutputData();
                 this.MoveToCodeSeekState();
@@ -129,7 +129,7 @@ namespace Lorlerix.Device.PacificADL
             if (!PCADLCode.ValidateResponseCode(b))
             {
                 // Not a valid reply code, so the 1 and this byte are put back as ordinary data.
-                this.RestartDataState(1, b);
+                this.RestartDataState(PCADLMessage.SOH, b);
             }
             else
             {
@@ -151,7 +151,7 @@ namespace Lorlerix.Device.PacificADL
                         // PCADL does not make a chalk vs cheese distinction when sending back a table, e.g. if you ask 
                         //  for the RX table and ALSO for the TX table, you'll receive 2 identical results.
                         Bytes key = new Bytes();
-                        key.Add((byte)1);
+                        key.Add(PCADLMessage.SOH);
                         key.Add(b);
 
                         object cmd = this.commandQueue.CheckResponse(key);
@@ -175,7 +175,7 @@ namespace Lorlerix.Device.PacificADL
                     // treated as data.
                     if (payloadSize < 0)
                     {
-                        this.RestartDataState(1, b);
+                        this.RestartDataState(PCADLMessage.SOH, b);
                     }
                     else
                     {
@@ -218,7 +218,7 @@ namespace Lorlerix.Device.PacificADL
 
             // Sizes over 10240 are taken as corrupt and the header bytes go back to the data
             // stream; a negative size makes the next byte end the frame.
-            if (payloadSize > 10240)
+            if (payloadSize > PCADLCode.MaxDataPacketPayload)
             {
                 this.RestartDataState(this.message.Content.Data);
             }
