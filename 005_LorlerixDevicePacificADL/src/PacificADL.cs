@@ -245,7 +245,7 @@ namespace Lorlerix.Device.PacificADL
 
             // Key 0 is reserved for unsolicited correction data, which goes to DecodeDATA and not
             // to a command response.
-            messageHandlers[0] = DecodeDATA;
+            messageHandlers[PCADLCode.DATACode] = DecodeDATA;
             messageHandlers[PCADLCode.Response(CommandCode.SETCHAN)] = DecodeSETCHAN;
             messageHandlers[PCADLCode.Response(CommandCode.GETCHAN)] = DecodeGETCHAN;
             messageHandlers[PCADLCode.Response(CommandCode.SETLINK)] = DecodeSETLINK;
