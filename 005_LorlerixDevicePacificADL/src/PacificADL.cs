@@ -383,8 +383,7 @@ namespace Lorlerix.Device.PacificADL
         protected override IDeviceCommand PrepareActiveChannelUpdate(StdChannel channel)
         {
             // The list index is 0-based and EncodeSETCHAN adds one for the radio's numbering.
-            PCADLScript channelUpdateScript = new PCADLScript(EncodeSETCHAN(channels.IndexOf(channel)), NeedSoftBreak, true);
-            return channelUpdateScript;
+            return new PCADLScript(EncodeSETCHAN(channels.IndexOf(channel)), NeedSoftBreak, true);
         }
 
         protected override void PrepareChannelMonitor(int channelIndex, CommandQueue queue)
