@@ -357,9 +357,7 @@ namespace Lorlerix.Device.SolviTix
             StdDeviceCommand sdc = new StdDeviceCommand("$GPCRQ,MSK\r\n");
             // The mask status is requested up to five times, so the tuning results are read back
             // and the channels refreshed.
-            CountedCommand cc = new CountedCommand(sdc, 5);
-            
-            return cc;
+            return new CountedCommand(sdc, 5);
         }
 
         protected override void DecodeMessage(IMessage message, IDeviceCommand ignored)
