@@ -67,8 +67,7 @@ namespace Lorlerix.Device.Generic.UI
         }
         public static DataDictionaryDialogPage YesNoWindow(string title, List<string> order, Dictionary<string, object> data)
         {
-            DataDictionaryDialogPage page = new DataDictionaryDialogPage(title, order, data);
-            return page;
+            return new DataDictionaryDialogPage(title, order, data);
         }
 
         public bool ShowingError

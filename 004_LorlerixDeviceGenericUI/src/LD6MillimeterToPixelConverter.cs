@@ -16,8 +16,7 @@ namespace Lorlerix.Device.Generic.UI
 			{
 				// 3.779527559 is pixels per millimetre at 96 dpi (96 / 25.4); 3.5 mm gives 3.5 ×
 				// 3.7795 × 2.42 ≈ 32.0 pixels.
-				double result = size * 3.779527559 * ld6pixels;
-				return result;
+				return size * 3.779527559 * ld6pixels;
 			}
 			// Null or non-numeric input returns the int 0, not a double.
 			return 0;

@@ -85,8 +85,7 @@ namespace Lorlerix.Device.Generic.UI
         /// Same as the two-argument constructor: Yes and No are shown with their default labels.
         /// </summary>
         public static DialogPage YesNoWindow(string title, string msg) {
-            DialogPage page = new DialogPage(title, msg, true);
-            return page;
+            return new DialogPage(title, msg, true);
         }
 
         public bool ShowingError {
