@@ -54,7 +54,7 @@ namespace Lorlerix.Device.SolviTix
         {
             // Exact, case-sensitive match. Any other mode string, including null, disables the GGA
             // monitor.
-            GGAMonitor.Enabled = device.OperatingMode == "MF AUTODIST";
+            GGAMonitor.Enabled = device.OperatingMode == HFMFMode.Distance;
         }
     }
 }
