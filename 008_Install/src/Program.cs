@@ -84,7 +84,7 @@ namespace Install
                 // Comes after the archive copy, so the log is already saved when the reboot
                 // starts.
                 if (autoReboot)
-                    ExitPC.DoExitWin(18);
+                    ExitPC.DoExitWin((int)ExitPC.ExitOption.EWX_REBOOT | (int)ExitPC.ExitOption.EWX_FORCEIFHUNG);
             }
         }
         private static Options ParseOptions(string[] inputArgs, List<string> outputArgs)
