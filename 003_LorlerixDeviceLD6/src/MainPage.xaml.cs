@@ -199,10 +199,10 @@ namespace Lorlerix.Device.LD6
         {
 
 
-		   EditLoggingSettings vtualisationSettingsWindow = new EditLoggingSettings();
+		   EditLoggingSettings loggingSettingsWindow = new EditLoggingSettings();
 
-		   vtualisationSettingsWindow.PageIndex = DeviceWindow.Navigator.CurrentIndex + "." + 18.ToString();
-		   vtualisationSettingsWindow.Show();
+		   loggingSettingsWindow.PageIndex = DeviceWindow.Navigator.CurrentIndex + "." + 18.ToString();
+		   loggingSettingsWindow.Show();
 
 
         }
