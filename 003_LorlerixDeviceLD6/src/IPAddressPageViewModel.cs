@@ -30,12 +30,12 @@ namespace Lorlerix.Device.LD6
             // In static mode the address must differ from the one stored for the other LAN, so
             // LAN1 and LAN2 never share an address. Any LanName other than "LAN1" is compared
             // against LAN1.
-            var share_lan_ip_address = true;
+            var differs_from_other_lan = true;
             if (NetworkSetup.LanName == "LAN1")
-                share_lan_ip_address = (value.ToString() != App.LAN2_IPAddress);
+                differs_from_other_lan = (value.ToString() != App.LAN2_IPAddress);
             else
-                share_lan_ip_address = (value.ToString() != App.LAN1_IPAddress);
-            return share_lan_ip_address;
+                differs_from_other_lan = (value.ToString() != App.LAN1_IPAddress);
+            return differs_from_other_lan;
         }
 
         public override void SetSelectedItem()
