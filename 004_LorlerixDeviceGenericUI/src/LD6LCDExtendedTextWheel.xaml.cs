@@ -449,18 +449,18 @@ namespace Lorlerix.Device.Generic.UI
         {
             if (num <= 0)
             {
-                string numero;
-                numero = "Empty textwheel initialised!";
-                System.Windows.Forms.MessageBox.Show(numero);
+                string message;
+                message = "Empty textwheel initialised!";
+                System.Windows.Forms.MessageBox.Show(message);
             }
         }
 
         [Conditional("DEBUG")]
         private void DebugList()
         {
-            string numero;
-            numero = "List is empty!";
-            System.Windows.Forms.MessageBox.Show(numero);
+            string message;
+            message = "List is empty!";
+            System.Windows.Forms.MessageBox.Show(message);
         }
         #endregion
     }
