@@ -137,7 +137,7 @@ namespace Lorlerix.Device.LD6
             BackLightState = TTP.TheBackLight.LightState;
 
             // 10000 ticks per millisecond times 1000 gives one second between retries.
-            UI.FireEvery(new TimeSpan(10000L * 1000L), OnLightTick);
+            UI.FireEvery(new TimeSpan(TimeSpan.TicksPerMillisecond * 1000L), OnLightTick);
         }
 
         protected void OnLightTick()
