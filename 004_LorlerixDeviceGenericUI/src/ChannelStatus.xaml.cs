@@ -94,7 +94,7 @@ namespace Lorlerix.Device.Generic.UI {
                 // The channel value goes through double to decimal before scaling. For example,
                 // 1575.42 with scale 0.001 gives 1.57542, and format "0.00" shows 1.58. An empty
                 // format uses decimal's default ToString.
-                decimal formattedValue = (Decimal)(double) channel.Frequency * FrequencyScale;
+                decimal formattedValue = (Decimal)channel.Frequency * FrequencyScale;
                 if (String.IsNullOrEmpty(FrequencyFormat))
                 {
                     return formattedValue.ToString();
