@@ -254,7 +254,7 @@ namespace Lorlerix.LD6.Infrastructure
                 // gives "VerifyQC3" on 11011; these have no TcpPort2, so it stays 0.
                 for (int iRoverId = 0; iRoverId < 6/*Rover IDs 1-6*/; ++iRoverId)
                 {
-                    pmGenerate.Add(new DataPortMapping("VerifyQC" + ((int)(iRoverId + 1)).ToString(), (int)(11009 + iRoverId)));
+                    pmGenerate.Add(new DataPortMapping("VerifyQC" + (iRoverId + 1).ToString(), 11009 + iRoverId));
                 }
 
                 PortMappingExistenceTester eq = new PortMappingExistenceTester();
