@@ -121,7 +121,7 @@ namespace Lorlerix.LD6.Infrastructure
                 string indexString = "";
                 if (breadcrumb.Count > 0)
                 {
-                    int level1Index = (int)breadcrumb[0].Index;
+                    int level1Index = breadcrumb[0].Index;
                     indexString = level1Index.ToString();
                 }
                 if (breadcrumb.Count > 1)
