@@ -11,27 +11,23 @@ namespace Lorlerix.LD6.Infrastructure
         private static string UTF8ByteArrayToString(Byte[] characters)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            String constructedString = encoding.GetString(characters);
-            return (constructedString);
+            return encoding.GetString(characters);
         }
         private static Byte[] StringToUTF8ByteArray(string pXmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            Byte[] byteArray = encoding.GetBytes(pXmlString);
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
         public static String SerializeObject<T>(T obj)
         {
             try
             {
-                string xmlString = null;
                 MemoryStream memoryStream = new MemoryStream();
                 XmlSerializer xs = new XmlSerializer(typeof(T));
                 XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
                 xs.Serialize(xmlTextWriter, obj);
                 memoryStream = (MemoryStream)xmlTextWriter.BaseStream;
-                xmlString = UTF8ByteArrayToString(memoryStream.ToArray());
-                return xmlString;
+                return UTF8ByteArrayToString(memoryStream.ToArray());
             }
             catch
             {
