@@ -114,12 +114,12 @@ namespace Lorlerix.LD6.Infrastructure
             bool dataChanged = true;
 
             // Get port from DB
-            DataSetConfiguration.SerialLineRow row = theData.SerialLine.FindByPortNum(((COMPorts)comPort).ToString());
+            DataSetConfiguration.SerialLineRow row = theData.SerialLine.FindByPortNum(comPort.ToString());
 
             if (row != null)
             {
                 // Don't write if the same
-                string strState = ((COMPortState)state).ToString();
+                string strState = state.ToString();
                 dataChanged = (row.State != strState);
 
                 // Update if new
@@ -132,8 +132,8 @@ namespace Lorlerix.LD6.Infrastructure
             {
                 // Create new
                 row = theData.SerialLine.NewSerialLineRow();
-                row.PortNum = ((COMPorts)comPort).ToString();
-                row.State = ((COMPortState)state).ToString();
+                row.PortNum = comPort.ToString();
+                row.State = state.ToString();
 
                 // Add to DB
                 theData.SerialLine.AddSerialLineRow(row);
@@ -153,36 +153,36 @@ namespace Lorlerix.LD6.Infrastructure
         void IConfigurationDB.setSerialExt(COMPorts comPort, BaudRate baud, DataBits dataBits, StopBits stopBits, Parity parity)
         {
             // Get port from DB
-            DataSetConfiguration.SerialExtRow row = theData.SerialExt.FindByPortNum(((COMPorts)comPort).ToString());
+            DataSetConfiguration.SerialExtRow row = theData.SerialExt.FindByPortNum(comPort.ToString());
 
             bool isUpdated = true;
             if (row != null)
             {
-                string strBaud = ((BaudRate)baud).ToString();
-                string strDataBits = ((DataBits)dataBits).ToString();
-                string strStopBits = ((StopBits)stopBits).ToString();
-                string strParity = ((Parity)parity).ToString();
+                string strBaud = baud.ToString();
+                string strDataBits = dataBits.ToString();
+                string strStopBits = stopBits.ToString();
+                string strParity = parity.ToString();
 
                 // Values are compared as their enum names, the same form in which they are stored.
                 isUpdated = (strBaud != row.Rate || strDataBits != row.DataBits || strStopBits != row.StopBits || strParity != row.Parity);
 
                 if (isUpdated == true)
                 {
-                    row.Rate = ((BaudRate)baud).ToString();
-                    row.DataBits = ((DataBits)dataBits).ToString();
-                    row.StopBits = ((StopBits)stopBits).ToString();
-                    row.Parity = ((Parity)parity).ToString();
+                    row.Rate = baud.ToString();
+                    row.DataBits = dataBits.ToString();
+                    row.StopBits = stopBits.ToString();
+                    row.Parity = parity.ToString();
                 }
             }
             else
             {
                 // Create new
                 row = theData.SerialExt.NewSerialExtRow();
-                row.PortNum = ((COMPorts)comPort).ToString();
-                row.Rate = ((BaudRate)baud).ToString();
-                row.DataBits = ((DataBits)dataBits).ToString();
-                row.StopBits = ((StopBits)stopBits).ToString();
-                row.Parity = ((Parity)parity).ToString();
+                row.PortNum = comPort.ToString();
+                row.Rate = baud.ToString();
+                row.DataBits = dataBits.ToString();
+                row.StopBits = stopBits.ToString();
+                row.Parity = parity.ToString();
 
                 // Add to DB
                 theData.SerialExt.AddSerialExtRow(row);
@@ -202,7 +202,7 @@ namespace Lorlerix.LD6.Infrastructure
         public void setSerialMapping(COMPorts comPort, int port)
         {
             // Get port from DB
-            DataSetConfiguration.SerialMappingRow row = theData.SerialMapping.FindByPortNum(((COMPorts)comPort).ToString());
+            DataSetConfiguration.SerialMappingRow row = theData.SerialMapping.FindByPortNum(comPort.ToString());
 
             bool isUpdated = true;
             if (row != null)
@@ -219,7 +219,7 @@ namespace Lorlerix.LD6.Infrastructure
             {
                 // Create new
                 row = theData.SerialMapping.NewSerialMappingRow();
-                row.PortNum = ((COMPorts)comPort).ToString();
+                row.PortNum = comPort.ToString();
                 row.TCPPort = port;
 
                 // Add to theDB
@@ -304,19 +304,19 @@ namespace Lorlerix.LD6.Infrastructure
             bool isUpdated = true;
             if (row != null)
             {
-                string strBaud = ((BaudRate)baud).ToString();
-                string strDataBits = ((DataBits)dataBits).ToString();
-                string strStopBits = ((StopBits)stopBits).ToString();
-                string strParity = ((Parity)parity).ToString();
+                string strBaud = baud.ToString();
+                string strDataBits = dataBits.ToString();
+                string strStopBits = stopBits.ToString();
+                string strParity = parity.ToString();
 
                 isUpdated = (strBaud != row.Rate || strDataBits != row.DataBits || strStopBits != row.StopBits || strParity != row.Parity);
 
                 if (isUpdated == true)
                 {
-                    row.Rate = ((BaudRate)baud).ToString();
-                    row.DataBits = ((DataBits)dataBits).ToString();
-                    row.StopBits = ((StopBits)stopBits).ToString();
-                    row.Parity = ((Parity)parity).ToString();
+                    row.Rate = baud.ToString();
+                    row.DataBits = dataBits.ToString();
+                    row.StopBits = stopBits.ToString();
+                    row.Parity = parity.ToString();
                 }
             }
             else
@@ -325,10 +325,10 @@ namespace Lorlerix.LD6.Infrastructure
                 row = theData.SerialInt.NewSerialIntRow();
                 row.Port = (int)devicePort;
                 row.Module = (int)deviceType;
-                row.Rate = ((BaudRate)baud).ToString();
-                row.DataBits = ((DataBits)dataBits).ToString();
-                row.StopBits = ((StopBits)stopBits).ToString();
-                row.Parity = ((Parity)parity).ToString();
+                row.Rate = baud.ToString();
+                row.DataBits = dataBits.ToString();
+                row.StopBits = stopBits.ToString();
+                row.Parity = parity.ToString();
 
                 // Add to DB
                 theData.SerialInt.AddSerialIntRow(row);
@@ -550,8 +550,8 @@ namespace Lorlerix.LD6.Infrastructure
             else
             {
                 // Only save on diff
-                string strModule = ((DeviceType)module).ToString();
-                string strModel = ((DeviceModel)model).ToString();
+                string strModule = module.ToString();
+                string strModel = model.ToString();
                 isUpdated = (strModule != row.Module || strModel != row.Model);
                 if (isUpdated == true)
                 {
