@@ -134,11 +134,11 @@ namespace Lorlerix.LD6.StateMachine.TTPState
         private void ProcessMapping()
         {
             bool thatsAll = false;
-            SerialMappingDataTable current = (SerialMappingDataTable)ConfigurationDB.TheConfigurationDB.getSerialMapping();
+            SerialMappingDataTable current = ConfigurationDB.TheConfigurationDB.getSerialMapping();
 
             // We are going to compare the mapping we have now with the one we want it to be.
             // if they are the same then we will just move to the next COM port. This saves a long mapping phase.
-            SerialMappingDataTable target_configuration = (SerialMappingDataTable)ld6.Config.getSerialMapping();
+            SerialMappingDataTable target_configuration = ld6.Config.getSerialMapping();
 
             // Loops over ports without commands until one needs a change (then waits for the
             // reply) or the index passes COM14.
