@@ -41,7 +41,7 @@ namespace Lorlerix.LD6.StateMachine.TTPState
 
 			// With fewer than 6 modules, a new request is queued on the next UI cycle with no
 			// retry limit.
-			if (TTP.TheModules.Count < 6)
+			if (TTP.TheModules.Count < LD6.ExpectedModuleCount)
 			{
 				UI.FireNextCycle(Action.CreateHandler(new ActionDelegate(ld6.TTP.GetModules)));
 				return;
