@@ -58,7 +58,7 @@ namespace Lorlerix.LD6.Alerts
         public string Title0
         {
             get { return alerts.AlertSourceCount > 0 ?
-                                            ((EventReport)alerts[0][0]).Source.ToMultiLine() : ""; }
+                                            alerts[0][0].Source.ToMultiLine() : ""; }
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Lorlerix.LD6.Alerts
         public string Title1
         {
             get { return alerts.AlertSourceCount > 1 ?
-                                            ((EventReport)alerts[1][0]).Source.ToMultiLine() : ""; }
+                                            alerts[1][0].Source.ToMultiLine() : ""; }
         }
 
         public Visibility Visibility1
@@ -95,7 +95,7 @@ namespace Lorlerix.LD6.Alerts
         public string Title2
         {
             get { return alerts.AlertSourceCount > 2 ?
-                                            ((EventReport)alerts[2][0]).Source.ToMultiLine() : ""; }
+                                            alerts[2][0].Source.ToMultiLine() : ""; }
         }
 
         public Visibility Visibility2
@@ -111,7 +111,7 @@ namespace Lorlerix.LD6.Alerts
 
         public string Title3
         {
-            get { return alerts.AlertSourceCount > 3 ? ((EventReport)alerts[3][0]).Source.ToMultiLine() : ""; }
+            get { return alerts.AlertSourceCount > 3 ? alerts[3][0].Source.ToMultiLine() : ""; }
         }
 
         public Visibility Visibility3
@@ -127,7 +127,7 @@ namespace Lorlerix.LD6.Alerts
         public string Title4
         {
             get { return alerts.AlertSourceCount > 4 ?
-                                            ((EventReport)alerts[4][0]).Source.ToMultiLine() : ""; }
+                                            alerts[4][0].Source.ToMultiLine() : ""; }
         }
 
         public Visibility Visibility4
@@ -144,7 +144,7 @@ namespace Lorlerix.LD6.Alerts
         public string Title5
         {
             get { return alerts.AlertSourceCount > 5 ?
-                                            ((EventReport)alerts[5][0]).Source.ToMultiLine() : ""; }
+                                            alerts[5][0].Source.ToMultiLine() : ""; }
         }
 
         public Visibility Visibility5
@@ -161,7 +161,7 @@ namespace Lorlerix.LD6.Alerts
         public string Title6
         {
             get { return alerts.AlertSourceCount > 6 ?
-                                            ((EventReport)alerts[6][0]).Source.ToMultiLine() : ""; }
+                                            alerts[6][0].Source.ToMultiLine() : ""; }
         }
 
         public Visibility Visibility6
@@ -178,7 +178,7 @@ namespace Lorlerix.LD6.Alerts
         public string Title7
         {
             get { return alerts.AlertSourceCount > 7 ?
-                                            ((EventReport)alerts[7][0]).Source.ToMultiLine() : ""; }
+                                            alerts[7][0].Source.ToMultiLine() : ""; }
         }
 
         public Visibility Visibility7
