@@ -33,9 +33,9 @@ namespace Lorlerix.LD6.StateMachine
 			while (i.CurrentModule != null)
 			{
 				List<String> list = new List<String>();
-				list.Add(((object)i.CurrentModule.DeviceModel).ToString());
+				list.Add(i.CurrentModule.DeviceModel.ToString());
 				list.Add(i.CurrentModule.Slot);
-				list.Add(((object)i.CurrentModule.DeviceType).ToString());
+				list.Add(i.CurrentModule.DeviceType.ToString());
 				hardwareInfo.Add(list);
 				i.Increment();
 			}

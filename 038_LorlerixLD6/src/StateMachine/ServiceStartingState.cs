@@ -24,7 +24,7 @@ namespace Lorlerix.LD6.StateMachine
 		{
 			// Fallback name when the device has no SERVICE mapping; it is then used as the
 			// service name, so the start attempt fails with this text in the message.
-			String result = ((object)device).ToString() + ": 'No service defined'";
+			String result = device.ToString() + ": 'No service defined'";
 			// The first SERVICE mapping wins; any later SERVICE entries for the same device are
 			// ignored.
 			foreach (DevicePortMapping map in DevicePortMapping.PortMappings[device])
