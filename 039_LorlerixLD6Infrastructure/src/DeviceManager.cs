@@ -246,7 +246,7 @@ namespace Lorlerix.LD6.Infrastructure
             {
                 try
                 {
-                    AlgorithmsHostView Addin = (AlgorithmsHostView)tokens[0].Activate<AlgorithmsHostView>(domain);
+                    AlgorithmsHostView Addin = tokens[0].Activate<AlgorithmsHostView>(domain);
                     Addin.DevType = DeviceType.RTMFVC.ToString();
                     Addin.Slot = 7; // rtmfvc disk slot
                     algorithmLst.Add(Addin);
