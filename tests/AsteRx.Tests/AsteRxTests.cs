@@ -233,7 +233,7 @@ namespace AsteRx.Tests
         {
             string almanac = Path.Combine(Path.GetTempPath(), "asterx-test-stored-almanac-" + Guid.NewGuid().ToString("N") + ".data");
             using (Stream sink = File.Create(almanac))
-                ((IXMETRA.IFlattenable)new Observation().Almanac).WriteTo(new OrderedBinaryWriter(sink));
+                new Observation().Almanac.WriteTo(new OrderedBinaryWriter(sink));
             try
             {
                 Loopback.OnTimerThread(timer =>
