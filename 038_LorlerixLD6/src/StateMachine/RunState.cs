@@ -102,13 +102,13 @@ namespace Lorlerix.LD6.StateMachine
          {
             case LD6.ShutdownAction.PowerOff:
                ld6.Log(this, "Powering off LD6", EventType.Debug);
-               // 17 and 18 are the exit flags passed straight to the OS shutdown call; the other
+               // The exit flags are passed straight to the OS shutdown call; the other
                // actions go through state sequences instead.
-               ExitPC.DoExitWin(17);
+               ExitPC.DoExitWin((int)ExitPC.ExitOption.EWX_SHUTDOWN | (int)ExitPC.ExitOption.EWX_FORCEIFHUNG);
                break;
             case LD6.ShutdownAction.Restart:
                ld6.Log(this, "Restarting LD6", EventType.Debug);
-               ExitPC.DoExitWin(18);
+               ExitPC.DoExitWin((int)ExitPC.ExitOption.EWX_REBOOT | (int)ExitPC.ExitOption.EWX_FORCEIFHUNG);
                break;
             case LD6.ShutdownAction.SystemReset:
             case LD6.ShutdownAction.SystemUpgrade:
