@@ -23,7 +23,7 @@ namespace IXMETRA.Tests
     }
 
     /// <summary>
-    /// SettingsBase opens the config of the entry program, so the settings job runs in a copy of
+    /// SettingsBase opens the config of the entry program, so the settings test runs in a copy of
     /// this assembly started as a program: "settings" prints the loaded values, then saves a
     /// changed count.
     /// </summary>
