@@ -106,9 +106,9 @@ namespace VDPAux
 			CRC32 checker = new CRC32();
 			checker.TransmissionProtect(temp);
 			BytesWriter writer = new BytesWriter();
-			OrderedBinaryWriter king = new OrderedBinaryWriter(writer,ByteOrder.PC);
+			OrderedBinaryWriter orderedWriter = new OrderedBinaryWriter(writer,ByteOrder.PC);
 			// Length field counts the body plus four bytes, e.g. a 100-byte body writes 104.
-			king.Write((ushort)(body.Count+2+2));
+			orderedWriter.Write((ushort)(body.Count+2+2));
 			result.Add(writer.Bytes);
 			result.Add(temp);
 
@@ -116,7 +116,7 @@ namespace VDPAux
 			if ( mID==(int)DMMID.Solution || mID ==(int)DMMID.Almanac || mID == 0x35 )
 			{
 				writer.Clear();
-				king.Write(checker.Check(body));
+				orderedWriter.Write(checker.Check(body));
 				result.Add(writer.Bytes);
 			}
 			return result;
