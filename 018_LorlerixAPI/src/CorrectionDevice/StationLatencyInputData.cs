@@ -542,12 +542,12 @@ namespace Lorlerix.API.CorrectionDevice
         {
             List<int> removeSats = new List<int>();
             DateTime now = IXMETRA.Timer.Now;
-            TimeSpan impact;
+            TimeSpan age;
             foreach ( int sat in satellites.Keys )
             {
-                impact = now - satellites[ sat ];
+                age = now - satellites[ sat ];
                 // An entry older than usableAge (360 s) is dropped; one exactly 360 s old is kept.
-                if ( impact.TotalSeconds > usableAge )
+                if ( age.TotalSeconds > usableAge )
                 {
                     removeSats.Add( sat );
                 }
@@ -725,11 +725,11 @@ namespace Lorlerix.API.CorrectionDevice
         {
             List<int> removeSats = new List<int>();
             DateTime now = IXMETRA.Timer.Now;
-            TimeSpan impact;
+            TimeSpan age;
             foreach ( int sat in satellites.Keys )
             {
-                impact = now - satellites[ sat ];
-                if ( impact.TotalSeconds > usableAge )
+                age = now - satellites[ sat ];
+                if ( age.TotalSeconds > usableAge )
                 {
                     removeSats.Add( sat );
                 }
