@@ -27,7 +27,7 @@ namespace Lorlerix.Device.VeltaVel
         public IXMETRA.Heading _hdg;
         public IXMETRA.Heading _hdgOffset;
         public bool _hdgValid;
-        private bool dd;
+        private bool outputLorlerixPositionService;
 
         public Oem6Controller(Timer _timer)
             : this(_timer, null)
@@ -102,8 +102,8 @@ namespace Lorlerix.Device.VeltaVel
 
         public bool OutputLorlerixPositionService
         {
-            get { return dd; }
-            set { dd = value; }
+            get { return outputLorlerixPositionService; }
+            set { outputLorlerixPositionService = value; }
         }
 
         void HandleDeviceDirectExternalMessage(IMessage message)

@@ -15,13 +15,13 @@ namespace Lorlerix.Device.VeltaVel
         public delegate void AckCommandHandler(string cmd);
         private string parserName;
 		
-		private GPSInfoHandler dg;
+		private GPSInfoHandler gpsInfoHandler;
 		public event GPSInfoHandler OnGPSInfo
 		{
 			[System.Runtime.CompilerServices.MethodImpl (System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { dg += value; }
+			add { gpsInfoHandler += value; }
 			[System.Runtime.CompilerServices.MethodImpl (System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { dg -= value; }
+			remove { gpsInfoHandler -= value; }
 		}
         /// <summary>
         /// Full acknowledgement text; when a chunk contains it, that text is cut out and the rest
@@ -42,13 +42,13 @@ namespace Lorlerix.Device.VeltaVel
         private static bool cmdComplete = false;
         private static string ack = "";
 
-        private AckCommandHandler dh;
+        private AckCommandHandler ackCmdHandler;
         public event AckCommandHandler onAckCmd
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { dh += value; }
+            add { ackCmdHandler += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { dh -= value; }
+            remove { ackCmdHandler -= value; }
         }
 
 		private MessageHandler onMessage;
@@ -76,8 +76,8 @@ namespace Lorlerix.Device.VeltaVel
         bool decodeNBF;
         public bool DecodeNBF { get { return decodeNBF; } set { decodeNBF = value; } }
 
-        bool dj;
-        public bool DecodeReplies { get { return dj; } set { dj = value; } }
+        bool decodeReplies;
+        public bool DecodeReplies { get { return decodeReplies; } set { decodeReplies = value; } }
 
         /// <summary>
         /// Scans the chunk as text for a command acknowledgement, then feeds every byte to the
@@ -158,13 +158,13 @@ namespace Lorlerix.Device.VeltaVel
                                 // for LOG commands only when "COM" is also present.
                                 if (!test.Contains("LOG"))
                                 {
-                                    AckCommandHandler ackEvent = dh;
+                                    AckCommandHandler ackEvent = ackCmdHandler;
                                     if (ackEvent != null)
                                         ackEvent(test);
                                 }
                                 else if (test.Contains("COM"))
                                 {
-                                    AckCommandHandler ackEvent = dh;
+                                    AckCommandHandler ackEvent = ackCmdHandler;
                                     if (ackEvent != null)
                                         ackEvent(test);
                                 }
@@ -181,7 +181,7 @@ namespace Lorlerix.Device.VeltaVel
 
 							if (gpsInfo != null)
 							{
-								GPSInfoHandler handler = dg;
+								GPSInfoHandler handler = gpsInfoHandler;
 								if (handler!=null)
 									handler (gpsInfo);
                             }

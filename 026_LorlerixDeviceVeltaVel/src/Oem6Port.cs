@@ -61,8 +61,8 @@ namespace Lorlerix.Device.VeltaVel
             StreamID = streamID;
         }
 
-        string dk;
-        public string StreamID { get { return dk; } set { dk = value; } }
+        string streamID;
+        public string StreamID { get { return streamID; } set { streamID = value; } }
 
         public IMessageSupportConfig GGA
         {

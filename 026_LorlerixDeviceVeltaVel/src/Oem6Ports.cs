@@ -231,17 +231,17 @@ namespace Lorlerix.Device.VeltaVel
             }
         }
 
-        EventHandler dl;
+        EventHandler currentChanged;
         public event EventHandler CurrentChanged {
 			[MethodImpl (MethodImplOptions.Synchronized)]
-			add { dl += value; }
+			add { currentChanged += value; }
 			[MethodImpl (MethodImplOptions.Synchronized)]
-			remove { dl -= value; }
+			remove { currentChanged -= value; }
 		}
 
         protected void OnCurrentChanged()
         {
-            EventHandler evt = this.dl;
+            EventHandler evt = this.currentChanged;
             if (evt != null)
                 evt(this, EventArgs.Empty);
         }
