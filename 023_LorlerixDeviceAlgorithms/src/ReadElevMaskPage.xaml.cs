@@ -199,7 +199,7 @@ namespace Lorlerix.Device.Algorithms
 
       #region INotifyPropertyChanged Members
 
-      PropertyChangedEventHandler p;
+      PropertyChangedEventHandler propertyChanged;
 
       /// <summary>
       /// Synchronized accessors lock on this instance whenever handlers are added or removed.
@@ -207,17 +207,17 @@ namespace Lorlerix.Device.Algorithms
       public event PropertyChangedEventHandler PropertyChanged
       {
          [MethodImpl(MethodImplOptions.Synchronized)]
-         add { p += value; }
+         add { propertyChanged += value; }
 
          [MethodImpl(MethodImplOptions.Synchronized)]
-         remove { p -= value; }
+         remove { propertyChanged -= value; }
       }
 
       public void RaisePropertyChanged(string propertyName)
       {
-         if (p != null)
+         if (propertyChanged != null)
          {
-            p(this, new PropertyChangedEventArgs(propertyName));
+            propertyChanged(this, new PropertyChangedEventArgs(propertyName));
          }
       }
 
