@@ -959,37 +959,37 @@ namespace Lorlerix.LD6
                     manifest.Entries.Add(new ManifestEntry(verify, "Verify.xml"));
                 }
 
-                string addboxes = Path.Combine(cQCConfigBase, "Config");
-                if (Directory.Exists(addboxes))
+                string configDir = Path.Combine(cQCConfigBase, "Config");
+                if (Directory.Exists(configDir))
                 {
-                    foreach (var currDir in Directory.GetDirectories(addboxes))
+                    foreach (var currDir in Directory.GetDirectories(configDir))
                     {
                         exportedSomething = true;
 
                         string strStationName = Path.GetFileName(currDir);
 
-                        var addbox = Path.Combine(currDir, strStationName + ".aps");
-                        if (File.Exists(addbox))
+                        var stationFile = Path.Combine(currDir, strStationName + ".aps");
+                        if (File.Exists(stationFile))
                         {
-                            File.Copy(addbox, Path.Combine(exportDir, strStationName + ".aps"), true);
+                            File.Copy(stationFile, Path.Combine(exportDir, strStationName + ".aps"), true);
                         }
 
-                        addbox = Path.Combine(currDir, strStationName + ".alm");
-                        if (File.Exists(addbox))
+                        stationFile = Path.Combine(currDir, strStationName + ".alm");
+                        if (File.Exists(stationFile))
                         {
-                            File.Copy(addbox, Path.Combine(exportDir, strStationName + ".alm"), true);
+                            File.Copy(stationFile, Path.Combine(exportDir, strStationName + ".alm"), true);
                         }
 
-                        addbox = Path.Combine(currDir, strStationName + ".t3m");
-                        if (File.Exists(addbox))
+                        stationFile = Path.Combine(currDir, strStationName + ".t3m");
+                        if (File.Exists(stationFile))
                         {
-                            File.Copy(addbox, Path.Combine(exportDir, strStationName + ".t3m"), true);
+                            File.Copy(stationFile, Path.Combine(exportDir, strStationName + ".t3m"), true);
                         }
 
-                        addbox = Path.Combine(currDir, strStationName + ".ver");
-                        if (File.Exists(addbox))
+                        stationFile = Path.Combine(currDir, strStationName + ".ver");
+                        if (File.Exists(stationFile))
                         {
-                            File.Copy(addbox, Path.Combine(exportDir, strStationName + ".ver"), true);
+                            File.Copy(stationFile, Path.Combine(exportDir, strStationName + ".ver"), true);
                         }
                     }
                 }
