@@ -210,7 +210,7 @@ namespace Lorlerix.LD6.Infrastructure
             {
                 if (File.Exists(FilePath))
                 {
-                    XmlSerializer dataSepcificationSerializer = new XmlSerializer(typeof(List<DataPortMapping>));
+                    XmlSerializer dataSpecificationSerializer = new XmlSerializer(typeof(List<DataPortMapping>));
                     FileStream fs = null;
                     try
                     {
@@ -220,7 +220,7 @@ namespace Lorlerix.LD6.Infrastructure
                         // If deserialisation throws, portMappingList stays the empty list made
                         // above, so only the seeded defaults are used and then written back over
                         // the file.
-                        portMappingList = (List<DataPortMapping>)dataSepcificationSerializer.Deserialize(fs);
+                        portMappingList = (List<DataPortMapping>)dataSpecificationSerializer.Deserialize(fs);
                     }
                     catch (UnauthorizedAccessException unauthorized)
                     {
@@ -272,14 +272,14 @@ namespace Lorlerix.LD6.Infrastructure
                 // In case anything got changed
                 if (needSaving == true)
                 {
-                    XmlSerializer dataSepcificationSerializer = new XmlSerializer(typeof(List<DataPortMapping>));
+                    XmlSerializer dataSpecificationSerializer = new XmlSerializer(typeof(List<DataPortMapping>));
                     FileStream fs = null;
                     try
                     {
                         // Create truncates any existing file, so no old trailing bytes remain
                         // after the new XML.
                         fs = new FileStream(FilePath, FileMode.Create);
-                        dataSepcificationSerializer.Serialize(fs, portMappingList);
+                        dataSpecificationSerializer.Serialize(fs, portMappingList);
                     }
                     catch (UnauthorizedAccessException unauthorized)
                     {
