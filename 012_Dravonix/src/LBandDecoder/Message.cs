@@ -432,7 +432,7 @@ namespace Dravonix.LBandDecoder {
         // the loop ends without skipping data.
         do {
           sbfBlock = new SBFBlock(msg);
-          msg = msg.SubBytes((int)sbfBlock.BytesConsumed);
+          msg = msg.SubBytes(sbfBlock.BytesConsumed);
           if (sbfBlock.IsValid) {
             this.sbf.Add(sbfBlock);
           }
