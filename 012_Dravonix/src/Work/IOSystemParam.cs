@@ -230,22 +230,22 @@ namespace Dravonix.Work
 
 		public void WriteTo(XElement element)
 		{
-			var qr = QuickXML.Writer(element);
+			var qw = QuickXML.Writer(element);
 
-			qr.AddEnumTag<IOSystemType>(element, "Type", this.type);
+			qw.AddEnumTag<IOSystemType>(element, "Type", this.type);
 
 			switch (this.type) {
 				case IOSystemType.SerialPort:
-					qr.AddIntTag(element, "PortNmr", this.serialPort);
-					qr.AddEnumTag<IOSystemBaudRates>(element, "Baud", this.serialBaud);
-					qr.AddEnumTag<IOSystemDataBits>(element, "DataBits", this.serialDataBits);
-					qr.AddEnumTag<IOSystemParity>(element, "Parity", this.serialParity);
-					qr.AddEnumTag<IOSystemStopBits>(element, "StopBits", this.serialStopBits);
+					qw.AddIntTag(element, "PortNmr", this.serialPort);
+					qw.AddEnumTag<IOSystemBaudRates>(element, "Baud", this.serialBaud);
+					qw.AddEnumTag<IOSystemDataBits>(element, "DataBits", this.serialDataBits);
+					qw.AddEnumTag<IOSystemParity>(element, "Parity", this.serialParity);
+					qw.AddEnumTag<IOSystemStopBits>(element, "StopBits", this.serialStopBits);
 					break;
 
 				case IOSystemType.ClientSocket:
-					qr.AddStringTag(element, "Host", this.socketHost);
-					qr.AddIntTag(element, "Port", this.socketPort);
+					qw.AddStringTag(element, "Host", this.socketHost);
+					qw.AddIntTag(element, "Port", this.socketPort);
 					break;
 
 				case IOSystemType.None:
