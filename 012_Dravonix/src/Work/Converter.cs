@@ -17,7 +17,7 @@ namespace Dravonix.Work {
         public static bool UseLorlerixSubscriptionMessage { get { return useLorlerixSubscriptionMessage; } set { useLorlerixSubscriptionMessage = value; } }
         private static bool useLorlerixSubscriptionMessage = true;
 
-        private EventHandler at;
+        private EventHandler statusChanged;
 
         private IDevice device;
 
@@ -525,18 +525,18 @@ namespace Dravonix.Work {
                 EventHandler subscribers;
                 EventHandler subscribersOriginal;
                 do {
-                    subscribers = this.at;
+                    subscribers = this.statusChanged;
                     EventHandler subscribersNew = (EventHandler)EventHandler.Combine(subscribers,value);
-                subscribersOriginal = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.at, subscribersNew, subscribers);
+                subscribersOriginal = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.statusChanged, subscribersNew, subscribers);
                 } while ( subscribersOriginal != subscribers );
             }
             remove {
                 EventHandler subscribers;
                 EventHandler subscribersOriginal;
                 do {
-                    subscribers = this.at;
+                    subscribers = this.statusChanged;
                     EventHandler subscribersNew = (EventHandler)EventHandler.Remove(subscribers,value);
-                    subscribersOriginal = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.at, subscribersNew, subscribers);
+                    subscribersOriginal = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.statusChanged, subscribersNew, subscribers);
                 } while ( subscribersOriginal != subscribers );
             }
         }
@@ -559,7 +559,7 @@ namespace Dravonix.Work {
 
             // The handler is read into a local variable once, so a concurrent unsubscribe between
             // the null check and the call cannot cause a null invocation.
-            EventHandler subscribers = this.at;
+            EventHandler subscribers = this.statusChanged;
             if (subscribers != null) {
                 subscribers(this, EventArgs.Empty);
             }
