@@ -693,9 +693,9 @@ namespace Dravonix.Model
                         {
                             if (it.Status == Dravonix.Work.TargetState.Enabled)
                             {
-                                Dravonix.Work.TargetConfig rm = new Dravonix.Work.TargetConfig(it);
-                                rm.Status = Dravonix.Work.TargetState.Disabled;
-                                tc.UpdateTarget(rm);
+                                Dravonix.Work.TargetConfig disabledConfig = new Dravonix.Work.TargetConfig(it);
+                                disabledConfig.Status = Dravonix.Work.TargetState.Disabled;
+                                tc.UpdateTarget(disabledConfig);
                             }
                         }
                     }
