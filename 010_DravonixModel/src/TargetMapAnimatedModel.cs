@@ -693,7 +693,7 @@ namespace Dravonix.Model
             // transform to the right place
             //
 
-            double xxx, yyy;
+            double newXOffset, newYOffset;
 
             if (isNewCentred == true)
             {
@@ -710,14 +710,14 @@ namespace Dravonix.Model
                 // As in Update, the inner size is removed only on the below or left side, so the
                 // tested position matches the drawn one.
                 if (isAbove == true)
-                    yyy = MapHeightPx * (0.5 - y1);
+                    newYOffset = MapHeightPx * (0.5 - y1);
                 else
-                    yyy = MapHeightPx * (0.5 + y1) - southOverScale;
+                    newYOffset = MapHeightPx * (0.5 + y1) - southOverScale;
 
                 if (isRight == true)
-                    xxx = MapWidthPx * (0.5 - x1);
+                    newXOffset = MapWidthPx * (0.5 - x1);
                 else
-                    xxx = MapWidthPx * (0.5 + x1) - eastOverScale;
+                    newXOffset = MapWidthPx * (0.5 + x1) - eastOverScale;
             }
             else
             {
@@ -726,14 +726,14 @@ namespace Dravonix.Model
                 double innerHeightPx = south / newScale;
 
                 if (isAbove == true)
-                    yyy = MapHeightPx * (0.5 - y1);
+                    newYOffset = MapHeightPx * (0.5 - y1);
                 else
-                    yyy = MapHeightPx * (0.5 + y1) - innerHeightPx;
+                    newYOffset = MapHeightPx * (0.5 + y1) - innerHeightPx;
 
                 if (isRight == true)
-                    xxx = MapWidthPx * (0.5 - x1);
+                    newXOffset = MapWidthPx * (0.5 - x1);
                 else
-                    xxx = MapWidthPx * (0.5 + x1) - innerWidthPx;
+                    newXOffset = MapWidthPx * (0.5 + x1) - innerWidthPx;
             }
 
             // check if the vessel routine will work with this
@@ -774,8 +774,8 @@ namespace Dravonix.Model
 
             if (GetScreenPosition(v, theTopLeft, newScale, out double vesselX, out double vesselY) == true)
             {
-                double vx = vesselX + xxx;
-                double vy = vesselY + yyy;
+                double vx = vesselX + newXOffset;
+                double vy = vesselY + newYOffset;
 
                 vcpx = vesselX;
                 vcpy = vesselY;
@@ -790,7 +790,7 @@ namespace Dravonix.Model
             }
 
             // it is centred as well, not onscreen either.
-            isWithinInner = IsWithinInnerRadius(vesselWidth, vesselLength, new Point(xx + xxx, yy + yyy), new Point(vcpx + xxx, vcpy + yyy));
+            isWithinInner = IsWithinInnerRadius(vesselWidth, vesselLength, new Point(xx + newXOffset, yy + newYOffset), new Point(vcpx + newXOffset, vcpy + newYOffset));
 
             if (isWithinInner == true || isOutsideMargin == true)
                 return false;
