@@ -160,9 +160,9 @@ namespace IXMETRA.Coord
         /// <param name="writer">a BinaryWriter ready to write this object to the stream held by the BinaryWriter</param>
         public void WriteTo(BinaryWriter writer)
         {
-            writer.Write((double)X);
-            writer.Write((double)Y);
-            writer.Write((double)Z);
+            writer.Write(X);
+            writer.Write(Y);
+            writer.Write(Z);
         }
 
         #endregion
