@@ -101,7 +101,7 @@ namespace IXMETRA.GNSS {
 			// Otherwise, loop through the SV to draw
 			int nmrSV = measSVList.NmrSV;
 			for (int iSV = 0; iSV < nmrSV; iSV++) {
-				IGlonassMeasSV measSV = measSVList.GetSV(iSV) as IGlonassMeasSV;
+				IGlonassMeasSV measSV = measSVList.GetSV(iSV);
 				if (measSV == null) {
 					continue;
 				}
