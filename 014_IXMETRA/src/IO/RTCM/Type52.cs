@@ -58,10 +58,10 @@ namespace IXMETRA.IO.RTCM
                 // The header time is resolved against the reception time, so the same header can
                 // give different epochs if now changes.
                 when = head.GetGPSTime(now);
-                gnssConstel = (int)message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 3);
+                gnssConstel = message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 3);
                 healthy = head.health == 0;
-                baseMessageType = (int)message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 6);
-                timeSinceBaseMessage = (int)message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 6);
+                baseMessageType = message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 6);
+                timeSinceBaseMessage = message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 6);
 
                 // Declared outside the loop; i doubles as the satellite id given to each
                 // PartialClock.
@@ -77,7 +77,7 @@ namespace IXMETRA.IO.RTCM
                     // bytes being read.
                     if (byteIndex < length || (iseq && endBitIndex <= 25))
                     {
-                        int clk = (int)message.GetSIntAndIncrement(ref byteIndex, ref bitIndex, mbits);
+                        int clk = message.GetSIntAndIncrement(ref byteIndex, ref bitIndex, mbits);
                         clocks.Add(new PartialClock(i,clk));
                     }
                 }

@@ -108,9 +108,9 @@ namespace IXMETRA.IO.RTCM
                 when = head.GPSTime;
                 // Field order is source (2 bits), constellation (3), tracking mode (3), mask (32),
                 // extra bits (3); moving any read shifts every later field.
-                source = (int)message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 2);
-                gnssConstel = (int)message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 3);
-                trackingMode = (int)message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 3);
+                source = message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 2);
+                gnssConstel = message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 3);
+                trackingMode = message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 3);
                 // Health comes from the header, not from the Source field read above.
                 healthy = head.health == 0;
                 uint bitmask = (uint)message.GetUIntAndIncrement(ref byteIndex, ref bitIndex, 32);
@@ -124,7 +124,7 @@ namespace IXMETRA.IO.RTCM
                     {
                         // Each present satellite takes 12 signed bits, so the payload length
                         // depends on how many flags are set.
-                        int _bias =  (int)message.GetSIntAndIncrement(ref byteIndex, ref bitIndex, 12);
+                        int _bias =  message.GetSIntAndIncrement(ref byteIndex, ref bitIndex, 12);
                         biases.Add(new CodeBias(i, _bias));
                     }
                 }
