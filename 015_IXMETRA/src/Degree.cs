@@ -816,7 +816,7 @@ namespace IXMETRA
         /// </summary>
         public void WriteTo(System.IO.BinaryWriter writer)
         {
-            writer.Write((double)degree);
+            writer.Write(degree);
         }
         #endregion
 

@@ -68,7 +68,7 @@ namespace IXMETRA
 		}
 		public void WriteTo(BinaryWriter writer)
 		{
-			writer.Write((double)(value));
+			writer.Write(value);
 			writer.Write((float )(sd   ));
 		}
 
