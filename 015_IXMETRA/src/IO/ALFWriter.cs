@@ -910,7 +910,7 @@ namespace IXMETRA.IO
             OrderedBinaryWriter writer = new OrderedBinaryWriter(messageWriter, ByteOrder.PC );
             // Message Header    
             writer.Write((short)ALFHeader.ControlType.Size);
-            writer.Write((int)nRecord);
+            writer.Write(nRecord);
             writer.WriteDateTime(lastWrite);
             writer.Flush();
 
@@ -1005,7 +1005,7 @@ namespace IXMETRA.IO
             
             // are we initially writing this message
             if (offset == 0) {
-                offset = (int)loggingStream.Position;
+                offset = loggingStream.Position;
                 WriteMessage(message);
             }
 
