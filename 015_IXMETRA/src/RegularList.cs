@@ -98,7 +98,7 @@ namespace IXMETRA
             // Copying a list onto itself would clear it first and leave it empty.
             foreach (T member in toCopy)
             {
-                Add((T)member.Clone());
+                Add(member.Clone());
             }
         }
 
@@ -111,7 +111,7 @@ namespace IXMETRA
             Clear();
             foreach (T member in list)
             {
-                Add((T)member.Clone());
+                Add(member.Clone());
             }
         }
 
