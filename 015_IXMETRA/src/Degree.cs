@@ -631,7 +631,7 @@ namespace IXMETRA
             int secInt = 0;
             double secDbl = 0.0;
 
-            bool strayText = false;
+            bool isDecimal = false;
 
             StringParser parser = new StringParser(text);
             result = (Degree)0.0;
@@ -646,7 +646,7 @@ namespace IXMETRA
             }
             if (degDP == true) {
                 // A fractional degree value must end the text, since no minutes may follow it.
-                strayText = true;
+                isDecimal = true;
             }
 
             // Get ready for next number.
@@ -654,10 +654,10 @@ namespace IXMETRA
 
             // If no number, considder degrees remainder as decimal.
             if (parser.IsEOF || !parser.IsPeekDigit) {
-                strayText = true;
+                isDecimal = true;
             }
 
-            if (strayText) {
+            if (isDecimal) {
                 // Didn't get sufficient, must be decimal degrees.
                 parser.SkipWhiteSpace();
                 if (!parser.IsEOF) {
@@ -676,7 +676,7 @@ namespace IXMETRA
                 return false;
             }
             if (degDP == true) {
-                strayText = true;
+                isDecimal = true;
             }
 
             // Get ready for next number.
@@ -684,10 +684,10 @@ namespace IXMETRA
 
             // If no number, considder as decimal minutes.
             if (parser.IsEOF || !parser.IsPeekDigit) {
-                strayText = true;
+                isDecimal = true;
             }
 
-            if (strayText) {
+            if (isDecimal) {
                 // Didn't get sufficient, must be decimal minutes.
                 parser.SkipWhiteSpace();
                 if (!parser.IsEOF) {
