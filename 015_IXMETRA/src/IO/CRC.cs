@@ -172,14 +172,13 @@ namespace IXMETRA.IO
                 int last = offset + length;
                 for (int i = offset; i < last; i++) {
                     // Get the low byte of the calculation so far.
-                    byte temphigh = (byte)(calc & 0x00FF);
+                    byte lowByte = (byte)(calc & 0x00FF);
                     // Get the high byte of the calculation so far.
-                    byte templow = (byte)(calc >> 8);
+                    byte highByte = (byte)(calc >> 8);
                     // Calculate the new CRC.
-                    calc = (ushort)(table[(byte)(buffer[i] ^ templow)] ^ (temphigh << 8));
+                    calc = (ushort)(table[(byte)(buffer[i] ^ highByte)] ^ (lowByte << 8));
                 }
-                // Each step is table[(calc >> 8) ^ byte] ^ (calc << 8), despite the swapped names
-                // of the temporaries.
+                // Each step is table[(calc >> 8) ^ byte] ^ (calc << 8).
                 return calc;
             }
 
@@ -197,11 +196,11 @@ namespace IXMETRA.IO
                 int last = offset + length;
                 for (int i = offset; i < last; i++) {
                     // Get the low byte of the calculation so far.
-                    byte temphigh = (byte)(calc & 0x00FF);
+                    byte lowByte = (byte)(calc & 0x00FF);
                     // Get the high byte of the calculation so far.
-                    byte templow = (byte)(calc >> 8);
+                    byte highByte = (byte)(calc >> 8);
                     // Calculate the new CRC.
-                    calc = (ushort)(table[(byte)(reverse[buffer[i]] ^ templow)] ^ (temphigh << 8));
+                    calc = (ushort)(table[(byte)(reverse[buffer[i]] ^ highByte)] ^ (lowByte << 8));
                 }
                 return calc;
             }
