@@ -1296,14 +1296,14 @@ namespace IXMETRA.IO
                     added.SetHeight(height);
 
                     int nChar = 0;
-                    int broadness = 0;
+                    int textWidth = 0;
                     // Each pass fills the current wrapped line and opens a new one. usedWidth goes
                     // back to 0 because the rest of the text starts at the left edge.
-                    while (calc.CalcTextBreak(t, (width - usedWidth), ref nChar, ref broadness))
+                    while (calc.CalcTextBreak(t, (width - usedWidth), ref nChar, ref textWidth))
                     {
                         string subText = t.Substring(0, nChar);
                         added.Append(block.GetMode(), subText);
-                        added.SetWidth(usedWidth + broadness);
+                        added.SetWidth(usedWidth + textWidth);
 
                         added = new Line(ident);
                         broken.line.Add(added);
@@ -1315,9 +1315,9 @@ namespace IXMETRA.IO
 
                     if (!string.IsNullOrEmpty(t))
                     {
-                        // Here broadness holds the width that CalcTextBreak reported for the
+                        // Here textWidth holds the width that CalcTextBreak reported for the
                         // leftover text, which fitted.
-                        usedWidth += broadness;
+                        usedWidth += textWidth;
                         added.Append(block.GetMode(), t);
                         added.SetWidth(usedWidth);
                     }
@@ -1616,22 +1616,22 @@ namespace IXMETRA.IO
                 //--- fine tune it.
                 //---
 
-                int broadness = GetTextWidth(text);
+                int textWidth = GetTextWidth(text);
                 // Text that is narrower than the space, not equal to it, counts as fitting without
                 // a break.
-                if (broadness < availWidth)
+                if (textWidth < availWidth)
                 {
                     nChar = text.Length;
-                    actual = broadness;
+                    actual = textWidth;
                     return false;
                 }
 
                 int n = text.Length;
                 // First guess from the width ratio. For example, 40 characters 400 wide in 300 of
                 // space gives a guess of 30 characters.
-                nChar = (availWidth * n) / broadness;
-                broadness = GetTextWidth(text, nChar);
-                if (broadness < availWidth)
+                nChar = (availWidth * n) / textWidth;
+                textWidth = GetTextWidth(text, nChar);
+                if (textWidth < availWidth)
                 {
                     //---
                     //--- We have not found the limit
@@ -1640,13 +1640,13 @@ namespace IXMETRA.IO
                     //--- Go up.
                     //---
 
-                    actual = broadness;
-                    broadness = GetTextWidth(text, nChar + 1);
-                    while (broadness < availWidth)
+                    actual = textWidth;
+                    textWidth = GetTextWidth(text, nChar + 1);
+                    while (textWidth < availWidth)
                     {
                         nChar += 1;
-                        actual = broadness;
-                        broadness = GetTextWidth(text, nChar + 1);
+                        actual = textWidth;
+                        textWidth = GetTextWidth(text, nChar + 1);
                     }
                 }
                 else
@@ -1657,12 +1657,12 @@ namespace IXMETRA.IO
                     //--- Go down.
                     //---
 
-                    broadness = GetTextWidth(text, nChar -= 1);
-                    while (broadness > availWidth)
+                    textWidth = GetTextWidth(text, nChar -= 1);
+                    while (textWidth > availWidth)
                     {
-                        broadness = GetTextWidth(text, nChar -= 1);
+                        textWidth = GetTextWidth(text, nChar -= 1);
                     }
-                    actual = broadness;
+                    actual = textWidth;
                 }
 
                 //---
