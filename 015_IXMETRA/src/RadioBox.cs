@@ -40,7 +40,7 @@ namespace IXMETRA
       }
     }
     
-    protected EventHandler  bb;	// User handler of switch changed event
+    protected EventHandler  identChanged;	// User handler of switch changed event
     protected bool isSet;
     protected int ident;
     protected List<Map> maps;
@@ -152,7 +152,7 @@ namespace IXMETRA
     
     public virtual void OnIdentChanged()
     {
-      EventHandler da = bb;
+      EventHandler da = identChanged;
       if (da != null)
       {
         Args sw = new Args(this);
@@ -164,11 +164,11 @@ namespace IXMETRA
     {// Enable/disable
       add
       {
-        bb = (EventHandler)Delegate.Combine(bb, value);
+        identChanged = (EventHandler)Delegate.Combine(identChanged, value);
       }
       remove
       {
-        bb = (EventHandler)Delegate.Remove(bb, value);
+        identChanged = (EventHandler)Delegate.Remove(identChanged, value);
       }
     }
 

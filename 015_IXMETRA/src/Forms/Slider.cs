@@ -12,7 +12,7 @@ namespace IXMETRA.Forms
 	public class Slider: TrackBar
 	{
 		public PaintEventHandler DrawBackground;
-		EventHandler bs;
+		EventHandler resetToZero;
 		
 		// scroll to zero if true
 		public bool AutoReset{get{return autoReset;}set{autoReset=value;}}
@@ -48,11 +48,11 @@ namespace IXMETRA.Forms
 		public int ValueBeforeReset{get;set;}
 
 		public event EventHandler ResetToZero{
-			// Lock-free subscribe: if another thread changed bs between the read and the swap,
+			// Lock-free subscribe: if another thread changed resetToZero between the read and the swap,
 			// CompareExchange returns that newer list and the loop retries the combine on it.
 			// Unsubscribe below works the same way.
-			add{EventHandler prev=bs;EventHandler h;do{h=prev;EventHandler c=(EventHandler)Delegate.Combine(h,value);prev=System.Threading.Interlocked.CompareExchange(ref bs,c,h);}while(prev!=h);}
-			remove{EventHandler prev=bs;EventHandler h;do{h=prev;EventHandler c=(EventHandler)Delegate.Remove(h,value);prev=System.Threading.Interlocked.CompareExchange(ref bs,c,h);}while(prev!=h);}
+			add{EventHandler prev=resetToZero;EventHandler h;do{h=prev;EventHandler c=(EventHandler)Delegate.Combine(h,value);prev=System.Threading.Interlocked.CompareExchange(ref resetToZero,c,h);}while(prev!=h);}
+			remove{EventHandler prev=resetToZero;EventHandler h;do{h=prev;EventHandler c=(EventHandler)Delegate.Remove(h,value);prev=System.Threading.Interlocked.CompareExchange(ref resetToZero,c,h);}while(prev!=h);}
 		}
 		
 		public Slider()
@@ -425,7 +425,7 @@ namespace IXMETRA.Forms
 			// the value that was reached.
 			ValueBeforeReset=dragDiff;
 			Value=0;
-			EventHandler handler=bs;
+			EventHandler handler=resetToZero;
 			if(handler!=null)
 			{
 				EventArgs args=EventArgs.Empty;
