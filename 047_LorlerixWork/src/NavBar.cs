@@ -15,7 +15,7 @@ namespace Lorlerix.Work
     public class NavBar : ControlComponent
     {
         public static ClockTick Timer = new ClockTick();
-        double cj;
+        double readingDistance;
         private bool smallScreen;
 
         private List<Item> items;
@@ -145,8 +145,8 @@ namespace Lorlerix.Work
 
         public double ReadingDistance
         {
-            get { return cj; }
-            set { cj = value; }
+            get { return readingDistance; }
+            set { readingDistance = value; }
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace Lorlerix.Work
         // Item
         public class Item
         {
-            private Label ck;
+            private Label label;
             private string text;
             private Page page;
             private Button button;
@@ -363,8 +363,8 @@ namespace Lorlerix.Work
 
             public Label MyLabel
             {
-                get { return ck; }
-                set { ck = value; }
+                get { return label; }
+                set { label = value; }
             }
 
             public int Ident
