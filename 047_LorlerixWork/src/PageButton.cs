@@ -12,7 +12,7 @@ namespace Lorlerix.Work
     /// </summary>
     public class PageButton : Button
     {
-        private Page ci;
+        private Page page;
 
         public PageButton()
         {
@@ -23,8 +23,8 @@ namespace Lorlerix.Work
 
         public Page ThePage
         {
-            get { return ci; }
-            set { ci = value; }
+            get { return page; }
+            set { page = value; }
         }
 
         protected override void OnPaint(PaintEventArgs e)
