@@ -11,8 +11,8 @@ namespace Lorlerix.Work.Septentrio
     /// </summary>
     public class Message : GPSMessage
     {
-        private Bytes cl;
-        private DateTime cm;
+        private Bytes data;
+        private DateTime when;
         private bool isQuery;
         private string type;
 
@@ -85,8 +85,8 @@ namespace Lorlerix.Work.Septentrio
 
         public Bytes Data
         {
-            get { return cl; }
-            set { cl = value; }
+            get { return data; }
+            set { data = value; }
         }
 
         public static bool PortKnown
@@ -116,8 +116,8 @@ namespace Lorlerix.Work.Septentrio
 
         public DateTime When
         {
-            get { return cm; }
-            set { cm = value; }
+            get { return when; }
+            set { when = value; }
         }
     }
 }
