@@ -57,7 +57,7 @@ namespace Lorlerix.Work.Septentrio
         /// </summary>
         public class Message
         {
-            private int cn;
+            private int ident;
 
             private GPSMessage message;
             private Bytes      theByte;
@@ -124,11 +124,11 @@ namespace Lorlerix.Work.Septentrio
             {
                 get
                 {
-                    return cn;
+                    return ident;
                 }
                 set
                 {
-                    cn = value;
+                    ident = value;
                 }
             }
         }
