@@ -30,9 +30,9 @@
 	/// Warning, Error and Max are in page units, ten times the stored threshold; 35 here means 3.5
 	/// stored.
 	/// </summary>
-	public double Warning { get { double temp = ff; return temp; } set { ff = value; } } double ff;
-	public double Error   { get { double temp = fg; return temp; } set { fg = value; } } double fg;
-	public double Max     { get { double temp = fh; return temp; } set { fh = value; } } double fh;
+	public double Warning { get { double temp = warning; return temp; } set { warning = value; } } double warning;
+	public double Error   { get { double temp = error; return temp; } set { error = value; } } double error;
+	public double Max     { get { double temp = max; return temp; } set { max = value; } } double max;
 	bool      smallScreen;
 	bool      showConfig;
 
