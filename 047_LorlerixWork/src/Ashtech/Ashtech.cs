@@ -112,14 +112,14 @@ namespace Lorlerix.Work.Ashtech
           // The almanac week field is only eight bits wide, so it is compared with the low eight
           // bits of the reference week and the difference is folded into -128..128. Example: WN 2,
           // refWN 1023 gives 2 - 255 = -253, folded to 3, so WN becomes 1026.
-          int despat = WN - (refWN % 256);
-          if (despat < -128)
-            despat += 256;
-          else if (despat > 128)
-            despat -= 256;
+          int weekDiff = WN - (refWN % 256);
+          if (weekDiff < -128)
+            weekDiff += 256;
+          else if (weekDiff > 128)
+            weekDiff -= 256;
           // The almanac week is rebuilt as the full reference week plus the folded difference, so
           // an almanac may lie a little before or after the reference week.
-          WN = refWN + despat;
+          WN = refWN + weekDiff;
 
           // Time of almanac uses the unwrapped week; time of issue uses the reference week as
           // sent.
@@ -257,12 +257,12 @@ namespace Lorlerix.Work.Ashtech
           int refWN = reader.ReadIntAsShort();
           double TOW = reader.ReadIntAsLong();
 
-          int despat = WN - (refWN % 256);
-          if (despat < -128)
-            despat += 256;
-          else if (despat > 128)
-            despat -= 256;
-          WN = refWN + despat;
+          int weekDiff = WN - (refWN % 256);
+          if (weekDiff < -128)
+            weekDiff += 256;
+          else if (weekDiff > 128)
+            weekDiff -= 256;
+          WN = refWN + weekDiff;
 
           TOA = new GPSTime(WN, TOWA);
           TOI = new GPSTime(refWN, TOW);
