@@ -86,7 +86,7 @@ namespace Lorlerix.Demod
 			// Constants used while drawing the response
 			float originX = 20;
 			float originY = 20;
-			float des = 150;
+			float rowHeight = 150;
 			int num = 0;
 
 			int numberOfStations = stations.Count;
@@ -99,7 +99,7 @@ namespace Lorlerix.Demod
 					originX = 20;
 					if (num > 0)
 					{
-						originY = originY + des;
+						originY = originY + rowHeight;
 					}
 					graphics.TranslateTransform((originX-stationsDisplay[i].OffsetF), originY);
 					// Labels are drawn only for the first station of each row, and their data item
