@@ -22,7 +22,7 @@ namespace Lorlerix.Device.VeltaVel
 		/// <summary>
 		/// This is the data being held
 		/// </summary>
-		private T type;
+		private T data;
 
 		#endregion
 
@@ -35,7 +35,7 @@ namespace Lorlerix.Device.VeltaVel
 		/// </summary>
 		public TypeHolder(T t)
 		{	   
-			type = t;
+			data = t;
 		}
 
 		public static implicit operator TypeHolder<T>(T t)
@@ -45,7 +45,7 @@ namespace Lorlerix.Device.VeltaVel
 		
 		public static implicit operator T(TypeHolder<T> holder)
 		{
-			return holder.type;
+			return holder.data;
 		}
 
 		#endregion
@@ -59,7 +59,7 @@ namespace Lorlerix.Device.VeltaVel
 		{
 			// Validity is an equality test against the sentinel, so a real reading equal to
 			// Invalid (for example -2e+10 for float or double) is reported as invalid.
-			get { return !type.Equals(Invalid); }
+			get { return !data.Equals(Invalid); }
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace Lorlerix.Device.VeltaVel
 		/// </summary>
 		public T Value
 		{
-			get { return type; }
+			get { return data; }
 			set { Set(value); }
 		}
 
@@ -82,7 +82,7 @@ namespace Lorlerix.Device.VeltaVel
 		{
 			// Reset stores default(T) rather than Invalid, so a reset holder still reports IsValid
 			// as true unless Invalid is itself the default.
-			type=default(T);		
+			data=default(T);		
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace Lorlerix.Device.VeltaVel
 		/// </summary>
 		public void Set(T t)
 		{
-			type = t;
+			data = t;
 		}
 		
 		/// <summary>
@@ -98,7 +98,7 @@ namespace Lorlerix.Device.VeltaVel
 		/// </summary>
 		public override string ToString()
 		{
-			if (IsValid) return type.ToString();
+			if (IsValid) return data.ToString();
 			else		 return "Invalid";
 		}
 

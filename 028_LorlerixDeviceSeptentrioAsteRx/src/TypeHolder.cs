@@ -14,11 +14,11 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         /// </summary>
         static public T Invalid;
 
-        private T type;
+        private T data;
 
         public TypeHolder(T t)
         {
-            type = t;
+            data = t;
         }
 
         public static implicit operator TypeHolder<T>(T t)
@@ -29,18 +29,18 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 
         public static implicit operator T(TypeHolder<T> holder)
         {
-            return holder.type;
+            return holder.data;
         }
 
         public Boolean IsValid
         {
             // Validity is a comparison against the sentinel, not a separate flag.
-            get { return !type.Equals(TypeHolder<T>.Invalid); }
+            get { return !data.Equals(TypeHolder<T>.Invalid); }
         }
 
         public T Value
         {
-            get { return type; }
+            get { return data; }
             set { Set(value); }
         }
 
@@ -48,18 +48,18 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         {
             // Resets to default(T), not to Invalid, so a reset holder reads as valid unless the
             // sentinel is also default(T).
-            type = default(T);
+            data = default(T);
         }
 
         public void Set(T t)
         {
-            type = t;
+            data = t;
         }
 
         public override string ToString()
         {
             if (IsValid)
-                return type.ToString();
+                return data.ToString();
             return "Invalid";
         }
     }
