@@ -44,9 +44,9 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
         {
             get
             {
-                // Reads the spinner selection directly; it is cast before any null check, so this
+                // Reads the spinner selection directly, with no null check, so this
                 // binding should only be evaluated once a beam is selected.
-                return ((KVPair<string, object>)beams.Selection).Key;
+                return beams.Selection.Key;
             }
         }
 
