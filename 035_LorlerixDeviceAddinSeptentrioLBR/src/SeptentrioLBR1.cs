@@ -30,7 +30,7 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
         private string decoderVersion;
         private string id = "";
         private string unitID = "";
-        private string gnnsFirmware;
+        private string gnssFirmware;
         private bool frameSync;
         private bool signalLock;
         private bool accessEnabled;
@@ -268,10 +268,10 @@ namespace Lorlerix.DeviceAddin.SeptentrioLBR1
 
         public string GNSSFirmware
         {
-            get { return gnnsFirmware; }
+            get { return gnssFirmware; }
             set 
             { 
-                gnnsFirmware = value;
+                gnssFirmware = value;
                 RaisePropertyChanged("GNSSFirmware");
             }
         }
