@@ -102,7 +102,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
         private string psrElevMask;
         private string pppElevMask;
         private string currentInterval;
-        private string currentPloarity;
+        private string currentPolarity;
         private PPPSolutionType pppType;
         private CheckedClientSocketDevice nmeaSocket;
         private NMEAFilter nmeaFilter;
