@@ -974,7 +974,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                     // Needs at least two lines; a shorter reply throws IndexOutOfRangeException,
                     // which the catch below logs.
                     string msgline = lines[1];
-                    string[] lineParth = msgline.Split(',');
+                    string[] lineParts = msgline.Split(',');
 
                     double msgElevMask = 0;
                     //EC + constillation + Elevation angle+ wait time + Experting time
@@ -983,17 +983,17 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                     {
                         // TryParse sets the out value to 0 on failure, so an unreadable field sets
                         // the mask to 0. The int cast truncates, e.g. 12.7 becomes 12.
-                        double.TryParse(lineParth[2], out msgElevMask);
+                        double.TryParse(lineParts[2], out msgElevMask);
                         this.ElevationMask = (int)msgElevMask;
                     }
                     else if (messageText.Contains("get"))
                     {
                         msgline = lines[2];
-                        lineParth = msgline.Split(',');
+                        lineParts = msgline.Split(',');
 
                         if (msgline.Contains("PVT"))
                         {
-                            double.TryParse(lineParth[2], out msgElevMask);
+                            double.TryParse(lineParts[2], out msgElevMask);
                             this.ElevationMask = (int)msgElevMask;
                         }
                     }
@@ -1020,19 +1020,19 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 if(messageText.Contains("EventParameters"))
                 {
                     string msgline = lines[1];
-                    string[] lineParth = msgline.Split(',');
+                    string[] lineParts = msgline.Split(',');
                     // Only a line with at least three comma-separated fields carries a marker
                     // name; otherwise the current marker is kept.
-                    if (lineParth.Length > 2)
+                    if (lineParts.Length > 2)
                     {
-                        EventMarker = lineParth[2].Trim();
+                        EventMarker = lineParts[2].Trim();
                     }
                 }
 
                 if (messageText.Contains("SBASCONTROL"))
                 {
                     string msgline = lines[0];
-                    string[] lineParth = msgline.Split(' ');
+                    string[] lineParts = msgline.Split(' ');
 
                     // The result goes back through SBASMode as the string "True" or "False", which
                     // SBASMode_ValueChanged compares exactly.
@@ -1049,7 +1049,7 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 if (messageText.Contains("PPPSOURCE"))
                 {
                     string msgline = lines[0];
-                    string[] lineParth = msgline.Split(' ');
+                    string[] lineParts = msgline.Split(' ');
 
                     // Any source other than ULTRA, including none, is treated as Apex.
                     if(msgline.Contains("APEX"))
@@ -1069,22 +1069,22 @@ namespace Lorlerix.DeviceAddin.RalvoZo
                 if (messageText.Contains("NMEAFORMAT GGA_LATITUDE"))
                 {
                     string msgline = lines[0];
-                    string[] lineParth = msgline.Split(' ');
+                    string[] lineParts = msgline.Split(' ');
                     // The first character of the third space-separated token is dropped and the
                     // rest must parse as an integer; fewer tokens or a non-number throw and are
                     // logged below.
-                    lineParth[2] = lineParth[2].Substring(1);
-                    oem6.Control.Precision.Value = Convert.ToInt32(lineParth[2]);
+                    lineParts[2] = lineParts[2].Substring(1);
+                    oem6.Control.Precision.Value = Convert.ToInt32(lineParts[2]);
                     RaisePropertyChanged("OEM6NMEAPrecision");                                        
                 }
 
                 if(messageText.Contains("GGAQUALITY"))
                 {
                     string msgline = lines[0];
-                    string[] lineParth = msgline.Split(' ');
+                    string[] lineParts = msgline.Split(' ');
                     // Reads the tenth space-separated token; a shorter line throws and is logged
                     // below.
-                    oem6.Control.DQI.Value = Convert.ToUInt32(lineParth[9]);
+                    oem6.Control.DQI.Value = Convert.ToUInt32(lineParts[9]);
                     RaisePropertyChanged("OEM6PPPDqi");
                 }
 
