@@ -67,7 +67,7 @@ namespace Lorlerix.API
 
                 // Clones rather than references the source value, so later changes to either
                 // feature stay independent.
-                Value = (UKOOAStatistics)copyFrom.Value.Clone();
+                Value = copyFrom.Value.Clone();
             }
             catch (PositionFeature<UKOOAStatistics>.Exception) { }
         }
