@@ -227,7 +227,7 @@ namespace Lorlerix.Device.HostSideAdapters
             // The host object is wrapped in a view-to-contract adapter so it can be handed across
             // the add-in boundary through the contract.
             HostObjectViewToContractHostAdapter adaptedHost =
-                new HostObjectViewToContractHostAdapter((HostObject)host);
+                new HostObjectViewToContractHostAdapter(host);
             contract.Initialize(adaptedHost);
         }
 
