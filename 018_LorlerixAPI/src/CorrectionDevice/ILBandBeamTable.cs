@@ -16,8 +16,8 @@ namespace Lorlerix.API.CorrectionDevice
         /// <summary>
         /// Checks whether the given beam exist in the LBand Beam table.
         /// </summary>
-        /// <param name="channlelId">The channel ID</param>
+        /// <param name="channelId">The channel ID</param>
         /// <returns>True if the beam exists</returns>
-        bool BeamExists(String channlelId);
+        bool BeamExists(String channelId);
     }
 }
