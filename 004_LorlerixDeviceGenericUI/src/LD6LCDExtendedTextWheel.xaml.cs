@@ -359,7 +359,7 @@ namespace Lorlerix.Device.Generic.UI
                 // With a single item the window holds only that item, at position 0.
                 if (listItemArray[listIndex] != null && listItemArray[listIndex].Count == 1)
                 {
-                    charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][0]));
+                    charListArray[listIndex].Items.Add(listItemArray[listIndex][0]);
 
                     textBoxArray[listIndex].Content = ((TextWheelItem)(charListArray[listIndex].Items.GetItemAt(0))).Name.ToString();
                 }
@@ -370,13 +370,13 @@ namespace Lorlerix.Device.Generic.UI
                     // selected one.
                     if (selectedItemIndex == 0)
                     {
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][1]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][0]));
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][1]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][0]);
                     }
                     else
                     {
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][0]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][1]));
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][0]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][1]);
                     }
 
                     textBoxArray[listIndex].Content = ((TextWheelItem)(charListArray[listIndex].Items.GetItemAt(1))).Name.ToString();
@@ -386,21 +386,21 @@ namespace Lorlerix.Device.Generic.UI
                 {
                     if (selectedItemIndex == 0)
                     {
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][listItemArray[listIndex].Count - 1]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][0]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][1]));
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][listItemArray[listIndex].Count - 1]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][0]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][1]);
                     }
                     else if (selectedItemIndex == (listItemArray[listIndex].Count - 1))
                     {
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][selectedItemIndex - 1]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][(selectedItemIndex)]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][0]));
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][selectedItemIndex - 1]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][(selectedItemIndex)]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][0]);
                     }
                     else
                     {
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][selectedItemIndex - 1]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][(selectedItemIndex)]));
-                        charListArray[listIndex].Items.Add((TextWheelItem)(listItemArray[listIndex][(selectedItemIndex + 1)]));
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][selectedItemIndex - 1]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][(selectedItemIndex)]);
+                        charListArray[listIndex].Items.Add(listItemArray[listIndex][(selectedItemIndex + 1)]);
                     }
 
                     textBoxArray[listIndex].Content = ((TextWheelItem)(charListArray[listIndex].Items.GetItemAt(1))).Name.ToString();
