@@ -103,11 +103,11 @@ namespace Lorlerix.Device.Generic.UI {
             // setters. Copying the style's setters into local values lets a style still change
             // them.
             foreach (Setter newStyleSetter in newStyle.Setters) {
-                if (((DependencyProperty)(newStyleSetter.Property) == GuideAnimationSyncFromProperty)) {
+                if ((newStyleSetter.Property == GuideAnimationSyncFromProperty)) {
                     this.SetValue(GuideAnimationSyncFromProperty, newStyleSetter.Value);
                 }
                 else {
-                    if (((DependencyProperty)(newStyleSetter.Property) == GuideAnimationSyncToProperty)) {
+                    if ((newStyleSetter.Property == GuideAnimationSyncToProperty)) {
                         this.SetValue(GuideAnimationSyncToProperty, newStyleSetter.Value);
                     }
                 }
