@@ -92,7 +92,7 @@ namespace Lorlerix.Device.LD6
         private void Enter_Click(object sender, RoutedEventArgs e)
         {
 
-            TextWheelItem selectedItem = (TextWheelItem)period.SelectedItem;
+            TextWheelItem selectedItem = period.SelectedItem;
 
             string saveFile = "";
 
