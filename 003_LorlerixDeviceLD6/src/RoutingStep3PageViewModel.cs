@@ -688,8 +688,7 @@ namespace Lorlerix.Device.LD6
         {            
             if( deviceListSelection.Value is DeviceType )
             {
-                // The cast goes through object because Value is held untyped on the item.
-                DeviceType t = (DeviceType)(object)deviceListSelection.Value;
+                DeviceType t = (DeviceType)deviceListSelection.Value;
                 
                 switch (t)
                 {
