@@ -65,10 +65,10 @@ namespace Lorlerix.Device.Generic.UI
         /// </summary>
         public void initialiseExtendedTextWheel(int number)
         {
-            MillimeterToPixelConverter millimeters = new MillimeterToPixelConverter();
+            MillimeterToPixelConverter millimeterToPixelConverter = new MillimeterToPixelConverter();
 
             // Font height is 3.5 mm expressed in pixels for this panel.
-            double fontSize = (double)millimeters.Convert(3.5, typeof(double),
+            double fontSize = (double)millimeterToPixelConverter.Convert(3.5, typeof(double),
                 new object(), System.Globalization.CultureInfo.CurrentUICulture);
 
             this.FontSize = fontSize;
