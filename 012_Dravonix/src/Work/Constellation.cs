@@ -91,10 +91,11 @@ namespace Dravonix.Work
                     Degree elev = sv.Elevation.AsDegree;
                     Heading azi = sv.Azimuth.AsHeading;
 
+                    // Glonass is stored as slot 1 upward, as in AddGSA (e.g. 65 becomes 1).
                     if (sv.IsGlonass)
                     {
-                        gloIdents.Add(sv.PRN);
-                        UpdateGlonass(sv.PRN, elev, azi);
+                        gloIdents.Add(sv.PRN - 64);
+                        UpdateGlonass(sv.PRN - 64, elev, azi);
                     }
                     else if(sv.IsGPS)
                     {
@@ -118,7 +119,7 @@ namespace Dravonix.Work
                     }
                 }
             }
-            else if(gsv.Mode == ConstellationMode.Glo || gsv.Mode == ConstellationMode.GPSGlo)
+            if(gsv.Mode == ConstellationMode.Glo || gsv.Mode == ConstellationMode.GPSGlo)
             {
                 //remove any Glo SV that no longer appear
                 int count = glonass.Count;
