@@ -168,6 +168,31 @@ namespace Dravonix.Tests
         }
 
         [Fact]
+        public void GSV_CombinedGPSGlonassSet_KeepsOneEntryPerGlonassSVAndDropsLostOnes()
+        {
+            var c = new Constellation(new StandardSystemStatus());
+            var gsv = new GSVMessage { Talker = "GN" };
+            foreach (int prn in new[] { 4, 5, 65, 66 })
+                gsv.AddSV(new GSVMessage.SV(prn, 30, 90));
+            c.AddGSV(gsv);
+            var gsa = new GSAMessage();
+            gsa.AddSV(65);
+            gsa.AddSV(66);
+            c.AddGSA(gsa);
+            // GSA's 65 and 66 are GSV's 65 and 66: two GLONASS SVs, both used.
+            Assert.Equal(2, c.Glonass.Count);
+            Assert.Equal(2, c.NmrGlonassUsed);
+
+            // GLONASS 66 is no longer in view.
+            gsv = new GSVMessage { Talker = "GN" };
+            foreach (int prn in new[] { 4, 5, 65 })
+                gsv.AddSV(new GSVMessage.SV(prn, 30, 90));
+            c.AddGSV(gsv);
+            Assert.Equal(2, c.GPS.Count);
+            Assert.Equal(1, c.Glonass.Count);
+        }
+
+        [Fact]
         public void Targets_RangeBearing_FromAntennaAndFromVesselCentre()
         {
             using (var rig = new Rig())
