@@ -1090,9 +1090,13 @@ namespace Dravonix.Model
 
         private static double TidyHeadingValue(double headingValue)
         {
-            // Values within 0.05 of 360 snap to 0 so that F1 never prints "360.0". Negative inputs
-            // stay negative after %.
+            // Values within 0.05 of 360 snap to 0 so that F1 never prints "360.0". C# % keeps the
+            // sign, so a negative remainder is lifted by 360.
             headingValue = headingValue % 360;
+            if (headingValue < 0)
+            {
+                headingValue += 360;
+            }
             if (headingValue >= 359.95)
             {
                 return 0;
