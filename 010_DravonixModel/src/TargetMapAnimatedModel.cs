@@ -1963,11 +1963,15 @@ namespace Dravonix.Model
 
         /// <summary>
         /// Folds a heading into 0..360 and returns 359.95 or more as 0, so a displayed "360.0" does
-        /// not occur. Negative inputs stay negative.
+        /// not occur.
         /// </summary>
         private static double TidyHeadingValue(double headingValue)
         {
             headingValue %= 360;
+            if (headingValue < 0)
+            {
+                headingValue += 360;
+            }
 
             if (headingValue >= 359.95)
             {
