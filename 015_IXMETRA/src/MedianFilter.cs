@@ -29,9 +29,9 @@ namespace IXMETRA
         private void SetWidth(int value)
         {   if (value == width) return;
             width = value;
+            EnsureSize();
             sorted.List.Capacity = width;
             arrival.List.Capacity = width;
-            EnsureSize();
         }
         private int width;
 
