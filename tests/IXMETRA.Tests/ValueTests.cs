@@ -52,6 +52,16 @@ namespace IXMETRA.Tests
         }
 
         [Fact]
+        public void MedianFilterKeepsTheNewestSamplesWhenNarrowed()
+        {
+            MedianFilter filter = new MedianFilter();
+            for (int i = 1; i <= 5; i++) filter.Add(i);
+            filter.Width = 3;
+            Assert.Equal(3, filter.Count);
+            Assert.Equal(5, filter.Add(6), 12);
+        }
+
+        [Fact]
         public void Stats2DFormsTheErrorEllipseOfItsSamples()
         {
             Stats2D stats = new Stats2D();
