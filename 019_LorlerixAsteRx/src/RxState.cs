@@ -131,9 +131,9 @@ namespace Lorlerix.AsteRx
 					break;
 					// May have been handled OK by the message filter
 				case Parser.Mode.BlockAccepted:
-					// Only a pending Warning is cleared, so an accepted block leaves Fault or
-					// Normal as they are.
-					if (this.ioError == ErrorLevelMode.Warning)
+					// A pending Warning or Fault is cleared; an accepted block leaves Normal as
+					// it is.
+					if (this.ioError == ErrorLevelMode.Warning || this.ioError == ErrorLevelMode.Fault)
 						SetIOError(ErrorLevelMode.None);
 					break;
 			}
