@@ -171,9 +171,9 @@ namespace Lorlerix.Device.VeltaVel
 
 		/// <summary>
 		/// Counts every set bit in each constellation's two 32-bit masks and records a PRN string
-		/// for each one. Bit j maps to PRN j+1, or to j+193 for QZSS and j+120 for SBAS. For
-		/// example, bit 2 set in a QZSS mask gives "195". satsUsed is a byte, so a total above 255
-		/// wraps.
+		/// for each one. Bit j of the first mask maps to PRN j+1, or to j+193 for QZSS and j+120
+		/// for SBAS, and bit j of the second mask to the PRN 32 above that. For example, bit 2 set
+		/// in a QZSS first mask gives "195". satsUsed is a byte, so a total above 255 wraps.
 		/// </summary>
 		private void satellitesUsed(List<constellation> local)
 		{
@@ -186,8 +186,7 @@ namespace Lorlerix.Device.VeltaVel
 				uint ss2 = vs.set2;
 				for (int j=0; j<PRNs; j++)
 				{
-					// A bit set at position j in both masks adds the same PRN twice and counts it
-					// twice.
+					// Bit j of the second mask stands for the PRN 32 above bit j of the first.
 					if ((ss1 & 1) == 1) 
 					{
 						extra=1;		// e.g. extra=1 means a zero-based array, where the reported data is 1-based.
@@ -212,7 +211,7 @@ namespace Lorlerix.Device.VeltaVel
 						if (vs.system == LorlerixSystemType.SBAS)
 							extra = 120;
 				
-						vs.prns.Add((j+extra).ToString());
+						vs.prns.Add((j+extra+PRNs).ToString());
 						satsUsed++;
 					}
 					ss1 >>= 1;
