@@ -262,16 +262,15 @@ namespace Lorlerix.Device.VeltaVel
 				{
 					if ((set1 & 0x0001) == 0x0001)
 					{
-						// Bit i of set1 or set2 gives the number i + 1, so bit 0 is 1 and bit 31
-						// is 32. A bit set in both words adds the same number twice and counts
-						// twice in satsUsed.
+						// Bit i of set1 gives the number i + 1, so bit 0 is 1 and bit 31 is 32;
+						// bit i of set2 gives i + 33, so set2 holds 33 to 64.
 						c.prns.Add((i + 1).ToString());
 						satsUsed++;
 					}
 
 					if ((set2 & 0x0001) == 0x0001)
 					{
-						c.prns.Add((i + 1).ToString());
+						c.prns.Add((i + 33).ToString());
 						satsUsed++;
 					}
 					set1 >>= 1;
