@@ -232,6 +232,26 @@ namespace VeltaVel.Tests
         }
 
         [Fact]
+        public void SecondSatelliteMaskGivesTheUpperPrns()
+        {
+            // two ints, three doubles, 22 floats, utc offset and status, then one GPS mask with
+            // bit 0 set in both words, and no stations
+            Action<BinaryWriter> body = w =>
+            {
+                w.Write(0); w.Write(0);
+                w.Write(51.5); w.Write(-0.29); w.Write(40.0);
+                for (int i = 0; i < 22; i++) w.Write(0f);
+                w.Write(0); w.Write(0);
+                w.Write(1); w.Write(0); w.Write(1); w.Write(1);
+                w.Write(0);
+            };
+            LorlerixBestSolution best = (LorlerixBestSolution)Decode(LorlerixBestSolution.Type, 345600000, body);
+            LorlerixSolutions solutions = (LorlerixSolutions)Decode(LorlerixSolutions.Type, 345600000, body);
+            Assert.Equal(new[] { "1", "33" }, best.constellations.Single().prns);
+            Assert.Equal(new[] { "1", "33" }, solutions.constellations.Single().prns);
+        }
+
+        [Fact]
         public void RangeLogCutShortIsRejected()
         {
             // three records announced, one and a half sent
