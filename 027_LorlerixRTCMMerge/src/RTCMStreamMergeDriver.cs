@@ -704,8 +704,8 @@ namespace Lorlerix.RTCMMerge
                 // timer releases the lock after MODE_SWITCH_TIMEOUT (3000 ms).
                 ModeSwitch.Lock = true;
 
-                this.oemProxy.Control.Device.SendMessage(new StdMessage("Save Config", Encoding.ASCII.GetBytes("SAVECONFIG\r\n")));
                 this.oemProxy.Control.Device.SendMessage(new StdMessage("Set Interface Mode", Encoding.ASCII.GetBytes("INTERFACEMODE COM3 " + chosen + " NOVATEL OFF\r\n")));
+                this.oemProxy.Control.Device.SendMessage(new StdMessage("Save Config", Encoding.ASCII.GetBytes("SAVECONFIG\r\n")));
 
                 this.modeSwitchTimeout.Start();
             }
