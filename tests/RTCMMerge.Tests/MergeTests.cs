@@ -51,9 +51,11 @@ namespace RTCMMerge.Tests
                 // LBAND's last correction is older than the 80 s DGNSS limit.
                 rig.Lband.Send(1, 90);
 
-                Assert.True(Wait.Until(() => rig.Receiver.Skip(receiverFrom).Contains("INTERFACEMODE COM3 RTCM NOVATEL OFF\r\n"), 10000),
-                    "no switch command: " + string.Join("|", rig.Receiver));
-                Assert.Contains("SAVECONFIG\r\n", rig.Receiver.Skip(receiverFrom));
+                Assert.True(Wait.Until(() => rig.Receiver.Skip(receiverFrom).Contains("INTERFACEMODE COM3 RTCM NOVATEL OFF\r\n")
+                    && rig.Receiver.Skip(receiverFrom).Contains("SAVECONFIG\r\n"), 10000), "no switch command: " + string.Join("|", rig.Receiver));
+                // The new mode is set before the configuration is saved.
+                var switchCommands = rig.Receiver.Skip(receiverFrom).ToList();
+                Assert.True(switchCommands.IndexOf("INTERFACEMODE COM3 RTCM NOVATEL OFF\r\n") < switchCommands.IndexOf("SAVECONFIG\r\n"), string.Join("|", switchCommands));
                 // The switch saves the source after it sends the commands, then tells the status port.
                 Assert.True(Wait.Until(() => rig.Status.Text.Contains("RTCM Switch settings updated: RTCM\r\n"), 5000), rig.Status.Text);
                 RTCMSwitchState.loadSettings();
