@@ -93,10 +93,10 @@ namespace Lorlerix.API.GNSSDevice
 						
 						// dummy message support
 						MessageSupport mSupport = new MessageSupport("");
-						// Each entry is read into a throwaway object, so this call consumes the
-						// stream but leaves the existing ports unchanged; only currentIndex is
-						// taken from the data.
+						// Each entry is read into a throwaway object and its enabled flag is
+						// applied to the entry of the same name on this object's port.
 						mSupport.ReadFrom(reader);				
+						ports[i].Find(mSupport.Name).IsEnabled = mSupport.IsEnabled;
 					}		
 				}
 				
