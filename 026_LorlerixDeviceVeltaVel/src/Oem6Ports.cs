@@ -78,9 +78,9 @@ namespace Lorlerix.Device.VeltaVel
         }
 
         /// <summary>
-        /// Only currentIndex is applied to this object. The ports and messages read are built and
-        /// then dropped. Any read error returns false, and currentIndex may already have changed by
-        /// then.
+        /// The current index and each message's enabled flag are applied to this object's ports,
+        /// matched by message name. Any read error returns false, and currentIndex may already have
+        /// changed by then.
         /// </summary>
         public bool ReadFrom(BinaryReader reader)
         {
@@ -97,6 +97,7 @@ namespace Lorlerix.Device.VeltaVel
                     {
                         MessageSupport msg = new MessageSupport("");			// constructor to make messages
                         msg.ReadFrom(reader);
+                        ports[i].Find(msg.Name).IsEnabled = msg.IsEnabled;
                     }
                 }
                 return true;
