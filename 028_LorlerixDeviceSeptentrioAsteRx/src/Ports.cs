@@ -131,9 +131,9 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 		{
 			try
 			{
-				// Reads the same layout WriteTo produces; the current index is taken directly, but
-				// the decoded ports and messages are built into locals and are not stored in this
-				// object.
+				// Reads the same layout WriteTo produces; the current index is taken directly, and
+				// each decoded message's enabled flag is applied to the message of the same name on
+				// this object's port.
 				currentIndex = reader.ReadInt32();
 				int stop = reader.ReadInt32();
 				AsteRxPorts wrkPorts = new AsteRxPorts(stop);
@@ -145,6 +145,7 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 					{
 						MessageSupport newSupport = new MessageSupport("");
 						newSupport.ReadFrom(reader);
+						ports[i].Find(newSupport.Name).IsEnabled = newSupport.IsEnabled;
 					}
 				}
 				return true;
