@@ -123,9 +123,9 @@ namespace Lorlerix.Device.SeptentrioAsteRx
 					}
 				}
 			}
-			// New commands go to the head, so a fresh request is sent on the next tick ahead of
-			// older retries.
-			bytes.Insert(0,new AsteRxMessage(_bytes, desc, ident));
+			// New commands go to the tail, so commands queued together are sent in the order
+			// they were queued.
+			bytes.Add(new AsteRxMessage(_bytes, desc, ident));
 		}
 		public void HandleMessages(object sender, EventArgs args)
 		{
