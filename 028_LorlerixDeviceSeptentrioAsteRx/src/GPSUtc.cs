@@ -57,6 +57,11 @@ namespace Lorlerix.Device.SeptentrioAsteRx {
         /// </summary>
         /// <param name="message">Source for data.</param>
         public virtual bool SetFrom(Message message) {
+            // A query, or a block of another type, is refused and leaves every field zeroed.
+            if (message.IsQuery || message.GetType() != Type) {
+                Zero();
+                return false;
+            }
             // True means success, despite the name.
             bool bad = true;
             try {
