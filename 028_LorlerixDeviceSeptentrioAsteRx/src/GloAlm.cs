@@ -42,6 +42,12 @@ namespace Lorlerix.Device.SeptentrioAsteRx
         /// </summary>
         public virtual bool SetFrom(Message message)
         {
+            // A query, or a block of another type, is refused and leaves the record zeroed.
+            if (message.IsQuery || message.GetType() != Type)
+            {
+                this.Zero();
+                return false;
+            }
             bool ok = true;
             try
             {
