@@ -159,6 +159,21 @@ namespace Lorlerix.API.GNSS.Tests
         }
     }
 
+    public class PortsTests
+    {
+        [Fact]
+        public void PortsDecodedFromTheirBytesTakeTheStoredMessageSwitches()
+        {
+            StdPorts saved = new StdPorts(1), restored = new StdPorts(1);
+            saved.SetPort(0, new StdPort("COM1"));
+            restored.SetPort(0, new StdPort("COM1"));
+            saved[0].RMC.IsEnabled = true;
+            Assert.True(restored.Decode(saved.Encode()));
+            Assert.True(restored[0].RMC.IsEnabled);
+            Assert.False(restored[0].GGA.IsEnabled);
+        }
+    }
+
     public class PositionSetTests
     {
         static Position MakePosition(int ident, PositionService service, int nmrSV, double hdop)
