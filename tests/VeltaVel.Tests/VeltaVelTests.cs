@@ -263,6 +263,18 @@ namespace VeltaVel.Tests
         }
 
         [Fact]
+        public void PortsDecodedFromTheirBytesTakeTheStoredMessageSwitches()
+        {
+            Oem6Ports saved = new Oem6Ports(1), restored = new Oem6Ports(1);
+            saved.SetPort(0, new Oem6Port("COM1"));
+            restored.SetPort(0, new Oem6Port("COM1"));
+            saved[0].RMC.IsEnabled = true;
+            Assert.True(restored.Decode(saved.Encode()));
+            Assert.True(restored[0].RMC.IsEnabled);
+            Assert.False(restored[0].GGA.IsEnabled);
+        }
+
+        [Fact]
         public void CommandIsResentUntilTheReceiverAcknowledgesIt()
         {
             Loopback.OnTimerThread(timer =>
