@@ -170,6 +170,46 @@ namespace AsteRx.Tests
         }
 
         [Fact]
+        public void AlmanacBlocksRefuseABlockOfAnotherType()
+        {
+            Message message = new Message(PVTCartesian.Type, false);
+            message.Data = new Bytes(new byte[64]);
+            Assert.False(new Lorlerix.Device.SeptentrioAsteRx.GPSIono().SetFrom(message));
+            Assert.False(new GPSUtc().SetFrom(message));
+            Assert.False(new GloAlm().SetFrom(message));
+        }
+
+        [Fact]
+        public void PortsDecodedFromTheirBytesTakeTheStoredMessageSwitches()
+        {
+            AsteRxPorts saved = new AsteRxPorts(1), restored = new AsteRxPorts(1);
+            saved.SetPort(0, new AsteRxPort("COM1"));
+            restored.SetPort(0, new AsteRxPort("COM1"));
+            saved[0].RMC.IsEnabled = true;
+            Assert.True(restored.Decode(saved.Encode()));
+            Assert.True(restored[0].RMC.IsEnabled);
+            Assert.False(restored[0].GGA.IsEnabled);
+        }
+
+        [Fact]
+        public void SetupForQCSavesToBootAfterItsSettings()
+        {
+            Loopback.OnTimerThread(timer =>
+            {
+                AsteRxDevice device = new AsteRxDevice(timer);
+                List<string> sent = new List<string>();
+                device.BytesOut += bytes => sent.Add(bytes.DirectString().Trim());
+                AsteRxDevice.ControlPort = "COM1";
+
+                device.SetupForQC(this, EventArgs.Empty);
+                for (int i = device.BytesMessageCount; i > 0; i--)
+                    device.HandleBytes(this, EventArgs.Empty);
+                Assert.StartsWith("setSBFOutput,Stream7,", sent.First());
+                Assert.Equal("exeCopyConfigFile,Current,Boot", sent.Last());
+            });
+        }
+
+        [Fact]
         public void CommandsAtStartGoOutOneAtATimeUntilAnswered()
         {
             Loopback.OnTimerThread(timer =>
