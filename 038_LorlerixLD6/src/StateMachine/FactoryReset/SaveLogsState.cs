@@ -80,7 +80,7 @@ namespace Lorlerix.LD6.StateMachine.FactoryReset
             string factoryFile = Path.Combine(factoryDefaults, path);
 
             // A file is moved when the user may edit it or when no factory version exists;
-            // anything with a factory copy is left for the reset to overwrite.
+            // anything else stays in place, as the reset only fills in files that are missing.
             bool move = toBackup.Contains(path.ToLowerInvariant()) ||       // this file needs to be modified by user
                             !File.Exists(factoryFile);                      // cannot find factory version of this file
 
