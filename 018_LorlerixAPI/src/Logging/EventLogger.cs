@@ -318,7 +318,8 @@ namespace Lorlerix.API.Logging {
 
 		/// <summary>
 		/// Each call opens, appends one tab-separated line and closes the file. The mutex is taken
-		/// only after the writer opens, and it is released in finally only if it was acquired.
+		/// before the writer opens, so another process holding the file is waited for, and it is
+		/// released in finally only if it was acquired.
 		/// </summary>
 		void WriteToFile(IEventReport report) {
 			string file = GetFilename(report.When);
@@ -328,14 +329,14 @@ namespace Lorlerix.API.Logging {
 			try {
                 if (filename != file) filename = file;
                 
-                writer = GetWriter(Path.Combine(EventPath, filename));
-				if (writer == null)
-					return;
-
 				if (systemLock != null) {
 					systemLock.WaitOne();
 					locked = true;
 				}
+
+                writer = GetWriter(Path.Combine(EventPath, filename));
+				if (writer == null)
+					return;
 
 				writer.Write(report.When);
 				writer.Write("\t");
