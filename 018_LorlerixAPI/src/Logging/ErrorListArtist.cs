@@ -209,9 +209,22 @@ namespace Lorlerix.API.Logging
 			// Warnings and alarms are on by default; the other kinds stay off until enabled.
 			EnableDisplay(Mode.Warning | Mode.Alarm);
 			IXMETRA.DayNightColour.Application.ColoursChanged += new EventHandler(OnColourModeChange);
-			// Runs every 100 ms for the object's lifetime, since this subscription is never
-			// removed here.
+			// Runs every 100 ms until the parent view is disposed; an artist without a parent
+			// keeps it for its whole lifetime.
 			IXMETRA.Timer.Current.AddRepeat(100, new EventHandler(Cycle));
+			if (parent != null)
+			{
+				parent.Disposed += new EventHandler(OnParentDisposed);
+			}
+		}
+		/// <summary>
+		/// Releases the colour event and the timer, which would otherwise keep this artist and its
+		/// closed view alive and cycling.
+		/// </summary>
+		private void OnParentDisposed(object sender, EventArgs args)
+		{
+			IXMETRA.DayNightColour.Application.ColoursChanged -= new EventHandler(OnColourModeChange);
+			IXMETRA.Timer.Current.Remove(new EventHandler(Cycle));
 		}
 		#region Simple Artist stuff - scrolling line
 		/// <param name="sender"></param>
