@@ -650,8 +650,8 @@ namespace Lorlerix.API.GNSSDevice
 
             if (ggaMessage.HasQuality)
             {
-                // Quality 3, 4 and 5 map to RTK and 6, 7 and 8 to Float; 0 and any unknown value
-                // mean Invalid.
+                // Quality 3 and 4 map to RTK and 5 (float RTK) to Float; 6, 7 and 8 (estimated,
+                // manual and simulated fixes) are Unknown; 0 and any unknown value mean Invalid.
                 switch (ggaMessage.Quality)
                 {
                     case 1:
@@ -662,13 +662,15 @@ namespace Lorlerix.API.GNSSDevice
                         break;
                     case 3:
                     case 4:
-                    case 5:
                         position.FixInfo.Mode = PositionMode.RTK;
+                        break;
+                    case 5:
+                        position.FixInfo.Mode = PositionMode.Float;
                         break;
                     case 6:
                     case 7:
                     case 8:
-                        position.FixInfo.Mode = PositionMode.Float;
+                        position.FixInfo.Mode = PositionMode.Unknown;
                         break;
                     case 0:
                     default:
