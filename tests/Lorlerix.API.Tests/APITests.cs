@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using IXMETRA.IO;
 using Lorlerix.API.Device;
 using Lorlerix.API.Logging;
@@ -42,6 +43,60 @@ namespace Lorlerix.API.Tests
             Assert.False(File.Exists(old));
             Assert.True(File.Exists(files[0]));
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void AnEventWaitsForTheSharedLockWhileAnotherWriterHoldsTheFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "evt" + Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(dir, "240305_1430.evt");
+            string lockName = "evt" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(dir);
+            EventLogger log = new EventLogger(30, 2);
+            log.EventPath = dir;
+            log.UseSystemLock(lockName);
+            using (Mutex other = new Mutex(false, "Global\\" + lockName))
+            {
+                other.WaitOne();
+                StreamWriter held = new StreamWriter(file, true);
+                Thread second = new Thread(() => log.Add(new EventReport("Second writer", new DateTime(2024, 3, 5, 14, 47, 0), EventType.Warning, "", "", null)));
+                second.Start();
+                Thread.Sleep(300);
+                held.WriteLine("first writer");
+                held.Close();
+                other.ReleaseMutex();
+                second.Join();
+            }
+
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal(2, lines.Length);
+            Assert.Contains("\tWarning\tSecond writer\t", lines[1]);
+            Directory.Delete(dir, true);
+        }
+    }
+
+    public class ErrorListViewTests
+    {
+        [Fact]
+        public void DisposingTheViewReleasesItsArtistFromTheColourEventAndTheTimer()
+        {
+            IXMETRA.Timer timer = new IXMETRA.Timer();
+            IXMETRA.Timer.Register(Thread.CurrentThread, timer);
+            try
+            {
+                ErrorListView view = new ErrorListView(0);
+                ErrorListArtist artist = view.Artist;
+                view.Dispose();
+
+                Delegate colours = (Delegate)typeof(IXMETRA.DayNightColour).GetField("AppColoursChanged", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.DoesNotContain(artist, (colours == null ? new Delegate[0] : colours.GetInvocationList()).Select(d => d.Target));
+                List<IXMETRA.Timer.Event> events = (List<IXMETRA.Timer.Event>)typeof(IXMETRA.Timer).GetField("events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timer);
+                Assert.DoesNotContain(events, e => e.Handler.Target == artist);
+            }
+            finally
+            {
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
         }
     }
 
