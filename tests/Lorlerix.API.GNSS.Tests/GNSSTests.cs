@@ -174,6 +174,31 @@ namespace Lorlerix.API.GNSS.Tests
         }
     }
 
+    public class NMEAPositionTests
+    {
+        [Fact]
+        public void GgaQualityGivesFixedAndFloatRtkAndNoRtkForEstimatedManualOrSimulatedFixes()
+        {
+            IXMETRA.Timer.Register(Thread.CurrentThread, new IXMETRA.Timer());
+            try
+            {
+                NMEAPosition nmea = new NMEAPosition();
+                foreach (var q in new[] { Tuple.Create(4, PositionMode.RTK), Tuple.Create(5, PositionMode.Float),
+                    Tuple.Create(6, PositionMode.Unknown), Tuple.Create(7, PositionMode.Unknown), Tuple.Create(8, PositionMode.Unknown) })
+                {
+                    IXMETRA.IO.NMEA.GGAMessage gga = new IXMETRA.IO.NMEA.GGAMessage();
+                    gga.Quality = q.Item1;
+                    nmea.OnNMEAMessage(gga);
+                    Assert.Equal(q.Item2, nmea.Position.FixInfo.Mode);
+                }
+            }
+            finally
+            {
+                IXMETRA.Timer.Remove(Thread.CurrentThread);
+            }
+        }
+    }
+
     public class PositionSetTests
     {
         static Position MakePosition(int ident, PositionService service, int nmrSV, double hdop)
