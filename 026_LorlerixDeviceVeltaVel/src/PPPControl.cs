@@ -44,7 +44,14 @@ namespace Lorlerix.Device.VeltaVel
         /// <returns>True if the message type was applicable, there were no errors interpreting the data and the message yielded usable parameters. Else false.</returns>
         public virtual bool SetFrom(Message message)
         {
-            // There is no query or message-type check before the payload is read.
+            // Query?
+            if (message.IsQuery)
+                return false;
+
+            // Correct message?
+            if (message.GetType() != Type)
+                return false;
+
             bool rVal = true;
             try
             {
