@@ -45,8 +45,14 @@ namespace Lorlerix.Device.VeltaVel
         /// <returns>True if the message type was applicable, there were no errors interpreting the data and the message yielded usable parameters. Else false.</returns>
         public virtual bool SetFrom(Message message)
         {
-            // There is no query or message-type check here, so the payload of any message handed
-            // in is read as an elevation mask.
+            // Query?
+            if (message.IsQuery)
+                return false;
+
+            // Correct message?
+            if (message.GetType() != Type)
+                return false;
+
             bool rVal = true;
             try
             {
