@@ -40,7 +40,7 @@ namespace Lorlerix.Device.VeltaVel
 
             public int svID;
             public SVConstellation constellation;
-            public byte freqNr;
+            public int freqNr;
             public int IODE;
 
             public double x;
@@ -83,8 +83,8 @@ namespace Lorlerix.Device.VeltaVel
 
                     freqNr = reader.ReadByte();
                     ++numRead;
-                    // The byte is unsigned, so the subtraction wraps: a raw 7 becomes 255 rather
-                    // than -1, and a raw 8 becomes 0.
+                    // Glonass frequency numbers are sent offset by 8, so a raw 7 becomes -1 and a
+                    // raw 8 becomes 0.
                     if (constellation == SVConstellation.Glonass)
                     {
                         freqNr -= 8;
