@@ -51,7 +51,7 @@ namespace Lorlerix.Device.VeltaVel
             /// <summary>
             /// The Glonass Frequency slot
             /// </summary>
-            public byte freqNr;
+            public int freqNr;
 
             /// <summary>
             /// The azimuth (degrees)
@@ -103,8 +103,8 @@ namespace Lorlerix.Device.VeltaVel
                     ++numRead;
                     if (constellation == SVConstellation.Glonass)
                     {
-                        // The byte is unsigned, so the subtraction wraps: a raw 7 becomes 255
-                        // rather than -1.
+                        // Glonass frequency numbers are sent offset by 8, so a raw 7 becomes
+                        // -1.
                         freqNr -= 8;
                     }
                     ushort azi = reader.ReadUInt16();
