@@ -340,8 +340,11 @@ namespace Lorlerix.Device.VeltaVel
 
 				case LorlerixSolType.ULTRA:
 					fi.Mode = PositionMode.Precise;
-					// contains_glo is set only inside the STANDARD and APEX cases, so it is always
-					// false here and this branch always yields STARFIX2H.
+					foreach (constellation ct in local)
+					{
+						if (ct.system == LorlerixSystemType.GLONASS) contains_glo = true;
+					}
+
 					if (contains_glo)
 						fi.Service = PositionService.Ultra2;
 					else
