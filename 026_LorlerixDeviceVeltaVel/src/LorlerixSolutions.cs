@@ -394,8 +394,10 @@ namespace Lorlerix.Device.VeltaVel
 					break;
 				case LorlerixSolType.ULTRA:
 					fix.Mode = PositionMode.Precise;
-					// glonassUsed is only set by the DIFFERENTIAL and APEX branches, so this test
-					// is always false here and ULTRA always gives XP_S_G.
+					foreach (constellation aC in constellations)
+					{
+						if (aC.system == LorlerixSystemType.GLONASS) glonassUsed = true;
+					}
 					if (glonassUsed) fix.Service = PositionService.Ultra2;
 					else fix.Service = PositionService.Ultra;
 					break;
