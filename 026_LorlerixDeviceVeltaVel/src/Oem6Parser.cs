@@ -29,8 +29,8 @@ namespace Lorlerix.Device.VeltaVel
         /// </summary>
         private const string sACK = "\r\n\r\n<OK\r\n[COM1]"; 
         /// <summary>
-        /// A chunk equal to this (or ending in CRLF) is appended to ack so that an acknowledgement
-        /// split across chunks can still be matched.
+        /// A chunk ending in CRLF starts ack afresh and a chunk equal to this is appended to it, so
+        /// that an acknowledgement split across chunks can still be matched.
         /// </summary>
         private const string sPartial = "\r\n<OK\r\n[COM1]"; 
         const string sCR = "\r\n";
@@ -102,7 +102,7 @@ namespace Lorlerix.Device.VeltaVel
                 }
                 else if (strBytes.Equals(sPartial) || strBytes.EndsWith(sCR))
                 {
-                    ack = ack + strBytes;
+                    ack = strBytes.Equals(sPartial) ? ack + strBytes : strBytes;
                     if (ack.Contains(sACK))
                     {
                         parsedBytes = new Bytes(ack.Remove(ack.IndexOf(sACK), sACK.Length));
