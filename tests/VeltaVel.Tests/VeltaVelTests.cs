@@ -252,6 +252,39 @@ namespace VeltaVel.Tests
         }
 
         [Fact]
+        public void UltraSolutionWithGlonassGivesUltra2()
+        {
+            // ULTRA, GOOD, position and floats, then a GPS and a GLONASS mask, and no stations
+            Action<BinaryWriter> body = w =>
+            {
+                w.Write((int)LorlerixSolType.ULTRA); w.Write(0);
+                w.Write(51.5); w.Write(-0.29); w.Write(40.0);
+                for (int i = 0; i < 22; i++) w.Write(0f);
+                w.Write(0); w.Write(0);
+                w.Write(2); w.Write(0); w.Write(1); w.Write(0); w.Write(1); w.Write(1); w.Write(0);
+                w.Write(0);
+            };
+            LorlerixBestSolution best = (LorlerixBestSolution)Decode(LorlerixBestSolution.Type, 345600000, body);
+            LorlerixSolutions solutions = (LorlerixSolutions)Decode(LorlerixSolutions.Type, 345600000, body);
+            Assert.Equal(PositionService.Ultra2, best.GetPosition().FixInfo.Service);
+            Assert.Equal(PositionService.Ultra2, solutions.GetPosition().FixInfo.Service);
+        }
+
+        [Fact]
+        public void SettingLogsRefuseAQueryOrAnotherType()
+        {
+            Func<string, bool, Message> message = (type, isQuery) => new Message(type, isQuery) { Data = new Bytes(new byte[20]) };
+            IWelterexInfo[] infos = { new PSRELEVMASK(), new PPPELEVMASK(), new PPSControl(), new PPPControl() };
+            string[] types = { PSRELEVMASK.Type, PPPELEVMASK.Type, PPSControl.Type, PPPControl.Type };
+            for (int i = 0; i < infos.Length; i++)
+            {
+                Assert.False(infos[i].SetFrom(message(types[i], true)), types[i]);
+                Assert.False(infos[i].SetFrom(message(BestXYZ.Type, false)), types[i]);
+                Assert.True(infos[i].SetFrom(message(types[i], false)), types[i]);
+            }
+        }
+
+        [Fact]
         public void RangeLogCutShortIsRejected()
         {
             // three records announced, one and a half sent
@@ -272,6 +305,23 @@ namespace VeltaVel.Tests
             Assert.True(restored.Decode(saved.Encode()));
             Assert.True(restored[0].RMC.IsEnabled);
             Assert.False(restored[0].GGA.IsEnabled);
+        }
+
+        [Fact]
+        public void SplitAcknowledgementReportsOnlyItsCommand()
+        {
+            Oem6Parser parser = new Oem6Parser("control");
+            List<string> acked = new List<string>();
+            parser.onAckCmd += acked.Add;
+            parser.OnMessage += m => { };
+            parser.Parse(new Bytes("ECHO ON\r\n\r\n<OK\r\n[COM1]"));
+            acked.Clear();
+
+            // data lines come in before the command's echo and its split acknowledgement
+            parser.Parse(new Bytes("$GPGGA,120000.00,5129.94,N,00017.37,W,1,08,1.0,40.0,M,47.0,M,,*4B\r\n"));
+            parser.Parse(new Bytes("LOG COM2 GPGGA ONTIME 1\r\n"));
+            parser.Parse(new Bytes("\r\n<OK\r\n[COM1]"));
+            Assert.Equal(new[] { "LOG COM2 GPGGA ONTIME 1" }, acked);
         }
 
         [Fact]
