@@ -13,12 +13,20 @@ namespace Lorlerix.Work
     public class PageButton : Button
     {
         private Page page;
+        private EventHandler redraw;
 
         public PageButton()
         {
-            // The repeat is registered with no matching removal here, so the UI timer keeps a
-            // handler for every button created.
-            IXMETRA.Timer.UI.AddRepeat(2000, IXMETRA.Action.CreateHandler(new ActionDelegate(Redraw)));
+            // The repeat is kept so that Dispose can take it off the UI timer again.
+            redraw = IXMETRA.Action.CreateHandler(new ActionDelegate(Redraw));
+            IXMETRA.Timer.UI.AddRepeat(2000, redraw);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                IXMETRA.Timer.UI.Remove(redraw);
+            base.Dispose(disposing);
         }
 
         public Page ThePage
