@@ -154,9 +154,6 @@ namespace Lorlerix.API
 			if (fntSz==0)
 			{
 				buttonFont	= navFont;
-				// Returning here leaves controlFont unchanged, so it stays null until a value of
-				// TheValue 2 or more is set.
-				return;
 			}
 			else
 			{
