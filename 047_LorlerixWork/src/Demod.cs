@@ -905,6 +905,9 @@ namespace Lorlerix.Work
                     verification.Location=location;
                     y += dY;
 
+                    unitCode.Text=access.ServiceCode;
+                    accessCode.Text=access.NewFormatCode;
+                    verification.Text=access.AccessEnabled ? "Enabled" : "Disabled";
                     unitCode.Visible=true;
                     accessCode.Visible=true;
                     verification.Visible=true;
