@@ -55,6 +55,9 @@ namespace LBR1.Tests
                     // demodulator, which checks it
                     ((Lorlerix.Work.Demod.Page)demodPage).OnAccessSelect(null, EventArgs.Empty);
                     Assert.IsType<Lorlerix.Work.Demod.AccessPage>(pages.CurrentPage);
+                    // the receiver's subscription fills the unit code, access code and verification
+                    Assert.True(PumpUntil(() => Find<Label>(pages.CurrentPage, "6F21") != null && Find<Label>(pages.CurrentPage, "3A9C") != null
+                        && Find<Label>(pages.CurrentPage, "Enabled") != null), "access information shown");
                     pages.CurrentPage.Controls.OfType<TextBox>().Single().Text = "1A2B";
                     Button send = Find<Button>(pages.CurrentPage, "Send");
                     Assert.True(PumpUntil(() => send.Enabled && send.CanSelect), "send enabled");
@@ -88,11 +91,31 @@ namespace LBR1.Tests
                     PumpUntil(() => false, 2500);
                     Assert.Equal(stopped, Count(lbr1.Log, "received lbr:exeSBFOnce"));
 
+                    // page buttons, once disposed, are no longer held by the UI timer
+                    List<WeakReference> buttons = DisposedPageButtons(20);
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                    GC.Collect();
+                    Assert.Equal(0, buttons.Count(b => b.IsAlive));
+
                     dialog.Close();
                     pages.Close();
                     form.Close();
                 });
             }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static List<WeakReference> DisposedPageButtons(int count)
+        {
+            List<WeakReference> buttons = new List<WeakReference>();
+            for (int i = 0; i < count; i++)
+            {
+                Lorlerix.Work.PageButton button = new Lorlerix.Work.PageButton();
+                button.Dispose();
+                buttons.Add(new WeakReference(button));
+            }
+            return buttons;
         }
     }
 }
