@@ -418,4 +418,17 @@ namespace Lorlerix.API.Tests
             Assert.Equal(AlertManager.Operation.Cleared, ops.Last());
         }
     }
+
+    public class ScalerTests
+    {
+        [Fact]
+        public void DisplayValueOfOneStillGivesAControlFontThatFollowsTheControlDistance()
+        {
+            Scaler scaler = new Scaler(1);
+            Assert.NotNull(scaler.ControlFont);
+            float size = scaler.ControlFont.Size;
+            scaler.ControlDistance = 4.0;
+            Assert.True(scaler.ControlFont.Size > size);
+        }
+    }
 }
