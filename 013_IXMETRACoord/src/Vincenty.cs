@@ -187,7 +187,7 @@ namespace IXMETRA.Coord
             double sinU2 = U2.Sin;
 
             // The longitude difference is used as the first guess for lambda. Points that are
-            // nearly antipodal may converge slowly or not at all, because the loop has no cap.
+            // nearly antipodal may converge slowly or not at all, so the loop stops after 100 passes.
             Angle l = two.Lambda - one.Lambda;
 
             // reset the loop control vars
@@ -198,6 +198,8 @@ namespace IXMETRA.Coord
 
             // Angle v is 1e-12 radians, which is a hundedth of a mm within spheroid
             Angle v = new Angle(new Radian(1e-12));
+
+            int loopControl = 0;
 
             double cosLambda, sinLambda, sinSigma, cosSigma, sinAlpha, cosAlpha_x_cosAlpha, C;
             Angle sigma, omega2;
@@ -250,8 +252,10 @@ namespace IXMETRA.Coord
 
                 u = lambda - lPrev;
 
+                loopControl++;
+
                 if (u < Angle.Zero) u = -u;
-            } while (u > v);
+            } while (u > v && loopControl < 100);
 
             //Eqn (16)
             double uu = cosAlpha_x_cosAlpha * (aa - bb) / bb;
