@@ -27,6 +27,15 @@ namespace IXMETRA.GNSS.Tests
       }
 
       [Fact]
+      public void VincentyInverseReturnsForNearlyAntipodalPoints()
+      {
+         var delta = new Geog.Delta();
+         var inverse = System.Threading.Tasks.Task.Run(() => Vincenty.Inverse(Spheroid.WGS84,
+            new Geog(Latitude.Parse("0 00 00"), Longitude.Parse("0 00 00"), 0), new Geog(Latitude.Parse("0 30 00"), Longitude.Parse("179 42 00"), 0), delta));
+         Assert.True(inverse.Wait(5000), "the inverse did not return");
+      }
+
+      [Fact]
       public void VincentyDirectGivesPointAndReverseAzimuth()
       {
          var result = new Geog();
