@@ -50,6 +50,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
         private State currentState = State.BEFORE_UPGRADE;
         private TextReader tr;
         private readonly object trLock = new object();
+        private readonly object cycleLock = new object();
         private int lineNumber;
         private List<string> postInstallCommands;
         private int commandNumber;
@@ -257,13 +258,34 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
 
         private void Cycle(object sender)
         {
-            if (septentrioDeviceDirect != null)
+            // One cycle at a time, so the connection is never closed while another timer thread is
+            // still reading from it.
+            lock (cycleLock)
             {
-                septentrioDeviceDirect.Cycle(sender, null);
-            }
-            if (novAtelDeviceDirect != null)
-            {
-                novAtelDeviceDirect.Cycle(sender, null);
+                // Once the upgrade has reported completion, the timer, the card connection and the
+                // raw client are released and nothing more is read.
+                if ((currentState == State.UPGRADE_COMPLETE) || (nextState == eFWState.UPGRADE_COMPLETE))
+                {
+                    cycleTimer.Dispose();
+                    if (septentrioDeviceDirect != null)
+                    {
+                        septentrioDeviceDirect.Dispose();
+                    }
+                    if (novAtelDeviceDirect != null)
+                    {
+                        novAtelDeviceDirect.Dispose();
+                    }
+                    bwSocket.Close();
+                    return;
+                }
+                if (septentrioDeviceDirect != null)
+                {
+                    septentrioDeviceDirect.Cycle(sender, null);
+                }
+                if (novAtelDeviceDirect != null)
+                {
+                    novAtelDeviceDirect.Cycle(sender, null);
+                }
             }
         }
 
@@ -726,6 +748,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
                         }
                         else if (val.Contains("BAD_IMAGE_CRC"))
                         {
+                            nextState = eFWState.UPGRADE_COMPLETE;
                             novAtelDeviceDirect.MessageReceived -= novAtelDeviceDirect_MessageReceived;
                             UpgradeCompleted(this, new UpgradeCompleteEventArgs(false));
 
@@ -738,6 +761,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
                             {
                                 SendProgressReport("GNSS Firmware upgrade successfull");
                                 SendLogMessage("Firmware upgrade completed");
+                                nextState = eFWState.UPGRADE_COMPLETE;
                                 UpgradeCompleted(this, new UpgradeCompleteEventArgs(true));
                                 novAtelDeviceDirect.MessageReceived -= novAtelDeviceDirect_MessageReceived;
                             }
@@ -746,6 +770,7 @@ namespace Lorlerix.LD6.Infrastructure.Firmware
                                 SendLogMessage(string.Format("Firmware upgrade failed {0}", val));
                                 SendLogMessage(string.Format("Expected Firmware version was {0}", _upgradeFw));
 
+                                nextState = eFWState.UPGRADE_COMPLETE;
                                 UpgradeCompleted(this, new UpgradeCompleteEventArgs(false));
                                 novAtelDeviceDirect.MessageReceived -= novAtelDeviceDirect_MessageReceived;
                                 SendProgressReport("GNSS Firmware upgrade failed...Attempting Retry");
