@@ -100,9 +100,8 @@ namespace Lorlerix.LD6.Infrastructure
                 }
                 catch (Exception e)
                 {
-                    // After one failed save this instance never writes again, even if later saves
-                    // would succeed; later changes stay in memory only.
-                    IsWritable = false;
+                    // The change stays in memory; the next save writes the whole dataset again,
+                    // so it also carries this change once the file can be written.
                     EventLogger.TheEventLog.Add(new EventReport("Error saving DB file", EventType.Error, LogEventCategories.System, e.Message));
                 }
             }
