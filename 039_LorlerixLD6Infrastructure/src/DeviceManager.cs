@@ -132,9 +132,9 @@ namespace Lorlerix.LD6.Infrastructure
                 {
                     for (int i = 0; i < currentModuleLst.Count; i++)
                     {
-                        // One add-in can match several fitted modules with the same model. The
-                        // same host view is then added again, and its Slot and DevType end up with
-                        // the values of the last match.
+                        // An add-in runs as one instance, so it serves the first fitted module of
+                        // its model; a second module of that model is left unserved and its type is
+                        // reported missing unless another add-in serves it.
                         if (addin.Model == currentModuleLst[i][0])
                         {
                             try
@@ -150,6 +150,7 @@ namespace Lorlerix.LD6.Infrastructure
                                 deviceLst.Add(hostView);
                                 addInStatus[hostView.DevType] = true;
                                 FireEvent(AddinFound, hostView.DevType);
+                                break;
                             }
                             catch (Exception ex)
                             {
