@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Xml.Serialization;
 using Lorlerix.LD6.Infrastructure;
 using Lorlerix.LD6.Infrastructure.Firmware;
@@ -131,6 +134,28 @@ namespace LD6.Tests
         }
 
         [Fact]
+        public void ConfigurationDBSavesAgainAfterASaveFails()
+        {
+            string later = Path.Combine(folder.Root, "later");
+            LD6Paths.MMIConfigPath = later;
+            try
+            {
+                // The folder does not exist yet, so the first save fails; the next one writes both changes.
+                ConfigurationDB.TheConfigurationDB.setThermalControl(6, 17);
+                Directory.CreateDirectory(later);
+                ConfigurationDB.TheConfigurationDB.setThermalControl(4, 18);
+
+                var saved = ConfigurationDB.CurrentSnapshot.getThermalControl();
+                Assert.Equal(17, saved.FindBySetPoint(6).Value);
+                Assert.Equal(18, saved.FindBySetPoint(4).Value);
+            }
+            finally
+            {
+                LD6Paths.MMIConfigPath = folder.MMI;
+            }
+        }
+
+        [Fact]
         public void ExternalAppsFileReplacesBuiltInList()
         {
             string file = Path.Combine(folder.MMI, "ExternalApps.xml");
@@ -255,6 +280,38 @@ namespace LD6.Tests
             finally
             {
                 FirmwareMgr.Instance.Finished -= onFinished;
+            }
+        }
+
+        [Fact]
+        public void FailedLbandUpgradeStopsConnectingToTheCard()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string image = Path.GetTempFileName();
+            var completed = new ManualResetEvent(false);
+            var transmitter = new UpgradeFileTransmitter("LBAND", "");
+            transmitter.UpgradeCompleted += (sender, e) => completed.Set();
+            var card = new TcpListener(IPAddress.Loopback, port);
+            try
+            {
+                // Nothing listens on the port, so the reboot is never sent and the upgrade ends as failed.
+                bool started = transmitter.TransmitFile("LBAND", port, Path.GetDirectoryName(image), Path.GetFileName(image), null);
+                bool finished = completed.WaitOne(10000);
+                Thread.Sleep(200);
+                card.Start();
+                Thread.Sleep(500);
+
+                Assert.True(started);
+                Assert.True(finished);
+                Assert.False(card.Pending());
+            }
+            finally
+            {
+                card.Stop();
+                File.Delete(image);
             }
         }
 
