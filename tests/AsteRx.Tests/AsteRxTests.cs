@@ -180,6 +180,21 @@ namespace AsteRx.Tests
         }
 
         [Fact]
+        public void GlonassSatellitesKeepANegativeFrequencyNumber()
+        {
+            // PRN byte 38 is Glonass slot 1; a raw frequency byte of 7 is channel -1.
+            byte[] block = new byte[38];
+            block[0] = 38;
+            block[1] = 7;
+            var cartesian = new Lorlerix.Device.VeltaVel.PVTSatCartesian.SV();
+            cartesian.SetFrom(new OrderedBinaryReader(new MemoryStream(block)), block.Length);
+            var visibility = new Lorlerix.Device.VeltaVel.SatVisibility.SV();
+            visibility.SetFrom(new OrderedBinaryReader(new MemoryStream(block)), block.Length);
+            Assert.Equal(-1, cartesian.freqNr);
+            Assert.Equal(-1, visibility.freqNr);
+        }
+
+        [Fact]
         public void PortsDecodedFromTheirBytesTakeTheStoredMessageSwitches()
         {
             AsteRxPorts saved = new AsteRxPorts(1), restored = new AsteRxPorts(1);
