@@ -523,7 +523,8 @@ namespace Lorlerix.Device.VeltaVel
 
             foreach (sRangeRFSignal sig in s.local.signals)
             {
-                // Signal type 1 maps to L1 C/A; every other type is recorded as L2.
+                // Signal type 1 maps to L1 C/A, and types 4 and 5, the L2 signals, to L2; other
+                // types, such as L5 (type 7), are not recorded.
                 if (sig.signalType == 1)
                 {
                     isL1Primary = sig.primarySignal;
@@ -540,7 +541,7 @@ namespace Lorlerix.Device.VeltaVel
                         meas.SetCycleSlip(sig.lockTime == 0 ? CycleSlip.CarrierSlip : CycleSlip.NoSlip);
                     }
                 }
-                else
+                else if (sig.signalType == 4 || sig.signalType == 5)
                 {
                     GPSMeas meas = measSet.AddMeas(prn, GPSFreqy.L2);
 

@@ -232,6 +232,27 @@ namespace VeltaVel.Tests
         }
 
         [Fact]
+        public void CompressedRange2RecordsNoL5AsL2()
+        {
+            // (width, value) pairs, packed low bit first: one GPS satellite with two signals, an
+            // L1 C/A (type 1) and an L5 (type 7), each followed by the same fields
+            int[] sat = { 8, 0, 8, 12, 4, 7, 5, 0, 1, 0, 29, 0, 21, 0, 4, 2 };
+            int[] rest = { 1, 1, 1, 1, 1, 1, 17, 100, 4, 0, 1, 0, 1, 0, 1, 0, 5, 20, 4, 0, 4, 0, 14, 0, 20, 0, 17, 0 };
+            var bits = new System.Collections.BitArray(272);
+            int at = 0;
+            foreach (int[] fields in new[] { sat, new[] { 5, 1 }, rest, new[] { 5, 7 }, rest })
+                for (int f = 0; f < fields.Length; f += 2)
+                    for (int b = 0; b < fields[f]; b++)
+                        bits[at++] = (fields[f + 1] >> b & 1) == 1;
+            byte[] packed = new byte[34];
+            bits.CopyTo(packed, 0);
+            RangeCmp2 range = (RangeCmp2)Decode("RangeCmp2", 345600000, w => { w.Write(34); w.Write(packed); });
+            GPSMeasSet gps = new GPSMeasSet();
+            range.GetMeasSet(gps);
+            Assert.Equal(GPSFreqy.CA, gps.All.Single().Freqy);
+        }
+
+        [Fact]
         public void SecondSatelliteMaskGivesTheUpperPrns()
         {
             // two ints, three doubles, 22 floats, utc offset and status, then one GPS mask with
